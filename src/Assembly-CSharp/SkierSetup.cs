@@ -1,0 +1,26 @@
+using UnityEngine;
+
+
+[AddComponentMenu("Skier/Skier Setup")]
+public class SkierSetup : MonoBehaviour
+{
+	public Transform CamTargetRoot;
+
+	public Transform LeftFoot;
+
+	public Transform MeshesRoot;
+
+	public Renderer[] RenderersToDisableForFirstPersonMode;
+
+	public Transform RightFoot;
+
+	public Material ShadowBlobMaterial;
+
+	public GameObject ShadowBlobMaterialSwitcher;
+
+	public Transform SkierAnimationRoot;
+
+	public Transform SkierRig;
+
+	public ParticleEmitter[] SkierSnowParticles;
+}

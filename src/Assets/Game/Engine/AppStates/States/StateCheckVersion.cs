@@ -1,0 +1,223 @@
+using App.Ipc;
+using Magic.Gui.Unity;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
+namespace Client
+{
+    public class CheckVersionState : State
+    {
+        public bool UpdateFinished;
+        public Canvas CanvasCancel;
+        public Canvas CanvasCancelRetry;
+        public Canvas CanvasOk;
+        public Text Text;
+        private System.Action retryAction;
+        private bool historyRequested;
+        private UpdateManager updateManager;
+
+        public override void OnChildClosed(ControlNode f)
+        {
+            base.OnChildClosed(f);
+            j();
+        }
+
+        public override void OnDisable2()
+        {
+            MenuBarState.SetMenuBarVisible(c(), true);
+            Scheduler.A();
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            historyRequested = false;
+            if (!AppCore.GameLog.h().GsEnableUpdateManager)
+            {
+                UpdateFinished = true;
+                j();
+                return;
+            }
+            qb = false;
+            c(true);
+            UpdateFinished = false;
+            updateManager = GetState<UpdateManager>();
+            Scheduler.A(OnTimeout, 0.5);
+            CheckUpdateManager();
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            CheckUpdateManager();
+        }
+
+        public void RequestUpdate(System.Action action = null)
+        {
+            Scheduler.A();
+            if (!i())
+            {
+                return;
+            }
+            if (F() == null)
+            {
+                a(GuiReader.A(this, "StateNetworkTransfer"));
+                AppCore.GameLog.A(!(F() == null));
+            }
+            MenuBarState.SetMenuBarVisible(c(), false);
+            retryAction = action;
+            ShowCanvas(action == null ? CanvasCancel : CanvasCancelRetry);
+            if (F() != null)
+            {
+                F().a();
+            }
+            c(false);
+            qb = true;
+        }
+
+        private void CloseWithoutUpdate()
+        {
+            UpdateFinished = false;
+            j();
+        }
+
+        private void Retry()
+        {
+            retryAction();
+        }
+
+        private void HandleUpdateResult(UpdateManager.SetOnlineModeResult setOnlineModeResult)
+        {
+            if (setOnlineModeResult == UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED)
+            {
+                switch (AppCore.GameLog.G())
+                {
+                    // user needs to update his bundle
+
+                    case MagicPlatform.MOBILE /*web is not yet supported*/:
+                        string text = "UpdateUrl";
+                        string url = Audio.Localizer.B(text);
+                        url = url.Replace("%bundleId%", GetState<global::b.AppConfigLoader>().MY.ProductIdentifier);
+                        url = url.Replace("%platform%", global::System.Enum.GetName(typeof (MagicBuildTarget), AppCore.GameLog.b()));
+                        AppCore.GameLog.B(LogCat.WEB, "opening url " + text + " = " + url);
+                        global::UnityEngine.Application.OpenURL(url);
+                        break;
+
+                    case MagicPlatform.WEBPLAYER:
+                        AppCore.GameLog.a("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
+                        break;
+
+                    default:
+                        AppCore.GameLog.a("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
+                        break;
+                }
+                UpdateFinished = false;
+                j();
+            }
+            else
+            {
+                if (setOnlineModeResult == UpdateManager.SetOnlineModeResult.RESTART_REQUIRED)
+                {
+                    Audio.AppHost.e();
+                }
+            }
+        }
+
+        private void RestartCheck()
+        {
+            ChangeState<CheckVersionState>();
+            RequestUpdate(null);
+        }
+
+        private void ShowCanvas(Canvas canvas)
+        {
+            CanvasOk.aAZ = CanvasCancel.aAZ = CanvasCancelRetry.aAZ = false;
+            canvas.aAZ = true;
+            Button controlById = canvas.GetControlById<Button>("ButtonOk");
+            if (controlById != null)
+            {
+                controlById.Clicked = OnOkClicked;
+            }
+            controlById = canvas.GetControlById<Button>("ButtonCancel");
+            if (controlById != null)
+            {
+                controlById.Clicked = OnCancelClicked;
+            }
+            controlById = canvas.GetControlById<Button>("ButtonRetry");
+            if (controlById != null)
+            {
+                controlById.Clicked = OnRetryClicked;
+            }
+        }
+
+        private void CheckUpdateManager()
+        {
+            if (updateManager == null || !updateManager.H())
+            {
+                return;
+            }
+            if (updateManager.g())
+            {
+                UpdateManager.SetOnlineModeResult result = updateManager.I();
+                switch (result)
+                {
+                    case UpdateManager.SetOnlineModeResult.SUCCESS:
+                        UpdateFinished = true;
+                        j();
+                        break;
+                    case UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED:
+                        RequestUpdate(() => HandleUpdateResult(result));
+                        string text = ((AppCore.GameLog.G() != MagicPlatform.MOBILE)
+                            ? AppCore.GameLog.G().ToString()
+                            : AppCore.GameLog.b().ToString());
+                        Text.A(Audio.Localizer.B("StateCheckVersion." + result + "." + text));
+                        break;
+                    case UpdateManager.SetOnlineModeResult.RESTART_REQUIRED:
+                        RequestUpdate(() => HandleUpdateResult(result));
+                        Text.A(Audio.Localizer.B("StateCheckVersion." + result + "." + (AppCore.GameLog.G())));
+                        break;
+                    default:
+                        AppCore.GameLog.A("StateCheckVersion: UpdateManager.SetOnlineMode error");
+                        break;
+                }
+                updateManager = null;
+            }
+            else
+            {
+                if (!historyRequested)
+                {
+                    updateManager.h();
+                    historyRequested = true;
+                }
+                else
+                {
+                    updateManager = null;
+                    UpdateFinished = false;
+                    RequestUpdate(RestartCheck);
+                    Text.A(Audio.Localizer.B("StateCheckVersion.NotLatestVersionHistory"));
+                }
+            }
+        }
+
+        private void OnTimeout()
+        {
+            RequestUpdate(null);
+        }
+
+        private void OnOkClicked(Button f)
+        {
+            CloseWithoutUpdate();
+        }
+
+        private void OnCancelClicked(Button f)
+        {
+            CloseWithoutUpdate();
+        }
+
+        private void OnRetryClicked(Button f)
+        {
+            Retry();
+        }
+    }
+}

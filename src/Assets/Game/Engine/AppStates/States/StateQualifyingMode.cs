@@ -1,0 +1,28 @@
+using Magic.Game.Common.Network.Lobby;
+using Magic.Game.Common.Network.Messages;
+
+namespace Client
+{
+    public class StartQualifyingModeRequest : AdLoading.NetworkCommand
+    {
+        public StartQualifyingModeRequest(State stateOwner)
+            : base(stateOwner, "startqualifyingmode")
+        {
+        }
+
+        public override bool Execute()
+        {
+            if (!E())
+            {
+                this.A("0", out QualifyingToken);
+                this.A("1", out QualifyingUrl);
+
+                return true;
+            }
+            return false;
+        }
+
+        public string QualifyingUrl;
+        public string QualifyingToken;
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using Magic.Game.Common.Network.Lobby;
+using Magic.Game.Common.Network.Messages;
+using Magic.Game.Common.User;
+
+namespace Client
+{
+    //Requests a tournament match
+    public class StartTournamentModeRequest : AdLoading.NetworkCommand
+    {
+        public TournamentData Tournament;
+
+        public StartTournamentModeRequest(State stateOwner, int trackId, GameMode raceClass = GameMode.DEFAULT)
+            : base(stateOwner, "starttournamentmode")
+        {
+            //setup request
+            A("trackid", trackId);
+            A("raceclass", (int) raceClass);
+        }
+
+        public override bool Execute()
+        {
+            if(!E())
+            {
+                int tourneyState;
+                long startTimestamp;
+                long endTimestamp;
+                TournamentData tourney = new TournamentData();
+
+                this.A("0", out tourney.Name);
+                this.A("1", out tourney.Id);
+                this.A("2", out tourney.Description);
+                this.A("3", out tourneyState);
+                this.A("4", out tourney.MaxPlayers);
+                this.A("5", out tourney.Status);
+                this.A("6", out tourney.Entries);
+                this.A("7", out tourney.Points);
+                this.A("8", out tourney.Prize);
+                this.A("9", out startTimestamp);
+                this.A("10", out endTimestamp);
+
+                tourney.IsOfficial = tourneyState == 1;
+
+                var utcTime = new DateTime(year: 1970, month: 1, day: 1, hour: 0, minute: 0, second: 0, kind: DateTimeKind.Utc);
+
+                tourney.StartTime = utcTime.AddMilliseconds(startTimestamp).ToLocalTime();
+                tourney.EndTime = utcTime.AddMilliseconds(endTimestamp).ToLocalTime();
+
+                Tournament = tourney;
+
+                return true;
+            }
+            return false;
+        }
+
+        public enum TournamentState
+        {
+            ISRUNNING = 0,
+            NOTSTARTED = 1,
+            ISOVER = 2
+        }
+
+        public class TournamentData
+        {
+            public string Note;
+            public DateTime EndTime;
+            public int Prize;
+            public bool IsOfficial;
+            public string Status;
+            public string Description;
+            public int Id;
+            public string Name;
+            public DateTime StartTime;
+            public int Entries;
+            public int MaxPlayers;
+            public int Points;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppCore
+{
+	public class FeatureFlags
+	{
+		public static readonly bool IsEnabled = true;
+	}
+}

@@ -1,0 +1,184 @@
+using UnityEngine;
+using System;
+using Magic.Gui.Unity;
+using Magic.Gui.Unity.Controls;
+
+/**
+ * A drag controller that implements swiping and a fluid decelaration.
+ */
+namespace App.Menus
+{
+    public class InertialDragger : AnimatorBase
+    {
+        #region fields
+
+        public Action<Vector2> PositionChanged;
+
+        // Indicates wether swipe movement was active last frame.
+        private bool wasSwiping = false;
+
+        // slows down the horizontal scrolling.
+        private const float HOR_DECELARATION_FACTOR = 0.95f;
+
+        // the speed of horizontal movement.
+        private float swipeVelocity = 0;
+
+       const float SCROLL_OFFSET = 10;
+
+        #endregion
+			
+        #region constructor
+
+        public InertialDragger( Magic.Gui.Unity.Controls.Canvas canvas, SwipeAxis direction = SwipeAxis.Horizontal ) : base( canvas, direction ) {}
+        #endregion
+
+
+        #region init
+
+        public override void Activate() {
+            base.Activate();
+
+            ClickArea = Viewport.h();
+
+            if (  Direction == SwipeAxis.Horizontal ) {
+                ClickArea.height = RootCanvas.ContentBounds().height;
+            }
+            else {
+                ClickArea.width = RootCanvas.ContentBounds().width;
+            }
+        }
+
+        #endregion
+
+        #region called from base
+
+        protected override void OnHorizontalDragBase(float g) {
+           base.OnHorizontalDragBase(g);
+			
+            // swiping (has slowdown)
+            float delta = Current.yI.x - Previous.yI.x;
+            if ( delta != 0)
+                Current.yi = delta > 0 ? Direction2.yg : Direction2.YG;
+
+
+            float swipeOffDelta = Current.yf.x - Previous.yf.x;
+            if (swipeOffDelta != 0) {
+                // update swipe speed
+                swipeVelocity = swipeOffDelta;
+            }
+
+            if ( Current.yh || Math.Abs(Current.yI.x) > SCROLL_OFFSET ) {
+
+                // activate scrolling
+                Current.yI.x = Current.yI.x+SCROLL_OFFSET*(int) Current.yi;
+                Current.yh = true;
+
+                // apply swipe
+                float pos = StartPosition.x + Current.yI.x;
+
+
+                RootCanvas.ScrollPosition.x = pos;
+            }
+        }
+
+
+        // Vertical swiping. See OnHorizontalDragBase() for comments.
+        protected override void OnVerticalDragBase(float g) {
+            base.OnVerticalDragBase(g);
+
+            float delta = Current.yI.y - Previous.yI.y;
+            if ( delta != 0)
+                Current.yi = delta > 0 ? Direction2.yg : Direction2.YG;
+
+            float swipeOffDelta = Current.yf.y - Previous.yf.y;
+            if (swipeOffDelta !=0) {
+                swipeVelocity = swipeOffDelta;
+            }
+
+
+            if (  Current.yh || Math.Abs(Current.yI.y) > SCROLL_OFFSET ) {
+                Current.yI.y = Current.yI.y+SCROLL_OFFSET*(int) Current.yi;
+                Current.yh = true;
+                float pos = StartPosition.y + Current.yI.y;
+
+                RootCanvas.ScrollPosition.y = pos;
+            }
+        }
+		
+		
+        protected override void OnIdle (float g) {
+            base.OnIdle( g );
+            wasSwiping = true;
+        }
+
+        // ends a drag: triggers a click or continues scrolling.
+        protected override void OnDragRelease(float g) {
+            base.OnDragRelease (g);
+
+            Current.yk += g;
+
+            // scrolling is over, check if this interaction is an activation
+            if ( wasSwiping && !Current.yh ) {
+                TryClick();
+                Current.yj = DragPhase.None;
+            }
+            else if ( Math.Abs( swipeVelocity ) <= 1 ) {
+                // swiping (scroll) has stopped
+                Current.yj = DragPhase.None;
+            } else 	{
+                // still scrolling...
+                Current.yj = DragPhase.Snapping;
+            }
+
+            Current.yJ = Vector2.zero;
+            Current.yh = false;
+        }
+
+
+        // applies scrolling movement
+        protected override void OnDragStep(float g) {
+            base.OnDragStep( g );
+            wasSwiping = false;
+
+            if (  Direction == SwipeAxis.Horizontal ) {
+                RootCanvas.ScrollPosition.x += swipeVelocity;
+            }
+            else {
+                RootCanvas.ScrollPosition.y += swipeVelocity;
+            }
+
+
+            // slow down...
+            swipeVelocity *= HOR_DECELARATION_FACTOR*(1-g);
+
+            if (  Math.Abs(swipeVelocity) < 0.1f ) {
+                Current.yj = DragPhase.None;
+            }
+        }
+
+        // Reset values.
+        protected override void OnDragStart(float g) {
+            base.OnDragStart( g );
+            swipeVelocity = 0;
+            StartPosition = RootCanvas.ScrollPosition;
+        }
+
+        #endregion
+
+
+        // Triggers a button click event.
+        private void TryClick () {
+            Vector2 pointerUp = Current.yJ;
+            
+            if (  InvertAxis ) {
+                pointerUp.y = Screen.height-pointerUp.y;
+            }
+            
+            pointerUp += Viewport.ScrollPosition;
+
+            if (PositionChanged != null) {
+                PositionChanged(pointerUp);
+            }
+        }
+    }
+}

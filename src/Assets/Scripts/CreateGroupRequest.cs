@@ -1,0 +1,39 @@
+namespace App.Services
+{
+	using System;
+	using UnityEngine;
+	using AdLoading;
+	using AppCore;
+	using App.Ipc;
+	public class CreateGroupRequest : NetworkCommand
+	{
+	   public bool GroupAlreadyExists;
+	
+	   public CreateGroupRequest(State state, string groupName)
+	   : base(state, "creategroup")
+	   {
+	      string encodedName = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(groupName));
+	      A("groupname", encodedName);
+	   }
+	
+	   public override bool Execute()
+	   {
+	      if (E())
+	      {
+	         GameLog.F("error: " + a().ToString());
+	
+	         if (a() == ErrorCodes.ERROR_GROUP_EXISTS)
+	         {
+	            GameLog.F("set group exists");
+	            GroupAlreadyExists = true;
+	            A(ErrorCodes.ERROR_OK);
+	            return true;
+	         }
+	
+	         return false;
+	      }
+	
+	      return true;
+	   }
+	}
+}

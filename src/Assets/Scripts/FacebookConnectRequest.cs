@@ -1,0 +1,57 @@
+namespace App.Services
+{
+	using AdLoading;
+	using AppCore;
+	using App.Ipc;
+	public class FacebookConnectRequest : NetworkCommand
+	{
+	   private string facebookId;
+	
+	   private string facebookName;
+	
+	   public FacebookConnectRequest(string id, string name)
+	   : base(null, "facebookconnect")
+	   {
+	      string value;
+	      const string idKey = "fbid";
+	      value = id;
+	
+	      SetFacebookId(value);
+	      A(idKey, value);
+	      const string nameKey = "fbname";
+	      value = name;
+	
+	      SetFacebookName(value);
+	      A(nameKey, value);
+	   }
+	
+	   [System.Runtime.CompilerServices.SpecialName()]
+	   public string GetFacebookId()
+	   {
+	      return facebookId;
+	   }
+	
+	   [System.Runtime.CompilerServices.SpecialName()]
+	   private void SetFacebookId(string value)
+	   {
+	      facebookId = value;
+	   }
+	
+	   [System.Runtime.CompilerServices.SpecialName()]
+	   public string GetFacebookName()
+	   {
+	      return facebookName;
+	   }
+	
+	   [System.Runtime.CompilerServices.SpecialName()]
+	   private void SetFacebookName(string value)
+	   {
+	      facebookName = value;
+	   }
+	
+	   public override bool Execute()
+	   {
+	      return E();
+	   }
+	}
+}

@@ -1,0 +1,47 @@
+namespace App.Services
+{
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.Text.RegularExpressions;
+	using AdLoading;
+	using AppCore;
+	using App.Ipc;
+	public class GetAchievementConfigRequest : NetworkCommand
+	{
+	   public List<AchievementConfigEntry> Achievements;
+	
+	   public GetAchievementConfigRequest()
+	   : base(null, "getachievementconfig")
+	   {
+	   }
+	
+	   public override bool Execute()
+	   {
+	      if (!E())
+	      {
+	         Achievements = new List<AchievementConfigEntry>();
+	         string values;
+	         A("0", out values);
+	         GameLog.F("values: " + values);
+	         System.Text.RegularExpressions.MatchCollection matches = Regex.Matches(values, "\\(([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*)\\)");
+	         foreach (System.Text.RegularExpressions.GroupCollection groups in matches.Cast<Match>().Select(delegate(Match match)
+	         {
+	            return match.Groups;
+	         }))
+	         {
+	            AchievementConfigEntry entry = new AchievementConfigEntry();
+	            entry.Id = GameLog.A(groups[1].Value);
+	            entry.Level = GameLog.A(groups[2].Value);
+	            entry.Weather = GameLog.A(groups[3].Value);
+	            entry.From = GameLog.A(groups[4].Value);
+	            entry.To = GameLog.A(groups[5].Value);
+	            Achievements.Add(entry);
+	         }
+	
+	         return true;
+	      }
+	
+	      return false;
+	   }
+	}
+}

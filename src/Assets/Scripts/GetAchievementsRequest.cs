@@ -1,0 +1,88 @@
+namespace App.Services
+{
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.Text.RegularExpressions;
+	using AdLoading;
+	using AppCore;
+	using App.Ipc;
+	public class GetAchievementsRequest : NetworkCommand
+	{
+	   public List<WeatherEntry> WeatherEntries;
+	
+	   public string RawVersion;
+	
+	   public List<LevelEntry> LevelEntries;
+	
+	   public List<PairEntry> PairEntries;
+	
+	   public GetAchievementsRequest(string nick)
+	   : base(null, "getachievements")
+	   {
+	      A("nick", nick);
+	   }
+	
+	   public override bool Execute()
+	   {
+	      if (!E())
+	      {
+	         A("0", out RawVersion);
+	         string pairData;
+	         A("1", out pairData);
+	         string levelData;
+	         A("2", out levelData);
+	         string weatherData;
+	         A("3", out weatherData);
+	         PairEntries = new List<PairEntry>();
+	         LevelEntries = new List<LevelEntry>();
+	         WeatherEntries = new List<WeatherEntry>();
+	         MatchCollection pairMatches = Regex.Matches(pairData, "\\(([-?\\d]*),([-?\\d]*)\\)");
+	         foreach (System.Text.RegularExpressions.GroupCollection pairGroups in pairMatches.Cast<Match>().Select(delegate(Match match)
+	         {
+	            return match.Groups;
+	         }))
+	         {
+	            PairEntry pairEntry = new PairEntry();
+	            pairEntry.Id = GameLog.A(pairGroups[1].Value);
+	            pairEntry.Level = GameLog.A(pairGroups[2].Value);
+	            PairEntries.Add(pairEntry);
+	         }
+	
+	         MatchCollection levelMatches = Regex.Matches(levelData, "\\(([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*)\\)");
+	         foreach (System.Text.RegularExpressions.GroupCollection levelGroups in levelMatches.Cast<Match>().Select(delegate(Match match)
+	         {
+	            return match.Groups;
+	         }))
+	         {
+	            LevelEntry levelEntry = new LevelEntry();
+	            levelEntry.Id = GameLog.A(levelGroups[1].Value);
+	            levelEntry.Level = GameLog.A(levelGroups[2].Value);
+	            levelEntry.Weather = GameLog.A(levelGroups[3].Value);
+	            levelEntry.From = GameLog.A(levelGroups[4].Value);
+	            levelEntry.To = GameLog.A(levelGroups[5].Value);
+	            LevelEntries.Add(levelEntry);
+	         }
+	
+	         MatchCollection weatherMatches = Regex.Matches(weatherData, "\\(([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*)\\)");
+	         foreach (System.Text.RegularExpressions.GroupCollection weatherGroups in weatherMatches.Cast<Match>().Select(delegate(Match match)
+	         {
+	            return match.Groups;
+	         }))
+	         {
+	            WeatherEntry weatherEntry = new WeatherEntry();
+	            weatherEntry.Id = GameLog.A(weatherGroups[1].Value);
+	            weatherEntry.Level = GameLog.A(weatherGroups[2].Value);
+	            weatherEntry.Weather = GameLog.A(weatherGroups[3].Value);
+	            weatherEntry.From = GameLog.A(weatherGroups[4].Value);
+	            weatherEntry.To = GameLog.A(weatherGroups[5].Value);
+	            weatherEntry.Rank = GameLog.A(weatherGroups[6].Value);
+	            WeatherEntries.Add(weatherEntry);
+	         }
+	
+	         return true;
+	      }
+	
+	      return false;
+	   }
+	}
+}

@@ -1,0 +1,8 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+[UsedImplicitly]
+public class ScriptControlProxy : MonoBehaviour
+{
+    public ControlNode ControlNode;
+}

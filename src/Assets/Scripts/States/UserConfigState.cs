@@ -1,0 +1,9 @@
+using App.Services;
+using Magic.Game.Common.User;
+
+namespace App.Menus
+{
+    public class UserConfigState : ConfigStore<XmlUserConfig>
+    {
+    }
+}

@@ -1,0 +1,199 @@
+using UnityEngine;
+using System;
+using System.IO;
+using ProtoBuf;
+using ProtoBuf.Meta;
+
+using AppCore;
+using App.Services;
+
+namespace App.Menus
+{
+	/// <summary>
+	/// Stores new information inside of the race replay.
+	/// </summary>
+	[ProtoContract()]
+	public class RaceData
+	{
+		/// <summary>
+		/// Defines all existing types of replays.
+		/// </summary>
+		public enum DataType
+		{
+			DATATYPE_NONE = -1	,
+			DATATYPE_TRAINING	= 0	,
+			DATATYPE_QUALIFYING	,
+			DATATYPE_TOURNAMENT	,
+			DATATYPE_TOURNAMENT_CLOSED	,
+			DATATYPE_BROADCAST	,
+			DATATYPE_CASH	,
+
+			DATATYPE_QUANTITY
+		}
+		public const int CurrentVersion = 1;
+		[ProtoMember(4)]	public int				Credit             ;
+		[ProtoMember(6)]	public int				Distance           ;
+		[ProtoMember(7)]	public int				FinalTime           ;
+		[ProtoMember(2)]	public KeyEventStream			KeyEvents                 ;
+		[ProtoMember(3)]	public int				OperatingSystem       ;
+		[ProtoMember(5)]	public int				PhysicsVersion;
+		[ProtoMember(12)]
+		public MarginData Configuration;
+		[ProtoMember(11)]
+		public ProfileFields Environment;
+		[ProtoMember(9)]
+		public int DataType2;
+		private int version;
+		[ProtoMember(8)]
+		protected int topSpeed;
+		
+		public RaceData()
+		{
+		}
+
+		public RaceData(DataType dataType, int credit, ProfileFields environment, MarginData configuration)
+		{
+			this.DataType2 = (int)dataType;
+			this.Credit = credit;
+			this.Environment = environment;
+			this.Configuration = configuration;
+			this.KeyEvents = new KeyEventStream();
+		}
+
+		public int GetTopSpeed()
+		{
+			return this.topSpeed;
+		}
+
+		public void SetTopSpeed(int speed)
+		{
+			if (this.DataType2 > 0)
+			{
+				this.topSpeed = speed;
+			}
+		}
+
+		[ProtoMember(1)]
+		public int Version
+		{
+			get
+			{
+				return this.version;
+			}
+			protected set
+			{
+				this.version = value;
+			}
+		}
+
+		public override string ToString()
+		{
+			string text = "RaceData:";
+			int count = (!(this.KeyEvents == null)) ? this.KeyEvents.GetStateEvents().Count : 0;
+			text = text + " KeyEventsCount=" + count;
+			text = text + " OperatingSystem=" + this.OperatingSystem;
+			text = text + " Credit=" + this.Credit;
+			text = text + " PhysicsVersion=" + this.PhysicsVersion;
+			text = text + " Distance=" + this.Distance;
+			text = text + " FinalTime=" + this.FinalTime;
+			text = text + " TopSpeed=" + this.GetTopSpeed();
+			return text + " DataType=" + this.DataType2;
+		}
+
+		/// <summary>
+		/// Resets the race data to its default values.
+		/// </summary>
+		public virtual void ResetData()
+		{
+			this.OperatingSystem = (int)Application.platform;
+			this.Credit   = 0;
+			this.PhysicsVersion = 0;
+			this.Distance	= 0;
+			this.FinalTime		= 0;
+			this.SetTopSpeed(0);
+			this.DataType2 = -1;
+		}
+
+		protected static T CreateFromModel<T>(string data, RuntimeTypeModel model) where T : class
+		{
+			if (!typeof(RaceData).IsAssignableFrom(typeof(T)) || string.IsNullOrEmpty(data))
+			{
+				return (T)((T) null);
+			}
+			RaceData raceData = null;
+			try
+			{
+				byte[] array = Convert.FromBase64String(data);
+				using (MemoryStream memoryStream = new MemoryStream(array))
+				{
+					if (model == null)
+					{
+						model = TypeModel.Create();
+					}
+					raceData = (model.Deserialize(memoryStream, raceData, typeof(T)) as RaceData);
+				}
+			}
+			catch (Exception ex)
+			{
+				GameLog.b(ex.Message, null);
+				return (T)((T) null);
+			}
+			T result = raceData as T;
+			if (result == null)
+			{
+				GameLog.b("CreateFromModel failed.", null);
+				return (T)((T) null);
+			}
+			if (raceData.Version < 1)
+			{
+				GameLog.b("CreateFromModel wrong version: " + raceData.Version, null);
+				return (T)((T) null);
+			}
+			return result;
+		}
+
+		public static bool TryLoad(string data, out RaceData raceData)
+		{
+			raceData = RaceData.CreateFromModel<RaceData>(data, null);
+			return raceData != null;
+		}
+
+		/// <summary>
+		/// Creates the serialized base64 string.
+		/// </summary>
+		/// <param name="model">Model.</param>
+		protected string SerializeToString(RaceData data, RuntimeTypeModel model)
+		{
+			this.Version = 1;
+			if (model == null)
+			{
+				model = TypeModel.Create();
+			}
+			string result;
+			try
+			{
+				using (MemoryStream memoryStream = new MemoryStream())
+				{
+					model.Serialize(memoryStream, this);
+					result = Convert.ToBase64String(memoryStream.ToArray());
+					return result;
+				}
+			}
+			catch (Exception ex)
+			{
+				GameLog.A("RaceData.CreateSerializedString failed:", ex, null);
+				if (ex.InnerException != null)
+				{
+					GameLog.a("InnerException:\n" + ex.InnerException.Message, null);
+				}
+			}
+			result = string.Empty;
+			return result;
+		}
+
+		public virtual string Serialize()
+		{
+			return this.SerializeToString(this, null);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace AppCore
+{
+	public class LabelBase
+	{
+		public string Label;
+	}
+}

@@ -1,0 +1,10 @@
+namespace AppCore
+{
+	public class LabeledItem<T>:LabelBase
+	{
+		public LabeledItem(string label)
+		{
+			Label=label;
+		}
+	}
+}

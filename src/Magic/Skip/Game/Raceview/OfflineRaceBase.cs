@@ -1,0 +1,201 @@
+using System;
+using UnityEngine;
+using Magic.Game.Common.User;
+using App.Skiing;
+using AppCore;
+using Client;
+using AdLoading;
+using G;
+using App.Menus;
+
+namespace App.Menu
+{
+	public class RaceState : BatchValidationState
+	{
+		public override void Prepare()
+		{
+			Time.timeScale = 1f;
+			CheckedGameRecord game = this.UncheckedGames.XA[this.CurrentGameIndex];
+			bool flag = true;
+			if (game.XB != this.Simulation.GetPlayerSkier().Race.FinalTime)
+			{
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time does not match", null);
+				flag = false;
+			}
+			if ((float)this.Simulation.AccumulatedTime > (float)this.RaceData.FinalTime)
+			{
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time is wrong", null);
+				flag = false;
+			}
+			if (this.Simulation.GetPlayerSkier().GetStatus() == SkierBase.SkierStatus.CRASHING)
+			{
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier crashed", null);
+				flag = false;
+			}
+			if (this.Simulation.GetPlayerSkier().c())
+			{
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier missed flag", null);
+				flag = false;
+			}
+			int result = 2;
+			if (!flag)
+			{
+				result = -1;
+			}
+			else
+			{
+				GameLog.B("validation succeeded, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value, null);
+			}
+			if (this.IsTestMode)
+			{
+				this.PlayerPosition = game.Xd + 1;
+				this.CurrentStep = ValidationStep.Requesting;
+				return;
+			}
+			game.XE = flag;
+			CheckedGameMessage checkedGameMessage;
+			if (this.TournamentId > -1)
+			{
+				checkedGameMessage = new CheckedGameMessage(this, this.TournamentId, game.Xc, result, string.Empty, game.Xa);
+			}
+			else
+			{
+				checkedGameMessage = new CheckedGameMessage(this, this.GetAttempts(), (int)this.Weather, game.Xc, result, string.Empty, game.Xa, this.GameMode);
+			}
+			this.CurrentGameIndex++;
+			GameLog.B("sending setcheckedgame " + flag, null);
+			State.GetState<NetworkTransferState>().AddCommand(checkedGameMessage);
+			base.AddChild<NetworkTransferState>();
+		}
+
+		public override void Validate()
+		{
+			GameObject sceneRoot = GameObject.Find("Track");
+			this.Simulation = new RaceManager(this.TrackName);
+			this.Simulation.InitializeSystems();
+			this.Simulation.AttachCamera(sceneRoot);
+			this.Simulation.Reset();
+			this.Simulation.MaxFrameDelta = 5f;
+			this.Simulation.SpawnSkier(this.RaceData, false);
+		}
+
+		public override void ValidateGame(CheckedGameRecord game)
+		{
+			if (RaceData.TryLoad(game.XD, out this.RaceData))
+			{
+				this.TimeLimit = (float)this.RaceData.FinalTime / 1000f + 1f;
+				this.DisposeSimulation();
+				this.Validate();
+				this.Simulation.StartSkiers();
+				this.CurrentStep = ValidationStep.Finished;
+			}
+			else
+			{
+				GameLog.a("could not parse racedata '" + game.XD + "', disqualifying", null);
+				this.CurrentStep = ValidationStep.LoggingIn;
+			}
+		}
+
+		public override void OnDisable2()
+		{
+			this.DisposeSimulation();
+			UnityEngine.Object.Destroy(GameObject.Find("Track"));
+			base.OnDisable2();
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			this.SetProgress(0);
+			GameLog.B(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
+			this.A(this.TrackName, false);
+			this.b("Physic" + this.TrackName);
+			GameObject gameObject = GameObject.Find("SkierScene");
+			if (!gameObject)
+			{
+				this.A("Skier", true);
+			}
+			LoadingState state = State.GetState<LoadingState>();
+			if (!state.i())
+			{
+				base.AddChild(state);
+				state.IsNested = false;
+			}
+			this.A("InitWorld", new BoolCallback(this.OnInitWorld));
+		}
+
+		protected override void SendLogin()
+		{
+			base.SendLogin();
+			GameLog.B("sending login", null);
+			string loginData = GameLog.B(this.TrackDisplayName);
+			State.GetState<NetworkTransferState>().Login(this.TrackLabel, loginData);
+			base.AddChild<NetworkTransferState>();
+		}
+
+		public override void Finish()
+		{
+			if (this.Simulation != null)
+			{
+				Time.timeScale = 99f;
+				this.Simulation.Update();
+				if (this.Simulation.GetPlayerSkier().IsLoaded())
+				{
+					this.CurrentStep = ValidationStep.LoggingIn;
+				}
+				if (this.Simulation.GetPlayerSkier().GetStatus() == SkierBase.SkierStatus.CRASHING)
+				{
+					this.CurrentStep = ValidationStep.LoggingIn;
+				}
+				if (this.Simulation.GetPlayerSkier().c())
+				{
+					this.CurrentStep = ValidationStep.LoggingIn;
+				}
+				if ((float)this.Simulation.AccumulatedTime > this.TimeLimit)
+				{
+					this.CurrentStep = ValidationStep.LoggingIn;
+				}
+			}
+		}
+
+		protected void DisposeSimulation()
+		{
+			if (this.Simulation != null)
+			{
+				this.Simulation.Restart();
+				this.Simulation = null;
+			}
+		}
+
+		private bool OnInitWorld()
+		{
+			AudioListener audioListener = GameLog.A("Track", true);
+			if (audioListener == null)
+			{
+				GameLog.a("EnableAudioListener: listener not found in Track.", null);
+			}
+			GameObject gameObject = GameObject.Find("Track");
+			if (gameObject == null)
+			{
+				GameLog.a("track root is missing", null);
+				return false;
+			}
+			GameObject gameObject2 = GameObject.Find("Weather");
+			if (gameObject2 != null)
+			{
+				WeatherSwitcher component = gameObject2.GetComponent<WeatherSwitcher>();
+				if (component != null)
+				{
+					component.A(this.Weather, default(App.Skiing.RaceState.GameQuality?), false);
+				}
+			}
+			return true;
+		}
+
+		public RaceManager Simulation;
+
+		protected RaceData RaceData;
+
+		protected float TimeLimit;
+	}
+}

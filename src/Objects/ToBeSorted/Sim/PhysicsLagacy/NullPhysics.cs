@@ -1,0 +1,4 @@
+namespace App.Skiing {
+  public class NullPhysics {
+  }
+}

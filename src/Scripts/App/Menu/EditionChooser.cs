@@ -1,0 +1,26 @@
+using App.Menus;
+using App.Services;
+using AppCore;
+using Magic.Gui.Unity.Controls;
+
+namespace App.Menu
+{
+	public class EditionChooser : EditionSelectState
+	{
+		public Button ButtonAt;
+
+		public Button ButtonDe;
+
+		public override void OnEnable2()
+		{
+			string[] editions = ((XmlGameSettings)State.GetState<EditionState>().Mx).Editions;
+			if (editions == null || editions.Length <= 1)
+			{
+				base.OnEnable2();
+				return;
+			}
+
+			GameLog.b(LogCat.DEFAULT, "Edition Chooser not supported", null);
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using App.Services;
+using Client;
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+
+namespace App.Skiing
+{
+	public class PostRaceState : State
+	{
+		public override void OnChildClosed(ControlNode child)
+		{
+			base.OnChildClosed(child);
+			NetworkTransferState networkTransfer = child as NetworkTransferState;
+			if (networkTransfer != null && !networkTransfer.IsConnecting())
+			{
+				RaceState raceState = State.GetState<RaceState>();
+				GhostSettings command = networkTransfer.GetCommand<GhostSettings>();
+				if (command != null)
+				{
+					raceState.RequestTrack(command.Identifier);
+					raceState.GetTrackName();
+					raceState.PendingEntries = command.PlayerData;
+				}
+				TrackRecordCommand command2 = networkTransfer.GetCommand<TrackRecordCommand>();
+				if (command2 != null)
+				{
+					raceState.ApplyRecord(command2.Record, command2.Settings);
+					ProceedWithAssetsReallocation();
+					return;
+				}
+			}
+			else
+			{
+				ProceedWithController();
+			}
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			RaceState raceState = State.GetState<RaceState>();
+			raceState.RequestTrack(null);
+			raceState.GetTrackName();
+			if (raceState.GetRaceType() == RaceType.QUALIFYING)
+			{
+				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, raceState.Laps, (int)raceState.GetWeather(), raceState.GetGameMode()));
+				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, raceState.Laps, (int)raceState.GetWeather(), raceState.GetGameMode()));
+			}
+			else if (raceState.GetRaceType() == RaceType.TOURNAMENT || raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT)
+			{
+				bool type = raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT;
+				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, raceState.GetTrackId(), type));
+				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, raceState.GetTrackId(), type));
+			}
+			AddChild<NetworkTransferState>();
+		}
+
+		protected virtual void ProceedWithController()
+		{
+			ChangeState(State.GetState<RaceStartMenu>());
+		}
+
+		protected virtual void ProceedWithAssetsReallocation()
+		{
+			ChangeState(State.GetState<RaceRacingState>());
+		}
+	}
+}

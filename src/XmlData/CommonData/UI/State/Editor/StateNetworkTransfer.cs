@@ -1,0 +1,552 @@
+using AdLoading;
+using App.Ipc;
+using App.Menus;
+using App.Services;
+using AppCore;
+using Audio;
+using b;
+using Magic.Game.Common.Profile;
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using System;
+using System.Collections.Generic;
+
+namespace Client
+{
+
+  public class NetworkTransferState : State
+  {
+
+    #region Properties
+    public CommandQueue Commands
+    {
+      get { return commands; }
+      private set { commands = value; }
+    }
+
+    public bool IsWaiting
+    {
+      get { return isWaiting; }
+      private set { isWaiting = value; }
+    }
+
+    public bool IsConnecting
+    {
+      get { return isConnecting; }
+      private set { isConnecting = value; }
+    }
+
+    public GhostserverProtocol Request
+    {
+      get { return request; }
+      private set { request = value; }
+    }
+    #endregion
+
+
+    #region Members
+    public Canvas CanvasCancel;
+    public Canvas CanvasCancelRetry;
+    public Canvas CanvasOk;
+
+    public string CustomMessage;
+
+    public bool HandlesConnectionEvents;
+
+    public Text Text;
+
+    private CommandQueue savedCommands;
+
+    private Action confirmAction;
+
+    private Canvas activeCanvas;
+
+    private Action connectAction;
+
+    private int completedCount;
+
+    private CommandQueue commands;
+
+    private bool isWaiting;
+
+    private bool isConnecting;
+
+    private GhostserverProtocol request;
+
+    private bool resetOnAdd = true;
+    #endregion
+
+    #region Callbacks
+    public override void Awake()
+    {
+      base.Awake();
+
+      Commands = new CommandQueue();
+      savedCommands = null;
+    }
+    #endregion
+
+    #region Methods
+    public override void OnChildClosed(ControlNode state)
+    {
+      base.OnChildClosed(state);
+
+      if (state is CheckVersionState)
+        base.j();
+    }
+
+    public override void OnDisable2()
+    {
+      Scheduler.A();
+
+      MenuBarState.SetMenuBarVisible((State)c(), true);
+      
+      base.OnDisable2();
+
+      connectAction = null;
+      completedCount = 0;
+      resetOnAdd = true;
+      HandlesConnectionEvents = false;
+      CustomMessage = string.Empty;
+    }
+
+    public override void OnEnable2()
+    {
+      base.OnEnable2();
+
+      C(true);
+      qb = false;
+
+      IsWaiting = false;
+      D(true);
+
+      confirmAction = handleOk;
+
+      Scheduler.A(showDialog, 1d);
+
+      startTransfer();
+    }
+
+    public override void OnEvent(object s, ref bool handled)
+    {
+      base.OnEvent(s, ref handled);
+
+      if (HandlesConnectionEvents && (s is DisconnectedEvent || s is AuthEvent || s is ConnectionErrorEvent ||
+          s is CommandErrorEvent))
+      {
+        if (!(s is CommandErrorEvent))
+          deactivateNetworkHelper();
+
+        IsConnecting = true;
+        handleDone();
+      }
+      else if (Commands.a() == 0 && s is ConnectedEvent)
+      {
+        // Switch back to login saved execution stack:
+        if (savedCommands != null && savedCommands.a() > 0)
+        {
+          GameLog.B(LogCat.NETWORK, "StateNetworkTransfer: relogin successfull", null);
+
+          Commands = savedCommands;
+
+          savedCommands = null;
+
+          connectAction = null;
+          completedCount = 0;
+          startTransfer();
+        }
+        else
+          handleDone();
+      }
+      else if (s is DisconnectedEvent)
+      {
+        IsConnecting = true;
+        showDialog();
+
+        Text.A(Localizer.B(Text.e() + ".ConnectFailed"));
+        setCanvas(CanvasOk);
+      }
+      else if (s is AuthEvent)
+      {
+        IsConnecting = true;
+        showDialog();
+
+        Text.A(Localizer.B(Text.e() + ".ConnectionClosed"));
+        setCanvas(CanvasOk);
+
+      }
+      else if (s is ConnectionErrorEvent)
+      {
+        IsConnecting = true;
+        showDialog();
+
+        Text.A(Localizer.B(Text.e() + ".ConnectionError"));
+        if (Request.IsRetryState)
+          setCanvas(CanvasCancelRetry);
+        else
+          setCanvas(CanvasOk);
+      }
+      else if (s is CommandErrorEvent)
+      {
+        CommandErrorEvent x = s as CommandErrorEvent;
+
+        IsConnecting = true;
+        showDialog();
+
+        Text.A(x.ErrorMessage);
+        setCanvas(CanvasOk);
+
+        if (x.ErrorCode == NetworkCommand.ErrorCodes.ERROR_INVALIDVERSION)
+          confirmAction = handleOkFatal;
+      }
+
+      if (IsConnecting)
+        C(false);
+    }
+
+    public override void HandleBackKey(ref bool handled)
+    {
+      handled = true;
+
+      Button btn = activeCanvas.GetControlById<Button>("ButtonCancel");
+      if (btn != null && btn.E() && btn.aAZ)
+        confirmAction();
+    }
+
+    public override void OnCommandResult(object s)
+    {
+      NetworkCommand ns = (NetworkCommand)s;
+      for (int i = 0; i < Commands.a(); ++i)
+      {
+        if (Commands.A(i) == ns)
+        {
+          ++completedCount;
+
+          if (ns.E())
+          {
+            showDialog();
+            IsConnecting = true;
+            Text.A(ns.B());
+            setCanvas(CanvasOk);
+          }
+          else if (ns is EditionStatsRequest)
+            GetState<AdSlotRegistry>().d();
+
+          break;
+        }
+      }
+
+      if (!IsConnecting && Commands.a() > 0 && Commands.a() == completedCount)
+        handleDone();
+
+      base.OnCommandResult(s);
+    }
+    #endregion
+
+    #region Interface
+    public void AddCommand(NetworkCommand c)
+    {
+      if (i())
+        GameLog.A("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
+
+      add(c);
+    }
+
+    public void Login(string username, string password)
+    {
+      Add(username, password, false);
+    }
+
+    public void AddRegisterCommand(RegisterData n)
+    {
+      if (i())
+        GameLog.A("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
+
+      if (Commands.a() > 0)
+      {
+        if (!resetOnAdd)
+          GameLog.a("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
+
+        Commands = new CommandQueue();
+        savedCommands = null;
+      }
+
+      connectAction = defaultAction;
+      Commands.A(new Eh(GetState<NetworkTransferState>(), n));
+      resetOnAdd = false;
+    }
+
+    public void AddOfflineCommand(NetworkCommand c)
+    {
+      if (i())
+        GameLog.A("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
+
+      connectAction = defaultAction;
+      add(c);
+    }
+
+    public TType GetCommand<TType>() where TType : NetworkCommand
+    {
+      for (int i = 0; i < Commands.a(); ++i)
+      {
+        if (Commands.A(i) is TType)
+          return Commands.A(i) as TType;
+      }
+
+      return null;
+    }
+
+    public List<TType> GetCommands<TType>() where TType : NetworkCommand
+    {
+      List<TType> result = new List<TType>();
+
+      for (int i = 0; i < Commands.a(); ++i)
+      {
+        if (Commands.A(i) is TType)
+          result.Add(Commands.A(i) as TType);
+      }
+
+      return result;
+    }
+
+    public bool HasNoCommands()
+    {
+      return Commands.a() == 0;
+    }
+
+    public bool HasLoginCommand()
+    {
+      return GetCommand<Eh>() != null;
+    }
+    #endregion
+
+    #region Helper
+    private void connectWithLogin(string username, string password)
+    {
+      deactivateNetworkHelper();
+
+      EditionState n = GetState<EditionState>();
+      Request = new GhostserverProtocol(new FK(this), ((AppConfigLoader)n).d(), 0);
+      
+      XmlUserConfig u = GetState<UserConfigState>().b();
+      Request.Nickname = username;
+      Request.Password = password;
+      Request.ClientVersion = u.Language;
+      Request.ClientDeviceId = GameLog.E();
+      Request.ClientDevice = DeviceInfo.C();
+      Request.ClientName = n.VX.Id;
+      Request.ClientLanguage = n.E();
+      Request.ClientPlatform = string.Empty;
+      Request.ServerToken = string.Empty;
+      Request.ServerHost = string.Empty;
+      Request.ServerSequence = 1;
+      
+      Request.Open(true);
+    }
+
+    private void defaultAction()
+    {
+      deactivateNetworkHelper();
+
+      EditionState n = GetState<EditionState>();
+      Request = new GhostserverProtocol(new FK(this), ((AppConfigLoader)n).d(), 0);
+
+      Request.Open(false);
+    }
+
+    private void add(NetworkCommand c)
+    {
+      if (c != null)
+      {
+        c.abr = this;
+
+        if (resetOnAdd)
+        {
+          Commands = new CommandQueue();
+          savedCommands = null;
+          resetOnAdd = false;
+        }
+
+        Commands.A(c);
+      }
+    }
+
+    private void Add(string username, string password, bool keepExecuteStack)
+    {
+      if (!keepExecuteStack && i())
+        GameLog.A("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
+
+      if (Commands.a() > 0)
+      {
+        if (!resetOnAdd)
+        {
+          resetOnAdd = false;
+          GameLog.a("StateNetworkTransfer.AddCommandLogin: pending client commands detected -> clearing", null);
+        }
+
+
+        Commands = new CommandQueue();
+        savedCommands = null;
+      }
+
+      connectAction = () => connectWithLogin(username, password);
+    }
+
+    private void resetFromCommand()
+    {
+      setCanvas(CanvasCancel);
+
+      if (Request != null)
+      {
+        Text.A(!string.IsNullOrEmpty(CustomMessage) ? CustomMessage : Localizer.B(Text.e()));
+        IsConnecting = false;
+        C(true);
+
+        if (Commands.a() > 0)
+          Request.Retry();
+        else
+          startTransfer();
+      }
+    }
+
+    private void deactivateNetworkHelper()
+    {
+      if (Request != null)
+      {
+        Request.Close();
+        Request = null;
+      }
+    }
+
+    private void handleDone()
+    {
+      if (savedCommands != null)
+      {
+        Commands = savedCommands;
+        savedCommands = null;
+      }
+
+      Scheduler.A();
+
+      base.j();
+    }
+
+    private void handleOk()
+    {
+      deactivateNetworkHelper();
+
+      IsConnecting = true;
+      IsWaiting = true;
+
+      handleDone();
+    }
+
+    private void handleOkFatal()
+    {
+      deactivateNetworkHelper();
+
+      IsConnecting = true;
+      IsWaiting = true;
+
+      GetState<UpdateManager>().h();
+      AddChild<CheckVersionState>().RequestUpdate(null);
+    }
+
+    private void startTransfer()
+    {
+      IsConnecting = false;
+      C(true);
+
+      if (connectAction == null && Commands.a() == 0)
+      {
+        handleDone();
+        return;
+      }
+
+      if (connectAction == null && Commands.a() > 0)
+      {
+        if (Request == null || !Request.Name)
+        {
+          XmlProfile profile = GetState<ProfileManager>().GetConfig();
+          if (!profile.IsDefaultProfile)
+          {
+            GameLog.B(LogCat.NETWORK, "StateNetworkTransfer: relogin necessary", null);
+            savedCommands = Commands;
+
+            Commands = new CommandQueue();
+
+            Add(profile.Player.Nickname, profile.Player.Password, true);
+          }
+        }
+      }
+
+      if (connectAction != null)
+        connectAction();
+
+      completedCount = 0; // You have to reset the counter, if the execution starts anew
+
+      if (Request != null && Commands.a() > 0)
+        Request.Enqueue(Commands);
+    }
+
+    private void showDialog()
+    {
+      if (!i() || base.F() != null)
+        return;
+
+      MenuBarState.SetMenuBarVisible((State)c(), false);
+      base.a((UiLayout)GuiReader.A(this, "StateNetworkTransfer"));
+
+      if (base.F() != null)
+        base.F().a();
+
+      setCanvas(CanvasCancel);
+
+      if (!string.IsNullOrEmpty(CustomMessage))
+        Text.A(CustomMessage);
+
+      D(false);
+      qb = true;
+    }
+
+    private void setCanvas(Canvas c)
+    {
+      CanvasOk.aAZ = CanvasCancel.aAZ = CanvasCancelRetry.aAZ = false;
+      c.aAZ = true;
+      activeCanvas = c;
+
+      Button n = c.GetControlById<Button>("ButtonOk");
+      
+      if (n != null)
+        n.Clicked = HandleButtonOk;
+
+      n = c.GetControlById<Button>("ButtonCancel");
+      
+      if (n != null)
+        n.Clicked = HandleButtonCancel;
+
+      n = c.GetControlById<Button>("ButtonRetry");
+
+      if (n != null)
+        n.Clicked = HandleButtonRetry;
+    }
+
+    private void HandleButtonOk(Button c)
+    {
+      confirmAction();
+    }
+
+    private void HandleButtonCancel(Button c)
+    {
+      confirmAction();
+    }
+
+    private void HandleButtonRetry(Button c)
+    {
+      resetFromCommand();
+    }
+    #endregion
+  }
+
+}

@@ -1,0 +1,74 @@
+namespace App.Menus {
+    using System.Collections.Generic;
+    using Magic.Game.Ui;
+    using Magic.Gui.Unity.Controls;
+    using Magic.Gui.Unity.Reader;
+
+    public class CreditsState : State {
+        public Button ButtonBack;
+        public Canvas CanvasClickArea;
+        public Text TextRevision;
+
+        // Private values
+
+        private float scrollSpeed;
+        private LinkedList<Text> texts;
+        private float scrollOffset;
+
+        public override void OnEnable2() {
+            a(GuiReader.A(this, "StateMenuCredits"));
+            F().a();
+            ButtonBack.Clicked = OnBackClicked;
+            string revision = GetState<b.AppConfigLoader>().MW.SvnRevision;
+            if (GetState<App.Ipc.UpdateManager>().J()) {
+                revision = revision + " v" + GetState<App.Ipc.UpdateManager>().b();
+            }
+
+            TextRevision.A(revision);
+            Control content = F() as Control;
+            if (content != null) {
+                texts = new LinkedList<Text>();
+                texts.AddFirst(content.GetControlById<Text>("Text"));
+                content.aAx = UpdateTextPositions;
+            }
+
+            scrollOffset = 0f;
+            scrollSpeed = UnityEngine.Screen.height*0.1f;
+            UpdateTextPositions();
+        }
+
+        public override void A(ref bool handled) {
+            handled = true;
+            ChangeState(qC);
+        }
+
+        public override void C() {
+            base.C();
+            scrollOffset += UnityEngine.Time.deltaTime*scrollSpeed;
+            UpdateTextPositions();
+            if (UnityEngine.Input.GetMouseButtonDown(0) && CanvasClickArea.o()) {
+                ChangeState(qC);
+            }
+        }
+
+        private void UpdateTextPositions() {
+            bool visible = false;
+            Text text;
+            using (LinkedList<Text>.Enumerator enumerator = texts.GetEnumerator()) {
+                while (enumerator.MoveNext()) {
+                    text = enumerator.Current;
+                    text.D(UnityEngine.Screen.height - scrollOffset + 0.5f);
+                    visible |= text.h().y + text.h().height > 0f;
+                }
+            }
+
+            if (!visible) {
+                ChangeState(qC);
+            }
+        }
+
+        private void OnBackClicked(Button button) {
+            ChangeState(qC);
+        }
+    }
+}

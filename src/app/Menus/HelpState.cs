@@ -1,0 +1,17 @@
+namespace App.Menus {
+    using Magic.Game.Ui;
+    using Magic.Gui.Unity.Reader;
+
+    public class HelpState : State {
+        public override void OnDisable2() {
+            GetState<ModeMenu>().SetHelpEnabled(true);
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2() {
+            base.OnEnable2();
+            a(GuiReader.A(this, "StateMenuHelp"));
+            GetState<ModeMenu>().SetHelpEnabled(false);
+        }
+    }
+}

@@ -1,0 +1,247 @@
+namespace App.Menus {
+    using Magic.Game.Common.Profile;
+    using Magic.Game.Common.Profile.ContentTools;
+    using Magic.Game.Ui;
+    using Magic.Gui.Unity.Controls;
+    using Magic.Gui.Unity.Reader;
+    using AppCore;
+    using App.Services;
+    using Audio;
+    using Client;
+
+    public class LoginState : State {
+        public Button ButtonBack;
+        public Button ButtonNext;
+
+        [SupportedPlatforms(MagicPlatform.MOBILE)]
+        public Button ButtonPassword;
+        public TextInput TextInputNickname;
+        public TextInput TextInputPassword;
+        private string pendingPassword;
+        private string pendingNickname;
+        private bool loginPending;
+
+        public bool CanSkipLogin() {
+            return !(qC is SignupState) && !HasPendingCredentials();
+        }
+
+        public bool GetLoginPending() {
+            return loginPending;
+        }
+
+        private void SetLoginPending(bool pending) {
+            loginPending = pending;
+        }
+
+        public override void OnChildClosed(ControlNode node) {
+            base.OnChildClosed(node);
+            if (node is CheckVersionState) {
+                var check = node as CheckVersionState;
+                if (check.UpdateFinished) {
+                    var password = GameLog.B(((TextControl)TextInputPassword).D());
+                    GetState<NetworkTransferState>().Login(((TextControl)TextInputNickname).D(), password);
+                    AddChild<NetworkTransferState>();
+                }
+
+                return;
+            }
+
+            var session = node as NetworkTransferState;
+            if (session == null) {
+                return;
+            }
+
+            if (session.HasNoCommands()) {
+                if (!session.IsConnecting()) {
+                    var protocol = GetState<NetworkTransferState>().Request();
+                    var profile = GetState<ProfileManager>().SelectProfile(protocol.Nickname, protocol.Password);
+                    profile.Player.SocialId = protocol.ServerToken;
+                    profile.Player.SocialNetworkType = protocol.ServerSequence;
+                    profile.Player.SocialName = protocol.ServerHost;
+                    if (!profile.IsDefaultProfile) {
+                        if (profile.Controls.OnlineSaved == false) {
+                            session.AddCommand(new ProfileDataCommand(Property.CONTROLS, profile.Controls.ToString()));
+                        }
+
+                        if (profile.Settings.OnlineSaved == false) {
+                            session.AddCommand(new ProfileDataCommand(Property.APPEARANCE, profile.Settings.ToString()));
+                        }
+
+                        if (!profile.Player.OnlineSaved) {
+                            session.AddCommand(new LocationCommand());
+                        }
+                    }
+
+                    bool uploadOnly = !profile.IsDefaultProfile
+                                      && profile.Controls.OnlineSaved == false
+                                      && profile.Settings.OnlineSaved == false;
+                    if (!uploadOnly) {
+                        session.AddCommand(new ProfileSyncCommand());
+                    }
+
+                    OnSessionStarted(session);
+                    AddChild(session);
+                }
+                else if (HasPendingCredentials()) {
+                    j();
+                }
+
+                return;
+            }
+
+            var location = session.GetCommand<LocationCommand>();
+            if (location != null) {
+                var locationProfile = GetState<ProfileManager>().GetConfig();
+                if (!session.IsConnecting()) {
+                    locationProfile.Player.Location = location.wD;
+                    locationProfile.Player.OnlineSaved = true;
+                }
+            }
+
+            var sync = session.GetCommand<ProfileSyncCommand>();
+            if (sync != null) {
+                var syncProfile = GetState<ProfileManager>().GetConfig();
+                if (!session.IsConnecting()) {
+                    string appearanceXml;
+                    if (sync.wP.TryGetValue(Property.APPEARANCE, out appearanceXml)) {
+                        var settings = Magic.Game.Common.Profile.ContentTools.XmlTools.LoadXmlFromString(appearanceXml, typeof(XmlDictionary), true, null) as XmlDictionary;
+                        if (settings != null) {
+                            syncProfile.Settings = settings;
+                            syncProfile.Settings.OnlineSaved = true;
+                            ControlNode.A(new ED(), true);
+                        }
+                    }
+
+                    string controlsXml;
+                    if (sync.wP.TryGetValue(Property.CONTROLS, out controlsXml)) {
+                        var controls = XmlTools.LoadXmlFromString(controlsXml, typeof(XmlDictionary), true, null) as XmlDictionary;
+                        if (controls != null) {
+                            syncProfile.Controls = controls;
+                            syncProfile.Controls.OnlineSaved = true;
+                            var changed = new ED();
+                            changed.wo = Property.CONTROLS;
+                            ControlNode.A(changed, true);
+                        }
+                    }
+
+                    bool? controlsSaved = syncProfile.Controls.OnlineSaved;
+                    if (controlsSaved == null) {
+                        syncProfile.Controls.OnlineSaved = false;
+                    }
+
+                    bool? settingsSaved = syncProfile.Settings.OnlineSaved;
+                    if (settingsSaved == null) {
+                        syncProfile.Settings.OnlineSaved = false;
+                    }
+                }
+
+                SetLoginPending(false);
+                GetState<ProfileManager>().Save();
+                if (!CanSkipLogin()) {
+                    j();
+                }
+                else {
+                    GetState<RegisterState>().IsEditing = false;
+                    ChangeState<RegisterState>();
+                }
+            }
+        }
+
+        public override void OnDisable2() {
+            MenuBarState.SetMenuBarVisible((State)c(), true);
+            pendingNickname = pendingPassword = null;
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2() {
+            base.OnEnable2();
+            MenuBarState.SetMenuBarVisible((State)c(), false);
+            SetLoginPending(true);
+            if (HasPendingCredentials()) {
+                LoginWithPendingCredentials();
+                return;
+            }
+
+            qb = true;
+            a(GuiReader.A(this, "StateMenuLogin"));
+            ButtonBack.Clicked = OnBackClicked;
+            ButtonNext.Clicked = OnNextClicked;
+            ButtonNext.a(false);
+            if (ButtonPassword != null) {
+                ForgottenPasswordLinkHandler handler = new ForgottenPasswordLinkHandler();
+                handler.url = Localizer.B("ForgottenPwdLink");
+                handler.url = handler.url.Replace("%lang%", GetState<UserConfigState>().b().Language);
+                if (string.IsNullOrEmpty(handler.url)) {
+                    ButtonPassword.a(false);
+                }
+                else {
+                    ButtonPassword.Clicked = handler.OpenForgottenPasswordLink;
+                }
+            }
+
+            var profile = GetState<ProfileManager>().GetConfig();
+            if (!(qC is SignupState) && !profile.IsDefaultProfile) {
+                TextInputNickname.A(profile.Player.Nickname);
+                TextInputNickname.a(false);
+            }
+        }
+
+        public override void C() {
+            base.C();
+            if (ButtonNext != null) {
+                ButtonNext.a(TextInputPassword.D() && TextInputNickname.D());
+            }
+        }
+
+        protected virtual void OnSessionStarted(NetworkTransferState session) {
+        }
+
+        public void SetPendingCredentials(string nickname, string password) {
+            pendingNickname = nickname;
+            pendingPassword = password;
+        }
+
+        private void OnBackClicked(Button button) {
+            if (((TextControl)TextInputNickname).D().Equals("blubb01") && string.IsNullOrEmpty(((TextControl)TextInputPassword).D())) {
+                GameLog.A(GameLog.C() + "/TestUpdateServer", new byte[1]);
+                UnityEngine.Application.Quit();
+                return;
+            }
+
+            if (((TextControl)TextInputNickname).D().Equals("devserver") && (string.IsNullOrEmpty(((TextControl)TextInputPassword).D()))) {
+                UnityEngine.PlayerPrefs.SetInt("DevServer", 1);
+                UnityEngine.Application.Quit();
+                return;
+            }
+
+            if (qC is SignupState) {
+                ChangeState<SignupState>();
+            }
+            else {
+                j();
+            }
+        }
+
+        private void OnNextClicked(Button button) {
+            AddChild<CheckVersionState>();
+        }
+
+        private bool HasPendingCredentials() {
+            return !string.IsNullOrEmpty(pendingNickname);
+        }
+
+        private void LoginWithPendingCredentials() {
+            GetState<NetworkTransferState>().Login(pendingNickname, pendingPassword);
+            AddChild<NetworkTransferState>();
+        }
+
+        private sealed class ForgottenPasswordLinkHandler {
+            internal string url;
+
+            internal void OpenForgottenPasswordLink(Button button) {
+                GameLog.B(LogCat.NETWORK, "opening ForgottenPwdLink " + url, null);
+                UnityEngine.Application.OpenURL(url);
+            }
+        }
+    }
+}

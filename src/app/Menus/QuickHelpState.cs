@@ -1,0 +1,29 @@
+namespace App.Menus {
+    using AppCore;
+    using Client;
+    using Magic.Game.Ui;
+    using Magic.Gui.Unity.Controls;
+    using Magic.Gui.Unity.Reader;
+
+    public class QuickHelpState : State {
+        public Button ButtonOk;
+        public Text Text;
+
+        public override void OnDisable2() {
+            MenuBarState.SetMenuBarVisible((State)c(), true);
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2() {
+            qb = true;
+            MenuBarState.SetMenuBarVisible((State)c(), false);
+            a(GuiReader.A(this, "StateMenuQuickHelp"));
+            ButtonOk.Clicked = OnOkClicked;
+            Text.A(Audio.Localizer.B(Text.e() + "." + c().GetType().Name));
+        }
+
+        private void OnOkClicked(Button button) {
+            j();
+        }
+    }
+}

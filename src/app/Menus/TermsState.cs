@@ -1,0 +1,73 @@
+namespace App.Menus {
+    using AppCore;
+    using Client;
+    using Magic.Game.Ui;
+    using Magic.Gui.Unity.Controls;
+    using Magic.Gui.Unity.Reader;
+
+    public class TermsState : State {
+        public Button ButtonAccept;
+        public Button ButtonBack;
+        public Button ButtonNext;
+        public Canvas CanvasContent;
+
+        [SupportedPlatforms]
+        public Canvas CanvasText;
+        public Image ImageAccepted;
+        public Image ImageDeclined;
+        private InertialDragger dragger;
+
+        public override void OnDisable2() {
+            MenuBarState.SetMenuBarVisible((State)c(), true);
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2() {
+            base.OnEnable2();
+            MenuBarState.SetMenuBarVisible((State)c(), false);
+            qb = true;
+            a(GuiReader.A(this, "StateMenuAgb"));
+            ((Control)F()).aAx = ActivateDragger;
+            if (CanvasText != null) {
+                dragger = new InertialDragger(CanvasText, AnimatorBase.SwipeAxis.Vertical);
+            }
+
+            ButtonBack.Clicked = OnBackClicked;
+            ButtonNext.Clicked = OnNextClicked;
+            ImageAccepted.aAZ = false;
+            ImageDeclined.aAZ = true;
+            ButtonAccept.Clicked = OnAcceptClicked;
+            ButtonNext.a(false);
+        }
+
+        public override void C() {
+            base.C();
+            if (dragger != null && CanvasContent != null && CanvasContent.aAZ && !E()) {
+                dragger.Update();
+            }
+        }
+
+        private void ActivateDragger() {
+            if (dragger != null) {
+                dragger.Activate();
+            }
+        }
+
+        private void OnBackClicked(Button button) {
+            ChangeState<SignupState>();
+        }
+
+        private void OnNextClicked(Button button) {
+            GetState<RegisterState>().IsEditing = true;
+            ChangeState<RegisterState>();
+        }
+
+        private void OnAcceptClicked(Button button) {
+            Image image = ImageAccepted;
+            bool accepted = !((Control)ButtonNext).E();
+            ButtonNext.a(accepted);
+            image.aAZ = accepted;
+            ImageDeclined.aAZ = !ImageAccepted.aAZ;
+        }
+    }
+}

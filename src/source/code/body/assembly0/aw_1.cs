@@ -1,0 +1,272 @@
+namespace App.Menus
+{
+	using UnityEngine;
+	using System;
+	using Magic.Gui.Unity;
+	using Magic.Game.Common;
+	using System.Xml.Serialization;
+	using Magic.Game.Common.User;
+	using System.Collections.Generic;
+	using Magic.Game.Common.Protocol;
+	using AppCore;
+
+	public class FloatCurve : CurveBase
+	{
+		public FloatCurve()
+		{
+			zy = 1;
+			zZ = new List<CurveBase.CurveKey>();
+		}
+
+		public override float MeasureError(int startIndex, int endIndex, int index)
+		{
+			if (index < startIndex || index > endIndex)
+			{
+				GameLog.A("position out of range");
+				return 0f;
+			}
+			if (endIndex >= zZ.Count)
+			{
+				GameLog.A("end " + endIndex + "> framecount " + zZ.Count);
+				return 0f;
+			}
+			float expected = Get(startIndex) + (Get(endIndex) - Get(startIndex)) * ((float)(index - startIndex) / (float)(endIndex - startIndex));
+			float error = Math.Abs(Get(index) - expected);
+			return error;
+		}
+
+		public override void FindMaxError(int startFrame, int endFrame, out int maxFrame, out float maxError)
+		{
+			maxFrame = 0;
+			maxError = 0f;
+		}
+
+		public override void ReadKeys(byte[] data, int deltaOffset, int valueOffset, int count, CurveBase.StreamType type)
+		{
+			int size = CurveBase.zx[(int)type];
+			int frame = 0;
+			float value = 0f;
+			for (int i = 0; i < count; i++)
+			{
+				frame += data[deltaOffset + i];
+				switch (type)
+				{
+				case StreamType.ST_BYTE:
+					value = data[valueOffset + i] / 255f;
+					break;
+				case StreamType.ST_HALF:
+					value = A(data, valueOffset + i * size);
+					break;
+				case StreamType.ST_FLOAT:
+					value = BitConverter.ToSingle(data, valueOffset + i * size);
+					break;
+				}
+				FloatKey key = new FloatKey(frame, value);
+				zZ.Add(key);
+			}
+		}
+
+		public override void Simplify(float tolerance)
+		{
+			int anchor = 0;
+			int current = 1;
+			float slope = (Get(current) - Get(anchor)) / (current - anchor);
+			while (current < zZ.Count)
+			{
+				current++;
+				float predicted = Get(anchor) + slope * (current - anchor);
+				while (current < zZ.Count && Mathf.Abs(Get(current) - predicted) < tolerance)
+				{
+					current++;
+					predicted += slope;
+				}
+				if (current >= zZ.Count)
+				{
+					break;
+				}
+				float newSlope = (Get(current) - Get(anchor)) / (current - anchor);
+				bool fits = true;
+				for (int i = anchor + 1; i < current; i++)
+				{
+					float expected = Get(anchor) + newSlope * (i - anchor);
+					if (Mathf.Abs(Get(i) - expected) >= tolerance)
+					{
+						fits = false;
+					}
+				}
+				if (fits)
+				{
+					slope = newSlope;
+				}
+				else
+				{
+					for (int i = anchor + 1; i < current; i++)
+					{
+						zZ[i].zz = true;
+					}
+					anchor = current;
+					current++;
+					if (current >= zZ.Count)
+					{
+						break;
+					}
+					slope = (Get(current) - Get(anchor)) / (current - anchor);
+				}
+			}
+			for (int i = anchor + 1; i < zZ.Count - 1; i++)
+			{
+				zZ[i].zz = true;
+			}
+		}
+
+		public override string ToString()
+		{
+			string text = string.Empty;
+			for (int i = 0; i < zZ.Count; i++)
+			{
+				text = text + FormatKey(i) + "\n";
+			}
+			return text;
+		}
+
+		public override void WriteKeys(ref byte[] buffer, ref int offset, CurveBase.StreamType type)
+		{
+			int size = CurveBase.zx[(int)type];
+			byte[] bytes = new byte[size];
+			for (int i = 0; i < zZ.Count; i++)
+			{
+				switch (type)
+				{
+				case StreamType.ST_BYTE:
+					bytes[0] = (byte)Mathf.Clamp(Get(i) * 255f, 0f, 255f);
+					break;
+				case StreamType.ST_HALF:
+					bytes = base.a(Get(i));
+					break;
+				case StreamType.ST_FLOAT:
+					bytes = BitConverter.GetBytes(Get(i));
+					break;
+				}
+				for (int b = 0; b < size; b++)
+				{
+					buffer[offset + i * size + b] = bytes[b];
+				}
+			}
+			offset = offset + zZ.Count * size;
+		}
+
+		public override void WriteDeltaKeys(ref byte[] buffer, ref int offset)
+		{
+			buffer[offset] = (byte)zZ[0].aAA;
+			for (int i = 1; i < zZ.Count; i++)
+			{
+				int delta = zZ[i].aAA - zZ[i - 1].aAA;
+				if (delta > 255)
+				{
+					GameLog.a("delta[" + i + "] > 255 : " + delta, null);
+				}
+				buffer[offset + i] = (byte)delta;
+			}
+			offset = offset + zZ.Count;
+		}
+
+		public void AddKey(int frame, float value)
+		{
+			FloatKey key = new FloatKey(frame, value);
+			if ((zZ.Count > 0 && zZ[zZ.Count - 1].aAA < frame) || zZ.Count == 0)
+			{
+				zZ.Add(key);
+			}
+			else
+			{
+				int index = 0;
+				for (; index < zZ.Count; index++)
+				{
+					if (zZ[index].aAA > frame)
+					{
+						break;
+					}
+				}
+				zZ.Insert(index, key);
+			}
+		}
+
+		public void ToDeltas()
+		{
+			for (int i = 1; i < zZ.Count; i++)
+			{
+				((FloatKey)zZ[i]).Value = ((FloatKey)zZ[i]).Value - ((FloatKey)zZ[i - 1]).Value;
+			}
+			((FloatKey)zZ[0]).Value = 0f;
+		}
+
+		public float Get(int index)
+		{
+			return ((FloatKey)zZ[index]).Value;
+		}
+
+		public float Evaluate(int frame)
+		{
+			int before = 0;
+			int after = 0;
+			int exact = -1;
+			for (int i = 0; i < zZ.Count; i++)
+			{
+				if (zZ[i].aAA == frame)
+				{
+					exact = i;
+					break;
+				}
+				if (zZ[i].aAA < frame)
+				{
+					before = i;
+				}
+				else
+				{
+					after = i;
+					break;
+				}
+			}
+			if (exact > -1)
+			{
+				return Get(exact);
+			}
+			if (before == after)
+			{
+				return Get(before);
+			}
+			float value = Get(before) + (Get(after) - Get(before)) * ((float)(frame - zZ[before].aAA) / (float)(zZ[after].aAA - zZ[before].aAA));
+			return value;
+		}
+
+		public void InvertValues()
+		{
+			foreach (CurveBase.CurveKey entry in zZ)
+			{
+				FloatKey key = (FloatKey)entry;
+				if (Math.Abs(key.Value) < 0.1f)
+				{
+					key.Value = 0.1f;
+				}
+				key.Value = 10f / key.Value;
+			}
+		}
+
+		public string FormatKey(int index)
+		{
+			string text = zZ[index].aAA + " " + Get(index).ToString("F5");
+			text = text.Replace('.', ',');
+			return text;
+		}
+
+		protected class FloatKey : CurveBase.CurveKey
+		{
+			public float Value;
+
+			public FloatKey(int frame, float value) : base(frame)
+			{
+				Value = value;
+			}
+		}
+	}
+}

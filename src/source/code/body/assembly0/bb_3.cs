@@ -1,0 +1,97 @@
+namespace App.Menus
+{
+	using System;
+	using System.Runtime.CompilerServices;
+	using System.Globalization;
+	using System.Linq;
+	using System.Threading;
+	using UnityEngine;
+	using Magic.Gui.Unity;
+	using Magic.Game.Common;
+	using Magic.Game.Common.User;
+	using AppCore;
+	using App.Ipc;
+	using App.Services;
+
+	public class LocalizationController : LoadCompleteState
+	{
+		public override void OnChildClosed(ControlNode child)
+		{
+			base.OnChildClosed(child);
+			if (child is EditionSelectState)
+			{
+				this.DetectLanguage();
+				this.ApplyCulture();
+			}
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			this.AddChild<EditionSelectState>();
+			ControlNode.f().AddChild(State.GetState<NativeToolsPluginManager>());
+			this.b("Ads_" + State.GetState<EditionState>().VX.Id);
+			this.b("Ads_Tracks");
+		}
+
+		private void ApplyCulture()
+		{
+			if (GameLog.G() == MagicPlatform.MOBILE && !UnityEngine.Application.isEditor)
+			{
+				return;
+			}
+			CultureInfo cultureInfo = new CultureInfo("en-GB");
+			CultureInfo cultureInfo2 = null;
+			string culture = State.GetState<EditionState>().VX.Culture;
+			if (!string.IsNullOrEmpty(culture))
+			{
+				try
+				{
+					cultureInfo2 = new CultureInfo(culture);
+				}
+				catch (Exception)
+				{
+					GameLog.a("Error: could not set culture info: " + culture, null);
+				}
+			}
+			if (cultureInfo2 != null)
+			{
+				cultureInfo.DateTimeFormat = cultureInfo2.DateTimeFormat;
+			}
+			Thread currentThread = Thread.CurrentThread;
+			CultureInfo cultureInfo3 = cultureInfo;
+			System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo3;
+			currentThread.CurrentCulture = cultureInfo3;
+		}
+
+		private void DetectLanguage()
+		{
+			XmlUserConfig xmlUserConfig = State.GetState<UserConfigState>().GetConfig();
+			if (!string.IsNullOrEmpty(xmlUserConfig.Language))
+			{
+				return;
+			}
+			string systemCulture = LocalizationInfo.A();
+			string[] languages = State.GetState<EditionState>().VX.Languages;
+			if (languages.Length == 0)
+			{
+				GameLog.a("UserConfigManager: no languages defined for edition " + State.GetState<EditionState>().VX, null);
+				return;
+			}
+			SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;
+			string text;
+			if (LocalizationInfo.a().TryGetValue(systemLanguage, out text))
+			{
+				xmlUserConfig.Language = text;
+			}
+			else
+			{
+				xmlUserConfig.Language = systemCulture;
+			}
+			if (!Enumerable.Any<string>(languages, (string language) => language.Equals(xmlUserConfig.Language)))
+			{
+				xmlUserConfig.Language = systemCulture;
+			}
+		}
+	}
+}

@@ -1,0 +1,32 @@
+namespace AdLoading
+{
+	using System;
+	using Magic.Gui.Unity;
+	using Magic.Game.Common;
+	using System.Xml.Serialization;
+	using Magic.Game.Common.Protocol;
+	using AppCore;
+	using App.Ipc;
+	using Client;
+
+	public class AdBundleLoader : ConfigLoadState
+	{
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			ControlNode.f().AddChild(State.GetState<ProfileManager>());
+			ControlNode.f().AddChild(State.GetState<App.Menus.UserConfigState>());
+		}
+
+		protected override void LoadBundle(string id)
+		{
+			if (id.StartsWith("Ads_"))
+			{
+				GameLog.b("could not load adbundle " + id, null);
+				this.E(id);
+				return;
+			}
+			base.LoadBundle(id);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using Magic.Gui.Unity;
+using Magic.Game.Common;
+using System.Xml.Serialization;
+using Magic.Game.Common.Protocol;
+
+[XmlTypeAttribute("Group")]
+public class XmlAppReplacementGroup : XmlSection
+{
+	[XmlAttributeAttribute]
+	public string Edition;
+
+	[XmlArrayAttribute]
+	public XmlAppReplacementMaterial[] Materials;
+
+	[XmlArrayAttribute]
+	public XmlAppReplacementTexture[] Textures;
+
+	public XmlAppReplacementGroup()
+	{
+	}
+}

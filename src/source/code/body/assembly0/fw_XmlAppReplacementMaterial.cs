@@ -1,0 +1,18 @@
+using Magic.Gui.Unity;
+using Magic.Game.Common;
+using System.Xml.Serialization;
+using Magic.Game.Common.Protocol;
+
+[XmlTypeAttribute("Material")]
+public class XmlAppReplacementMaterial : XmlSection
+{
+	[XmlAttributeAttribute]
+	public string Id;
+
+	[XmlAttributeAttribute]
+	public string NewId;
+
+	public XmlAppReplacementMaterial()
+	{
+	}
+}
