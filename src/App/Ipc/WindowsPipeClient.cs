@@ -1,0 +1,20 @@
+using System.Text;
+
+namespace App.Ipc
+{
+	public partial class WindowsPipeClient
+	{
+		protected override bool ReadLine(out string o_line) {
+			o_line = string.Empty;
+			byte[] packet = new byte[1];
+			uint numberbytes;
+			while (Kernel32Methods.ReadFile(m_inpointer, packet, 1, out numberbytes, System.IntPtr.Zero) != 0 && numberbytes == 1) {
+				if (packet[0] == (byte)'\n') {
+					return true;
+				}
+				o_line += Encoding.ASCII.GetString(packet);
+			}
+			return o_line.Length > 0;
+		}
+	}
+}
