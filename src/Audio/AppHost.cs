@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using AppCore;
+using UnityEngine;
+
+namespace Audio
+{
+	// The game's root state and its one MonoBehaviour in the scene: it enables the state tree, pumps it every
+	// frame, draws its layouts in the GUI pass, and disables it at the end.
+	public class AppHost : State
+	{
+		// the launch parameters: "-name value" or "name=value"; "" when not given
+		public class LaunchParameters
+		{
+			public string a(string name)
+			{
+				return GameLog.c(name) ?? string.Empty;
+			}
+		}
+
+		private static AppHost instance;
+		public LaunchParameters PD = new LaunchParameters();
+		private bool running;
+
+		public static AppHost Get()
+		{
+			return instance;
+		}
+
+		// the debug shortcuts are on in a debug build
+		public static bool B()
+		{
+			return Debug.isDebugBuild;
+		}
+
+		// a new version was installed: the game must be started again
+		public static void e()
+		{
+			GameLog.B(LogCat.STATE, "restart required");
+			GameLog.Quit();
+		}
+
+		public virtual string ProfileExchangeServer
+		{
+			get { return string.Empty; }
+		}
+
+		// the game's own automated walk through the menus
+		public virtual void A()
+		{
+		}
+
+		public virtual void CheckDebugShortcut()
+		{
+		}
+
+		// Unity's messages
+		public void OnEnable()
+		{
+			if (running) {
+				return;
+			}
+			running = true;
+			instance = this;
+			f().AddChild(this);
+			if (PD.a("walk").Length > 0) {
+				A();
+			}
+		}
+
+		public override void Update()
+		{
+			RootNode.ReadInput();
+			RootNode.RunPendingAction();
+			CheckDebugShortcut();
+			if (Input.GetKeyDown(KeyCode.Escape)) {
+				ControlNode.A(new EscapeKeyPress(), true);
+			}
+			if (Input.GetKeyDown(KeyCode.Return)) {
+				ControlNode.A(new EnterKeyPress(), true);
+			}
+			Loader.Step();
+			foreach (ControlNode node in Subtree()) {
+				State state = node as State;
+				if (state != null) {
+					state.Pump(state != this);
+				}
+			}
+		}
+
+		public void OnGUI()
+		{
+			foreach (ControlNode node in Subtree()) {
+				State state = node as State;
+				if (state != null) {
+					state.Draw();
+				}
+			}
+		}
+
+		public override void OnApplicationQuit()
+		{
+			if (!running) {
+				return;
+			}
+			running = false;
+			foreach (ControlNode node in Subtree()) {
+				State state = node as State;
+				if (state != null && state != this) {
+					state.OnApplicationQuit();
+				}
+			}
+			f().D(this);
+		}
+	}
+}

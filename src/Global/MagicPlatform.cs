@@ -1,0 +1,16 @@
+public enum MagicPlatform
+{
+	DESKTOP,
+	MOBILE,
+	WEBPLAYER
+}
+
+public enum MagicBuildTarget
+{
+	StandaloneWindows,
+	StandaloneOSX,
+	StandaloneLinux,
+	WebPlayerStreamed,
+	Android,
+	iPhone
+}

@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using App.Ipc;
+using AppCore;
+using UnityEngine;
+
+// A state of the game's state tree: one instance per type (GetState<T>), enabled when added to the tree
+// (OnEnable2 then OnLateEnable), pumped every frame while in the tree, disabled when closed (OnDisable2).
+// Obfuscated names the callers use stand beside the readable ones: j() = Close(), c() = GetParent(),
+// i() = IsOpen(), E() = IsBlocked(), qb = Modal, qC = the previous state, c(bool) = block input.
+public partial class State : ControlNode
+{
+	private static readonly List<State> instances = new List<State>();
+	private static int blockedStates;
+
+	// told of every state enabled or disabled
+	public static IStateListener qc;
+
+	public Scheduler Scheduler = new Scheduler();
+	public bool Modal;
+	public State qC;
+	private bool inputBlocked;
+	private bool activated = true;
+	private bool closing;
+
+	public State()
+	{
+		instances.Add(this);
+	}
+
+	public bool qb
+	{
+		get { return Modal; }
+		set { Modal = value; }
+	}
+
+	// the state of type T, or of a subclass of T; made when there is none yet
+	public static T GetState<T>() where T : State
+	{
+		T found = null;
+		foreach (State state in instances) {
+			T candidate = state as T;
+			if (candidate != null && (found == null || candidate.IsSet || !found.IsSet)) {
+				found = candidate;
+			}
+		}
+		if (found == null) {
+			GameObject holder = new GameObject(typeof(T).Name);
+			holder.SetActive(false);
+			found = holder.AddComponent<T>();
+			found.Awake();
+		}
+		return found;
+	}
+
+	public static bool IsTransitioning()
+	{
+		return blockedStates > 0;
+	}
+
+	public static bool HasModalInput()
+	{
+		return Shared.InputLocked;
+	}
+
+	public virtual void Awake()
+	{
+	}
+
+	public virtual void Start()
+	{
+	}
+
+	public virtual void OnEnable2()
+	{
+	}
+
+	protected virtual void OnLateEnable()
+	{
+	}
+
+	public virtual void OnDisable2()
+	{
+	}
+
+	public virtual void OnChildClosed(ControlNode child)
+	{
+	}
+
+	public virtual void OnCommandResult(object result)
+	{
+	}
+
+	public virtual void OnApplicationQuit()
+	{
+	}
+
+	public virtual void HandleCallback()
+	{
+	}
+
+	// the back key reached this state
+	public virtual void HandleBackKey(ref bool handled)
+	{
+	}
+
+	// per-frame hooks, called in this order while the state is in the tree
+	public virtual void Update(ref bool updateChildren)
+	{
+		Update();
+	}
+
+	public virtual void Update()
+	{
+	}
+
+	public virtual void HandleInput()
+	{
+	}
+
+	public virtual void C()
+	{
+		UpdateMenu();
+	}
+
+	public virtual void UpdateMenu()
+	{
+	}
+
+	public virtual void UpdateHint()
+	{
+	}
+
+	public virtual void UpdateStateMachine()
+	{
+	}
+
+	public virtual void ThrottleFrame()
+	{
+	}
+
+	public virtual void UpdateRace()
+	{
+	}
+
+	public virtual void Tick()
+	{
+	}
+
+	public virtual void PrepareAvatarModel()
+	{
+	}
+
+	// a named loading stage is starting (A(string, BoolCallback))
+	public virtual void OnStageNamed(string name)
+	{
+	}
+
+	// the scene node was put in place (AddLooseNode)
+	protected virtual void A(string name)
+	{
+	}
+
+	public override void OnEvent(object evt, ref bool handled)
+	{
+		if (evt is EscapeKeyPress || evt is EnterKeyPress) {
+			LayoutInput(evt, ref handled);
+			if (!handled && evt is EscapeKeyPress) {
+				HandleBackKey(ref handled);
+			}
+		}
+	}
+
+	partial void LayoutInput(object evt, ref bool handled);
+
+	partial void LayoutUpdate();
+
+	partial void LayoutDraw();
+
+	partial void LayoutRelease();
+
+	protected override void Enable()
+	{
+		closing = false;
+		activated = true;
+		Run("OnEnable2", OnEnable2);
+		Run("OnLateEnable", OnLateEnable);
+		if (qc != null) {
+			qc.OnStateEnabled(this);
+		}
+		base.Enable();
+	}
+
+	protected override void Disable()
+	{
+		closing = true;
+		base.Disable();
+		Run("OnDisable2", OnDisable2);
+		LayoutRelease();
+		Scheduler.ClearAll();
+		SetInputEnabled(true);
+		if (qc != null) {
+			qc.OnStateDisabled(this);
+		}
+		closing = false;
+	}
+
+	// runs a hook as Unity runs a script's message: an exception is logged and the caller goes on
+	private void Run(string hook, Action action)
+	{
+		try {
+			action();
+		} catch (Exception ex) {
+			GameLog.LogError(GetType().Name + "." + hook + ": " + ex);
+		}
+	}
+
+	// one frame of this state
+	public void Pump(bool self)
+	{
+		Run("Scheduler", Scheduler.Update);
+		if (!IsSet) {
+			return;
+		}
+		if (self) {
+			Run("Update", () => { bool updateChildren = true; Update(ref updateChildren); });
+		}
+		Run("HandleInput", HandleInput);
+		Run("C", C);
+		Run("UpdateHint", UpdateHint);
+		Run("UpdateStateMachine", UpdateStateMachine);
+		Run("ThrottleFrame", ThrottleFrame);
+		Run("UpdateRace", UpdateRace);
+		Run("Tick", Tick);
+		Run("Layout", () => LayoutUpdate());
+	}
+
+	public void Draw()
+	{
+		if (IsSet && !closing) {
+			Run("OnGUI", () => LayoutDraw());
+		}
+	}
+
+	public T AddChild<T>() where T : State
+	{
+		return (T)AddChild(GetState<T>());
+	}
+
+	public T AddChild<T>(ChildOptions options) where T : State
+	{
+		return AddChild<T>();
+	}
+
+	public State AddChild(State child)
+	{
+		return (State)base.AddChild(child);
+	}
+
+	public State ChangeState(State next)
+	{
+		ControlNode parent = c();
+		if (parent == null || next == this) {
+			return next;
+		}
+		next.qC = this;
+		parent.D(this);
+		parent.AddChild(next);
+		return next;
+	}
+
+	public T ChangeState<T>() where T : State
+	{
+		return (T)ChangeState(GetState<T>());
+	}
+
+	public void Close()
+	{
+		ControlNode parent = c();
+		if (parent == null) {
+			return;
+		}
+		parent.D(this);
+		State parentState = parent as State;
+		if (parentState != null) {
+			parentState.OnChildClosed(this);
+		}
+	}
+
+	public void j() { Close(); }
+
+	public bool IsOpen() { return IsSet; }
+	public bool i() { return IsSet; }
+	public bool IsActive() { return IsSet && activated; }
+	public void Activate(bool active) { activated = active; }
+	public bool IsReady() { return IsSet && !closing; }
+	public bool IsClosing() { return closing; }
+	public bool IsExiting() { return closing; }
+
+	public List<State> Modals
+	{
+		get { return Subtree().Skip(1).OfType<State>().Where(state => state.Modal).ToList(); }
+	}
+
+	// input is blocked while the state animates (c(true)) or is switched off (SetInputEnabled(false))
+	public void SetInputEnabled(bool enabled)
+	{
+		if (inputBlocked == enabled) {
+			inputBlocked = !enabled;
+			blockedStates += enabled ? -1 : 1;
+		}
+	}
+
+	public void c(bool block) { SetInputEnabled(!block); }
+
+	public bool IsBlocked()
+	{
+		return inputBlocked || Modals.Count > 0;
+	}
+
+	public bool E() { return IsBlocked(); }
+
+	// another state lies over this one
+	public bool IsObscured()
+	{
+		List<ControlNode> nodes = f().Subtree();
+		int index = nodes.IndexOf(this);
+		return index >= 0 && nodes.Skip(index + 1).OfType<State>().Any(state => state.Modal && !Subtree().Contains(state));
+	}
+
+	// puts a node of the named scene in place; the scenes are not here, so nothing is loaded
+	public void AddLooseNode(string name, bool additive)
+	{
+		GameLog.B(LogCat.STATE, GetType().Name + ": scene node '" + name + "' (no scenes are loaded)");
+		A(name);
+	}
+
+	public void A(string name, bool additive) { AddLooseNode(name, additive); }
+
+	// requests a bundle; the loading overlay follows it through the loading phases
+	public void b(string bundleId)
+	{
+		Loader.RequestBundle(bundleId);
+	}
+
+	// a named loading stage: the callback runs every frame after the bundles until it answers true
+	public void A(string name, BoolCallback callback)
+	{
+		Loader.AddStage(this, name, callback);
+	}
+
+	public void Waitor(string name, BoolCallback callback) { A(name, callback); }
+
+	// collects the scripts of type T that are awake in the scene into the list, calling register for each new one
+	public void RegisterAwakeScriptList<T>(List<T> list, Action<T> register = null, Action<T> unregister = null) where T : UnityEngine.Object
+	{
+		foreach (UnityEngine.Object found in UnityEngine.Object.FindObjectsOfType(typeof(T))) {
+			T script = (T)found;
+			if (!list.Contains(script)) {
+				list.Add(script);
+				if (register != null) {
+					register(script);
+				}
+			}
+		}
+	}
+}
