@@ -82,7 +82,7 @@ public class ControlNode : AssetContext
 				Stage stage = stages[0];
 				if (!stage.Started) {
 					stage.Started = true;
-					stage.Owner.OnStageNamed(stage.Name);
+					stage.Owner.StageStarted(stage.Name);
 				}
 				if (stage.Callback()) {
 					stages.Remove(stage);

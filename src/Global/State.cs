@@ -153,8 +153,13 @@ public partial class State : ControlNode
 	}
 
 	// a named loading stage is starting (A(string, BoolCallback))
-	public virtual void OnStageNamed(string name)
+	protected virtual void OnStageNamed(string name)
 	{
+	}
+
+	public void StageStarted(string name)
+	{
+		Run("OnStageNamed", () => OnStageNamed(name));
 	}
 
 	// the scene node was put in place (AddLooseNode)

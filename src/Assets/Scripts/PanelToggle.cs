@@ -63,7 +63,7 @@ namespace App.Services
 	   {
 	      state.c(true);
 	      Toggle();
-	      state.na.A(delegate
+	      state.Scheduler.A(delegate
 	      {
 	         state.c(false);
 	         state.AddChild<T>();
@@ -96,7 +96,7 @@ namespace App.Services
 	   {
 	      state.c(true);
 	      Toggle();
-	      state.na.A(delegate
+	      state.Scheduler.A(delegate
 	      {
 	         state.c(false);
 	         state.ChangeState<T>();
@@ -108,7 +108,7 @@ namespace App.Services
 	      state.c(true);
 	      if (TryToggle())
 	      {
-	         state.na.A(delegate
+	         state.Scheduler.A(delegate
 	         {
 	            state.c(false);
 	            callback();

@@ -37,7 +37,7 @@ namespace App.Menus {
             UpdateTextPositions();
         }
 
-        public override void A(ref bool handled) {
+        public override void HandleBackKey(ref bool handled) {
             handled = true;
             ChangeState(qC);
         }

@@ -25,7 +25,7 @@ namespace App.Menus {
             base.OnDisable2();
         }
 
-        public override void A(ref bool handled) {
+        public override void HandleBackKey(ref bool handled) {
             handled = true;
             j();
         }

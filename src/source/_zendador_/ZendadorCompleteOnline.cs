@@ -32,7 +32,7 @@ namespace App.Menu
 			request = null;
 			loadStartTime = 0f;
 		}
-		public override void UpdateLoading()
+		public override void C()
 		{
 			base.C();
 			if(request != null)

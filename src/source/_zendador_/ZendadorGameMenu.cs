@@ -52,7 +52,7 @@ namespace App.Menu
 				j();
 			}
 		}
-		public override void UpdateLocations()
+		public override void C()
 		{
 			if(F() != null && Input.GetMouseButton(0))
 			{

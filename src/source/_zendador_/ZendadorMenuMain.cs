@@ -97,7 +97,7 @@ namespace App.Menu
 			}
 			base.OnEvent(eventObject, ref handled);
 		}
-		public override void OnBackRequested(ref bool handled)
+		public override void HandleBackKey(ref bool handled)
 		{
 			if(!ButtonBack.aAZ)
 			{

@@ -34,7 +34,7 @@ namespace App.Skiing
             this.localoffset = 0.5f;
             this.newTime = -1.0f;
 
-            ControlNode.nB.Pz = true;
+            ControlNode.Shared.InputLocked = true;
 
             a(GuiReader.A(this, "StateGameRaceControlHint"));
 

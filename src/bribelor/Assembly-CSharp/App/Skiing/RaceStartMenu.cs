@@ -111,7 +111,7 @@ namespace App.Skiing {
             }
         }
 
-        public override void HandleBackRequest(ref bool handled)
+        public override void HandleBackKey(ref bool handled)
         {
             handled = true;
             this.GoBack();

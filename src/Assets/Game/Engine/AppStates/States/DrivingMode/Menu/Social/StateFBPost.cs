@@ -38,7 +38,7 @@ namespace Client
             }
         }
 
-        public override void MarkHandled(ref bool f)
+        public override void HandleBackKey(ref bool f)
         {
             f = true;
         }
