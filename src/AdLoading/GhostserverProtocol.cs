@@ -6,6 +6,8 @@ using Audio;
 
 namespace AdLoading
 {
+    using Command = NetworkCommand;
+
     public class GhostserverProtocol : ProtocolBase
     {
         public string ClientPlatform;
@@ -305,8 +307,8 @@ namespace AdLoading
                 var key = i.ToString();
                 if (error)
                 {
-                    if (i == 2) key = "errormessage";
-                    else if (i == 3) key = "errorurl";
+                    if (i == 0) key = "errormessage";
+                    else if (i == 1) key = "errorurl";
                 }
                 response.a(key, Unescape(columns[i + 2]));
             }
@@ -391,8 +393,9 @@ namespace AdLoading
         public void SetCommandError(Command command, Command.ErrorCodes code)
         {
             command.A(code);
-            if (currentRequest != null)
-                currentRequest.A(Request.Error.ERROR_COMMAND);
+            var request = state == ProtocolState.CONNECTING ? loginRequest : currentRequest;
+            if (request != null)
+                request.A(Request.Error.ERROR_COMMAND);
         }
 
         protected void CopySessionInfo(Request request)

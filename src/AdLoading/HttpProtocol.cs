@@ -8,6 +8,8 @@ using Audio;
 
 namespace AdLoading
 {
+    using Command = NetworkCommand;
+
     public class HttpProtocol : ProtocolBase
     {
         public HttpProtocol(Connection networkConnection, string hostname, int port) : base(networkConnection, hostname, port)

@@ -1,5 +1,7 @@
 namespace AdLoading
 {
+    using Command = NetworkCommand;
+
     public abstract class NetworkEvent
     {
     }

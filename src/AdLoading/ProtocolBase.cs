@@ -6,6 +6,8 @@ using Audio;
 
 namespace AdLoading
 {
+    using Command = NetworkCommand;
+
     public abstract class ProtocolBase
     {
         public string Nickname;

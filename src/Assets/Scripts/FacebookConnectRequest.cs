@@ -51,7 +51,7 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      return E();
+	      return !E();
 	   }
 	}
 }

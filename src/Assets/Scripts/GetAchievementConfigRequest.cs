@@ -30,11 +30,11 @@ namespace App.Services
 	         }))
 	         {
 	            AchievementConfigEntry entry = new AchievementConfigEntry();
-	            entry.Id = GameLog.A(groups[1].Value);
-	            entry.Level = GameLog.A(groups[2].Value);
-	            entry.Weather = GameLog.A(groups[3].Value);
-	            entry.From = GameLog.A(groups[4].Value);
-	            entry.To = GameLog.A(groups[5].Value);
+	            entry.Id = GameLog.A(groups[1].Value, -1, 10);
+	            entry.Level = GameLog.A(groups[2].Value, -1, 10);
+	            entry.Weather = GameLog.A(groups[3].Value, -1, 10);
+	            entry.From = GameLog.A(groups[4].Value, -1, 10);
+	            entry.To = GameLog.A(groups[5].Value, -1, 10);
 	            Achievements.Add(entry);
 	         }
 	

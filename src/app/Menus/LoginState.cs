@@ -53,7 +53,7 @@ namespace App.Menus {
 
             if (session.HasNoCommands()) {
                 if (!session.IsConnecting()) {
-                    var protocol = GetState<NetworkTransferState>().Request();
+                    var protocol = GetState<NetworkTransferState>().Request;
                     var profile = GetState<ProfileManager>().SelectProfile(protocol.Nickname, protocol.Password);
                     profile.Player.SocialId = protocol.ServerToken;
                     profile.Player.SocialNetworkType = protocol.ServerSequence;

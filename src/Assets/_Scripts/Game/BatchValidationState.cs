@@ -11,6 +11,8 @@ using Magic.Game.Common;
 
 namespace App.Menus
 {
+	using Ej = Client.CheckedGameMessage;
+
 	public abstract class BatchValidationState : State
 	{
 		protected enum ValidationStep
@@ -46,7 +48,7 @@ namespace App.Menus
 
 		public abstract void Validate();
 
-		public abstract void ValidateGame(Ef.EG game);
+		public abstract void ValidateGame(CheckedGameRecord game);
 
 		public abstract void SetupTournament(int tournamentId);
 
@@ -80,7 +82,7 @@ namespace App.Menus
 			NetworkTransferState transferState = child as NetworkTransferState;
 			if (transferState != null && !transferState.IsConnecting())
 			{
-				if (transferState.Commands().a() == 0)
+				if (transferState.Commands.a() == 0)
 				{
 					GameLog.B("login successful", null);
 					this.CurrentStep = ValidationStep.Requesting;

@@ -99,7 +99,7 @@ namespace AdLoading
         /// <summary>
         /// Advances all networking layers.
         /// </summary>
-        public void Update()
+        public override void Update()
         {
             // act on all networking layers
             for (int index = 0; index < channels.Count; index++)

@@ -5,6 +5,8 @@ using System.Text;
 
 namespace AdLoading
 {
+    using CommandQueue = Request;
+
     /// <summary>
     /// This class realizes a plaintext network protocol: batches of key-value commands are sent as text lines,
     /// incoming messages are sorted by their first byte.

@@ -70,7 +70,7 @@ namespace App.Menus
                 }
                 else if (mey.HasNoCommands())
                 {
-                    GhostserverProtocol se = State.GetState<NetworkTransferState>().Request();
+                    GhostserverProtocol se = State.GetState<NetworkTransferState>().Request;
                     GameLog.A(((mey.IsConnecting() || (se != null)) ? true : false));
                     if ((!mey.IsConnecting() && (se != null)))
                     {

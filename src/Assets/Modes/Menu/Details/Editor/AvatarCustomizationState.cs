@@ -184,12 +184,12 @@ namespace App.Menu
 		public override void OnEvent(object pEvent, ref bool pHandled)
 		{
 			ProfileManager.ProfileChange ep = pEvent as ProfileManager.ProfileChange;
-			ConnectionEvent ed = pEvent as ConnectionEvent;
+			ED ed = pEvent as ED;
 			if (ep != null && !ep.IsNewProfile)
 			{
 				this.ApplyDressSettings();
 			}
-			else if (ed != null && ed.Errors == Errors.READY)
+			else if (ed != null && ed.wo == Property.APPEARANCE)
 			{
 				this.ApplyDressSettings();
 			}

@@ -68,9 +68,9 @@ namespace App.Menu
 				xmlGameUserConfig.Language = this.languages[this.languageIndex];
 				State.GetState<StartupController>().ResetToRoot();
 				ControlNode.FireEvent(new LocalizationInfo.LanguageChangedEvent(), true);
-				if (State.GetState<NetworkTransferState>().Request() != null)
+				if (State.GetState<NetworkTransferState>().Request != null)
 				{
-					State.GetState<NetworkTransferState>().Request().Language = xmlGameUserConfig.Language;
+					State.GetState<NetworkTransferState>().Request.ClientLanguage = xmlGameUserConfig.Language;
 				}
 				this.StateOptionsInit();
 			}

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 
 namespace Client
 {
+  using CommandQueue = AdLoading.Request;
 
   public class NetworkTransferState : State
   {
@@ -31,10 +32,9 @@ namespace Client
       private set { isWaiting = value; }
     }
 
-    public bool IsConnecting
+    public bool IsConnecting()
     {
-      get { return isConnecting; }
-      private set { isConnecting = value; }
+      return isConnecting;
     }
 
     public GhostserverProtocol Request
@@ -138,7 +138,7 @@ namespace Client
         if (!(s is CommandErrorEvent))
           deactivateNetworkHelper();
 
-        IsConnecting = true;
+        isConnecting = true;
         handleDone();
       }
       else if (Commands.a() == 0 && s is ConnectedEvent)
@@ -161,7 +161,7 @@ namespace Client
       }
       else if (s is DisconnectedEvent)
       {
-        IsConnecting = true;
+        isConnecting = true;
         showDialog();
 
         Text.A(Localizer.B(Text.e() + ".ConnectFailed"));
@@ -169,7 +169,7 @@ namespace Client
       }
       else if (s is AuthEvent)
       {
-        IsConnecting = true;
+        isConnecting = true;
         showDialog();
 
         Text.A(Localizer.B(Text.e() + ".ConnectionClosed"));
@@ -178,11 +178,11 @@ namespace Client
       }
       else if (s is ConnectionErrorEvent)
       {
-        IsConnecting = true;
+        isConnecting = true;
         showDialog();
 
         Text.A(Localizer.B(Text.e() + ".ConnectionError"));
-        if (Request.IsRetryState)
+        if (Request.IsRetryState())
           setCanvas(CanvasCancelRetry);
         else
           setCanvas(CanvasOk);
@@ -191,7 +191,7 @@ namespace Client
       {
         CommandErrorEvent x = s as CommandErrorEvent;
 
-        IsConnecting = true;
+        isConnecting = true;
         showDialog();
 
         Text.A(x.ErrorMessage);
@@ -201,7 +201,7 @@ namespace Client
           confirmAction = handleOkFatal;
       }
 
-      if (IsConnecting)
+      if (IsConnecting())
         C(false);
     }
 
@@ -226,7 +226,7 @@ namespace Client
           if (ns.E())
           {
             showDialog();
-            IsConnecting = true;
+            isConnecting = true;
             Text.A(ns.B());
             setCanvas(CanvasOk);
           }
@@ -237,7 +237,7 @@ namespace Client
         }
       }
 
-      if (!IsConnecting && Commands.a() > 0 && Commands.a() == completedCount)
+      if (!IsConnecting() && Commands.a() > 0 && Commands.a() == completedCount)
         handleDone();
 
       base.OnCommandResult(s);
@@ -400,7 +400,7 @@ namespace Client
       if (Request != null)
       {
         Text.A(!string.IsNullOrEmpty(CustomMessage) ? CustomMessage : Localizer.B(Text.e()));
-        IsConnecting = false;
+        isConnecting = false;
         C(true);
 
         if (Commands.a() > 0)
@@ -436,7 +436,7 @@ namespace Client
     {
       deactivateNetworkHelper();
 
-      IsConnecting = true;
+      isConnecting = true;
       IsWaiting = true;
 
       handleDone();
@@ -446,7 +446,7 @@ namespace Client
     {
       deactivateNetworkHelper();
 
-      IsConnecting = true;
+      isConnecting = true;
       IsWaiting = true;
 
       GetState<UpdateManager>().h();
@@ -455,7 +455,7 @@ namespace Client
 
     private void startTransfer()
     {
-      IsConnecting = false;
+      isConnecting = false;
       C(true);
 
       if (connectAction == null && Commands.a() == 0)
@@ -466,7 +466,7 @@ namespace Client
 
       if (connectAction == null && Commands.a() > 0)
       {
-        if (Request == null || !Request.Name)
+        if (Request == null || !Request.Name())
         {
           XmlProfile profile = GetState<ProfileManager>().GetConfig();
           if (!profile.IsDefaultProfile)

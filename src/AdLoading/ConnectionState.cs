@@ -1,0 +1,10 @@
+namespace AdLoading
+{
+	// Where a connection is.
+	public enum ConnectionState
+	{
+		DISCONNECTED,
+		CONNECTING,
+		CONNECTED
+	}
+}

@@ -1,0 +1,73 @@
+using AppCore;
+
+namespace AdLoading
+{
+	// The game server connection of a state: each block sent is one HTTP POST to the server's URL, its reply body
+	// the block received.
+	public class FK : Connection
+	{
+		private string url;
+		private ConnectionState state = ConnectionState.DISCONNECTED;
+		private SimpleHttpRequest request;
+		private byte[] received;
+		private bool failed;
+
+		public FK(State owner) : base(owner)
+		{
+		}
+
+		public override ConnectionState a()
+		{
+			return state;
+		}
+
+		public override void A(string host, int port, string user, string password)
+		{
+			url = host;
+			state = ConnectionState.CONNECTED;
+			failed = false;
+			GameLog.B(LogCat.NETWORK, "connection to game server " + url);
+		}
+
+		public override void A(byte[] data)
+		{
+			received = null;
+			request = new SimpleHttpRequest();
+			request.Start(url, data);
+		}
+
+		public override bool Update()
+		{
+			if (request != null && request.IsDone()) {
+				failed = request.Error() != null;
+				received = failed ? null : request.ResponseBody();
+				request = null;
+			}
+			return !failed;
+		}
+
+		public override byte[] b()
+		{
+			byte[] data = received;
+			received = null;
+			return data;
+		}
+
+		public override void B()
+		{
+			C();
+		}
+
+		public override void C()
+		{
+			request = null;
+			received = null;
+			state = ConnectionState.DISCONNECTED;
+		}
+
+		public override void c()
+		{
+			failed = false;
+		}
+	}
+}

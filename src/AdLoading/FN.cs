@@ -1,0 +1,7 @@
+namespace AdLoading
+{
+	// A web request (base of SimpleHttpRequest).
+	public abstract class FN
+	{
+	}
+}

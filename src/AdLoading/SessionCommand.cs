@@ -1,0 +1,40 @@
+namespace AdLoading
+{
+	// The session line in front of each request to the game server: the login with code 0, then with the session id.
+	// The answer names the player and the social network linked to the account.
+	public class SessionCommand : NetworkCommand
+	{
+		public string abv;
+		public int abw;
+		public string abx;
+		public string abX;
+
+		public SessionCommand(string clientName, string version, string nick, string password, string language, int code, int counter, string deviceId, string device, string platform, string token)
+			: base(null, "session")
+		{
+			A("clientname", clientName);
+			A("version", version);
+			A("nick", nick);
+			A("password", password);
+			A("language", language);
+			A("code", code);
+			A("counter", counter);
+			A("deviceid", deviceId);
+			A("device", device);
+			A("platform", platform);
+			A("token", token);
+		}
+
+		public override bool Execute()
+		{
+			if (E()) {
+				return false;
+			}
+			A(0, out abv);
+			A(1, out abw);
+			A(2, out abx);
+			A(3, out abX);
+			return true;
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using Magic.Game.Common.User;
+
+namespace App.Services
+{
+	// The entry for the next race (PostRaceState): an EntryCommand under the names Record (entry id) and Settings (time limit).
+	public class TrackRecordCommand : EntryCommand
+	{
+		public TrackRecordCommand(State owner, int trackId, int weather, GameMode raceClass) : base(owner, trackId, weather, raceClass)
+		{
+		}
+
+		public TrackRecordCommand(State owner, int tournamentId, bool isPrivate) : base(owner, tournamentId, isPrivate)
+		{
+		}
+
+		public int Record
+		{
+			get { return EntryId; }
+		}
+
+		public float Settings
+		{
+			get { return TimeLimit; }
+		}
+	}
+}

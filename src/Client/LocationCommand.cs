@@ -1,0 +1,19 @@
+using AdLoading;
+
+namespace Client
+{
+	// location: the player's location (flag) as the server keeps it.
+	public class LocationCommand : NetworkCommand
+	{
+		public int wD;
+
+		public LocationCommand() : base(null, "location")
+		{
+		}
+
+		public override bool Execute()
+		{
+			return !E() && A(0, out wD);
+		}
+	}
+}

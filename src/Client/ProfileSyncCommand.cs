@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using AdLoading;
+
+namespace Client
+{
+	// profilesync: the profile parts kept on the server, answered as pairs of name and xml.
+	public class ProfileSyncCommand : NetworkCommand
+	{
+		public Dictionary<Property, string> wP = new Dictionary<Property, string>();
+
+		public ProfileSyncCommand() : base(null, "profilesync")
+		{
+		}
+
+		public override bool Execute()
+		{
+			if (E()) {
+				return false;
+			}
+			for (int i = 0; i + 1 < D(); i += 2) {
+				string name, xml;
+				Property property;
+				A(i, out name);
+				A(i + 1, out xml);
+				if (Enum.TryParse(name, true, out property)) {
+					wP[property] = xml;
+				}
+			}
+			return true;
+		}
+	}
+}
