@@ -28,7 +28,7 @@ namespace Dynamics
 
 		protected State FindTarget()
 		{
-			State state = UnityEngine.Object.FindObjectOfType(TargetType) as State;
+			State state = ControlNode.f().FindChild(TargetType.IsInstanceOfType) as State;
 			return state != null && state.IsSet && state.IsActive() && !state.IsExiting() ? state : null;
 		}
 
@@ -65,6 +65,11 @@ namespace Dynamics
 			{
 				abort = true;
 			}
+		}
+
+		public override string ToString()
+		{
+			return GetType().Name + " " + TargetType.Name + (string.IsNullOrEmpty(Label) ? string.Empty : " '" + Label + "'");
 		}
 	}
 

@@ -1,0 +1,60 @@
+using AppCore;
+using Dynamics;
+using UnityEngine;
+
+namespace G
+{
+	// The game's own automated walk through the menus: runs the script's steps in order, one try a frame through
+	// TimedAction.Run, logs each step, fails on an error log line the script does not excuse, and quits with the outcome.
+	public class GB : MonoBehaviour
+	{
+		private BaseScreen screen;
+		private TimedAction[] steps;
+		private readonly StepContext context = new StepContext();
+		private int index;
+		private string failure;
+
+		public static void A(BaseScreen screen, LicenseTestConfig config)
+		{
+			GB walk = new GameObject("GB").AddComponent<GB>();
+			walk.screen = screen;
+			walk.steps = screen.BuildBindings(config);
+			GameLog.Written += walk.OnLogWritten;
+			GameLog.B("walk: started, " + walk.steps.Length + " steps");
+		}
+
+		private void OnLogWritten(string level, string message)
+		{
+			if (level == "ERROR" && failure == null && !screen.IsIgnoredLogMessage(message)) {
+				failure = message;
+			}
+		}
+
+		public void Update()
+		{
+			if (steps == null) {
+				return;
+			}
+			if (failure == null && index < steps.Length) {
+				bool done, abort;
+				steps[index].Run(out done, out abort, context);
+				if (abort) {
+					failure = "step aborted";
+				} else if (done) {
+					index++;
+					GameLog.B("walk: step " + index + "/" + steps.Length + " done: " + steps[index - 1]);
+				}
+			}
+			if (failure != null || index == steps.Length) {
+				GameLog.Written -= OnLogWritten;
+				if (failure == null) {
+					GameLog.B("walk: succeeded, " + steps.Length + " steps");
+				} else {
+					GameLog.B("walk: failed at step " + (index + 1) + "/" + steps.Length + " " + steps[index] + ": " + failure);
+				}
+				steps = null;
+				GameLog.Quit();
+			}
+		}
+	}
+}

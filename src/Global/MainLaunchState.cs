@@ -1,0 +1,18 @@
+using AppCore;
+
+// The start of the game from outside (a launch request for a profile): keeps the pending request; A(null) drops it.
+public class MainLaunchState : State
+{
+	// A request to start the game for a profile.
+	public class ProfileRequest
+	{
+	}
+
+	private ProfileRequest request;
+
+	public void A(ProfileRequest request)
+	{
+		GameLog.B(LogCat.STATE, "launch request " + (request == null ? "reset" : "set"));
+		this.request = request;
+	}
+}
