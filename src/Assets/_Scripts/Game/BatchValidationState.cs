@@ -46,11 +46,15 @@ namespace App.Menus
 
 		public abstract void Validate();
 
-		public abstract void ValidateGame(Ef.EG game);
+		public abstract void ValidateGame(CheckedGameRecord game);
 
 		public abstract void SetupTournament(int tournamentId);
 
 		public abstract void Finish();
+
+		protected virtual void SendLogin()
+		{
+		}
 
 		#region ports
 		public int GetProgress()
@@ -132,6 +136,8 @@ namespace App.Menus
 			else if (transferState != null && transferState.IsConnecting())
 			{
 				GameLog.a("a network error occured", null);
+				this.CurrentStep = ValidationStep.Sleeping;
+				this.SleepRemaining = RetrySeconds;
 			}
 		}
 

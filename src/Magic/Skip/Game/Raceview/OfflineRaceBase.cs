@@ -16,23 +16,24 @@ namespace App.Menu
 		{
 			Time.timeScale = 1f;
 			CheckedGameRecord game = this.UncheckedGames.XA[this.CurrentGameIndex];
-			bool flag = true;
-			if (game.XB != this.Simulation.GetPlayerSkier().Race.FinalTime)
+			bool flag = this.RaceData != null;
+			bool parsed = flag;
+			if (parsed && game.XB != this.Simulation.GetPlayerSkier().Race.FinalTime)
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time does not match", null);
 				flag = false;
 			}
-			if ((float)this.Simulation.AccumulatedTime > (float)this.RaceData.FinalTime)
+			if (parsed && (float)this.Simulation.AccumulatedTime > (float)this.RaceData.FinalTime / 1000f)
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time is wrong", null);
 				flag = false;
 			}
-			if (this.Simulation.GetPlayerSkier().GetStatus() == SkierBase.SkierStatus.CRASHING)
+			if (parsed && ((SkierBase)this.Simulation.GetPlayerSkier()).GetStatus() == SkierBase.SkierStatus.CRASHING)
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier crashed", null);
 				flag = false;
 			}
-			if (this.Simulation.GetPlayerSkier().c())
+			if (parsed && this.Simulation.GetPlayerSkier().c())
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier missed flag", null);
 				flag = false;
@@ -92,6 +93,7 @@ namespace App.Menu
 			else
 			{
 				GameLog.a("could not parse racedata '" + game.XD + "', disqualifying", null);
+				this.DisposeSimulation();
 				this.CurrentStep = ValidationStep.LoggingIn;
 			}
 		}
@@ -143,7 +145,7 @@ namespace App.Menu
 				{
 					this.CurrentStep = ValidationStep.LoggingIn;
 				}
-				if (this.Simulation.GetPlayerSkier().GetStatus() == SkierBase.SkierStatus.CRASHING)
+				if (((SkierBase)this.Simulation.GetPlayerSkier()).GetStatus() == SkierBase.SkierStatus.CRASHING)
 				{
 					this.CurrentStep = ValidationStep.LoggingIn;
 				}
@@ -189,7 +191,13 @@ namespace App.Menu
 					component.A(this.Weather, default(App.Skiing.RaceState.GameQuality?), false);
 				}
 			}
+			this.SendLogin();
 			return true;
+		}
+
+		public override void SetupTournament(int tournamentId)
+		{
+			this.TournamentId = tournamentId;
 		}
 
 		public RaceManager Simulation;
