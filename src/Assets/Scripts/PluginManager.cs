@@ -40,8 +40,9 @@ public abstract class PluginManager : State
     public void Call(string functionName, params string[] args)
     {
         this.callbackParts = null;
-        if (Application.isEditor)
+        if (Application.isEditor || Application.platform != RuntimePlatform.Android)
         {
+            GameLog.Trace(LogCat.PLUGINS, this.PluginName + "." + functionName + "(" + string.Join(", ", args) + ")");
             this.ForgeCall(functionName, out this.receivedMessage, args);
         }
         else
@@ -53,9 +54,9 @@ public abstract class PluginManager : State
     public string CallForResult(string functionName, params string[] args)
     {
         this.callbackParts = null;
-        if (Application.isEditor)
+        if (Application.isEditor || Application.platform != RuntimePlatform.Android)
         {
-            return this.ForgeCall(functionName, out this.receivedMessage);    
+            return this.ForgeCall(functionName, out this.receivedMessage, args);    
         }
 
         return this.CallReturnString(functionName, args);
@@ -73,6 +74,12 @@ public abstract class PluginManager : State
         {
             this.HandleCallback();
         }
+    }
+
+    // the answer has come: the call is over, and the state that made it sees the answer in OnChildClosed
+    public override void HandleCallback()
+    {
+        this.Close();
     }
 
     protected virtual string ForgeCall(string command, out string correspondingCallback, params string[] args)

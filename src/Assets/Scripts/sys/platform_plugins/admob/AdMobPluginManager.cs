@@ -22,12 +22,9 @@ public class AdMobPluginManager : PluginManager
 
 	private int visibleCount;
 
-	public bool HasResult
+	public new bool HasResult()
 	{
-		get
-		{
-			return initialized;
-		}
+		return initialized;
 	}
 
 	protected override string PluginName
@@ -128,7 +125,7 @@ public class AdMobPluginManager : PluginManager
 
 	private void CallIfInitialized(string method, params string[] args)
 	{
-		if (!HasResult)
+		if (!HasResult())
 		{
 			return;
 		}

@@ -99,6 +99,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 
 	public void StartSession(string apiKey)
 	{
+		ControlNode.f().AddChild(this);
 		sessionActive = true;
 		GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnStartSession(" + apiKey + ")");
 		Call("onStartSession", apiKey);
