@@ -130,7 +130,7 @@ namespace App.Menu
 		{
 			base.SendLogin();
 			GameLog.B("sending login", null);
-			string loginData = GameLog.B(this.TrackDisplayName);
+			string loginData = GameLog.EncodePassword(this.TrackDisplayName);
 			State.GetState<NetworkTransferState>().Login(this.TrackLabel, loginData);
 			base.AddChild<NetworkTransferState>();
 		}

@@ -111,7 +111,7 @@ namespace Client
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible(c(), true);
+            MenuBarState.SetMenuBarVisible((State)c(), true);
             LoginMessage = null;
             base.OnDisable2();
         }
@@ -121,7 +121,7 @@ namespace Client
             base.OnEnable2();
             CurrentResponse = null;
             qb = true;
-            MenuBarState.SetMenuBarVisible(c(), false);
+            MenuBarState.SetMenuBarVisible((State)c(), false);
             if (!string.IsNullOrEmpty(LoginMessage))
             {
                 ShowStage(LoginStage.Confirming, LoginMessage, true, true);
