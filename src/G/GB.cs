@@ -5,7 +5,8 @@ using UnityEngine;
 namespace G
 {
 	// The game's own automated walk through the menus: runs the script's steps in order, one try a frame through
-	// TimedAction.Run, logs each step, fails on an error log line the script does not excuse, and quits with the outcome.
+	// TimedAction.Run, logs each step, fails on an error log line the script does not excuse, and quits with the outcome
+	// once the last press has run.
 	public class GB : MonoBehaviour
 	{
 		private BaseScreen screen;
@@ -25,9 +26,15 @@ namespace G
 
 		private void OnLogWritten(string level, string message)
 		{
-			if (level == "ERROR" && failure == null && !screen.IsIgnoredLogMessage(message)) {
-				failure = message;
+			if (level == "ERROR" && failure == null && steps != null && !screen.IsIgnoredLogMessage(message)) {
+				failure = Step() + ": " + message;
 			}
+		}
+
+		private string Step()
+		{
+			int at = Mathf.Min(index, steps.Length - 1);
+			return "step " + (at + 1) + "/" + steps.Length + " " + steps[at];
 		}
 
 		public void Update()
@@ -39,18 +46,18 @@ namespace G
 				bool done, abort;
 				steps[index].Run(out done, out abort, context);
 				if (abort) {
-					failure = "step aborted";
+					failure = Step() + ": aborted";
 				} else if (done) {
 					index++;
-					GameLog.B("walk: step " + index + "/" + steps.Length + " done: " + steps[index - 1]);
+					GameLog.B("walk: done step " + index + "/" + steps.Length + " " + steps[index - 1]);
 				}
 			}
-			if (failure != null || index == steps.Length) {
+			if (failure != null || (index == steps.Length && RootNode.PendingAction == null)) {
 				GameLog.Written -= OnLogWritten;
 				if (failure == null) {
 					GameLog.B("walk: succeeded, " + steps.Length + " steps");
 				} else {
-					GameLog.B("walk: failed at step " + (index + 1) + "/" + steps.Length + " " + steps[index] + ": " + failure);
+					GameLog.B("walk: failed at " + failure);
 				}
 				steps = null;
 				GameLog.Quit();
