@@ -38,7 +38,7 @@ namespace App.Menus {
             if (node is CheckVersionState) {
                 var check = node as CheckVersionState;
                 if (check.UpdateFinished) {
-                    var password = GameLog.B(((TextControl)TextInputPassword).D());
+                    var password = GameLog.EncodePassword(((TextControl)TextInputPassword).D());
                     GetState<NetworkTransferState>().Login(((TextControl)TextInputNickname).D(), password);
                     AddChild<NetworkTransferState>();
                 }
@@ -136,7 +136,7 @@ namespace App.Menus {
                 }
 
                 SetLoginPending(false);
-                GetState<ProfileManager>().Save();
+                ((ConfigStore<XmlProfiles>)GetState<ProfileManager>()).Save();
                 if (!CanSkipLogin()) {
                     j();
                 }

@@ -52,7 +52,7 @@ namespace App.Menus {
         }
 
         private void SaveAndClose() {
-            GetState<ProfileManager>().Save();
+            ((App.Services.ConfigStore<Magic.Game.Common.Profile.XmlProfiles>)GetState<ProfileManager>()).Save();
             j();
         }
 

@@ -61,7 +61,7 @@ namespace App.Menu
 		public void StartLoad(string url)
 		{
 			request = new WWW(url);
-			loadStartTime = GameLog.g();
+			loadStartTime = GameLog.A();
 			GameLog.B(LogCat.STATE, "StateGameMenuLoadingNews.Load(" + url + ")", null);
 		}
 		public void ParseNews()

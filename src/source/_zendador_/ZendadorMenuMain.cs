@@ -141,14 +141,14 @@ namespace App.Menu
 			};
 			ButtonSettings.Clicked = (Button button)=>
 			{
-				MenuAnimator.A(this, ()=>
+				MenuAnimator.ShowThen(this, ()=>
 				{
 					HandleMenuButton(button);
 				});
 			};
 			ButtonCredits.Clicked = (Button button)=>
 			{
-				MenuAnimator.A(this, ()=>
+				MenuAnimator.ShowThen(this, ()=>
 				{
 					HandleMenuButton(button);
 				});
@@ -262,7 +262,7 @@ namespace App.Menu
 			{
 				if(CanvasContent != null)
 				{
-					if(CanvasContent.aAZ && MenuAnimator.A())
+					if(CanvasContent.aAZ && MenuAnimator.IsHidden())
 					{
 						if(!((State)this).E())
 						{
@@ -292,6 +292,7 @@ namespace App.Menu
 		{
 			NewsFeed newsFeed = State.GetState<NewsFeed>();
 			string text = string.Empty;
+			newsLinks.Clear();
 			Rect bounds;
 			bounds = default(Rect);
 			for(int i = 0; i < newsFeed.Entries().Count; i = i + 1)

@@ -142,7 +142,7 @@ namespace App.Menus
             this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = this.IsEditing;
             this.CanvasPasswordInvisible.aAZ = !this.IsEditing;
             this.ButtonChangePwd.Clicked = new Action<Button>(this.OnChangePasswordClicked);
-            this.ButtonDevFill.aAZ = this.TextHint.aAZ = DebugFlags.pK;
+            this.ButtonDevFill.aAZ = this.TextHint.aAZ = GameLog.A(DebugFlags.pK);
             this.TextHint.A("Dev-Mode: press '#' or use button below to fill inputs.");
             this.ButtonDevFill.Clicked = new Action<Button>(this.OnDevFillClicked);
             if (!this.IsEditing)

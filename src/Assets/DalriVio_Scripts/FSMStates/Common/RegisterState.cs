@@ -164,7 +164,7 @@ namespace App.Menus
         {
             if (this.TextInputPassword.aAZ)
             {
-                return GameLog.B(((TextControl) this.TextInputPassword).D());
+                return GameLog.EncodePassword(((TextControl) this.TextInputPassword).D());
             }
             return State.GetState<ProfileManager>().GetConfig().Player.Password;
         }

@@ -118,7 +118,7 @@ namespace Client
 				break;
 			case LoadingPhase.FINISHED:
 				if (IsNested) {
-					GetParent ().Close ();
+					((State)GetParent ()).Close ();
 				} else {
 					Close ();
 				}

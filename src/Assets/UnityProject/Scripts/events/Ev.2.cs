@@ -149,7 +149,7 @@ namespace Client
 			CloseSubState ();
 
 			if (GetParent () != null) {
-				GetParent ().ChangeChild (nState , this);
+				GetParent ().AddChildBefore (nState , this);
 				CurrentSubState = nState;
 
 				SetHintsVisible (false);

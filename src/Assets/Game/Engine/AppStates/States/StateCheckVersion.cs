@@ -24,7 +24,7 @@ namespace Client
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible(c(), true);
+            MenuBarState.SetMenuBarVisible((State)c(), true);
             Scheduler.A();
             base.OnDisable2();
         }
@@ -65,7 +65,7 @@ namespace Client
                 a(GuiReader.A(this, "StateNetworkTransfer"));
                 AppCore.GameLog.A(!(F() == null));
             }
-            MenuBarState.SetMenuBarVisible(c(), false);
+            MenuBarState.SetMenuBarVisible((State)c(), false);
             retryAction = action;
             ShowCanvas(action == null ? CanvasCancel : CanvasCancelRetry);
             if (F() != null)

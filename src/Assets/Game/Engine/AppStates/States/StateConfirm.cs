@@ -23,7 +23,7 @@ namespace Client
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible(c(), true);
+            MenuBarState.SetMenuBarVisible((State)c(), true);
             base.OnDisable2();
         }
 
@@ -31,7 +31,7 @@ namespace Client
         {
             base.OnEnable2();
             a(GuiReader.A(this, "StateConfirm"));
-            MenuBarState.SetMenuBarVisible(c(), false);
+            MenuBarState.SetMenuBarVisible((State)c(), false);
             ButtonOk.Clicked = OnButtonClicked;
             ButtonCancel.Clicked = OnButtonClicked;
             qb = true;
