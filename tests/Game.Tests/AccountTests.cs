@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.IO;
+using App.Menus;
+using App.Services;
+using AppCore;
+using Client;
+using Magic.Game.Common.Profile;
+using Magic.Gui.Unity.Controls;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class AccountTests
+	{
+		private class Host : State
+		{
+		}
+
+		private static ProfileManager Profiles(params string[] nicknames)
+		{
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menus-tests-" + Path.GetRandomFileName());
+			Directory.CreateDirectory(Application.persistentDataPath);
+			List<XmlProfile> list = new List<XmlProfile>();
+			foreach (string nickname in nicknames) {
+				list.Add(new XmlProfile(nickname, GameLog.EncodePassword("secret")));
+			}
+			ProfileManager profiles = State.GetState<ProfileManager>();
+			profiles.SetConfig(new XmlProfiles { ProfilList = list });
+			return profiles;
+		}
+
+		[Fact]
+		public void ProfileManagerSelectsRemovesAndSavesProfiles()
+		{
+			ProfileManager profiles = Profiles("DefaultUser");
+			List<XmlProfile> list = ((ConfigStore<XmlProfiles>)profiles).GetConfig().ProfilList;
+			XmlProfile anna = profiles.SelectProfile("anna", "a1");
+			Assert.Equal(new[] { "anna" }, list.ConvertAll(p => p.Player.Nickname));
+			profiles.SelectProfile("bert", "b1");
+			Assert.Equal("bert", profiles.GetConfig().Player.Nickname);
+			Assert.Same(anna, profiles.SelectProfile("anna", "a2"));
+			Assert.Equal("a2", profiles.GetConfig().Player.Password);
+			profiles.RemoveCurrentProfile();
+			Assert.Equal("bert", profiles.GetConfig().Player.Nickname);
+			((ConfigStore<XmlProfiles>)profiles).Save();
+			XmlProfiles saved = (XmlProfiles)Magic.Game.Common.Profile.ContentTools.XmlTools.LoadXml(Path.Combine(Application.persistentDataPath, "Profiles.xml"));
+			Assert.Equal(new[] { "bert" }, saved.ProfilList.ConvertAll(p => p.Player.Nickname));
+			profiles.RemoveCurrentProfile();
+			Assert.True(profiles.GetConfig().IsDefaultProfile);
+		}
+
+		[Fact]
+		public void LoginTakesTheProfilePartsFromTheProfileSyncAnswer()
+		{
+			ProfileManager profiles = Profiles("anna");
+			XmlDictionary appearance = new XmlDictionary();
+			appearance["Dress"] = "3";
+			XmlDictionary controls = new XmlDictionary();
+			controls["Tilt"] = "1";
+			NetworkTransferState session = State.GetState<NetworkTransferState>();
+			ProfileSyncCommand sync = new ProfileSyncCommand();
+			sync.wP = new Dictionary<Property, string> { { Property.APPEARANCE, appearance.ToString() }, { Property.CONTROLS, controls.ToString() } };
+			session.AddCommand(sync);
+			State.GetState<LoginState>().OnChildClosed(session);
+			XmlProfile profile = profiles.GetConfig();
+			Assert.Equal("3", profile.Settings["Dress"]);
+			Assert.Equal("1", profile.Controls["Tilt"]);
+			Assert.True(profile.Settings.OnlineSaved);
+			Assert.True(profile.Controls.OnlineSaved);
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Profiles.xml")));
+		}
+
+		[Theory]
+		[InlineData("anna", "secret", "secret", "anna@example.com", true)]
+		[InlineData("", "secret", "secret", "anna@example.com", false)]
+		[InlineData("anna", "secret", "secrets", "anna@example.com", false)]
+		[InlineData("anna", "secret", "secret", "anna@example", false)]
+		public void RegistrationFormIsSentOnlyWhenValid(string nickname, string password, string confirm, string email, bool valid)
+		{
+			Host host = State.GetState<Host>();
+			ControlNode.f().AddChild(host);
+			RegisterQuickState register = State.GetState<RegisterQuickState>();
+			register.IsEditing = true;
+			host.AddChild(register);
+			register.TextInputNickname.A(nickname);
+			register.TextInputPassword.A(password);
+			register.TextInputConfirm.A(confirm);
+			register.TextInputEmail.A(email);
+			register.C();
+			Assert.Equal(valid, ((Control)register.ButtonNext).E());
+			register.Close();
+		}
+	}
+}
