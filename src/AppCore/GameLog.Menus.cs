@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using System.Text;
 
 namespace AppCore
@@ -10,7 +9,7 @@ namespace AppCore
 		public static string EncodePassword(string password)
 		{
 			StringBuilder hex = new StringBuilder();
-			foreach (byte b in MD5.HashData(Encoding.UTF8.GetBytes(password ?? string.Empty))) {
+			foreach (byte b in System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(password))) {
 				hex.Append(b.ToString("x2"));
 			}
 			return hex.ToString();

@@ -64,7 +64,7 @@ namespace Client
 			IsNested = true;
 			Closing = false;
 
-			SetButtons (true);
+			c (true);
 
 			if (ResourcesReady) {
 				StartLoading ();
@@ -153,7 +153,7 @@ namespace Client
 
 			ButtonCancelLoading.Clicked = ButtonCancelClickedHandler;
 
-			SetButtons (false);
+			c (false);
 
 			Modal = true;
 
