@@ -160,7 +160,7 @@ namespace App.Skiing
             TimingUpdated = false;
             int key;
             float value;
-            for (bool found = Race.ZR.ReadKey(Profile.aDR, out key, out value); found; found = Race.ZR.ReadKey(Profile.aDR, out key, out value))
+            for (bool found = Race.KeyEvents.ReadKey(Profile.aDR, out key, out value); found; found = Race.KeyEvents.ReadKey(Profile.aDR, out key, out value))
             {
                 int channel = key;
                 if (channel != 0)
@@ -525,7 +525,7 @@ namespace App.Skiing
 
         public virtual void Reset()
         {
-            Race.ZR.RewindKeyTo(0);
+            Race.KeyEvents.RewindKeyTo(0);
         }
 
         private void DestroyTextures()
@@ -550,7 +550,7 @@ namespace App.Skiing
             {
                 foreach (DressCustomizer d in componentsInChildren)
                 {
-                    DressData skier = Race.Zs as DressData;
+                    DressData skier = Race.Configuration as DressData;
                     if (skier != null)
                     {
                         d.Color0 = skier.DressColor1;
@@ -947,13 +947,13 @@ namespace App.Skiing
             string value = string.Empty;
             if (Controls.TryGetValue("CameraTilt", out value))
             {
-                flag |= !value.Equals(options.a().ToString());
+                flag |= !value.Equals(options.CamTilt.ToString());
             }
             else
             {
                 flag = true;
             }
-            Controls["CameraTilt"] = options.a().ToString();
+            Controls["CameraTilt"] = options.CamTilt.ToString();
             string scheme = string.Empty;
             if (Controls.TryGetValue("CurrentScheme", out scheme))
             {
@@ -964,7 +964,7 @@ namespace App.Skiing
                 flag = true;
             }
             Controls["CurrentScheme"] = options.selectedItem.SchemeName;
-            foreach (ControlsOptions.SwipeItem item in options.Items())
+            foreach (ControlsOptions.SwipeItem item in options.Items)
             {
                 ControlBase control = item.Scheme;
                 flag |= control.NeedsRedraw();
@@ -981,7 +981,7 @@ namespace App.Skiing
             {
                 return;
             }
-            if (((SkierBase)raceState.GetController().A()).IsLoaded())
+            if (((SkierBase)raceState.GetController().GetPlayerSkier()).IsLoaded())
             {
                 for (int i = 0; i < 5; i++)
                 {

@@ -6,7 +6,7 @@ namespace App.Skiing {
         private void ContinueToRace()
         {
             RaceState race = State.GetState<RaceState>();
-            if ((race.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !race.IsTimeLimitExceeded())
+            if ((((App.Menus.RaceState)race).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !race.IsTimeLimitExceeded())
             {
                 this.ChangeState<PostRaceState>();
             }

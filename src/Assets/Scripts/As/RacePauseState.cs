@@ -55,7 +55,7 @@ namespace App.Skiing {
             if (this.GetParent() is State)
             {
                 RaceState race = State.GetState<RaceState>();
-                race.GetController().PrepareReplay();
+                race.GetController().RecordFinishTick();
                 RaceLoadState2 loadState = State.GetState<RaceLoadState2>();
                 loadState.LoadedRace = race.GetController().GetSkier().Race;
                 State parent = this.GetParent() as State;
@@ -80,12 +80,12 @@ namespace App.Skiing {
 
         private void OnSettingsClicked(Button button)
         {
-            StateNavigator.Open(this, () => this.OpenOptions(button));
+            this.MenuAnimator.ShowThen(this, () => this.OpenOptions(button));
         }
 
         private void OnControlsClicked(Button button)
         {
-            StateNavigator.Open(this, () => this.OpenOptions(button));
+            this.MenuAnimator.ShowThen(this, () => this.OpenOptions(button));
         }
 
         private void ReturnToStartMenu()
@@ -188,7 +188,7 @@ namespace App.Skiing {
             this.ButtonSettings.Clicked = new Action<Button>(this.OnSettingsClicked);
             this.ButtonControls.Clicked = new Action<Button>(this.OnControlsClicked);
             this.ButtonControls.SetEnabled(!race.IsLoaded());
-            this.ButtonReplay.SetEnabled(race.GetController().HasStarted());
+            this.ButtonReplay.SetEnabled(race.GetController().IsRunning());
             this.GetParent().AddChildBefore(State.GetState<RaceOverlay>(), this);
             this.adManager = State.GetState<AdMobPluginManager>();
             this.adVisible = true;

@@ -113,14 +113,14 @@ namespace App.Skiing {
 
         private bool MatchesCurrentRace(XmlGameUserConfig.GhostDataPair pair)
         {
-            return (((pair.Track == this.raceSession.GetTrackName()) && (pair.Weather == this.raceSession.GetWeather())) && (pair.GameMode == this.raceSession.GetGameMode()));
+            return (((pair.Track == ((App.Menus.RaceState)this.raceSession).GetTrackName()) && (pair.Weather == this.raceSession.GetWeather())) && (pair.GameMode == ((App.Menus.RaceState)this.raceSession).GetGameMode()));
         }
 
         public void UpdateHud()
         {
             int playerTime = 0;
             int ghostTime = 0;
-            if (this.raceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
+            if (((App.Menus.RaceState)this.raceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
             {
                 playerTime = this.skier.Race.FinalTime;
                 if (this.ghostRecord != null)
@@ -152,7 +152,7 @@ namespace App.Skiing {
         protected virtual void GoToResultsState()
         {
             State.GetState<RaceResultsPage>().BestResult = this.ghostRecord;
-            if ((this.raceSession.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
+            if ((((App.Menus.RaceState)this.raceSession).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
             {
                 base.ChangeState<RaceResultsState>();
             }
@@ -182,7 +182,7 @@ namespace App.Skiing {
                 this.RemoveChild(State.GetState<ControlHintState>());
             }
             this.raceSession.Physics.ChangeState(RaceHud.HudState.STARTTAP, this.ghostRecord != null, true);
-            this.raceSession.GetController().BeginRace();
+            this.raceSession.GetController().StartSkiers();
         }
 
         protected void ProcessRaceEvents()
@@ -297,11 +297,11 @@ namespace App.Skiing {
                 GUIText playerText = this.raceSession.Physics.PlayerText;
                 if (playerText != null)
                 {
-                    float time = this.raceSession.GetController().GetTimer().GetElapsed();
+                    float time = this.raceSession.GetController().GetClock().GetSimulatedTime();
                     time = Mathf.Max(time, 0f);
                     string str = RaceState.SetStartTime(time);
                     playerText.text = string.Empty;
-                    if (this.raceSession.Physics.CurrentState != RaceHud.HudState.RACING)
+                    if (this.raceSession.Physics.CurrentHudState != RaceHud.HudState.RACING)
                     {
                         playerText.text += this.playerName;
                         playerText.text = playerText.text + ":" + this.timeSpacing;
@@ -313,7 +313,7 @@ namespace App.Skiing {
 
         protected void UpdateTimeLimit()
         {
-            if ((this.raceSession.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
+            if ((((App.Menus.RaceState)this.raceSession).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
             {
                 float remaining = this.timeLimit - GameLog.GetTime();
                 if (remaining < 0f)
@@ -357,28 +357,28 @@ namespace App.Skiing {
 
         protected void Finish()
         {
-            this.raceSession.GetController().EndRace();
+            this.raceSession.GetController().StopRace();
             this.GoToResultsState();
         }
 
         private void SubmitRaceResult()
         {
-            if (((this.skier != null) && (this.raceSession != null)) && ((this.raceSession.GetController() != null) && (this.skier.GetStatus() != SkierBase.SkierStatus.BEFORE_START)))
+            if (((this.skier != null) && (this.raceSession != null)) && ((this.raceSession.GetController() != null) && (((SkierBase)this.skier).GetStatus() != SkierBase.SkierStatus.BEFORE_START)))
             {
                 RaceData race = this.skier.Race;
                 int laps = this.raceSession.Laps;
-                int trackId = this.raceSession.GetTrackId();
+                int trackId = ((App.Menus.RaceState)this.raceSession).GetTrackId();
                 int weather = (int) this.raceSession.GetWeather();
-                Magic.Game.Common.User.RaceType raceType = this.raceSession.GetRaceType();
-                Magic.Game.Common.User.GameMode gameMode = this.raceSession.GetGameMode();
-                float elapsed = this.raceSession.GetController().GetTimer().GetElapsed();
+                Magic.Game.Common.User.RaceType raceType = ((App.Menus.RaceState)this.raceSession).GetRaceType();
+                Magic.Game.Common.User.GameMode gameMode = ((App.Menus.RaceState)this.raceSession).GetGameMode();
+                float elapsed = this.raceSession.GetController().GetClock().GetSimulatedTime();
                 int time = (race.FinalTime <= 0) ? ((int) (elapsed * 1000f)) : race.FinalTime;
                 int distance = race.Distance;
                 int attempts = 1;
                 int finished = (race.FinalTime <= 0) ? 0 : 1;
                 int bonus = 0;
                 int checkpointCount = race.CheckpointCount;
-                int topSpeed = race.GetTopSpeed();
+                int topSpeed = ((App.Menus.RaceData)race).GetTopSpeed();
                 int checkpoint = race.GetCheckpoint();
                 State.GetState<AdSlotRegistry>().GetSession().GetTracker().ReportRace(laps, trackId, weather, gameMode, raceType, time, distance, attempts, finished, bonus, topSpeed, checkpoint, checkpointCount);
             }
@@ -468,7 +468,7 @@ namespace App.Skiing {
                 this.replaySpeedIndex = 1;
                 this.raceSession.Physics.GetReplayLayout().TextSpeed.text = ((float) this.replaySpeeds[this.replaySpeedIndex]) + "x";
             }
-            if (((this.raceSession.GetScene() != null) && this.raceSession.GetScene().IsEnabled()) && (this.raceSession.GetScene().GetControl() is TiltControl))
+            if (((this.raceSession.GetScene() != null) && this.raceSession.GetScene().Enabled) && (this.raceSession.GetScene().GetSelectedScheme() is TiltControl))
             {
                 MobileTiltCam componentInChildren = this.raceSession.GetController().CameraRig.GetComponentInChildren<MobileTiltCam>();
                 if ((componentInChildren != null) && !this.raceSession.IsLoaded())
@@ -480,13 +480,13 @@ namespace App.Skiing {
             this.checkpointFlashTime = 0f;
             this.distanceMarker = -1;
             this.startCountdown = 3f;
-            this.timeLimit = this.raceSession.GetStartTime();
+            this.timeLimit = ((App.Menus.RaceState)this.raceSession).GetStartTime();
             float now = GameLog.GetTime();
             if (this.timeLimit > (now + this.raceSession.GetTimeLimit()))
             {
                 this.timeLimit = now + this.raceSession.GetTimeLimit();
             }
-            if ((this.raceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
+            if ((((App.Menus.RaceState)this.raceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
             {
                 string ghostData;
                 this.raceSession.RequestTrack((string) null);
@@ -505,11 +505,11 @@ namespace App.Skiing {
             this.skier = this.raceSession.GetController().GetSkier();
             this.ghostRecord = !this.isGhostRace ? this.raceSession.PendingTrack : null;
             Magic.Game.Common.Profile.XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
-            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Environment.PlayerName : Localizer.Localize(profile.Player.Nickname);
+            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Environment.Value : Localizer.Localize(profile.Player.Nickname);
             this.ghostName = string.Empty;
             if (this.ghostRecord != null)
             {
-                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Environment.PlayerName : Localizer.Localize(profile.Player.Nickname);
+                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Environment.Value : Localizer.Localize(profile.Player.Nickname);
             }
             this.UpdateHud();
             if (this.raceSession.StartBeep != null)
@@ -531,7 +531,7 @@ namespace App.Skiing {
                 MobileTiltCam componentInChildren;
                 if (((componentInChildren = this.raceSession.GetController().CameraRig.GetComponentInChildren<MobileTiltCam>()) != null) && !this.raceSession.IsLoaded())
                 {
-                    bool flag = (this.raceSession.GetScene().GetControl() is TiltControl) && this.raceSession.GetScene().IsEnabled();
+                    bool flag = (this.raceSession.GetScene().GetSelectedScheme() is TiltControl) && this.raceSession.GetScene().Enabled;
                     componentInChildren.Enabled = flag;
                 }
             }
@@ -562,7 +562,7 @@ namespace App.Skiing {
                     this.ChangeReplaySpeed(false);
                     break;
             }
-            if (!this.raceSession.GetController().HasStarted())
+            if (!this.raceSession.GetController().IsRunning())
             {
                 if (this.raceSession.IsPaused() || (!Input.anyKey && !this.raceSession.IsLoaded()))
                 {
@@ -585,7 +585,7 @@ namespace App.Skiing {
                 this.UpdateRaceHud();
                 if (this.skier != null)
                 {
-                    SkierBase.SkierStatus status = this.skier.GetStatus();
+                    SkierBase.SkierStatus status = ((SkierBase)this.skier).GetStatus();
                     switch (status)
                     {
                         case SkierBase.SkierStatus.STARTING:

@@ -72,18 +72,18 @@ namespace App.Skiing
             XmlAppEdition edition = State.GetState<EditionState>().Edition;
             VehicleSettingsGroup.LocationMode locationMode = (edition.Locations.Length <= 0) ? VehicleSettingsGroup.LocationMode.None : VehicleSettingsGroup.LocationMode.Available;
             State.GetState<NetworkTransferState>().AddCommand(new SubmitResultCommand(null, payload));
-            if (race.GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING)
+            if (((App.Menus.RaceState)race).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING)
             {
-                State.GetState<NetworkTransferState>().AddCommand(new VehicleSettingsGroup(null, race.Laps, (int) race.GetWeather(), this.GetAdSlot(), race.GetGameMode(), locationMode));
-                State.GetState<NetworkTransferState>().AddCommand(new EntryCommand(null, race.Laps, (int) race.GetWeather(), race.GetGameMode()));
-                State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, race.GhostMode, race.GhostParam, race.Laps, (int) race.GetWeather(), race.GetGameMode()));
+                State.GetState<NetworkTransferState>().AddCommand(new VehicleSettingsGroup(null, race.Laps, (int) race.GetWeather(), this.GetAdSlot(), ((App.Menus.RaceState)race).GetGameMode(), locationMode));
+                State.GetState<NetworkTransferState>().AddCommand(new EntryCommand(null, race.Laps, (int) race.GetWeather(), ((App.Menus.RaceState)race).GetGameMode()));
+                State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, race.GhostMode, race.GhostParam, race.Laps, (int) race.GetWeather(), ((App.Menus.RaceState)race).GetGameMode()));
             }
-            else if ((race.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT) || (race.GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT))
+            else if ((((App.Menus.RaceState)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT) || (((App.Menus.RaceState)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT))
             {
-                bool isPrivate = race.GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
-                State.GetState<NetworkTransferState>().AddCommand(new VehicleSettingsGroup(null, race.GetTrackId(), this.GetAdSlot(), locationMode));
-                State.GetState<NetworkTransferState>().AddCommand(new EntryCommand(null, race.GetTrackId(), isPrivate));
-                State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, race.GhostMode, race.GhostParam, race.GetTrackId(), isPrivate));
+                bool isPrivate = ((App.Menus.RaceState)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
+                State.GetState<NetworkTransferState>().AddCommand(new VehicleSettingsGroup(null, ((App.Menus.RaceState)race).GetTrackId(), this.GetAdSlot(), locationMode));
+                State.GetState<NetworkTransferState>().AddCommand(new EntryCommand(null, ((App.Menus.RaceState)race).GetTrackId(), isPrivate));
+                State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, race.GhostMode, race.GhostParam, ((App.Menus.RaceState)race).GetTrackId(), isPrivate));
             }
             this.AddChild<NetworkTransferState>();
             race.Initialize(0, 0f);

@@ -176,7 +176,7 @@ namespace App.Skiing
         }
         private void OnSettingsClicked(Button button)
         {
-            StateNavigator.A(this, delegate
+            this.MenuAnimator.ShowThen(this, delegate
             {
                 this.OpenOptions(button);
             });
@@ -184,7 +184,7 @@ namespace App.Skiing
 
         private void OnControlsClicked(Button button)
         {
-            StateNavigator.A(this, delegate
+            this.MenuAnimator.ShowThen(this, delegate
             {
                 this.OpenOptions(button);
             });

@@ -191,9 +191,9 @@ namespace App.Skiing
             {
                 TrackSelectionState activeRace = State.GetState<TrackSelectionState>();
 
-                if (activeRace.selectedTrack.aV != null)
+                if (activeRace.selectedTrack.UnlockEntry != null)
                 {
-                    base.SetWeather((Magic.Game.Common.User.Weather)activeRace.selectedTrack.aV.WeatherId);
+                    base.SetWeather((Magic.Game.Common.User.Weather)activeRace.selectedTrack.UnlockEntry.WeatherId);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ namespace App.Skiing
             }
 
             LoadingState physicRoot = State.GetState<LoadingState>();
-            if (!((ControlNode)physicRoot).i())
+            if (!((State)physicRoot).i())
             {
                 AddChild(physicRoot);
                 physicRoot.IsNested = false;
@@ -341,7 +341,7 @@ namespace App.Skiing
 
         public void OnApplicationPause()
         {
-            if (!((ControlNode)this).i())
+            if (!((State)this).i())
             {
                 return;
             }
@@ -467,7 +467,7 @@ namespace App.Skiing
             {
                 if (GetScene() != null && GetController().IsRunning())
                 {
-                    GetScene().Update(ref raceData.ZR, GetController().GetClock().aDR);
+                    GetScene().Update(ref raceData.KeyEvents, GetController().GetClock().aDR);
                 }
                 GetController().Update();
             }
@@ -493,7 +493,7 @@ namespace App.Skiing
         public new void GetCheckpoint()
         {
             LoadingState loadingState = State.GetState<LoadingState>();
-            if (!((ControlNode)loadingState).i())
+            if (!((State)loadingState).i())
             {
                 FatalError = false;
                 GameLog.a("FatalError, returning to MainMenu", null);
@@ -520,7 +520,7 @@ namespace App.Skiing
             {
                 if (skier.Controller != null)
                 {
-                    skier.Controller.a();
+                    skier.Controller.Halt();
                 }
             }
         }
@@ -537,7 +537,7 @@ namespace App.Skiing
         {
             if (GetController() != null && GetController().GetPlayerSkier() != null)
             {
-                return GetController().GetPlayerSkier().Race.C();
+                return GetController().GetPlayerSkier().Race.GetSettings();
             }
 
             return null;
@@ -587,7 +587,7 @@ namespace App.Skiing
         {
             if (GetController() != null && GetController().GetPlayerSkier() != null)
             {
-                GetController().GetPlayerSkier().A(settings);
+                GetController().GetPlayerSkier().ApplySettings(settings);
             }
         }
 
@@ -649,10 +649,10 @@ namespace App.Skiing
             if (GetController() != null && GetController().IsTrackReady)
             {
                 int InitialLocation = State.GetState<ProfileManager>().GetConfig().Player.Location;
-                GetController().GetPlayerSkier().Race.ZT.Version = InitialLocation;
+                GetController().GetPlayerSkier().Race.Environment.Version = InitialLocation;
 
                 DressData LastOfflineVehicleSetup = new DressData(State.GetState<ProfileManager>().GetConfig().Settings);
-                GetController().GetPlayerSkier().Race.Zs = LastOfflineVehicleSetup;
+                GetController().GetPlayerSkier().Race.Configuration = LastOfflineVehicleSetup;
 
                 GetController().ProcessSkiers();
             }

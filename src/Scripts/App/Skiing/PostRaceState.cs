@@ -24,7 +24,7 @@ namespace App.Skiing
 				TrackRecordCommand command2 = networkTransfer.GetCommand<TrackRecordCommand>();
 				if (command2 != null)
 				{
-					raceState.ApplyRecord(command2.Record, command2.Settings);
+					raceState.Initialize(command2.Record, command2.Settings);
 					ProceedWithAssetsReallocation();
 					return;
 				}
@@ -41,16 +41,16 @@ namespace App.Skiing
 			RaceState raceState = State.GetState<RaceState>();
 			raceState.RequestTrack(null);
 			raceState.GetTrackName();
-			if (raceState.GetRaceType() == RaceType.QUALIFYING)
+			if (((App.Menus.RaceState)raceState).GetRaceType() == RaceType.QUALIFYING)
 			{
-				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, raceState.Laps, (int)raceState.GetWeather(), raceState.GetGameMode()));
-				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, raceState.Laps, (int)raceState.GetWeather(), raceState.GetGameMode()));
+				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, raceState.Laps, (int)raceState.GetWeather(), ((App.Menus.RaceState)raceState).GetGameMode()));
+				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, raceState.Laps, (int)raceState.GetWeather(), ((App.Menus.RaceState)raceState).GetGameMode()));
 			}
-			else if (raceState.GetRaceType() == RaceType.TOURNAMENT || raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT)
+			else if (((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TOURNAMENT || ((App.Menus.RaceState)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT)
 			{
-				bool type = raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT;
-				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, raceState.GetTrackId(), type));
-				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, raceState.GetTrackId(), type));
+				bool type = ((App.Menus.RaceState)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT;
+				State.GetState<NetworkTransferState>().AddCommand(new TrackRecordCommand(null, ((App.Menus.RaceState)raceState).GetTrackId(), type));
+				State.GetState<NetworkTransferState>().AddCommand(new GhostSettings(null, raceState.GhostMode, raceState.GhostParam, ((App.Menus.RaceState)raceState).GetTrackId(), type));
 			}
 			AddChild<NetworkTransferState>();
 		}

@@ -194,8 +194,8 @@ namespace App.Skiing
 			SetLayout((UiLayout)GuiReader.Read(this, "StateGameRaceFinished"));
 			InitializeMenu();
 			RaceState raceState = State.GetState<RaceState>();
-			isTournament = raceState.GetRaceType() == RaceType.TOURNAMENT;
-			isTraining = raceState.GetRaceType() == RaceType.TRAINING;
+			isTournament = ((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TOURNAMENT;
+			isTraining = ((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TRAINING;
 			ButtonRestart.Clicked = delegate
 			{
 				InvokeAfterClose(OnRestartButtonPressed, true);
@@ -217,21 +217,21 @@ namespace App.Skiing
 			};
 			ButtonSettings.Clicked = delegate(Button button)
 			{
-				MenuAnimator.Play(this, delegate
+				MenuAnimator.ShowThen(this, delegate
 				{
 					HandleMenuStart(button);
 				});
 			};
 			ButtonControls.Clicked = delegate(Button button)
 			{
-				MenuAnimator.Play(this, delegate
+				MenuAnimator.ShowThen(this, delegate
 				{
 					HandleMenuStart(button);
 				});
 			};
 			ButtonControls.SetActive(raceState.GetScene() != null);
 			TrackSelectionState trackSelection = State.GetState<TrackSelectionState>();
-			isOnline = trackSelection.selectedTrack.IsOnline;
+			isOnline = trackSelection.selectedTrack.IsBonus;
 			string rankingUrl = Localizer.GetOrDefault("EditionRankingUrl", string.Empty);
 			ButtonWebRanking.Visible = !isTraining && !string.IsNullOrEmpty(rankingUrl);
 			if (!string.IsNullOrEmpty(rankingUrl))
@@ -250,7 +250,7 @@ namespace App.Skiing
 				}
 			}
 			CanvasMenuBar.Visible = false;
-			playerNickname = raceState.GetController().GetSkier().Race.Environment.Nickname;
+			playerNickname = raceState.GetController().GetSkier().Race.Environment.Value;
 			socialNameTimer = -1f;
 			bool flag = true;
 			if (BestResult != null)
@@ -261,14 +261,14 @@ namespace App.Skiing
 			if (gameObject != null)
 			{
 				raceState.GetController().GetSkier().ShowModel();
-				raceState.GetController().GetSkier().SetPose(new Vector3F(gameObject.transform.position), new Quaternion2(gameObject.transform.rotation));
-				raceState.GetController().GetSkier().Animator.ShowBestTimeIndicator = flag;
+				raceState.GetController().GetSkier().ApplyPose(new Vector3F(gameObject.transform.position), new Quaternion2(gameObject.transform.rotation));
+				raceState.GetController().GetSkier().Animator.UseWinClip = flag;
 				raceState.GetController().GetSkier().SetStatus(SkierBase.SkierStatus.FINISHANIMATION);
 				GameObject gameObject2 = GameObject.Find("EndCamera");
 				if (gameObject2 != null)
 				{
-					raceState.GetController().CameraObject.GetComponent<SmoothFollowGame>().Pause = true;
-					Transform transform = raceState.GetController().CameraObject.transform;
+					raceState.GetController().CameraRig.GetComponent<SmoothFollowGame>().Pause = true;
+					Transform transform = raceState.GetController().CameraRig.transform;
 					transform.parent = gameObject2.transform;
 					transform.localPosition = Vector3.zero;
 					transform.localRotation = Quaternion.identity;
@@ -288,9 +288,9 @@ namespace App.Skiing
 				App.Menus.RaceData race = raceState.GetController().GetSkier().Race;
 				isNewBest = (BestResult == null || !(race.FinalTime > BestResult.FinalTime));
 				ParticipantEntry highscoreEntry = new ParticipantEntry();
-				highscoreEntry.Nickname = race.Environment.Nickname;
-				highscoreEntry.Edition = race.Environment.Edition;
-				highscoreEntry.Location = race.Environment.Location;
+				highscoreEntry.Nickname = race.Environment.Value;
+				highscoreEntry.Edition = race.Environment.Name;
+				highscoreEntry.Location = race.Environment.Version;
 				highscoreEntry.Time = race.FinalTime;
 				highscoreEntry.Position = ((!isNewBest) ? 2 : 1);
 				highscoreEntry.Percentage = -1f;
@@ -304,9 +304,9 @@ namespace App.Skiing
 				int num = 0;
 				if (BestResult != null)
 				{
-					highscoreEntry2.Nickname = BestResult.Environment.Nickname;
-					highscoreEntry2.Edition = BestResult.Environment.Edition;
-					highscoreEntry2.Location = BestResult.Environment.Location;
+					highscoreEntry2.Nickname = BestResult.Environment.Value;
+					highscoreEntry2.Edition = BestResult.Environment.Name;
+					highscoreEntry2.Location = BestResult.Environment.Version;
 					highscoreEntry2.Time = BestResult.FinalTime;
 					highscoreEntry2.Position = ((!isNewBest) ? 1 : 2);
 					highscoreEntry2.Percentage = -1f;
@@ -324,7 +324,7 @@ namespace App.Skiing
 				if (isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = xmlGameUserConfig.TrainingGhosts.FirstOrDefault((XmlGameUserConfig.GhostDataPair n) => n.Track == raceState.GetTrackName() && n.Weather == raceState.GetWeather() && n.GameMode == raceState.GetGameMode());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = xmlGameUserConfig.TrainingGhosts.FirstOrDefault((XmlGameUserConfig.GhostDataPair n) => n.Track == ((App.Menus.RaceState)raceState).GetTrackName() && n.Weather == raceState.GetWeather() && n.GameMode == ((App.Menus.RaceState)raceState).GetGameMode());
 					if (ghostDataPair != null)
 					{
 						ghostDataPair.Data = race.Serialize();
@@ -334,9 +334,9 @@ namespace App.Skiing
 						List<XmlGameUserConfig.GhostDataPair> trainingGhosts = xmlGameUserConfig.TrainingGhosts;
 						XmlGameUserConfig.GhostDataPair ghostDataPair3 = new XmlGameUserConfig.GhostDataPair();
 						ghostDataPair3.Data = race.Serialize();
-						ghostDataPair3.Track = raceState.GetTrackName();
+						ghostDataPair3.Track = ((App.Menus.RaceState)raceState).GetTrackName();
 						ghostDataPair3.Weather = raceState.GetWeather();
-						ghostDataPair3.GameMode = raceState.GetGameMode();
+						ghostDataPair3.GameMode = ((App.Menus.RaceState)raceState).GetGameMode();
 						trainingGhosts.Add(ghostDataPair3);
 					}
 					State.GetState<UserConfigState>().Save();
@@ -353,7 +353,7 @@ namespace App.Skiing
 					playerHighScoreList.Add(new RankPage());
 				}
 				SwitchGetRank(RANK_INDEX_REGIONAL);
-				if (isOnline || raceState.GetGameMode() == GameMode.MINIMODE_ROWDY)
+				if (isOnline || ((App.Menus.RaceState)raceState).GetGameMode() == GameMode.MINIMODE_ROWDY)
 				{
 					LabelRankTitle.Text = Localizer.Get("Online");
 				}
@@ -363,7 +363,7 @@ namespace App.Skiing
 				}
 				StartHighscoresAggregation();
 			}
-			LabelRankTitleSub.Text = Localizer.Get(raceState.GetTrackName());
+			LabelRankTitleSub.Text = Localizer.Get(((App.Menus.RaceState)raceState).GetTrackName());
 		}
 
 		public override void UpdateMenu()
@@ -526,7 +526,7 @@ namespace App.Skiing
 			Image controlById2 = rankCanvas.GetControlById<Image>("ImageBgHl");
 			if (controlById != null && controlById2 != null)
 			{
-				if (raceState.GetRaceType() == RaceType.TRAINING)
+				if (((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TRAINING)
 				{
 					currentPlayer &= ((!isNewBest) ? (currentEntry == 1) : (currentEntry == 0));
 				}
@@ -586,12 +586,12 @@ namespace App.Skiing
 		private string GetTrackId()
 		{
 			RaceState raceState = State.GetState<RaceState>();
-			if (raceState.GetRaceType() == RaceType.TOURNAMENT)
+			if (((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TOURNAMENT)
 			{
-				return raceState.GetTrackId().ToString();
+				return ((App.Menus.RaceState)raceState).GetTrackId().ToString();
 			}
 			XmlTrackActivatorEntry[] tracks = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
-			XmlTrackActivatorEntry xmlTrackActivatorEntry = tracks.FirstOrDefault((XmlTrackActivatorEntry t) => t.TrackId == raceState.Laps && t.WeatherId == (int)raceState.GetWeather() && t.RaceClass == (int)raceState.GetGameMode());
+			XmlTrackActivatorEntry xmlTrackActivatorEntry = tracks.FirstOrDefault((XmlTrackActivatorEntry t) => t.TrackId == raceState.Laps && t.WeatherId == (int)raceState.GetWeather() && t.RaceClass == (int)((App.Menus.RaceState)raceState).GetGameMode());
 			return (xmlTrackActivatorEntry != null) ? xmlTrackActivatorEntry.Id.ToString() : string.Empty;
 		}
 
@@ -670,13 +670,13 @@ namespace App.Skiing
 			}
 			if (!string.IsNullOrEmpty(PendingBestTimeMessage))
 			{
-				bool flag = State.GetState<ProfileManager>().GetConfig().Player.SocialNetworkType == 2 && !(State.GetState<RaceState>().GetRaceType() == RaceType.TRAINING);
+				bool flag = State.GetState<ProfileManager>().GetConfig().Player.SocialNetworkType == 2 && !(((App.Menus.RaceState)State.GetState<RaceState>()).GetRaceType() == RaceType.TRAINING);
 				if (flag)
 				{
 					string text2 = PendingBestTimeMessage + " ";
 					FacebookPostState et = State.GetState<FacebookPostState>();
 					RaceState raceState = State.GetState<RaceState>();
-					if (raceState.GetRaceType() == RaceType.TOURNAMENT)
+					if (((App.Menus.RaceState)raceState).GetRaceType() == RaceType.TOURNAMENT)
 					{
 						text2 += Localizer.Get("StateGameRaceFinished.ConfirmBestTimeT");
 						et.PostMessageTemplate = Localizer.Get("StateGameRaceFinished.PostBestTimeT");
@@ -684,9 +684,9 @@ namespace App.Skiing
 					else
 					{
 						text2 += Localizer.Get("StateGameRaceFinished.ConfirmBestTimeQ");
-						et.PostMessageTemplate = Localizer.Get("StateGameRaceFinished.PostBestTimeQ." + raceState.GetGameMode());
+						et.PostMessageTemplate = Localizer.Get("StateGameRaceFinished.PostBestTimeQ." + ((App.Menus.RaceState)raceState).GetGameMode());
 					}
-					string text3 = Localizer.Get(raceState.GetTrackName());
+					string text3 = Localizer.Get(((App.Menus.RaceState)raceState).GetTrackName());
 					string text4 = Localizer.Get(Enum.GetName(typeof(Weather), raceState.GetWeather()));
 					et.LoginMessage = text2.Replace("%t%", text3);
 					et.PostMessageTemplate = et.PostMessageTemplate.Replace("%t%", text3);
@@ -781,7 +781,7 @@ namespace App.Skiing
 			}
 			else if (isTraining || !CheckSocialShare())
 			{
-				State.GetState<RaceState>().Physics.Stop();
+				State.GetState<RaceState>().Physics.HideHud();
 				CanvasContent.Visible = true;
 				CanvasMenuBar.Visible = true;
 			}
@@ -795,7 +795,7 @@ namespace App.Skiing
 				return;
 			}
 			App.Menu.RaceData raceData = State.GetState<RaceState>().GetController().GetSkier().Race;
-			string nick = raceData.Environment.Nickname;
+			string nick = raceData.Environment.Value;
 			if (OnlineRanks == null)
 			{
 				return;
@@ -806,9 +806,9 @@ namespace App.Skiing
 				{
 					continue;
 				}
-				if (State.GetState<RaceState>().GetRaceType() == RaceType.TOURNAMENT || State.GetState<RaceState>().GetRaceType() == RaceType.TOURNAMENT_CLOSED)
+				if (((App.Menus.RaceState)State.GetState<RaceState>()).GetRaceType() == RaceType.TOURNAMENT || ((App.Menus.RaceState)State.GetState<RaceState>()).GetRaceType() == RaceType.TOURNAMENT_CLOSED)
 				{
-					int trackId = State.GetState<RaceState>().GetTrackId();
+					int trackId = ((App.Menus.RaceState)State.GetState<RaceState>()).GetTrackId();
 					if (dictionary.TryGetValue(trackId, out CompetitionRank value))
 					{
 						value.Time = OnlineRanks[i].Time;

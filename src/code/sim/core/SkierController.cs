@@ -134,7 +134,7 @@ namespace App.Skiing
 
 			mInternalSkier.ApplyInput(gameTrackConfiguration.GetSettings());
 
-			bool hasServerCallbacks = this.Race.KeyEvents.D().Count > 0;
+			bool hasServerCallbacks = this.Race.KeyEvents.GetStateEvents().Count > 0;
 			if (hasServerCallbacks) {
 				UsesAsyncPhysics = true;
 			} else {
@@ -221,13 +221,13 @@ namespace App.Skiing
 
 			if (!UsesAsyncPhysics) {
 				if (this.Profile.aDR % 300 == 0) {
-					this.Race.KeyEvents.A(this.Profile.aDR, this.mInternalSkier.GetSteerPoint ());
+					this.Race.KeyEvents.AddState(this.Profile.aDR, this.mInternalSkier.GetSteerPoint ());
 				}
 			} else {
 
 
 				Vector3F skierPos;
-				bool posFound = this.Race.KeyEvents.A (this.Profile.aDR, out skierPos);
+				bool posFound = this.Race.KeyEvents.ReadState (this.Profile.aDR, out skierPos);
 				if (posFound && skierPos != this.mInternalSkier.GetSteerPoint()) {
 					global::AppCore.GameLog.a("Physic is asynchron! " + this.Profile.aDR, null);
 					global::AppCore.GameLog.a(skierPos.ToString(), null);
@@ -238,11 +238,11 @@ namespace App.Skiing
 
 			this.UpdatePose (false);
 
-			this.Animator.Ex = this.mInternalSkier.GetPenalty();
-			this.Animator.EX = this.mInternalSkier.IsFinished ();
+			this.Animator.SteerTarget = this.mInternalSkier.GetPenalty();
+			this.Animator.Turning = this.mInternalSkier.IsFinished ();
 
-			this.Animator.EY = this.mInternalSkier.Throttle;
-			this.Animator.Ey = this.mInternalSkier.Brake;
+			this.Animator.TargetLean = this.mInternalSkier.Throttle;
+			this.Animator.TargetRoll = this.mInternalSkier.Brake;
 
 			float throttle;
 
@@ -257,13 +257,13 @@ namespace App.Skiing
 				throttle = this.mInternalSkier.Grip;
 			}
 
-			this.Animator.EZ = throttle;
+			this.Animator.TargetExtension = throttle;
 
 			if (this.ShadowBlob != null)
 			{
 				Vector3F headCenter = this.mInternalSkier.GetCenter();
 				headCenter.Y = headCenter.Y + 0.15f;
-				this.ShadowBlob.A(headCenter, this.mInternalSkier.GetFrontAxle(), this.mInternalSkier.GetDistance());
+				this.ShadowBlob.SetFrames(headCenter, this.mInternalSkier.GetFrontAxle(), this.mInternalSkier.GetDistance());
 			}
 			// Particle Skispray
 			var speedDif = Mathf.Abs(mInternalSkier.Width - mInternalSkier.Height);
@@ -324,8 +324,8 @@ namespace App.Skiing
 				this.Animator.Reset();
 				if (this.ShadowBlob != null)
 				{
-					this.ShadowBlob.A(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
-					this.ShadowBlob.A(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
+					this.ShadowBlob.SetFrames(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
+					this.ShadowBlob.SetFrames(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
 				}
 			}
 
@@ -339,7 +339,7 @@ namespace App.Skiing
 
 			if (this.ShadowBlob != null)
 			{
-				this.ShadowBlob.A(dtNetworkFrame);
+				this.ShadowBlob.UpdateManual(dtNetworkFrame);
 			}
 		}
 
@@ -992,7 +992,7 @@ namespace App.Skiing
 			}
 
 			var skierTurn = Quaternion.LookRotation(a.ToVector3());
-			float tmp = this.Animator == null ? 0.5f : this.Animator.A();
+			float tmp = this.Animator == null ? 0.5f : this.Animator.GetStance();
 			this.ViewHeight = Mathf.Lerp(SKIING_HEIGHT_BEFORE,
 				                                WIND_LINEAR_FACTOR_BEFORE, tmp);// smooth as well
 			var headOffset =  new Vector3F(0,this.ViewHeight,0);

@@ -75,11 +75,11 @@ namespace App.Skiing
 
 			if (scene != null)
 			{
-				var changed = scene.HasChanges();
+				var changed = scene.StoreSettings();
 
 				if (changed)
 				{
-					this.raceState.Physics.SetControl(scene.GetActiveControl());
+					this.raceState.Physics.CreateLayout(scene.GetSelectedScheme());
 					ControlNode.Broadcast(new SaveCommand(), true);
 				}
 
@@ -97,9 +97,9 @@ namespace App.Skiing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.controlsConfig = this.GetState<Client.ProfileManager>().GetConfig().Controls;
+			this.controlsConfig = State.GetState<Client.ProfileManager>().GetConfig().Controls;
 			this.onlineSaved = this.controlsConfig.OnlineSaved.HasValue && this.controlsConfig.OnlineSaved.Value;
-			this.raceState = this.GetState<RaceState>();
+			this.raceState = State.GetState<RaceState>();
 			this.SetLayout((global::Magic.Gui.Unity.Reader.GuiReader.Read(this, "StateGameRaceOptionsControls")));
 			this.GetLayout().Resized = new Action(this.ResetSwipe);
 			this.CanvasSensitivity.Visible = this.CanvasCamTilt.Visible = false;
@@ -111,7 +111,7 @@ namespace App.Skiing
 			this.tiltReversed = false;
 			this.tiltValue = 0.5f;
 			this.lastTime = -1f;
-			this.camTilt = this.raceState.GetScene().GetCamTilt();
+			this.camTilt = this.raceState.GetScene().GetCameraTilt();
 			this.ButtonCamTilt.Clicked = this.OnCamTiltClicked;
 			this.SliderSensitivity.ValueChanged = this.OnSensitivityChanged;
 		}
@@ -145,7 +145,7 @@ namespace App.Skiing
 				var item = this.Items[index];
 				item.Canvas.SetX(index * item.Canvas.GetRect().width);
 
-				if (index == this.raceState.GetScene().GetSchemeIndex())
+				if (index == this.raceState.GetScene().GetSelectedIndex())
 				{
 					selected = this.Items[index];
 				}

@@ -42,14 +42,14 @@ namespace App.Skiing
 			}
 			else if (child is Client.MessageState)
 			{
-				var startMenu = this.GetState<RaceStartMenu>();
+				var startMenu = State.GetState<RaceStartMenu>();
 				Client.MenuBarState.SetMenuBarVisible(startMenu, true);
 			}
 		}
 
 		public override void OnDisable2()
 		{
-			var config = this.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
+			var config = State.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
 
 			if (config != null)
 			{
@@ -64,7 +64,7 @@ namespace App.Skiing
 				}
 
 				this.raceState.ShowGhost = this.showGhost;
-				this.GetState<global::App.Menus.UserConfigState>().Save();
+				State.GetState<global::App.Menus.UserConfigState>().Save();
 			}
 
 			base.OnDisable2();
@@ -73,8 +73,8 @@ namespace App.Skiing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.GetState<RaceStartMenu>().IsRestartRequested = true;
-			this.raceState = this.GetState<RaceState>();
+			State.GetState<RaceStartMenu>().IsRestartRequested = true;
+			this.raceState = State.GetState<RaceState>();
 
 			this.ghostModes = new System.Collections.Generic.List<GhostSettings.GhostModes>()
 			{
@@ -90,14 +90,14 @@ namespace App.Skiing
 			this.ButtonGhostType.Clicked = this.OnGhostTypeClicked;
 			this.ButtonReplayOwnGhost.Clicked = this.ButtonReplay.Clicked = this.OnReplayClicked;
 			this.ButtonDelete.Clicked = this.OnDeleteClicked;
-			this.ButtonDelete.Visible = this.ButtonReplayOwnGhost.Visible = this.raceState.GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING;
-			this.CanvasTraining.Visible = this.raceState.GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING;
+			this.ButtonDelete.Visible = this.ButtonReplayOwnGhost.Visible = ((App.Menus.RaceState)this.raceState).GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING;
+			this.CanvasTraining.Visible = ((App.Menus.RaceState)this.raceState).GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING;
 			this.CanvasOnline.Visible = !this.CanvasTraining.Visible;
-			var config = this.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
+			var config = State.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
 			this.showGhost = config.ShowGhost;
 			this.UpdateShowGhostLabel();
 
-			if (this.raceState.GetRaceType() != global::Magic.Game.Common.User.RaceType.TRAINING)
+			if (((App.Menus.RaceState)this.raceState).GetRaceType() != global::Magic.Game.Common.User.RaceType.TRAINING)
 			{
 				if (this.raceState.GhostMode != GhostSettings.GhostModes.NOT_SYNCED && this.ghostModes.Contains(this.raceState.GhostMode))
 				{
@@ -170,9 +170,9 @@ namespace App.Skiing
 
 		private void DeleteTrainingGhost()
 		{
-			if (this.raceState.GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING)
+			if (((App.Menus.RaceState)this.raceState).GetRaceType() == global::Magic.Game.Common.User.RaceType.TRAINING)
 			{
-				var ghosts = (this.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig).TrainingGhosts;
+				var ghosts = (State.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig).TrainingGhosts;
 				var ghost = ghosts
 					.Where(this.IsCurrentTrainingGhost)
 					.FirstOrDefault();
@@ -187,22 +187,22 @@ namespace App.Skiing
 		{
 			if (button == this.ButtonReplay)
 			{
-				int trackId = this.raceState.GetTrackId();
+				int trackId = ((App.Menus.RaceState)this.raceState).GetTrackId();
 
 				if (trackId == -1)
 				{
-					this.GetState<Client.NetworkTransferState>().AddCommand(new GhostSettings(null, this.ghostMode, this.TextInput.GetText(), this.raceState.Laps, (int) this.raceState.GetWeather(), this.raceState.GetGameMode()));
+					State.GetState<Client.NetworkTransferState>().AddCommand(new GhostSettings(null, this.ghostMode, this.TextInput.GetText(), this.raceState.Laps, (int) this.raceState.GetWeather(), ((App.Menus.RaceState)this.raceState).GetGameMode()));
 				}
 				else
 				{
-					this.GetState<Client.NetworkTransferState>().AddCommand(new GhostSettings(null, this.ghostMode, this.TextInput.GetText(), trackId, false));
+					State.GetState<Client.NetworkTransferState>().AddCommand(new GhostSettings(null, this.ghostMode, this.TextInput.GetText(), trackId, false));
 				}
 
 				this.AddChild<Client.NetworkTransferState>();
 			}
 			else if (button == this.ButtonReplayOwnGhost)
 			{
-				var config = this.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
+				var config = State.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
 				var ghosts = config
 					.TrainingGhosts
 					.Where(this.MatchesTrainingGhost);
@@ -224,7 +224,7 @@ namespace App.Skiing
 
 		private void LoadGhost(string ghostData)
 		{
-			var loadState = this.GetState<RaceLoadState2>();
+			var loadState = State.GetState<RaceLoadState2>();
 
 			if (global::App.Menu.RaceData.TryLoad(ghostData, out loadState.LoadedRace))
 			{
@@ -234,7 +234,7 @@ namespace App.Skiing
 			}
 			else
 			{
-				var startMenu = this.GetState<RaceStartMenu>();
+				var startMenu = State.GetState<RaceStartMenu>();
 				Client.MenuBarState.SetMenuBarVisible(startMenu, false);
 				var message = this.AddChild<Client.MessageState>();
 				message.Text.SetText(global::Audio.Localizer.Translate("StateGameRaceOptionsGhost.InvalidGhost"));
@@ -269,7 +269,7 @@ namespace App.Skiing
 
 		private bool MatchesTrainingGhost(XmlGameUserConfig.GhostDataPair ghost)
 		{
-			return ghost.Track == this.raceState.GetTrackName() && ghost.Weather == this.raceState.GetWeather() && ghost.GameMode == this.raceState.GetGameMode();
+			return ghost.Track == ((App.Menus.RaceState)this.raceState).GetTrackName() && ghost.Weather == this.raceState.GetWeather() && ghost.GameMode == ((App.Menus.RaceState)this.raceState).GetGameMode();
 		}
 
 		private bool IsCurrentMode(GhostSettings.GhostModes mode)
@@ -279,7 +279,7 @@ namespace App.Skiing
 
 		private bool IsCurrentTrainingGhost(XmlGameUserConfig.GhostDataPair ghost)
 		{
-			return ghost.Track == this.raceState.GetTrackName() && ghost.Weather == this.raceState.GetWeather() && ghost.GameMode == this.raceState.GetGameMode();
+			return ghost.Track == ((App.Menus.RaceState)this.raceState).GetTrackName() && ghost.Weather == this.raceState.GetWeather() && ghost.GameMode == ((App.Menus.RaceState)this.raceState).GetGameMode();
 		}
 	}
 }

@@ -19,9 +19,9 @@ namespace App.Skiing
 
 		public override void OnDisable2()
 		{
-			var raceState = this.GetState<RaceState>();
+			var raceState = State.GetState<RaceState>();
 
-			if (!this.skiSetup.MatchesKey(raceState.GetGameMode(), raceState.GetTrackName(), raceState.GetWeather()))
+			if (!this.skiSetup.MatchesKey(((App.Menus.RaceState)raceState).GetGameMode(), ((App.Menus.RaceState)raceState).GetTrackName(), raceState.GetWeather()))
 			{
 				this.skiSetup.ResetToBeginner();
 			}
@@ -39,9 +39,9 @@ namespace App.Skiing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.settingsConfig = this.GetState<Client.ProfileManager>().GetConfig().Settings;
+			this.settingsConfig = State.GetState<Client.ProfileManager>().GetConfig().Settings;
 			this.onlineSaved = this.settingsConfig.OnlineSaved.HasValue && this.settingsConfig.OnlineSaved.Value;
-			var raceState = this.GetState<RaceState>();
+			var raceState = State.GetState<RaceState>();
 			this.savedSetup = raceState.GetStartTime();
 			this.skiSetup = new global::App.Menu.RaceSettings(this.savedSetup);
 			this.SetLayout((global::Magic.Gui.Unity.Reader.GuiReader.Read(this, "StateGameRaceOptionsSki")));

@@ -22,7 +22,7 @@ namespace App.Skiing
 
 		private void Resume()
 		{
-			this.GetState<RacePauseState>().BeginResume();
+			State.GetState<RacePauseState>().BeginResume();
 		}
 
 		private void OnResumeClicked(Button button)

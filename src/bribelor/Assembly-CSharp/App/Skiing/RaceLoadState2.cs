@@ -46,7 +46,7 @@ namespace App.Skiing {
             if (entry == null || raceData == null) {
                 return;
             }
-            entry.Wm = raceData.Environment.Zo;
+            entry.Wm = raceData.Environment.Value;
             entry.Wo = raceData.FinalTime;
         }
     }

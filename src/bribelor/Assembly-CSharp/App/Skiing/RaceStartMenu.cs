@@ -87,7 +87,7 @@ namespace App.Skiing {
                 SmoothFollowGame component = this.cameraObject.GetComponent<SmoothFollowGame>();
                 component.Pause = false;
                 component.Reset();
-                component.a(0f);
+                component.UpdateByDeltaTime(0f);
             }
             this.cameraObject = null;
             this.cameraParent = null;
@@ -172,7 +172,7 @@ namespace App.Skiing {
         {
             global::b.TextureLoader.d();
             RaceState gameData = State.GetState<RaceState>();
-            if (gameData.GetRaceType() != RaceType.Normal) {
+            if (((App.Menus.RaceState)gameData).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) {
                 if (!gameData.IsTimeLimitExceeded() || this.IsRestartRequested) {
                     this.ChangeState<PostRaceState>();
                     return;
@@ -185,7 +185,7 @@ namespace App.Skiing {
         private bool TryInitializeMenu()
         {
             RaceState gameData = State.GetState<RaceState>();
-            if (gameData.GetController() == null || !gameData.GetController().Ft) {
+            if (gameData.GetController() == null || !gameData.GetController().IsTrackReady) {
                 return false;
             }
             gameData.BuildRaceContext();
@@ -204,7 +204,7 @@ namespace App.Skiing {
             ((State)this).F().a();
             this.startMenuCamera = GameObject.Find("StartMenuCam");
             if (this.startMenuCamera != null) {
-                this.cameraObject = gameData.GetController().FT;
+                this.cameraObject = gameData.GetController().CameraRig;
                 this.cameraParent = this.cameraObject.transform.parent;
                 this.cameraObject.transform.parent = this.startMenuCamera.transform;
                 this.cameraObject.transform.localPosition = Vector3.zero;
@@ -231,17 +231,17 @@ namespace App.Skiing {
 
         private void OnSettingsClicked(Button k)
         {
-            this.MenuAnimator.A((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnSettingsNoAvatarClicked(Button k)
         {
-            this.MenuAnimator.A((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnAvatarClicked(Button k)
         {
-            this.MenuAnimator.A((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnStartClosed()

@@ -345,11 +345,11 @@ namespace App.Menu
 			TrackActivation dts = node as TrackActivation;
 			if (dts != null)
 			{
-				if (dts.Result == TrackActivation.ActivationResult.RESULT_OK || dts.Result == TrackActivation.ActivationResult.RESULT_TRACK_INACTIVE)
+				if (dts.Result == TrackActivation.ActivationResult.RESULT_TRACK_ACTIVE || dts.Result == TrackActivation.ActivationResult.RESULT_TRACK_INACTIVE)
 				{
 					this.entries = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
 					this.ApplyTrackActivation();
-					if (dts.Result == TrackActivation.ActivationResult.RESULT_OK)
+					if (dts.Result == TrackActivation.ActivationResult.RESULT_TRACK_ACTIVE)
 					{
 						this.StartSelectedMode();
 					}
@@ -449,7 +449,7 @@ namespace App.Menu
 			base.OnLateEnable();
 			State.GetState<ModeGameMenu>().EnabledCameraAds = false;
 			base.a((UiLayout)GuiReader.A(this, "StateMenuTrackSelection"));
-			((MenuBarState)this).InitializeMenu();
+			this.InitializeMenu();
 			this.CreateTrackEntries();
 
 			this.initialized = false;
@@ -722,14 +722,14 @@ namespace App.Menu
 			}
 			else if (button == ButtonSettings)
 			{
-				((MenuBarState)this).SwitchSubState(State.GetState<GameOptionsState>());
+				this.SwitchSubState(State.GetState<GameOptionsState>());
 			}
 			else if (button == ButtonAvatar)
 			{
 				ButtonBack.aAZ = true;
 				State.GetState<ModeGameMenu>().SetControlEnabled(false);
 
-				((MenuBarState)this).SwitchSubState(State.GetState<AvatarCustomizationState>());
+				this.SwitchSubState(State.GetState<AvatarCustomizationState>());
 			}
 		}
 
@@ -917,19 +917,19 @@ namespace App.Menu
 			XmlUserConfig xmlUserConfig = State.GetState<UserConfigState>().GetConfig();
 			if (this.lastSelectedButton == this.ButtonTraining)
 			{
-				xmlUserConfig.RaceType = RaceType.BRARITO_RACE_TRAINING;
+				xmlUserConfig.RaceType = (int)RaceType.TRAINING;
 			}
 			else
 			{
 				if (this.lastSelectedButton == this.ButtonQualification)
 				{
-					xmlUserConfig.RaceType = RaceType.BRARITO_RACE_QUALIFIER;
+					xmlUserConfig.RaceType = (int)RaceType.QUALIFYING;
 				}
 				else
 				{
 					if (this.lastSelectedButton == this.ButtonTournament)
 					{
-						xmlUserConfig.RaceType = RaceType.BRARITO_RACE_TOURNAMENT;
+						xmlUserConfig.RaceType = (int)RaceType.TOURNAMENT;
 						xmlUserConfig.Weather = this.tournamentEntry.Points;
 						xmlUserConfig.TrackName = State.GetState<EditionState>().A(this.tournamentEntry.Entries);
 						this.tournamentEntry = null;
@@ -1193,7 +1193,7 @@ namespace App.Menu
 			this.ButtonTournament.aAZ = (!this.selectedTrack.IsPremium && !this.handleRowdyLogic);
 			if (this.selectedTrack.UnlockEntry != null)
 			{
-				string text = Localizer.B(this.TextUnlock.e());
+				text = Localizer.B(this.TextUnlock.e());
 				text = text.Replace("%date%", this.FormatDate(this.selectedTrack.UnlockEntry.LocalStartDate));
 				this.TextUnlock.A(text);
 			}

@@ -47,6 +47,7 @@ namespace App.Skiing
         {
             return m_playerSkier;
         }
+        public SkierController GetSkier() { return GetPlayerSkier(); }
         protected void SetPlayerSkier(SkierController value)
         {
             m_playerSkier = value;
@@ -303,6 +304,8 @@ namespace App.Skiing
             }
 		}
 		
+		public void SetCamera(SkierController skier, bool isFirstPerson) { SetFirstPerson(skier, isFirstPerson); }
+
 		public void SetFirstPerson(SkierBase skier, bool isFirstPerson) {
 
 			if (isFirstPerson == m_smoothFollow.IsFirstPerson) {
@@ -558,7 +561,7 @@ namespace App.Skiing
                 GetPlayerSkier().Timer.ClearDirty();
             }
 
-            if (((SkierBase)GetPlayerSkier()).GetStatus() >= SkierBase.SkierStatus.ROLLING)
+            if (((SkierBase)GetPlayerSkier()).GetStatus() >= SkierBase.SkierStatus.FINISHED)
             {
                 m_smoothFollow.FreezePosition = true;
             }
