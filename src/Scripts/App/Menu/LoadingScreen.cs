@@ -227,7 +227,7 @@ namespace App.Menu
 				}
 				string text = Localizer.B(this.raceTypeKey);
 				TrackSelectionState trackSelection = State.GetState<TrackSelectionState>();
-				bool isBonus = trackSelection.selectedTrack.IsBonus;
+				bool isBonus = trackSelection.selectedTrack != null && trackSelection.selectedTrack.IsBonus;
 				if (isBonus || this.userConfig.GameMode == Magic.Game.Common.User.GameMode.MINIMODE_ROWDY)
 				{
 					if (this.userConfig.RaceType != XmlGameUserConfig.RaceTypeId.TRAINING)
