@@ -30,7 +30,7 @@ namespace App.Menu
 			this.Mode = mode;
 			this.TrackName = track;
 			this.WeatherKind = weather;
-			XmlDictionary<string, string> settings = State.GetState<ProfileManager>().GetConfig().Settings;
+			XmlDictionary settings = State.GetState<ProfileManager>().GetConfig().Settings;
 			string text;
 			if (settings.TryGetValue(mode + track + weather, out text))
 			{
@@ -78,7 +78,7 @@ namespace App.Menu
 
 		public void SaveSettings()
 		{
-			XmlDictionary<string, string> settings = State.GetState<ProfileManager>().GetConfig().Settings;
+			XmlDictionary settings = State.GetState<ProfileManager>().GetConfig().Settings;
 			settings[this.Mode + this.TrackName + this.WeatherKind] = string.Concat(new object[]
 			{
 				this.SpeedValue,

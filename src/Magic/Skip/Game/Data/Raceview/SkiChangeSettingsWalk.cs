@@ -43,7 +43,7 @@ namespace App.Menu
 		public override void Initialize()
 		{
 			base.Initialize();
-			XmlDictionary<string, string> controls = State.GetState<ProfileManager>().GetConfig().Controls;
+			XmlDictionary controls = State.GetState<ProfileManager>().GetConfig().Controls;
 			string value;
 			if (controls.TryGetValue(this.ControlName + "Sensitivity", out value))
 			{
@@ -56,7 +56,7 @@ namespace App.Menu
 		public override bool NeedsRedraw()
 		{
 			base.NeedsRedraw();
-			XmlDictionary<string, string> controls = State.GetState<ProfileManager>().GetConfig().Controls;
+			XmlDictionary controls = State.GetState<ProfileManager>().GetConfig().Controls;
 			string stored;
 			bool result;
 			if (controls.TryGetValue(this.ControlName + "Sensitivity", out stored))
