@@ -56,25 +56,25 @@ namespace App.Menus
            base.OnHorizontalDragBase(g);
 			
             // swiping (has slowdown)
-            float delta = Current.yI.x - Previous.yI.x;
+            float delta = Current.Delta.x - Previous.Delta.x;
             if ( delta != 0)
-                Current.yi = delta > 0 ? Direction2.yg : Direction2.YG;
+                Current.Direction = delta > 0 ? Direction2.Forward : Direction2.Backward;
 
 
-            float swipeOffDelta = Current.yf.x - Previous.yf.x;
+            float swipeOffDelta = Current.Position.x - Previous.Position.x;
             if (swipeOffDelta != 0) {
                 // update swipe speed
                 swipeVelocity = swipeOffDelta;
             }
 
-            if ( Current.yh || Math.Abs(Current.yI.x) > SCROLL_OFFSET ) {
+            if ( Current.IsSnapping || Math.Abs(Current.Delta.x) > SCROLL_OFFSET ) {
 
                 // activate scrolling
-                Current.yI.x = Current.yI.x+SCROLL_OFFSET*(int) Current.yi;
-                Current.yh = true;
+                Current.Delta.x = Current.Delta.x+SCROLL_OFFSET*(int) Current.Direction;
+                Current.IsSnapping = true;
 
                 // apply swipe
-                float pos = StartPosition.x + Current.yI.x;
+                float pos = StartPosition.x + Current.Delta.x;
 
 
                 RootCanvas.ScrollPosition.x = pos;
@@ -86,20 +86,20 @@ namespace App.Menus
         protected override void OnVerticalDragBase(float g) {
             base.OnVerticalDragBase(g);
 
-            float delta = Current.yI.y - Previous.yI.y;
+            float delta = Current.Delta.y - Previous.Delta.y;
             if ( delta != 0)
-                Current.yi = delta > 0 ? Direction2.yg : Direction2.YG;
+                Current.Direction = delta > 0 ? Direction2.Forward : Direction2.Backward;
 
-            float swipeOffDelta = Current.yf.y - Previous.yf.y;
+            float swipeOffDelta = Current.Position.y - Previous.Position.y;
             if (swipeOffDelta !=0) {
                 swipeVelocity = swipeOffDelta;
             }
 
 
-            if (  Current.yh || Math.Abs(Current.yI.y) > SCROLL_OFFSET ) {
-                Current.yI.y = Current.yI.y+SCROLL_OFFSET*(int) Current.yi;
-                Current.yh = true;
-                float pos = StartPosition.y + Current.yI.y;
+            if (  Current.IsSnapping || Math.Abs(Current.Delta.y) > SCROLL_OFFSET ) {
+                Current.Delta.y = Current.Delta.y+SCROLL_OFFSET*(int) Current.Direction;
+                Current.IsSnapping = true;
+                float pos = StartPosition.y + Current.Delta.y;
 
                 RootCanvas.ScrollPosition.y = pos;
             }
@@ -115,23 +115,23 @@ namespace App.Menus
         protected override void OnDragRelease(float g) {
             base.OnDragRelease (g);
 
-            Current.yk += g;
+            Current.Elapsed += g;
 
             // scrolling is over, check if this interaction is an activation
-            if ( wasSwiping && !Current.yh ) {
+            if ( wasSwiping && !Current.IsSnapping ) {
                 TryClick();
-                Current.yj = DragPhase.None;
+                Current.Phase = DragPhase.None;
             }
             else if ( Math.Abs( swipeVelocity ) <= 1 ) {
                 // swiping (scroll) has stopped
-                Current.yj = DragPhase.None;
+                Current.Phase = DragPhase.None;
             } else 	{
                 // still scrolling...
-                Current.yj = DragPhase.Snapping;
+                Current.Phase = DragPhase.Snapping;
             }
 
-            Current.yJ = Vector2.zero;
-            Current.yh = false;
+            Current.StartPoint = Vector2.zero;
+            Current.IsSnapping = false;
         }
 
 
@@ -152,7 +152,7 @@ namespace App.Menus
             swipeVelocity *= HOR_DECELARATION_FACTOR*(1-g);
 
             if (  Math.Abs(swipeVelocity) < 0.1f ) {
-                Current.yj = DragPhase.None;
+                Current.Phase = DragPhase.None;
             }
         }
 
@@ -168,7 +168,7 @@ namespace App.Menus
 
         // Triggers a button click event.
         private void TryClick () {
-            Vector2 pointerUp = Current.yJ;
+            Vector2 pointerUp = Current.StartPoint;
             
             if (  InvertAxis ) {
                 pointerUp.y = Screen.height-pointerUp.y;
