@@ -70,10 +70,10 @@ namespace AppCore
 		public static void LogAppAssert(bool condition, string message) { A(condition, message); }
 
 		// time since the start in seconds
-		public static double g() { return UnityEngine.Time.realtimeSinceStartup; }
+		public static float g() { return UnityEngine.Time.realtimeSinceStartup; }
 		public static double Time() { return g(); }
-		public static float GetTime() { return (float)g(); }
-		public static float A() { return (float)g(); }
+		public static float GetTime() { return g(); }
+		public static float A() { return g(); }
 
 		public static MagicPlatform G()
 		{
