@@ -54,6 +54,10 @@ namespace App.Menus
 
 		public abstract void Finish();
 
+		protected virtual void SendLogin()
+		{
+		}
+
 		#region ports
 		public int GetProgress()
 		{
@@ -134,6 +138,8 @@ namespace App.Menus
 			else if (transferState != null && transferState.IsConnecting())
 			{
 				GameLog.a("a network error occured", null);
+				this.CurrentStep = ValidationStep.Sleeping;
+				this.SleepRemaining = RetrySeconds;
 			}
 		}
 

@@ -64,7 +64,7 @@ namespace Client
 			IsNested = true;
 			Closing = false;
 
-			SetButtons (true);
+			c (true);
 
 			if (ResourcesReady) {
 				StartLoading ();
@@ -118,7 +118,7 @@ namespace Client
 				break;
 			case LoadingPhase.FINISHED:
 				if (IsNested) {
-					GetParent ().Close ();
+					((State)GetParent ()).Close ();
 				} else {
 					Close ();
 				}
@@ -153,7 +153,7 @@ namespace Client
 
 			ButtonCancelLoading.Clicked = ButtonCancelClickedHandler;
 
-			SetButtons (false);
+			c (false);
 
 			Modal = true;
 
