@@ -62,6 +62,7 @@ namespace AdLoading
 		{
 			request = null;
 			received = null;
+			failed = false;
 			state = ConnectionState.DISCONNECTED;
 		}
 
