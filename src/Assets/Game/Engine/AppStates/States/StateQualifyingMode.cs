@@ -1,6 +1,3 @@
-using Magic.Game.Common.Network.Lobby;
-using Magic.Game.Common.Network.Messages;
-
 namespace Client
 {
     public class StartQualifyingModeRequest : AdLoading.NetworkCommand

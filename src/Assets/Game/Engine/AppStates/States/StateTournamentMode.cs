@@ -1,6 +1,4 @@
 using System;
-using Magic.Game.Common.Network.Lobby;
-using Magic.Game.Common.Network.Messages;
 using Magic.Game.Common.User;
 
 namespace Client
