@@ -296,8 +296,8 @@ public class ModeGameMenu : ModeMenu
 		{
 			float hue = (float)this.mRandom.NextDouble();
 			float saturation = (float)this.mRandom.NextDouble();
-			Fb fb = new Fb(hue, saturation, 1f);
-			white = fb.A();
+			HsvColor fb = new HsvColor(hue, saturation, 1f);
+			white = fb.GetColor();
 		}
 		return white;
 	}

@@ -121,6 +121,12 @@ namespace App.Services
 	      }
 	   }
 	
+	   public void A(State state, Action callback) { ShowThen(state, callback); }
+
+	   public void Play(State state, Action callback) { ShowThen(state, callback); }
+
+	   public bool A() { return IsHidden(); }
+
 	   public void Update(bool force)
 	   {
 	      if (lastTime < 0)

@@ -419,6 +419,11 @@ namespace Magic.Gui.Unity.Controls
             ScrollPosition.y = GetRect().y - bottomRight.y;
         }
 
+        public void N()
+        {
+            UpdateLayout();
+        }
+
         public void UpdateLayout()
         {
             RefreshScroll(null);

@@ -548,7 +548,7 @@ namespace App.Skiing
 			Image controlById4 = rankCanvas.GetControlById<Image>("ImageFlag");
 			if (controlById4 != null)
 			{
-				controlById4.Image = GetFlagTexture(entry);
+				controlById4.SetTexture(GetFlagTexture(entry));
 			}
 			controlById3 = rankCanvas.GetControlById<Label>("LabelName");
 			if (controlById3 != null)
@@ -722,7 +722,7 @@ namespace App.Skiing
 			switch (rankingContext)
 			{
 			case RANK_INDEX_REGIONAL:
-				ImageRanking.Image = TextureLoader.Load(this, "Gui/Textures/FlagINT.png") as Texture2D;
+				ImageRanking.SetTexture(TextureLoader.Load(this, "Gui/Textures/FlagINT.png") as Texture2D);
 				ImageRanking.Visible = true;
 				ImageFb.Visible = false;
 				socialNameTimer = -1f;
@@ -730,7 +730,7 @@ namespace App.Skiing
 			case RANK_INDEX_NATIONAL:
 			{
 				int location = State.GetState<ProfileManager>().GetConfig().Player.Location;
-				ImageRanking.Image = GetFlagTexture(State.GetState<EditionState>().Edition, location);
+				ImageRanking.SetTexture(GetFlagTexture(State.GetState<EditionState>().Edition, location));
 				ImageRanking.Visible = true;
 				ImageFb.Visible = false;
 				socialNameTimer = -1f;

@@ -47,6 +47,15 @@ namespace App.Menus
       public Vector2 StartPoint = Vector2.zero;
       public Vector2 LastPoint = Vector2.zero;
 
+      // the names InertialDragger uses
+      public ref Vector2 yI { get { return ref Delta; } }
+      public ref Vector2 yf { get { return ref Position; } }
+      public ref Vector2 yJ { get { return ref LastPoint; } }
+      public ref Direction2 yi { get { return ref Direction; } }
+      public ref bool yh { get { return ref IsSnapping; } }
+      public ref DragPhase yj { get { return ref Phase; } }
+      public ref float yk { get { return ref Elapsed; } }
+
       public void CopyFrom(DragState other)
       {
         Position = other.Position;
@@ -71,7 +80,9 @@ namespace App.Menus
       Backward = -1,
       Forward = 1,
       BackwardAlt = -1,
-      ForwardAlt = 1
+      ForwardAlt = 1,
+      yg = Forward,
+      YG = Backward
     }
 
     /// <summary>

@@ -41,10 +41,10 @@ namespace App.Menus
             ClickArea = Viewport.h();
 
             if (  Direction == SwipeAxis.Horizontal ) {
-                ClickArea.height = RootCanvas.ContentBounds().height;
+                ClickArea.height = RootCanvas.ContentBounds.height;
             }
             else {
-                ClickArea.width = RootCanvas.ContentBounds().width;
+                ClickArea.width = RootCanvas.ContentBounds.width;
             }
         }
 

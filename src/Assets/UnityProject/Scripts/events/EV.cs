@@ -179,11 +179,11 @@ namespace Client
 		private void UpdateLoadingText()
 		{
 			if (string.IsNullOrEmpty (LabelTitelText)) {
-				LabelTitelText = Localizer.Text (LabelTitel.Text ());
+				LabelTitelText = Localizer.Text (LabelTitel.GetTextKey ());
 			}
 
 			if (string.IsNullOrEmpty (LabelTitelPreparingTable)) {
-				LabelTitelPreparingTable = Localizer.Text (LabelTitel.Text () + ".Preparing");
+				LabelTitelPreparingTable = Localizer.Text (LabelTitel.GetTextKey () + ".Preparing");
 			}
 
 			int lBundleDownloadProgress;

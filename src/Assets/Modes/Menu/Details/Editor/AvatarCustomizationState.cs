@@ -222,7 +222,7 @@ namespace App.Menu
 				if (this.CanvasColorChooser.Active)
 				{
 					this.colorPicker.Update();
-					Color color = this.colorPicker.Color();
+					Color color = this.colorPicker.Color;
 					if (this.pickedColor != color)
 					{
 						this.pickedColor = color;
@@ -356,7 +356,7 @@ namespace App.Menu
 				Color color = this.OptionsDressColorLoad(this.editedColorName);
 				this.savedColor = color;
 				this.pickedColor = color;
-				this.colorPicker.Color(color);
+				this.colorPicker.Color = color;
 			}
 			else if (pCanvas == this.CanvasFlagChooser)
 			{
