@@ -253,10 +253,10 @@ namespace Magic.Gui.Unity.Controls
                 GUIStyle tempVTrackStyle = GUI.skin.verticalScrollbar;
                 GUIStyle tempVThumbStyle = GUI.skin.verticalScrollbarThumb;
 
-                GUI.skin.horizontalScrollbar = HTrackStyle ?? tempHTrackStyle;
-                GUI.skin.horizontalScrollbarThumb = HThumbStyle ?? tempHThumbStyle;
-                GUI.skin.verticalScrollbar = VTrackStyle ?? tempVTrackStyle;
-                GUI.skin.verticalScrollbarThumb = VThumbStyle ?? tempVThumbStyle;
+                GUI.skin.horizontalScrollbar = HTrackStyle ?? new GUIStyle(tempHTrackStyle);
+                GUI.skin.horizontalScrollbarThumb = HThumbStyle ?? new GUIStyle(tempHThumbStyle);
+                GUI.skin.verticalScrollbar = VTrackStyle ?? new GUIStyle(tempVTrackStyle);
+                GUI.skin.verticalScrollbarThumb = VThumbStyle ?? new GUIStyle(tempVThumbStyle);
 
                 Vector2 result;
                 if (Swipe)
