@@ -285,7 +285,7 @@ namespace App.Skiing
 				missedGroundCount++;
 				return false;
 			}
-			if (groundHit.material.aDJ != trackMaterialId)
+			if (groundHit.material.MaterialId != trackMaterialId)
 			{
 				return true;
 			}

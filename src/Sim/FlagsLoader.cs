@@ -4,7 +4,6 @@ using B;
 using AppCore;
 using App.Ipc;
 using Audio;
-using z;
 using System;
 using System.IO;
 using UnityEngine;

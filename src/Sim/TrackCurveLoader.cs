@@ -1,7 +1,6 @@
 using b;
 using Audio;
 using AppCore;
-using z;
 using System;
 using UnityEngine;
 using System.IO;

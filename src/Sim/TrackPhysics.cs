@@ -4,7 +4,6 @@ using Audio;
 using AppCore;
 using App.Ipc;
 using Dynamics;
-using z;
 using System;
 using System.IO;
 using UnityEngine;

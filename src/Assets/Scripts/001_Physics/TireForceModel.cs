@@ -344,7 +344,7 @@ namespace Dynamics
 				return;
 			}
 			Vector3F wheelPosition = WheelPosition;
-			velocityWorld = ((TireBase)this).c().d().a(wheelPosition);
+			velocityWorld = ((TireBase)this).c().d().GetPointVelocity(wheelPosition);
 			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
 		}
 	}

@@ -135,7 +135,7 @@ namespace Dynamics
 
 		public virtual bool ApplyContactForce(Vector3F point, Vector3F force)
 		{
-			base.c().d().A(point, force);
+			base.c().d().AddForceAtPosition(point, force);
 			Basis3 frame = WheelFrame;
 			Vector3F axle = frame.A(0);
 			Vector3F previous = PreviousContactPoint;

@@ -443,7 +443,7 @@ namespace App.Skiing
 
 		private bool CheckCrash()
 		{
-			if (this.mInternalSkier.GetState().material.aDJ == EB.CH)
+			if (this.mInternalSkier.GetState().material.MaterialId == EB.CH)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: ground obstacle.", null);
 				this.CrashDistance = this.mInternalSkier.GetCheckpoint().Magnitude();
@@ -481,13 +481,13 @@ namespace App.Skiing
 			float spraylength = 1.0f + (4.0f * xzspeed);
 			Vector3F sprayDestination = this.mInternalSkier.GetSteerPoint() + (spraydir * spraylength);
 			sprayDestination += rayStart;
-			this.Course.GetPhysics().dr["trackColl"][0].a(true);
+			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(true);
 
 			CollisionResult ikea;
 			bool _found = this.Profile.A(out ikea, sprayLocation, sprayDestination);
-			this.Course.GetPhysics().dr["trackColl"][0].a(false);
+			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(false);
 
-			if (_found && ikea.material.aDJ == EB.CH)
+			if (_found && ikea.material.MaterialId == EB.CH)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: obstacle", null);
 				this.CrashDistance = this.mInternalSkier.GetCheckpoint().Magnitude();

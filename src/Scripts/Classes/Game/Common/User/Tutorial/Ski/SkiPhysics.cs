@@ -260,7 +260,7 @@ namespace App.Skiing
                 return false;
             }
 
-            if (groundHit.material.aDJ != groundMaterialId) {
+            if (groundHit.material.MaterialId != groundMaterialId) {
                 return true;
             }
 

@@ -1,0 +1,7 @@
+using App.Ipc;
+
+namespace Dynamics
+{
+	// Filter of a segment query: whether the hit on body with this normal and fraction counts.
+	public delegate bool ff(RigidBody body, Vector3F normal, float fraction);
+}

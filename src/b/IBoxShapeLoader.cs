@@ -1,0 +1,7 @@
+namespace b
+{
+	// Marks a box shape.
+	public interface IBoxShapeLoader
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace b
+{
+	// Marks a shape made of other shapes.
+	public interface ICompoundShapeLoader
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace b
+{
+	// Marks a sphere shape.
+	public interface ISphereShapeLoader
+	{
+	}
+}

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using B;
+
+namespace b
+{
+	// The space the bodies move in: steps the movable ones and keeps the collision system's body list.
+	public class PhysicsSpace
+	{
+		private readonly BC collision;
+		private readonly List<ShapeBody> bodies = new List<ShapeBody>();
+		private float angularDamping;
+		private float linearDamping;
+
+		public PhysicsSpace(BC collision)
+		{
+			this.collision = collision;
+		}
+
+		public BC B() { return collision; }
+
+		public void a(ShapeBody body)
+		{
+			bodies.Add(body);
+			collision.a(body);
+		}
+
+		public void A(ShapeBody body)
+		{
+			bodies.Remove(body);
+			collision.A(body);
+		}
+
+		public void A(float angular, float linear)
+		{
+			angularDamping = angular;
+			linearDamping = linear;
+		}
+
+		// one step of dt seconds: forces into velocities, damping, velocities into place and orientation
+		public void A(float dt, bool wakeAll)
+		{
+			foreach (ShapeBody body in bodies)
+			{
+				if (wakeAll)
+				{
+					body.Sleeping = false;
+				}
+				if (body.Immovable || !body.Enabled || body.Sleeping)
+				{
+					continue;
+				}
+				body.Velocity += body.Force * (dt / body.Mass);
+				body.AngularVelocity += new Vector3d(body.Torque.lN / body.Inertia.lN, body.Torque.ln / body.Inertia.ln, body.Torque.lO / body.Inertia.lO) * dt;
+				if (body.Damping != ShapeBody.bD.kW)
+				{
+					body.Velocity = body.Velocity * System.MathF.Max(0f, 1f - linearDamping * dt);
+				}
+				if (body.Damping == ShapeBody.bD.kw)
+				{
+					body.AngularVelocity = body.AngularVelocity * System.MathF.Max(0f, 1f - angularDamping * dt);
+				}
+				body.Position += body.Velocity * dt;
+				float spin = System.MathF.Sqrt(Vector3d.Dot(body.AngularVelocity, body.AngularVelocity));
+				if (spin > 0f)
+				{
+					body.Orientation = (Quaternion4.AxisAngle(body.AngularVelocity, spin * dt) * body.Orientation).Normalized();
+				}
+				body.Force = new Vector3d(0f, 0f, 0f);
+				body.Torque = new Vector3d(0f, 0f, 0f);
+			}
+		}
+	}
+}
