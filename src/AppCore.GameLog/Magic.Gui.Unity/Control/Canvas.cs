@@ -253,10 +253,10 @@ namespace Magic.Gui.Unity.Controls
                 GUIStyle tempVTrackStyle = GUI.skin.verticalScrollbar;
                 GUIStyle tempVThumbStyle = GUI.skin.verticalScrollbarThumb;
 
-                GUI.skin.horizontalScrollbar = HTrackStyle ?? tempHTrackStyle;
-                GUI.skin.horizontalScrollbarThumb = HThumbStyle ?? tempHThumbStyle;
-                GUI.skin.verticalScrollbar = VTrackStyle ?? tempVTrackStyle;
-                GUI.skin.verticalScrollbarThumb = VThumbStyle ?? tempVThumbStyle;
+                GUI.skin.horizontalScrollbar = HTrackStyle ?? new GUIStyle(tempHTrackStyle);
+                GUI.skin.horizontalScrollbarThumb = HThumbStyle ?? new GUIStyle(tempHThumbStyle);
+                GUI.skin.verticalScrollbar = VTrackStyle ?? new GUIStyle(tempVTrackStyle);
+                GUI.skin.verticalScrollbarThumb = VThumbStyle ?? new GUIStyle(tempVThumbStyle);
 
                 Vector2 result;
                 if (Swipe)
@@ -417,6 +417,11 @@ namespace Magic.Gui.Unity.Controls
             var bottomRight = new Vector2(float.MaxValue, float.MaxValue);
             RecursiveSize(this, ref bottomRight, ref topLeft, true);
             ScrollPosition.y = GetRect().y - bottomRight.y;
+        }
+
+        public void N()
+        {
+            UpdateLayout();
         }
 
         public void UpdateLayout()
