@@ -7,7 +7,7 @@ namespace Audio
 {
 	// The game's root state and its one MonoBehaviour in the scene: it enables the state tree, pumps it every
 	// frame, draws its layouts in the GUI pass, and disables it at the end.
-	public class AppHost : State
+	public partial class AppHost : State
 	{
 		// the launch parameters: "-name value" or "name=value"; "" when not given
 		public class LaunchParameters

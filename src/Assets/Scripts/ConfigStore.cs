@@ -5,6 +5,7 @@ namespace App.Services
 	using UnityEngine;
 	using AppCore;
 	using App.Ipc;
+	using Magic.Game.Common.Profile.ContentTools;
 	public class ConfigStore<T> : State where T : XmlSection, new()
 	{
 	   protected T Config;

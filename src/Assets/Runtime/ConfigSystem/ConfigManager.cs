@@ -6,6 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 using AppCore;
 using Audio;
+using Magic.Game.Common.Profile.ContentTools;
 
 /// <summary>
 /// All xml files that needs to be read by ConfigApp and ConfigProject must inherit from this class

@@ -5,5 +5,8 @@ namespace App.Menus
 {
     public class UserConfigState : ConfigStore<XmlUserConfig>
     {
+        public XmlUserConfig b() { return GetConfig(); }
+
+        public void d() { Save(); }
     }
 }

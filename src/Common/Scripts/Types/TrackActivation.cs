@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml.Serialization;
 using Magic.Game.Common.User;
+using Magic.Game.Common.Profile.ContentTools;
 
 
 

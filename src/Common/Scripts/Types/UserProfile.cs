@@ -40,7 +40,7 @@ namespace Magic.Game.Common.User
         public bool Fullscreen = false;
 
         [XmlAttribute]
-        public int RaceType;
+        public RaceType RaceType;
 
         [XmlAttribute]
         public string TrackName;

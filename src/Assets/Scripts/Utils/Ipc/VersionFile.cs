@@ -1,5 +1,6 @@
 using AppCore;
 using UnityEngine;
+using Magic.Game.Common.Profile.ContentTools;
 
 namespace App.Ipc
 {

@@ -90,7 +90,7 @@ namespace App.Menus
 			}
 			if (!Enumerable.Any<string>(languages, (string language) => language.Equals(xmlUserConfig.Language)))
 			{
-				xmlUserConfig.Language = systemCulture;
+				xmlUserConfig.Language = languages[0];
 			}
 		}
 	}

@@ -1,0 +1,71 @@
+using System.Linq;
+using AppCore;
+
+namespace App.Services
+{
+	// The edition the game runs as (tracks, locations, languages), the package's game settings, and whether the
+	// launcher found a newer main bundle. VX, Edition and Xml are the same edition.
+	public class EditionState : b.AppConfigLoader
+	{
+		private XmlAppEdition edition;
+		public bool UpdateRequired;
+
+		public XmlAppEdition Edition
+		{
+			get { return edition; }
+		}
+
+		public XmlAppEdition VX
+		{
+			get { return edition; }
+		}
+
+		public XmlAppEdition Xml
+		{
+			get { return edition; }
+		}
+
+		public XmlGameSettingsBase Mx
+		{
+			get { return MY.GameSettings; }
+		}
+
+		// selects the edition
+		public void C(string id)
+		{
+			edition = ConfigApp.Get<XmlAppSectionEditions>().GetEdition(id);
+			GameLog.B(LogCat.STATE, "edition: " + id);
+		}
+
+		// a newer main bundle is out (the launcher's version hash)
+		public void A(bool updateRequired)
+		{
+			UpdateRequired = updateRequired;
+		}
+
+		// the package id
+		public string D()
+		{
+			return MY.TemplateId;
+		}
+
+		// the client version told to the game server
+		public string E()
+		{
+			return MW.MainBundleVersion.ToString();
+		}
+
+		// the id of the edition's track; -1 for none
+		public new int b(string trackName)
+		{
+			XmlAppTrack track = edition.GetTrack(trackName);
+			return track != null ? track.Id : -1;
+		}
+
+		// the name of the edition's track with the id
+		public string A(int trackId)
+		{
+			return edition.GetTracks().Where(t => t.Id == trackId).Select(t => t.Name).FirstOrDefault();
+		}
+	}
+}

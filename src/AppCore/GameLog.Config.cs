@@ -1,0 +1,22 @@
+using System;
+
+namespace AppCore
+{
+	// The project settings (ProjectOptions) as the code reads them through the log helpers.
+	public static partial class GameLog
+	{
+		// the project's application section (GUI and build switches)
+		public static XmlProjectSectionApplication H()
+		{
+			return ConfigProject.Get<XmlProjectSectionApplication>();
+		}
+
+		// the runtime settings of the project: update manager, servers, runtime flags
+		public static XmlApplicationSettings h()
+		{
+			return H().Settings;
+		}
+
+		public static void A(string message, Exception ex) { Write("ERROR", LogCat.DEFAULT, message, ex); }
+	}
+}

@@ -1,0 +1,10 @@
+// The theme folders the GUI's textures are looked up in, in order.
+public class BundleCatalog : State
+{
+	private readonly string[] themes = { "Gui" };
+
+	public string[] b()
+	{
+		return themes;
+	}
+}

@@ -1,0 +1,36 @@
+using AppCore;
+
+// Loads the configuration at the start (the AppConfig sections, the project's runtime flags) and then the bundles
+// the states request.
+public class ConfigLoadState : State
+{
+	private bool loaded;
+
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		ConfigApp.Load();
+		GameLog.RuntimeFlags = GameLog.h().GsRuntimeFlags ?? new bool[0];
+		Loader.BundleHandler = Request;
+	}
+
+	private bool Request(string id)
+	{
+		loaded = true;
+		LoadBundle(id);
+		return loaded;
+	}
+
+	protected virtual void LoadBundle(string id)
+	{
+		if (!GetState<b.TextureLoader>().LoadBundle(id)) {
+			E(id);
+		}
+	}
+
+	// the bundle is not loaded
+	protected void E(string id)
+	{
+		loaded = false;
+	}
+}

@@ -1,0 +1,11 @@
+// A state that requests bundles (b(id)) for what follows it, and closes when they are loaded.
+public class LoadCompleteState : State
+{
+	public override void OnEvent(object evt, ref bool handled)
+	{
+		base.OnEvent(evt, ref handled);
+		if (evt is LoadCompleteEvent) {
+			j();
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System.IO;
+using App.Services;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ConfigTests
+	{
+		// a store of a config section, kept in the user's folder with the section's defaults merged in
+		public class HardwareStore : ConfigStore<XmlAppSectionDeviceHardware>
+		{
+		}
+
+		[Fact]
+		public void ConfigAppReadsTheDeviceQualitySection()
+		{
+			ConfigApp.Load();
+			XmlAppSectionDeviceQuality section = ConfigApp.Get<XmlAppSectionDeviceQuality>();
+			XmlGameQuality bySpecs = section.GetQualityBySpecs("any", 2000, 800, 480) as XmlGameQuality;
+			Assert.NotNull(bySpecs);
+			Assert.Equal(2, bySpecs.Level);
+			Assert.Equal(0, bySpecs.UseLowMaterial);
+			Assert.Equal(1, section.GetQualityByDevice("gt-i9000").Level);
+		}
+
+		[Fact]
+		public void ConfigStoreMergesTheDefaultsIntoTheUsersFile()
+		{
+			ConfigApp.Load();
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ConfigTests-" + Path.GetRandomFileName());
+			Directory.CreateDirectory(Application.persistentDataPath);
+			string file = Path.Combine(Application.persistentDataPath, "AppSectionDeviceHardware.xml");
+			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Data", "AppSectionDeviceHardware.xml"), file);
+
+			HardwareStore store = State.GetState<HardwareStore>();
+			ControlNode.f().AddChild(store);
+			XmlAppSectionDeviceHardware config = store.GetConfig();
+
+			Assert.Equal("Desktop PC", config.GetDevice("Desktop PC").Model);
+			Assert.Contains("GT-I9000", File.ReadAllText(file));
+			ControlNode.f().RemoveChild(store);
+		}
+	}
+}
