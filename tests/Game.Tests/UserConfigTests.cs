@@ -33,18 +33,18 @@ namespace Game.Tests
 			config.SoundVolumes.Find(pair => pair.Id == "MUSIC").Value = 0f;
 			store.Save();
 
-			// the next start
+			// the next start: a new store reads the file and merges the defaults in
 			ControlNode.f().RemoveChild(store);
-			store.SetConfig(null);
-			ControlNode.f().AddChild(store);
-			XmlGameUserConfig read = (XmlGameUserConfig)store.GetConfig();
+			UserConfigState next = new GameObject("UserConfigState").AddComponent<UserConfigState>();
+			ControlNode.f().AddChild(next);
+			XmlGameUserConfig read = (XmlGameUserConfig)next.GetConfig();
 
 			Assert.NotSame(config, read);
 			Assert.Equal("de", read.Language);
 			Assert.False(read.Vibration);
 			Assert.Equal(0f, read.SoundVolumes.Find(pair => pair.Id == "MUSIC").Value);
 			Assert.Equal(1f, read.SoundVolumes.Find(pair => pair.Id == "AMBIENCE").Value);
-			ControlNode.f().RemoveChild(store);
+			ControlNode.f().RemoveChild(next);
 		}
 
 		[Fact]

@@ -100,7 +100,7 @@ namespace App.Services
 	         {
 	            field.SetValue(target, sourceValue);
 	         }
-	         else
+	         else if (!field.FieldType.IsValueType)
 	         {
 	            MergeMissingFields(targetValue, sourceValue);
 	         }
