@@ -57,7 +57,7 @@ namespace App.Menus
 			if (GameLog.b() == MagicBuildTarget.Android && FeatureFlags.IsEnabled)
 			{
 				string productId = State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier;
-				string publicKey = "MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAviSDviYhAX7wywCKQKCUwZPdIZnB+7EyEi++XzAIWnmxB+Ir1ns6cNJjXxOW6r4YpY8Cf/gh1hiYI/xv4LlTaH2gFa0XtcTHxBArWvIPWD86SnkefT+iGFFzFLe2C2ELkDum6xZfBnY2PgiciNlO8qRdxgZ5KQHzyDyACi3bUF5L5cVk4/COABUcSxXiVydocD1qWac1CFe/0eDddqF4TcQePNZUVT7Wn2ie6p8YCeKsNnik1cKzwd6PjIq6QKvSBILkw8loTF+LtLSImcvVNjPik3Oe8A06nTTPbgLs5VRMJ8hr7uI/F+qWSMC9phDOULmD+5gaVDeVDYcCWbpNxQIDAQAB";
+				string publicKey = "YOUR_LICENSE_PUBLIC_KEY";
 				ControlNode.f().AddChild(State.GetState<LicensePluginManager>());
 				State.GetState<LicensePluginManager>().Initialize(productId, SystemInfo.deviceUniqueIdentifier, publicKey);
 			}

@@ -176,7 +176,17 @@ public class LicensePluginManager : PluginManager
 
     protected void LoadKeyMaterial(string publicKeyData)
     {
-        byte[] decodedKey = System.Convert.FromBase64String(publicKeyData);
+        byte[] decodedKey;
+        try
+        {
+            decodedKey = System.Convert.FromBase64String(publicKeyData);
+        }
+        catch (System.FormatException)
+        {
+            // not a key (the placeholder): key material that verifies no signature, so the check still runs and denies
+            GameLog.LogError(LogCat.PLUGINS, "license public key is not base64: no response can verify");
+            decodedKey = new byte[33 + 256 + 3];
+        }
 
         this.modulus = new byte[256];
         this.exponent = new byte[3];
