@@ -55,7 +55,7 @@ namespace Audio
 		}
 
 		// Unity's messages
-		public void OnEnable()
+		public override void OnEnable()
 		{
 			if (running) {
 				return;
@@ -110,7 +110,7 @@ namespace Audio
 					state.OnApplicationQuit();
 				}
 			}
-			f().D(this);
+			f().CloseChildren();
 		}
 	}
 }

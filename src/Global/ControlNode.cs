@@ -102,6 +102,7 @@ public class ControlNode : AssetContext
 
 	private ControlNode parent;
 	private readonly List<ControlNode> children = new List<ControlNode>();
+	private bool live;
 
 	// the root of the tree
 	public static ControlNode f()
@@ -147,7 +148,7 @@ public class ControlNode : AssetContext
 		child.parent = this;
 		children.Add(child);
 		if (IsSet) {
-			child.Enable();
+			child.EnableTree();
 		}
 		return child;
 	}
@@ -168,7 +169,7 @@ public class ControlNode : AssetContext
 		if (child == null || child.parent != this) {
 			return;
 		}
-		child.Disable();
+		child.DisableTree();
 		children.Remove(child);
 		child.parent = null;
 	}
@@ -205,17 +206,34 @@ public class ControlNode : AssetContext
 		}
 	}
 
+	// enables the node once, then its children; a child added meanwhile is enabled only once
+	private void EnableTree()
+	{
+		if (!live) {
+			live = true;
+			Enable();
+		}
+	}
+
+	private void DisableTree()
+	{
+		if (live) {
+			live = false;
+			Disable();
+		}
+	}
+
 	protected virtual void Enable()
 	{
 		foreach (ControlNode child in children.ToArray()) {
-			child.Enable();
+			child.EnableTree();
 		}
 	}
 
 	protected virtual void Disable()
 	{
 		for (int i = children.Count - 1; i >= 0; i--) {
-			children[i].Disable();
+			children[i].DisableTree();
 		}
 	}
 

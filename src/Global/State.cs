@@ -64,7 +64,7 @@ public partial class State : ControlNode
 		return Shared.InputLocked;
 	}
 
-	public virtual void Awake()
+	public override void Awake()
 	{
 	}
 
