@@ -10,8 +10,8 @@ public class XmlGameUserConfig : XmlUserConfig
 	// the race types as the loading screen tells them apart
 	public static class RaceTypeId
 	{
-		public const RaceType TRAINING = RaceType.TRAINING;
-		public const RaceType QUALIFICATION = RaceType.QUALIFYING;
+		public const int TRAINING = (int)Magic.Game.Common.User.RaceType.TRAINING;
+		public const int QUALIFICATION = (int)Magic.Game.Common.User.RaceType.QUALIFYING;
 	}
 
 	// the ghost of the user's best training race on a track, in a weather and game mode

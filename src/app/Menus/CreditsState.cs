@@ -1,6 +1,5 @@
 namespace App.Menus {
     using System.Collections.Generic;
-    using Magic.Game.Ui;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;
 

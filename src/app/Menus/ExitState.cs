@@ -2,7 +2,6 @@ namespace App.Menus {
     using System;
     using AppCore;
     using Client;
-    using Magic.Game.Ui;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;
 

@@ -2,7 +2,6 @@ namespace App.Menus {
     using System;
     using Magic.Game.Common.Profile;
     using Magic.Game.Common.Profile.ContentTools;
-    using Magic.Game.Ui;
     using AppCore;
     using App.Services;
     using Audio;

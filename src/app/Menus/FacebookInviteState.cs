@@ -1,7 +1,5 @@
 namespace App.Menus {
     using System.Collections.Generic;
-    using Magic.Game.Ui;
-    using Magic.Game.Ui.Dialogs;
     using AppCore;
     using Audio;
     using Client;

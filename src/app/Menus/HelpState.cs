@@ -1,5 +1,4 @@
 namespace App.Menus {
-    using Magic.Game.Ui;
     using Magic.Gui.Unity.Reader;
 
     public class HelpState : State {

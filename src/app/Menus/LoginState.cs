@@ -1,7 +1,6 @@
 namespace App.Menus {
     using Magic.Game.Common.Profile;
     using Magic.Game.Common.Profile.ContentTools;
-    using Magic.Game.Ui;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;
     using AppCore;

@@ -1,7 +1,6 @@
 namespace App.Menus {
     using AppCore;
     using Client;
-    using Magic.Game.Ui;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;
 

@@ -4,7 +4,6 @@ using App.Menu;
 using AppCore;
 using Audio;
 using App.Services;
-using App.Services.lC;
 using App.Ipc;
 using Client;
 using Dynamics;

@@ -4,6 +4,7 @@ namespace App.Skiing {
     using App.Menu;
     using App.Services;
     using AppCore;
+    using b;
     using Audio;
     using Client;
     using Magic.Gui.Unity.Reader;

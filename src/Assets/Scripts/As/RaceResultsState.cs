@@ -1,7 +1,6 @@
 using App.Menu;
 using AppCore;
 using Client;
-using Magic.Game.Common.Game;
 using Magic.Game.Common.User;
 using UnityEngine;
 using App.Services;

@@ -5,7 +5,6 @@ using System.Threading;
 using UnityEngine;
 
 using Magic.Game.Common.User;
-using Magic.Game.Common.Network.Message.Client.Request;
 
 using App.Menus;
 using b;

@@ -40,7 +40,7 @@ namespace Magic.Game.Common.User
         public bool Fullscreen = false;
 
         [XmlAttribute]
-        public RaceType RaceType;
+        public int RaceType;
 
         [XmlAttribute]
         public string TrackName;

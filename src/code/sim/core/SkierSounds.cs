@@ -7,12 +7,9 @@ using B;
 using b;
 using AppCore;
 using Audio;
-using Audio.bW;
-using d;
 using App.Ipc;
 using E;
 using Dynamics;
-using F;
 
 namespace App.Skiing
 {

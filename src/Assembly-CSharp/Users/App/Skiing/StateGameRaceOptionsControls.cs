@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Magic.Cs.Core;
-using Magic.Gfx.AssetControl;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Cs.Unity.MonoBehaviour;
-using Magic.Cs.Unity.Core;
-using Magic.Cs.Unity.Controls;
 
 namespace App.Skiing
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.Services;
-using Magic.Cs.Core;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 

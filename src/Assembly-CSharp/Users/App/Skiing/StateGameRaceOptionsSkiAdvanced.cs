@@ -1,5 +1,4 @@
 using System.Xml;
-using Magic.Cs.Core;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 

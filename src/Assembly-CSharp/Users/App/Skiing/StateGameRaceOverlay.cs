@@ -1,4 +1,3 @@
-using Magic.Cs.Core;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 

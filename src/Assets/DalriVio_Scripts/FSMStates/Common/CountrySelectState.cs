@@ -1,10 +1,8 @@
 namespace App.Menus
 {
-    using ac;
     using App.Services;
     using AppCore;
     using Client;
-    using Magic.Gui.CommandHandler;
     using Magic.Gui.Unity;
     using Magic.Gui.Unity.Controls;
     using Magic.Gui.Unity.Reader;

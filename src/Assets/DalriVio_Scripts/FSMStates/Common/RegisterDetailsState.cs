@@ -1,16 +1,12 @@
 namespace App.Menus
 {
-    using ac;
     using App.Services;
     using AppCore;
     using Audio;
     using Client;
-    using Magic.Game.Common.Countries;
     using Magic.Game.Common.Profile;
     using Magic.Game.Common.User;
-    using Magic.Gui.CommandHandler;
     using Magic.Gui.Unity.Controls;
-    using Magic.Gui.Unity.Graphics;
     using Magic.Gui.Unity.Reader;
     using System;
     using System.Collections.Generic;

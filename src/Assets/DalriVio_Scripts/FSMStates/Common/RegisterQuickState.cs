@@ -1,13 +1,11 @@
 namespace App.Menus
 {
-    using ac;
     using App.Services;
     using AppCore;
     using Audio;
     using Client;
     using Magic.Game.Common.Profile;
     using Magic.Game.Common.User;
-    using Magic.Gui.CommandHandler;
     using Magic.Gui.Unity.Controls;
     using System;
 

@@ -1,6 +1,5 @@
 namespace App.Menus
 {
-    using ac;
     using AdLoading;
     using App.Services;
     using AppCore;

@@ -1,6 +1,5 @@
 namespace App.Menus
 {
-    using ac;
     using AppCore;
     using Client;
     using Magic.Gui.Unity.Controls;

@@ -79,6 +79,7 @@ namespace Magic.Gui.Unity.Controls
 		public List<Control> GetChildren() { return children; }
 		public List<Control> d() { return children; }
 		public string G() { return Id; }
+		public string A() { return Id; }
 		public string GetAlias() { return Id; }
 		public void SetName(string name) { Id = name; }
 		public void A(string name) { SetName(name); }

@@ -33,7 +33,7 @@ namespace App.Menu
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier crashed", null);
 				flag = false;
 			}
-			if (parsed && this.Simulation.GetPlayerSkier().c())
+			if (parsed && this.Simulation.GetPlayerSkier().GetStatus())
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier missed flag", null);
 				flag = false;
@@ -149,7 +149,7 @@ namespace App.Menu
 				{
 					this.CurrentStep = ValidationStep.LoggingIn;
 				}
-				if (this.Simulation.GetPlayerSkier().c())
+				if (this.Simulation.GetPlayerSkier().GetStatus())
 				{
 					this.CurrentStep = ValidationStep.LoggingIn;
 				}

@@ -20,7 +20,6 @@ namespace App.Skiing {
 
     using Client;
 
-    using Iterator.Polyline;
 
     #endregion
 

@@ -7,7 +7,6 @@ namespace App.Menus
 	using System.Xml.Serialization;
 	using Magic.Game.Common.User;
 	using System.Collections.Generic;
-	using Magic.Game.Common.Protocol;
 	using AppCore;
 
 	public class FloatCurve : CurveBase

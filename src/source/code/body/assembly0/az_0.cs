@@ -8,7 +8,6 @@ namespace App.Menus
 	using Magic.Game.Common;
 	using System.Xml.Serialization;
 	using Magic.Game.Common.User;
-	using Magic.Game.Common.Protocol;
 	using System.Runtime.CompilerServices;
 	using AppCore;
 	using Audio;
@@ -97,7 +96,7 @@ namespace App.Menus
 
 		public virtual void OpenModeMenu()
 		{
-			if (State.GetState<UserConfigState>().GetConfig().RaceType != RaceType.TOURNAMENT)
+			if (State.GetState<UserConfigState>().GetConfig().RaceType != (int)RaceType.TOURNAMENT)
 			{
 				State.GetState<ModeMenu>().TournamentInfo = null;
 			}

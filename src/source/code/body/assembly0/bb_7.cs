@@ -4,7 +4,6 @@ namespace AdLoading
 	using Magic.Gui.Unity;
 	using Magic.Game.Common;
 	using System.Xml.Serialization;
-	using Magic.Game.Common.Protocol;
 	using AppCore;
 	using App.Ipc;
 	using Client;

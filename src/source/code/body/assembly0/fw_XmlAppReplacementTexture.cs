@@ -1,7 +1,6 @@
 using Magic.Gui.Unity;
 using Magic.Game.Common;
 using System.Xml.Serialization;
-using Magic.Game.Common.Protocol;
 
 [XmlTypeAttribute("Texture")]
 public class XmlAppReplacementTexture : XmlSection

@@ -3,7 +3,6 @@ using ProtoBuf;
 using ProtoBuf.Meta;
 using System.IO;
 using Magic.Game.Common.User;
-using Magic.Game.Common.Enum;
 using AppCore;
 using App.Menus;
 

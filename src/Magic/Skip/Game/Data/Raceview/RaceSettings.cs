@@ -1,10 +1,8 @@
 using System;
 using ProtoBuf;
-using Magic.Game.Common.SkiSkull;
 using Magic.Game.Common.User;
 using AppCore;
 using Client;
-using Magic.Game.Common.ServiceLocator;
 
 namespace App.Menu
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Magic.Game.Common.Network.Lobby;
 using Magic.Game.Common.Profile;
 using UnityEngine;
 
