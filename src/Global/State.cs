@@ -46,12 +46,21 @@ public partial class State : ControlNode
 			}
 		}
 		if (found == null) {
-			GameObject holder = new GameObject(typeof(T).Name);
+			Type type = Made(typeof(T));
+			GameObject holder = new GameObject(type.Name);
 			holder.SetActive(false);
-			found = holder.AddComponent<T>();
+			found = (T)holder.AddComponent(type);
 			found.Awake();
 		}
 		return found;
+	}
+
+	// the type made for GetState<T>: as in the game's scene, the one state that stands for T is its only leaf subclass
+	private static Type Made(Type type)
+	{
+		List<Type> concrete = type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && t != type && !t.IsAbstract && !t.ContainsGenericParameters).ToList();
+		List<Type> leaves = concrete.Where(t => !concrete.Any(other => other != t && t.IsAssignableFrom(other))).ToList();
+		return leaves.Count == 1 ? leaves[0] : type;
 	}
 
 	public static bool IsTransitioning()

@@ -51,7 +51,7 @@ namespace App.Menus
 			State.GetState<AssetReplacementManager>().Edition = State.GetState<EditionState>().VX.Id;
 			Magic.Gui.Unity.Reader.GuiReader.A(new Func<State, XmlNode, Magic.Gui.Unity.Controls.Control>(AdImage.Create));
 			State.GetState<ModeMenu>().GotoModePlayAction = new Action(this.OpenPlayMode);
-			State.GetState<App.Skiing.RaceState>().LoadCompleted = new Action(this.OpenModeMenu);
+			State.GetState<RaceStartState>().LoadCompleted = new Action(this.OpenModeMenu);
 			State.GetState<AdSlotRegistry>().f();
 			if (GameLog.b() == MagicBuildTarget.Android && FeatureFlags.IsEnabled)
 			{
