@@ -93,7 +93,8 @@ namespace UnityEngine
 			}
 		}
 
-		internal void DestroyComponent()
+		// detach false: its object is destroyed with it and keeps it, as Unity's objects stay usable until the frame ends
+		internal void DestroyComponent(bool detach = true)
 		{
 			if (this is Transform)
 			{
@@ -107,7 +108,10 @@ namespace UnityEngine
 			{
 				Send(this, "OnDestroy");
 			}
-			owner?.components.Remove(this);
+			if (detach)
+			{
+				owner?.components.Remove(this);
+			}
 			MarkDestroyed();
 		}
 
@@ -561,7 +565,7 @@ namespace UnityEngine
 			}
 			foreach (Component c in components.ToArray())
 			{
-				c.DestroyComponent();
+				c.DestroyComponent(false);
 			}
 			ownTransform.parent = null;
 			ownTransform.MarkDestroyed();

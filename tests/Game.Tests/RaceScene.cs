@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using App.Menu;
+using App.Services;
+using App.Skiing;
+using Magic.Game.Common.User;
+using UnityEngine;
+
+// the game's states, config and scene objects are shared statics, as in the one player: one test at a time
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	// A training race run headless through RaceManager, as the replay validator runs one: the track's data files, the
+	// edition's checkpoints, a skier spawned from a RaceData whose key stream holds the input. The scene objects the
+	// race code looks up (the track root and its camera, the crash map, the low collision mesh, the skier prefabs) are
+	// made here, as the scenes would hold them. Lock: the race code reaches them by name, one race at a time.
+	public static class RaceScene
+	{
+		public static readonly object Lock = new object();
+		private static GameObject Child(GameObject parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.parent = parent.transform;
+			return child;
+		}
+
+		private static void BuildScene()
+		{
+			if (GameObject.Find("Track") != null) {
+				return;
+			}
+			GameObject track = new GameObject("Track");
+			GameObject camera = Child(track, "Camera");
+			camera.AddComponent<SmoothFollowGame>();
+			camera.AddComponent<SmoothLookAtGame>();
+			camera.AddComponent<Camera>();
+
+			// the crash map: white (no crash) over the whole track
+			GameObject map = new GameObject("posMap0");
+			map.SetActive(false);
+			map.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-5000f, 0f, -5000f), new Vector3(5000f, 0f, 5000f) } };
+			Texture2D white = new Texture2D(4, 4);
+			white.SetPixels(new[] { Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white, Color.white });
+			map.AddComponent<FeatureMap>().Bitmap = white;
+			map.SetActive(true);
+			new GameObject("trackColl_low").AddComponent<MeshCollider>();
+
+			GameObject skierBase = new GameObject("SkierModel_Base");
+			SkierBaseSetup baseSetup = skierBase.AddComponent<SkierBaseSetup>();
+			baseSetup.CamTarget = Child(skierBase, "CamTarget").transform;
+			baseSetup.SkierMountPoint = Child(skierBase, "SkierMountPoint").transform;
+			baseSetup.SoundSki = Child(skierBase, "SoundSki").transform;
+			baseSetup.SoundLanding = Child(skierBase, "SoundLanding").transform;
+			baseSetup.SoundCrashing = Child(skierBase, "SoundCrashing").transform;
+			baseSetup.SoundFlagHit = Child(skierBase, "SoundFlagHit").transform;
+			foreach (Transform sound in new[] { baseSetup.SoundSki, baseSetup.SoundLanding, baseSetup.SoundCrashing, baseSetup.SoundFlagHit }) {
+				sound.gameObject.AddComponent<AudioSource>();
+				sound.gameObject.AddComponent<ScriptSoundGroup>();
+			}
+
+			GameObject skier = new GameObject("SkierModel");
+			SkierSetup setup = skier.AddComponent<SkierSetup>();
+			setup.MeshesRoot = Child(skier, "MeshesRoot").transform;
+			setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>().Distances = new List<float> { 20f, 60f, 200f };
+			setup.SkierRig = Child(skier, "SkierRig").transform;
+			setup.SkierAnimationRoot = Child(skier, "SkierAnimationRoot").transform;
+			setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
+			setup.LeftFoot = Child(skier, "LeftFoot").transform;
+			setup.RightFoot = Child(skier, "RightFoot").transform;
+			setup.CamTargetRoot = Child(skier, "CamTargetRoot").transform;
+			setup.ShadowBlobMaterialSwitcher = Child(skier, "ShadowBlob");
+			setup.ShadowBlobMaterial = new Material((Shader)null);
+			setup.SkierSnowParticles = new ParticleEmitter[0];
+			setup.RenderersToDisableForFirstPersonMode = new Renderer[0];
+		}
+
+		public static RaceManager Course(string track)
+		{
+			ConfigApp.Load();
+			State.GetState<EditionState>().C("SC13");
+			App.Menu.RaceState validator = State.GetState<App.Menu.RaceState>();
+			validator.TrackName = track;
+			validator.Weather = Weather.SUN;
+			validator.GameMode = GameMode.DEFAULT;
+			BuildScene();
+			RaceManager course = new RaceManager(track);
+			course.InitializeSystems();
+			course.AttachCamera(GameObject.Find("Track"));
+			course.Reset();
+			return course;
+		}
+
+		public static App.Menu.RaceData NewRace(string track)
+		{
+			RaceSettings settings = new RaceSettings { Mode = GameMode.DEFAULT, TrackName = track, WeatherKind = Weather.SUN };
+			settings.ApplyPreset(RaceSettings.Preset.BALANCED);
+			App.Menus.ProfileFields player = new App.Menus.ProfileFields { Value = "anna", Name = "SC13", Version = 1 };
+			return new App.Menu.RaceData(App.Menus.RaceData.DataType.DATATYPE_TRAINING, 0, player, new DressData(), settings, GameMode.DEFAULT);
+		}
+
+		// runs the race until the player's skier finishes or the time is up, frames of the player's 1/30 s; the skier's
+		// race events are collected, each step is shown to the observer
+		public static SkierController Run(RaceManager course, App.Menu.RaceData race, float seconds, List<NullPhysics> events, Action<SkierController> step = null)
+		{
+			course.Reset();
+			course.SpawnSkier(race, false);
+			SkierController skier = course.GetSkier();
+			course.StartSkiers();
+			Time.timeScale = 1f;
+			for (int frame = 0; frame < seconds * 30f && race.FinalTime <= 0; frame++) {
+				Time.Advance(1f / 30f);
+				course.Update();
+				events.AddRange(skier.SkierEvents);
+				skier.SkierEvents.Clear();
+				if (step != null) {
+					step(skier);
+				}
+			}
+			course.StopRace();
+			return skier;
+		}
+	}
+}
