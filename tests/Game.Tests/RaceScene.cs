@@ -6,9 +6,6 @@ using App.Skiing;
 using Magic.Game.Common.User;
 using UnityEngine;
 
-// the game's states, config and scene objects are shared statics, as in the one player: one test at a time
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Game.Tests
 {
 	// A training race run headless through RaceManager, as the replay validator runs one: the track's data files, the
