@@ -22,7 +22,7 @@ namespace Game.Tests
 			return child;
 		}
 
-		private static void BuildScene()
+		public static void BuildScene()
 		{
 			if (GameObject.Find("Track") != null) {
 				return;
@@ -70,6 +70,20 @@ namespace Game.Tests
 			setup.ShadowBlobMaterial = new Material((Shader)null);
 			setup.SkierSnowParticles = new ParticleEmitter[0];
 			setup.RenderersToDisableForFirstPersonMode = new Renderer[0];
+		}
+
+		// the race HUD's objects and the touch controls' images
+		public static void BuildHud()
+		{
+			if (GameObject.Find("Hud") != null) {
+				return;
+			}
+			GameObject hud = new GameObject("Hud");
+			foreach (string name in new[] { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText", "Input", "InputPad", "InputBrake", "InputThrottle", "InputLeft", "InputRight", "Left", "Right", "Brake", "Throttle", "InputPadBackground", "InputPadThumb", "Replay", "ButtonSlower", "ButtonFaster", "ReplaySpeed", "Slower", "Faster", "Speed" }) {
+				GameObject part = Child(hud, name);
+				part.AddComponent<GUIText>();
+				part.AddComponent<GUITexture>().texture = new Texture2D(32, 32);
+			}
 		}
 
 		public static RaceManager Course(string track)

@@ -201,7 +201,7 @@ namespace App.Menu
 			base.OnLateEnable();
 			base.InitGui(GuiReader.ReadGui(this, "StateAvatar"));
 			this.GetRootControl().OnDeactivated = new Action(this.ResetColorPicker);
-			this.GetRootControl().OnUpdate();
+			this.GetRootControl().RunUpdates();
 			this.colorPicker = new DialPicker(this.ImageColorWheel, this.ImageColorPicker, this.SliderBrightness, this.CanvasColorInput);
 			this.CanvasMain.Active = true;
 			this.CanvasColorChooser.Active = false;

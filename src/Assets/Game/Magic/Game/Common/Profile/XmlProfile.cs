@@ -77,7 +77,7 @@ namespace Magic.Game.Common.Profile
         /// <returns>string in the form of: <strong>Red(0-1)-Green(0-1)-Blue(0-1)</strong></returns>
         public static string ColorToString(Color c)
         {
-            return c.r + "-" + c.g + "-" + c.b;
+            return c.r.ToString("F9") + "-" + c.g.ToString("F9") + "-" + c.b.ToString("F9");
         }
 
         [XmlIgnore]
