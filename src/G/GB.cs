@@ -6,14 +6,15 @@ namespace G
 {
 	// The game's own automated walk through the menus: runs the script's steps in order, one try a frame through
 	// TimedAction.Run, logs each step, fails on an error log line the script does not excuse, and quits with the outcome
-	// once the last press has run.
+	// once the last press has run or a step has timed out.
 	public class GB : MonoBehaviour
 	{
 		private BaseScreen screen;
 		private TimedAction[] steps;
 		private readonly StepContext context = new StepContext();
 		private int index;
-		private string failure;
+		private int errors;
+		private string stop;
 
 		public static void A(BaseScreen screen, LicenseTestConfig config)
 		{
@@ -24,10 +25,12 @@ namespace G
 			GameLog.B("walk: started, " + walk.steps.Length + " steps");
 		}
 
+		// an error the script does not excuse fails the walk; the walk goes on, so the log names every one
 		private void OnLogWritten(string level, string message)
 		{
-			if (level == "ERROR" && failure == null && steps != null && !screen.IsIgnoredLogMessage(message)) {
-				failure = Step() + ": " + message;
+			if (level == "ERROR" && steps != null && !screen.IsIgnoredLogMessage(message)) {
+				errors++;
+				GameLog.B("walk: error in " + Step() + ": " + message);
 			}
 		}
 
@@ -42,22 +45,22 @@ namespace G
 			if (steps == null) {
 				return;
 			}
-			if (failure == null && index < steps.Length) {
+			if (index < steps.Length) {
 				bool done, abort;
 				steps[index].Run(out done, out abort, context);
 				if (abort) {
-					failure = Step() + ": aborted";
+					stop = Step();
 				} else if (done) {
 					index++;
 					GameLog.B("walk: done step " + index + "/" + steps.Length + " " + steps[index - 1]);
 				}
 			}
-			if (failure != null || (index == steps.Length && RootNode.PendingAction == null)) {
+			if (stop != null || (index == steps.Length && RootNode.PendingAction == null)) {
 				GameLog.Written -= OnLogWritten;
-				if (failure == null) {
+				if (stop == null && errors == 0) {
 					GameLog.B("walk: succeeded, " + steps.Length + " steps");
 				} else {
-					GameLog.B("walk: failed at " + failure);
+					GameLog.B("walk: failed, " + errors + " errors, " + (stop == null ? "all " + steps.Length + " steps done" : "aborted at " + stop));
 				}
 				steps = null;
 				GameLog.Quit();

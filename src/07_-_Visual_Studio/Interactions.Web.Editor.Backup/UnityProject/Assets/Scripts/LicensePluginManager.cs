@@ -186,6 +186,7 @@ public class LicensePluginManager : PluginManager
             // not a key (the placeholder): key material that verifies no signature, so the check still runs and denies
             GameLog.LogError(LogCat.PLUGINS, "license public key is not base64: no response can verify");
             decodedKey = new byte[33 + 256 + 3];
+            decodedKey[33] = 0xff; // a 2048-bit modulus with exponent 0: every signature turns into 1, no digest
         }
 
         this.modulus = new byte[256];
