@@ -65,6 +65,11 @@ namespace Audio
 			f().AddChild(this);
 			if (PD.a("walk").Length > 0) {
 				A();
+			} else if (GameLog.e()) {
+				App.Menu.RaceState validator = GetState<App.Menu.RaceState>();
+				validator.TrackLabel = PD.a("user");
+				validator.TrackDisplayName = PD.a("password");
+				AddChild(validator);
 			}
 		}
 
