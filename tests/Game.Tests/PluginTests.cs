@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Audio;
 using UnityEngine;
@@ -64,14 +63,16 @@ namespace Game.Tests
 			Listener listener = new GameObject("Listener").AddComponent<Listener>();
 			ControlNode.f().AddChild(listener);
 			Licence licence = new GameObject("Licence").AddComponent<Licence>();
-			// key material of the right length that is no key: no signed answer can be verified with it
-			licence.Initialize("com.example.game", "device", Convert.ToBase64String(new byte[294]));
+			// the key the game carries is a placeholder: no signed answer can be verified with it
+			licence.Initialize("com.example.game", "device", "YOUR_LICENSE_PUBLIC_KEY");
 
-			licence.Respond(LicensePluginManager.ServerResponseCode.ServerUnreachable);
+			licence.Respond(LicensePluginManager.ServerResponseCode.LicensedOk);
 			Assert.True(((LicensePluginManager.LicenseDeniedEvent)listener.Events[0]).Retryable);
+			licence.Respond(LicensePluginManager.ServerResponseCode.ServerUnreachable);
+			Assert.True(((LicensePluginManager.LicenseDeniedEvent)listener.Events[1]).Retryable);
 
 			licence.Apply(LicensePluginManager.LicenseState.Licensed);
-			Assert.IsType<LicensePluginManager.LicensedEvent>(listener.Events[1]);
+			Assert.IsType<LicensePluginManager.LicensedEvent>(listener.Events[2]);
 			foreach (LicensePluginManager.ServerResponseCode code in new[] { LicensePluginManager.ServerResponseCode.ServerUnreachable, LicensePluginManager.ServerResponseCode.ServerError, LicensePluginManager.ServerResponseCode.OverQuota, LicensePluginManager.ServerResponseCode.InvalidPackage }) {
 				licence.Respond(code);
 				Assert.IsType<LicensePluginManager.LicensedEvent>(listener.Events[listener.Events.Count - 1]);
