@@ -95,6 +95,10 @@ namespace UnityPlayer
 
 		private static void Frame()
 		{
+			if (WWW.InFlight > 0) {
+				// a fetch is on its way: frames keep real time, as on a device, so the game's timeouts mean seconds
+				System.Threading.Thread.Sleep(33);
+			}
 			Time.Advance(1f / 30f);
 			Send("Start");
 			Send("Update");
