@@ -26,6 +26,7 @@ namespace App.Menu
 		public Magic.Gui.Unity.Controls.Button ButtonFbConnect;
 		public Magic.Gui.Unity.Controls.Button ButtonFbInvite;
 		public Magic.Gui.Unity.Controls.Button ButtonFeedback;
+		public Magic.Gui.Unity.Controls.Button ButtonHelp;
 		public Magic.Gui.Unity.Controls.Button ButtonLogin;
 		public Magic.Gui.Unity.Controls.Button ButtonLogout;
 		public Magic.Gui.Unity.Controls.Button ButtonModeDefault;
@@ -153,6 +154,7 @@ namespace App.Menu
 					HandleMenuButton(button);
 				});
 			};
+			ButtonHelp.Clicked = ButtonCredits.Clicked;
 			ButtonFeedback.Clicked = (Button button)=>
 			{
 				SendFeedback();
@@ -383,6 +385,13 @@ namespace App.Menu
 				State.GetState<ModeGameMenu>().SetControlEnabled(false);
 				State.GetState<ModeGameMenu>().EnabledCameraAds = false;
 				SwitchSubState(State.GetState<GameOptionsState>());
+			}
+			else if(button == ButtonHelp)
+			{
+				ButtonBack.aAZ = true;
+				ButtonExit.aAZ = false;
+				CanvasContent.aAZ = false;
+				SwitchSubState(State.GetState<HelpPages>());
 			}
 			else if(button == ButtonAvatar || button == ButtonAvatarClick)
 			{
