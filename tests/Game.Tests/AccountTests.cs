@@ -17,6 +17,15 @@ namespace Game.Tests
 		{
 		}
 
+		public AccountTests()
+		{
+			ConfigApp.Load();
+			State.GetState<EditionState>().C("SC13");
+			if (Audio.AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<Audio.AppHost>().OnEnable();
+			}
+		}
+
 		private static ProfileManager Profiles(params string[] nicknames)
 		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menus-tests-" + Path.GetRandomFileName());
