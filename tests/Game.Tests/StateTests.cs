@@ -1,0 +1,76 @@
+using Xunit;
+
+namespace Game.Tests
+{
+	public class StateTests
+	{
+		public abstract class MenuScreen : State
+		{
+		}
+
+		public class OnlyMenuScreen : MenuScreen
+		{
+		}
+
+		public class Parent : State
+		{
+			public ControlNode Closed;
+
+			public override void OnChildClosed(ControlNode child)
+			{
+				Closed = child;
+			}
+		}
+
+		public class Listener : State
+		{
+			public bool MarksHandled;
+			public int Heard;
+
+			public override void OnEvent(object evt, ref bool handled)
+			{
+				Heard++;
+				handled = MarksHandled;
+			}
+		}
+
+		public class Outer : Listener
+		{
+		}
+
+		public class Inner : Listener
+		{
+		}
+
+		[Fact]
+		public void GetStateOfABaseMakesItsOnlySubclassOnce()
+		{
+			MenuScreen screen = State.GetState<MenuScreen>();
+			Assert.IsType<OnlyMenuScreen>(screen);
+			Assert.Same(screen, State.GetState<OnlyMenuScreen>());
+		}
+
+		[Fact]
+		public void ClosingAChildTellsItsParent()
+		{
+			Parent parent = (Parent)ControlNode.f().AddChild(State.GetState<Parent>());
+			State child = parent.AddChild<OnlyMenuScreen>();
+			child.Close();
+			Assert.Same(child, parent.Closed);
+			Assert.False(child.IsOpen());
+			ControlNode.f().RemoveChild(parent);
+		}
+
+		[Fact]
+		public void AnEventStopsAtTheFirstHandlerThatMarksItHandled()
+		{
+			Outer outer = (Outer)ControlNode.f().AddChild(State.GetState<Outer>());
+			Inner inner = outer.AddChild<Inner>();
+			inner.MarksHandled = true;
+			ControlNode.A(new object(), true);
+			Assert.Equal(1, inner.Heard);
+			Assert.Equal(0, outer.Heard);
+			ControlNode.f().RemoveChild(outer);
+		}
+	}
+}
