@@ -1,8 +1,10 @@
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using App.Menu;
 using App.Menus;
 using App.Services;
+using Audio;
 using Magic.Game.Common.User;
 using UnityEngine;
 using Xunit;
@@ -23,15 +25,33 @@ namespace Game.Tests
 			return store;
 		}
 
+		// the options screen, its layout read, under the game's root state
+		private static GameOptionsState OpenOptions()
+		{
+			if (AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<AppHost>().OnEnable();
+			}
+			return AppHost.Get().AddChild<GameOptionsState>();
+		}
+
 		[Fact]
 		public void OptionsAreSavedAndReadBackThroughUserConfigState()
 		{
 			UserConfigState store = StartStore();
+			SoundGroupManager sounds = State.GetState<SoundGroupManager>();
+			ControlNode.f().RemoveChild(sounds);
+			GameObject speaker = new GameObject("Music");
+			AudioSource source = speaker.AddComponent<AudioSource>();
+			speaker.AddComponent<ScriptSoundGroup>().SoundGroup = SoundGroupManager.SoundGroup.MUSIC;
+			ControlNode.f().AddChild(sounds);
+			GameOptionsState options = OpenOptions();
 			XmlGameUserConfig config = (XmlGameUserConfig)store.GetConfig();
-			config.Language = "de";
-			config.Vibration = false;
-			config.SoundVolumes.Find(pair => pair.Id == "MUSIC").Value = 0f;
-			store.Save();
+			options.ButtonLanguage.Clicked(options.ButtonLanguage);
+			options.ButtonVibration.Clicked(options.ButtonVibration);
+			options.ButtonMusic.Clicked(options.ButtonMusic);
+			Assert.Equal(0f, source.volume);
+			Assert.Equal(Localizer.B("Off"), options.LabelMusicValue.D());
+			options.Close();
 
 			// the next start: a new store reads the file and merges the defaults in
 			ControlNode.f().RemoveChild(store);
@@ -40,11 +60,30 @@ namespace Game.Tests
 			XmlGameUserConfig read = (XmlGameUserConfig)next.GetConfig();
 
 			Assert.NotSame(config, read);
-			Assert.Equal("de", read.Language);
+			Assert.Equal(config.Language, read.Language);
+			Assert.NotEqual("en", read.Language);
 			Assert.False(read.Vibration);
 			Assert.Equal(0f, read.SoundVolumes.Find(pair => pair.Id == "MUSIC").Value);
 			Assert.Equal(1f, read.SoundVolumes.Find(pair => pair.Id == "AMBIENCE").Value);
 			ControlNode.f().RemoveChild(next);
+		}
+
+		[Fact]
+		public void TheLanguageButtonCyclesThroughTheEditionsLanguagesOnly()
+		{
+			UserConfigState store = StartStore();
+			string[] languages = State.GetState<EditionState>().VX.Languages;
+			string first = store.GetConfig().Language = languages[0];
+			GameOptionsState options = OpenOptions();
+			for (int i = 0; i < languages.Length; i++) {
+				string label = options.LabelLanguageValue.D();
+				options.ButtonLanguage.Clicked(options.ButtonLanguage);
+				Assert.Contains(store.GetConfig().Language, languages);
+				Assert.NotEqual(label, options.LabelLanguageValue.D());
+			}
+			Assert.Equal(first, store.GetConfig().Language);
+			options.Close();
+			ControlNode.f().RemoveChild(store);
 		}
 
 		[Fact]
