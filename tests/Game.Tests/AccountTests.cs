@@ -3,11 +3,15 @@ using System.IO;
 using App.Menus;
 using App.Services;
 using AppCore;
+using Audio;
 using Client;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
 using Xunit;
+
+// the tests share the game's static state (the states by type, the data path): one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests
 {
@@ -17,8 +21,11 @@ namespace Game.Tests
 		{
 		}
 
+		// a profile's location is checked against the edition's locations: the config and edition are loaded first
 		private static ProfileManager Profiles(params string[] nicknames)
 		{
+			ConfigApp.Load();
+			State.GetState<EditionState>().C("SC13");
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menus-tests-" + Path.GetRandomFileName());
 			Directory.CreateDirectory(Application.persistentDataPath);
 			List<XmlProfile> list = new List<XmlProfile>();
@@ -78,6 +85,9 @@ namespace Game.Tests
 		[InlineData("anna", "secret", "secret", "anna@example", false)]
 		public void RegistrationFormIsSentOnlyWhenValid(string nickname, string password, string confirm, string email, bool valid)
 		{
+			if (AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<AppHost>().OnEnable();
+			}
 			Host host = State.GetState<Host>();
 			ControlNode.f().AddChild(host);
 			RegisterQuickState register = State.GetState<RegisterQuickState>();
