@@ -80,7 +80,7 @@ namespace Audio
 				ControlNode.A(new EnterKeyPress(), true);
 			}
 			Loader.Step();
-			foreach (ControlNode node in Subtree()) {
+			foreach (ControlNode node in f().Subtree()) {
 				State state = node as State;
 				if (state != null) {
 					state.Pump(state != this);
