@@ -90,7 +90,7 @@ namespace Audio
 
 		public void OnGUI()
 		{
-			foreach (ControlNode node in Subtree()) {
+			foreach (ControlNode node in f().Subtree()) {
 				State state = node as State;
 				if (state != null) {
 					state.Draw();
