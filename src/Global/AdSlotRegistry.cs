@@ -1,8 +1,12 @@
+using App.Menus;
+using App.Services;
 using AppCore;
+using Client;
 using Magic.Game.Common.User;
 
 // The ad slots of the screens and the statistics of the session. The ad bundles (Ads_<edition>) are not part of
-// this build (AdBundleLoader refuses them), so filling the slots of a newly opened screen finds no banners.
+// this build (AdBundleLoader refuses them), so filling the slots of a newly opened screen finds no banners. The races'
+// statistics are kept in the user config until the start sends them to the server as the edition statistics.
 public class AdSlotRegistry : State
 {
 	// the statistics of the session's races
@@ -13,7 +17,9 @@ public class AdSlotRegistry : State
 		public void ReportRace(int laps, int trackId, int weather, GameMode gameMode, RaceType raceType, int time, int distance, int attempts, int finished, int bonus, int topSpeed, int checkpoint, int checkpointCount)
 		{
 			Races++;
-			GameLog.B(LogCat.STATE, string.Format("race {0}: track {1} weather {2} {3} {4} time {5} ms distance {6} finished {7} top speed {8} checkpoint {9}/{10}", Races, trackId, weather, gameMode, raceType, time, distance, finished, topSpeed, checkpoint, checkpointCount));
+			string stats = string.Format("track {0} weather {1} {2} {3} time {4} ms distance {5} finished {6} top speed {7} checkpoint {8}/{9}", trackId, weather, gameMode, raceType, time, distance, finished, topSpeed, checkpoint, checkpointCount);
+			GameLog.B(LogCat.STATE, "race " + Races + ": " + stats);
+			State.GetState<UserConfigState>().GetConfig().ProfileStats.Add(stats);
 		}
 	}
 
@@ -45,9 +51,24 @@ public class AdSlotRegistry : State
 		f();
 	}
 
+	// at the start: the statistics kept since the last start go to the server (a guest's without a session)
+	public override void OnEnable2()
+	{
+		base.OnEnable2();
+		EditionStatsRequest stats = new EditionStatsRequest(null, string.Join("\n", GetState<UserConfigState>().GetConfig().ProfileStats), GetState<EditionState>().VX.Id);
+		if (GetState<ProfileManager>().GetConfig().IsDefaultProfile) {
+			GetState<NetworkTransferState>().AddOfflineCommand(stats);
+		} else {
+			GetState<NetworkTransferState>().AddCommand(stats);
+		}
+		AddChild<NetworkTransferState>();
+	}
+
 	// the edition statistics reached the server
 	public void d()
 	{
 		GameLog.B(LogCat.STATE, "edition statistics sent");
+		GetState<UserConfigState>().GetConfig().ProfileStats.Clear();
+		GetState<UserConfigState>().Save();
 	}
 }
