@@ -34,7 +34,7 @@ namespace App.Menus {
                         profile.Player.SocialNetworkType = 2;
                         profile.Player.SocialId = request.GetFacebookId();
                         profile.Player.SocialName = facebookName;
-                        GetState<ProfileManager>().Save();
+                        ((ConfigStore<XmlProfiles>)GetState<ProfileManager>()).Save();
                         string message = Localizer.B("Facebook.Success");
                         message = message.Replace("%name%", facebookName);
                         ShowStage(SocialLoginState.LoginStage.Cancelled, message, true, false);

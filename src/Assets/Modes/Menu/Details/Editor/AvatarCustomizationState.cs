@@ -139,7 +139,7 @@ namespace App.Menu
 
 		public override void OnDisable2()
 		{
-			State.GetState<ProfileManager>().Save();
+			((ConfigStore<XmlProfiles>)State.GetState<ProfileManager>()).Save();
 			if (this.avatarCamera != null)
 			{
 				this.avatarCamera.enabled = false;
