@@ -52,16 +52,16 @@ namespace Game.Tests
 			Pump(protocol, () => owner.Results.Count == count + commands.Length);
 		}
 
-		// registers anna (without a session) and logs her in
-		private static GhostserverProtocol Login(Server server, Owner owner, string password)
+		// registers anna, or another player (without a session), and logs her in
+		private static GhostserverProtocol Login(Server server, Owner owner, string password, string nick = "anna")
 		{
 			string url = "http://127.0.0.1:" + server.Port + "/sc13/server";
 			GhostserverProtocol register = new GhostserverProtocol(new FK(owner), url, 0);
 			register.Open(false);
-			Send(register, owner, new Eh(null, new RegisterData { XN = "anna", Xi = "secret", XI = "anna@example.org", XM = 3 }));
+			Send(register, owner, new Eh(null, new RegisterData { XN = nick, Xi = "secret", XI = nick + "@example.org", XM = 3 }));
 			Assert.False(owner.Results[0].E());
 
-			GhostserverProtocol protocol = new GhostserverProtocol(new FK(owner), url, 0) { Nickname = "anna", Password = password, ClientName = "edition" };
+			GhostserverProtocol protocol = new GhostserverProtocol(new FK(owner), url, 0) { Nickname = nick, Password = password, ClientName = "edition" };
 			protocol.Open(true);
 			Pump(protocol, () => owner.Events.Exists(e => e is ConnectedEvent || e is CommandErrorEvent));
 			return protocol;
@@ -159,6 +159,47 @@ namespace Game.Tests
 			Assert.Equal(new[] { "bert", "anna" }, ranking.OnlineRanks.ConvertAll(r => r.Nickname));
 			Assert.Equal(61234, ranking.OnlineRanks[1].Time);
 			Assert.Empty(ranking.OtherRanks);
+		}
+
+		// a qualification run: the entry, the result with its replay, the ranking, and the validator's list of results
+		private static int Qualify(GhostserverProtocol protocol, Owner owner, int time)
+		{
+			EntryCommand entry = new EntryCommand(null, 1, 3, GameMode.DEFAULT);
+			Send(protocol, owner, entry);
+			Assert.False(entry.E());
+			Assert.True(entry.TimeLimit > 0);
+			App.Menu.RaceData race = new App.Menu.RaceData();
+			race.Credit = entry.EntryId;
+			race.FinalTime = time;
+			SubmitResultCommand submit = new SubmitResultCommand(null, new SubmitResultCommand.ResultPayload { Credit = race.Credit, Data = race.Serialize(), Time = race.FinalTime });
+			Send(protocol, owner, submit);
+			Assert.False(submit.E());
+			return entry.EntryId;
+		}
+
+		[Fact]
+		public void ASubmittedRunIsRankedAndItsReplayLoadsInTheValidator()
+		{
+			Server server = StartServer();
+			Owner owner = new GameObject("owner").AddComponent<Owner>();
+			GhostserverProtocol anna = Login(server, owner, "secret");
+			int entryId = Qualify(anna, owner, 61234);
+			Owner other = new GameObject("other").AddComponent<Owner>();
+			Qualify(Login(server, other, "secret", "bert"), other, 60000);
+
+			VehicleSettingsGroup ranking = new VehicleSettingsGroup(null, 1, 3, 9, GameMode.DEFAULT, VehicleSettingsGroup.LocationMode.Available);
+			GhostSettings ghost = new GhostSettings(null, GhostSettings.GhostModes.BEST, string.Empty, 1, 3, GameMode.DEFAULT);
+			Ef results = new Ef(null, 1, 3, 10, 0, 1, 1, GameMode.DEFAULT);
+			Send(anna, owner, ranking, ghost, results);
+			Assert.Equal(new[] { "bert", "anna" }, ranking.OnlineRanks.ConvertAll(r => r.Nickname));
+			Assert.Equal(61234, ranking.OnlineRanks[1].Time);
+			App.Menu.RaceData replay;
+			Assert.True(App.Menu.RaceData.TryLoad(ghost.GhostData, out replay));
+			Assert.Equal(60000, replay.FinalTime);
+			CheckedGameRecord annas = results.XA.Find(g => g.XB == 61234);
+			Assert.True(App.Menu.RaceData.TryLoad(annas.XD, out replay));
+			Assert.Equal(entryId, replay.Credit);
+			server.Stop();
 		}
 	}
 }
