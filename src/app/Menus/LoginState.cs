@@ -34,6 +34,11 @@ namespace App.Menus {
 
         public override void OnChildClosed(ControlNode node) {
             base.OnChildClosed(node);
+            if (node is LoginRequestState) {
+                j();
+                return;
+            }
+
             if (node is CheckVersionState) {
                 var check = node as CheckVersionState;
                 if (check.UpdateFinished) {
@@ -137,7 +142,7 @@ namespace App.Menus {
                 SetLoginPending(false);
                 ((ConfigStore<XmlProfiles>)GetState<ProfileManager>()).Save();
                 if (!CanSkipLogin()) {
-                    j();
+                    AddChild<LoginRequestState>();
                 }
                 else {
                     GetState<RegisterState>().IsEditing = false;
