@@ -1,5 +1,6 @@
 using App.Menu;
 using App.Skiing;
+using Client;
 using Audio;
 using Magic.Game.Common.User;
 using UnityEngine;
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class RaceRulesTests
+	public class OnlineRaceTests
 	{
 		private class Host : State
 		{
@@ -42,6 +43,25 @@ namespace Game.Tests
 				host.CloseChildren();
 			}
 			ControlNode.f().RemoveChild(host);
+		}
+
+		// a triggered achievement pops up with its title for five seconds
+		[Fact]
+		public void ATriggeredAchievementPopsUp()
+		{
+			if (AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<AppHost>().OnEnable();
+			}
+			ConfigApp.Load();
+			AchievementPopupState popup = State.GetState<AchievementPopupState>();
+			popup.PendingAchievementIds.Enqueue(1);
+			AppHost.Get().AddChild(popup);
+			Assert.Equal("Achievement: First race", popup.LabelTitle.D());
+			for (int frame = 0; frame < 160; frame++) {
+				Time.Advance(1f / 30f);
+				popup.Update();
+			}
+			Assert.False(popup.i());
 		}
 	}
 }
