@@ -56,7 +56,8 @@ namespace Game.Tests
 			AchievementPopupState popup = State.GetState<AchievementPopupState>();
 			popup.PendingAchievementIds.Enqueue(1);
 			AppHost.Get().AddChild(popup);
-			Assert.Equal("Achievement: First race", popup.LabelTitle.D());
+			Assert.Contains(Localizer.B("AchievementTri1"), popup.LabelTitle.D());
+			Assert.Equal(Localizer.B("AchievementTriDesc1"), popup.TextDesc.D());
 			for (int frame = 0; frame < 160; frame++) {
 				Time.Advance(1f / 30f);
 				popup.Update();
