@@ -109,7 +109,7 @@ namespace Audio
 				return;
 			}
 			running = false;
-			foreach (ControlNode node in Subtree()) {
+			foreach (ControlNode node in f().Subtree()) {
 				State state = node as State;
 				if (state != null && state != this) {
 					state.OnApplicationQuit();

@@ -114,10 +114,9 @@ public partial class State : ControlNode
 	{
 	}
 
-	// per-frame hooks, called in this order while the state is in the tree
+	// per-frame hooks, called in this order while the state is in the tree; Update(ref) while it shows a layout
 	public virtual void Update(ref bool updateChildren)
 	{
-		Update();
 	}
 
 	public virtual void Update()
@@ -238,7 +237,10 @@ public partial class State : ControlNode
 			return;
 		}
 		if (self) {
-			Run("Update", () => { bool updateChildren = true; Update(ref updateChildren); });
+			Run("Update", Update);
+			if (GetLayout() != null) {
+				Run("Update", () => { bool updateChildren = true; Update(ref updateChildren); });
+			}
 		}
 		Run("HandleInput", HandleInput);
 		Run("C", C);
