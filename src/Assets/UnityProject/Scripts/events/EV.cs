@@ -119,6 +119,7 @@ namespace Client
 			case LoadingPhase.FINISHED:
 				if (IsNested) {
 					((State)GetParent ()).Close ();
+					Close ();
 				} else {
 					Close ();
 				}
