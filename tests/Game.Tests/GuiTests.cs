@@ -22,6 +22,7 @@ namespace Game.Tests
 			if (AppHost.Get() == null) {
 				new GameObject("Game").AddComponent<AppHost>().OnEnable();
 			}
+			ControlNode.Shared.InputLocked = false; // a race left before this test locks the input when it closes
 			DialogState dialog = AppHost.Get().AddChild<DialogState>();
 			dialog.SetLayout(GuiReader.A(dialog, "StateConfirm"));
 			return dialog;
