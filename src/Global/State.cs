@@ -23,6 +23,8 @@ public partial class State : ControlNode
 	private bool inputBlocked;
 	private bool activated = true;
 	private bool closing;
+	private static int opened;
+	private int openedAt;
 
 	public State()
 	{
@@ -195,6 +197,7 @@ public partial class State : ControlNode
 
 	protected override void Enable()
 	{
+		openedAt = ++opened;
 		closing = false;
 		activated = true;
 		Run("OnEnable2", OnEnable2);
@@ -330,9 +333,11 @@ public partial class State : ControlNode
 
 	public void c(bool block) { SetInputEnabled(!block); }
 
+	// input is blocked too while the last opened modal state lies over this one (not in this state's own subtree)
 	public bool IsBlocked()
 	{
-		return inputBlocked || Modals.Count > 0;
+		State top = instances.Where(state => state.Modal && state.IsSet && !state.closing).OrderBy(state => state.openedAt).LastOrDefault();
+		return inputBlocked || Modals.Count > 0 || (top != null && !top.Subtree().Contains(this));
 	}
 
 	public bool E() { return IsBlocked(); }
