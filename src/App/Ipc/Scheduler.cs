@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace App.Ipc
 {
-	// Calls actions after a delay in seconds of game time; each state has one, pumped every frame.
+	// Calls actions after a delay in seconds of real time (it runs on while the game is paused); each state has one, pumped every frame.
 	public class Scheduler
 	{
 		public delegate void IndexedCallback(int index);
@@ -22,7 +22,7 @@ namespace App.Ipc
 
 		private static double Now()
 		{
-			return UnityEngine.Time.time;
+			return UnityEngine.Time.realtimeSinceStartup;
 		}
 
 		public void ScheduleSeconds(Action action, double seconds)
