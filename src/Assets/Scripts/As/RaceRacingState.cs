@@ -451,6 +451,7 @@ namespace App.Skiing {
             }
             this.raceSession.Physics.DrawLayout();
             this.raceSession = null;
+            this.CloseChildren();
             ControlNode.Shared.InputLocked = true;
         }
 
