@@ -64,7 +64,7 @@ namespace Game.Tests
 				App.Skiing.RaceState race = State.GetState<App.Skiing.RaceState>();
 				AppHost.Get().AddChild(race);
 				RaceStartMenu menu = State.GetState<RaceStartMenu>();
-				for (int i = 0; i < 100 && menu.ButtonSki == null; i++) {
+				for (int i = 0; i < 100 && menu.GetLayout() == null; i++) {
 					Time.Advance(1f / 30f);
 					AppHost.Get().Update();
 				}

@@ -72,15 +72,18 @@ namespace Game.Tests
 			setup.RenderersToDisableForFirstPersonMode = new Renderer[0];
 		}
 
-		// the race HUD's objects and the touch controls' images
+		// the race HUD's objects and the touch and replay controls' images (under Input), in the HUD scene's root that
+		// a closed race destroys
 		public static void BuildHud()
 		{
 			if (GameObject.Find("Hud") != null) {
 				return;
 			}
-			GameObject hud = new GameObject("Hud");
-			foreach (string name in new[] { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText", "Input", "InputPad", "InputBrake", "InputThrottle", "InputLeft", "InputRight", "Left", "Right", "Brake", "Throttle", "InputPadBackground", "InputPadThumb", "Replay", "ButtonSlower", "ButtonFaster", "ReplaySpeed", "Slower", "Faster", "Speed" }) {
-				GameObject part = Child(hud, name);
+			GameObject hud = Child(new GameObject("HudScene"), "Hud");
+			GameObject input = Child(hud, "Input");
+			foreach (string name in new[] { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText", "InputPad", "InputBrake", "InputThrottle", "InputLeft", "InputRight", "Left", "Right", "Brake", "Throttle", "InputPadBackground", "InputPadThumb", "Replay", "ButtonSlower", "ButtonFaster", "ReplaySpeed", "Slower", "Faster", "Speed" }) {
+				// the touch and replay controls lie under Input, which switches them on and off together
+				GameObject part = Child(name.StartsWith("Hud") || name == "ButtonCamera" ? hud : input, name);
 				part.AddComponent<GUIText>();
 				part.AddComponent<GUITexture>().texture = new Texture2D(32, 32);
 			}

@@ -1,12 +1,19 @@
 using System.Collections.Generic;
+using System.IO;
 using App.Menu;
+using App.Menus;
 using App.Skiing;
+using App.Services;
+using Audio;
+using Client;
+using Magic.Game.Common.Profile;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	// Whole training races through RaceManager (RaceScene): the replay of a race's key stream, and the race events of
-	// a crash and of a missed gate.
+	// a crash and of a missed gate; the pause menu of a race run through the game's states.
 	public class RaceTests
 	{
 		private static App.Menu.RaceData Recorded(params float[] steering)
@@ -56,6 +63,87 @@ namespace Game.Tests
 				RaceScene.Run(course, race, 12f, crashed);
 				Assert.IsType<EmptyEvent>(Assert.Single(crashed, e => !(e is RaceEvent)));
 				Assert.Equal(1, race.CheckpointCount);
+			}
+		}
+
+		private static void Frames(int count, KeyCode key = KeyCode.None)
+		{
+			for (int i = 0; i < count; i++) {
+				if (key != KeyCode.None) {
+					Input.SetKeyDown(key);
+				}
+				Time.Advance(1f / 30f);
+				AppHost.Get().Update();
+				Input.EndFrame();
+			}
+			Input.SetKeyUp(key);
+			Input.EndFrame();
+		}
+
+		// the pause menu of a training race: Escape pauses (the race time stands), Resume counts down 3-2-1 and the race
+		// goes on, Restart starts again from the start, Replay plays the paused run from its key stream to where it stopped
+		[Fact]
+		public void PauseMenuPausesResumesRestartsAndReplays()
+		{
+			lock (RaceScene.Lock) {
+				ConfigApp.Load();
+				Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "RaceTests-" + Path.GetRandomFileName());
+				Directory.CreateDirectory(Application.persistentDataPath);
+				State.GetState<EditionState>().C("SC13");
+				State.GetState<ProfileManager>().SetConfig(new XmlProfiles { ProfilList = new List<XmlProfile> { new XmlProfile("DefaultUser", string.Empty) } });
+				UserConfigState store = State.GetState<UserConfigState>();
+				store.SetConfig(null);
+				ControlNode.f().AddChild(store);
+				RaceScene.BuildScene();
+				RaceScene.BuildHud();
+				if (AppHost.Get() == null) {
+					new GameObject("Game").AddComponent<AppHost>().OnEnable();
+				}
+				App.Skiing.RaceState race = State.GetState<App.Skiing.RaceState>();
+				AppHost.Get().AddChild(race);
+				RaceStartMenu menu = State.GetState<RaceStartMenu>();
+				for (int i = 0; i < 100 && menu.GetLayout() == null; i++) {
+					Frames(1);
+				}
+				RaceManager course = race.GetController();
+				Vector3 start = course.GetSkier().Timer.GetPosition().ToVector3();
+				menu.ButtonStart.Clicked(menu.ButtonStart);
+				Frames(60, KeyCode.UpArrow);
+				Assert.True(course.GetClock().GetSimulatedTime() > 0.5f);
+
+				Frames(1, KeyCode.Escape);
+				RacePauseState pause = State.GetState<RacePauseState>();
+				Assert.True(pause.IsOpen());
+				float time = course.GetClock().GetSimulatedTime();
+				Frames(30);
+				Assert.Equal(time, course.GetClock().GetSimulatedTime());
+
+				RaceOverlay overlay = State.GetState<RaceOverlay>();
+				overlay.ButtonResume.Clicked(overlay.ButtonResume);
+				RaceResumeState resume = State.GetState<RaceResumeState>();
+				Frames(45);
+				Assert.Equal("2", resume.LabelResumeCountdown.Text);
+				Assert.Equal(time, course.GetClock().GetSimulatedTime());
+				Frames(60);
+				Assert.False(resume.IsOpen());
+				Assert.True(course.GetClock().GetSimulatedTime() > time);
+
+				Frames(1, KeyCode.Escape);
+				pause.ButtonRestart.Clicked(pause.ButtonRestart);
+				Assert.False(pause.IsOpen());
+				Assert.Equal(0f, course.GetClock().GetSimulatedTime());
+				Assert.Equal(start, course.GetSkier().Timer.GetPosition().ToVector3());
+
+				Frames(300, KeyCode.UpArrow);
+				Frames(1, KeyCode.Escape);
+				time = course.GetClock().GetSimulatedTime();
+				Vector3 stopped = course.GetSkier().Timer.GetPosition().ToVector3();
+				Assert.NotEqual(start, stopped);
+				pause.ButtonReplay.Clicked(pause.ButtonReplay);
+				Assert.True(race.IsLoaded());
+				Frames(400);
+				Assert.Equal(stopped, course.GetSkier().Timer.GetPosition().ToVector3());
+				race.Close();
 			}
 		}
 	}
