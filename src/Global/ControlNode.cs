@@ -172,6 +172,7 @@ public class ControlNode : AssetContext
 		child.DisableTree();
 		children.Remove(child);
 		child.parent = null;
+		child.Detach();
 	}
 
 	public void RemoveChild(ControlNode child) { D(child); }
@@ -204,6 +205,16 @@ public class ControlNode : AssetContext
 		foreach (ControlNode child in children.ToArray()) {
 			action(child);
 		}
+	}
+
+	// a node that leaves the tree takes its subtree with it: reopened, it starts without the old children
+	private void Detach()
+	{
+		foreach (ControlNode node in children) {
+			node.parent = null;
+			node.Detach();
+		}
+		children.Clear();
 	}
 
 	// enables the node once, then its children; a child added meanwhile is enabled only once
