@@ -17,21 +17,10 @@ namespace Game.Tests
 	// race that uses it (the race state loaded with the scene objects of RaceScene), the dress colours kept as strings.
 	public class OptionsTests
 	{
-		private static XmlProfile Player()
-		{
-			ConfigApp.Load();
-			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "OptionsTests-" + Path.GetRandomFileName());
-			Directory.CreateDirectory(Application.persistentDataPath);
-			State.GetState<EditionState>().C("SC13");
-			ProfileManager profiles = State.GetState<ProfileManager>();
-			profiles.SetConfig(new XmlProfiles { ProfilList = new List<XmlProfile> { new XmlProfile("DefaultUser", string.Empty) } });
-			return profiles.GetConfig();
-		}
-
 		[Fact]
 		public void PresetsSumTo100AndAreKeptPerTrackAndWeatherUnderTheProfileKey()
 		{
-			XmlProfile player = Player();
+			XmlProfile player = RaceScene.Player();
 			foreach (RaceSettings.Preset preset in new[] { RaceSettings.Preset.BEGINNER, RaceSettings.Preset.CLASSIC, RaceSettings.Preset.EXTREME, RaceSettings.Preset.BALANCED }) {
 				RaceSettings settings = new RaceSettings(GameMode.DEFAULT, "Wen", Weather.ICE);
 				settings.ApplyPreset(preset);
@@ -52,22 +41,11 @@ namespace Game.Tests
 		public void SkiSetupKeepsTheSumAt100AndTheRaceUsesTheChosenValues()
 		{
 			lock (RaceScene.Lock) {
-				Player();
-				UserConfigState store = State.GetState<UserConfigState>();
-				store.SetConfig(null);
-				ControlNode.f().AddChild(store);
-				RaceScene.BuildScene();
-				RaceScene.BuildHud();
-				if (AppHost.Get() == null) {
-					new GameObject("Game").AddComponent<AppHost>().OnEnable();
-				}
-				App.Skiing.RaceState race = State.GetState<App.Skiing.RaceState>();
-				AppHost.Get().AddChild(race);
-				RaceStartMenu menu = State.GetState<RaceStartMenu>();
-				for (int i = 0; i < 100 && menu.GetLayout() == null; i++) {
+				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => {
 					Time.Advance(1f / 30f);
 					AppHost.Get().Update();
-				}
+				});
+				RaceStartMenu menu = State.GetState<RaceStartMenu>();
 				menu.ButtonSki.Clicked(menu.ButtonSki);
 				SkiAdvancedOptions ski = State.GetState<SkiAdvancedOptions>();
 				for (int i = 0; i < 5; i++) {
@@ -89,7 +67,7 @@ namespace Game.Tests
 		[Fact]
 		public void DressColoursRoundTripThroughTheirProfileStrings()
 		{
-			XmlProfile player = Player();
+			XmlProfile player = RaceScene.Player();
 			Color first = new AdLoading.HsvColor(0.3f, 0.7f, 1f).GetColor();
 			Color second = new Color(0.0000123f, 0.5f, 1f);
 			player.Settings["DressColor1"] = XmlProfile.ColorToString(first);

@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using App.Menu;
+using App.Menus;
 using App.Services;
 using App.Skiing;
+using Audio;
+using Client;
+using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
 using UnityEngine;
 
@@ -15,6 +20,39 @@ namespace Game.Tests
 	public static class RaceScene
 	{
 		public static readonly object Lock = new object();
+
+		// a new user's profile in a folder of its own, with the config and the edition loaded
+		public static XmlProfile Player()
+		{
+			ConfigApp.Load();
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests-" + Path.GetRandomFileName());
+			Directory.CreateDirectory(Application.persistentDataPath);
+			State.GetState<EditionState>().C("SC13");
+			ProfileManager profiles = State.GetState<ProfileManager>();
+			profiles.SetConfig(new XmlProfiles { ProfilList = new List<XmlProfile> { new XmlProfile("DefaultUser", string.Empty) } });
+			return profiles.GetConfig();
+		}
+
+		// a new user's training race opened under the app host, run frame by frame (step) until its start menu shows
+		public static App.Skiing.RaceState OpenStartMenu(Action step)
+		{
+			Player();
+			UserConfigState store = State.GetState<UserConfigState>();
+			store.SetConfig(null);
+			ControlNode.f().AddChild(store);
+			BuildScene();
+			BuildHud();
+			if (AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<AppHost>().OnEnable();
+			}
+			App.Skiing.RaceState race = State.GetState<App.Skiing.RaceState>();
+			AppHost.Get().AddChild(race);
+			RaceStartMenu menu = State.GetState<RaceStartMenu>();
+			for (int i = 0; i < 100 && menu.GetLayout() == null; i++) {
+				step();
+			}
+			return race;
+		}
 		private static GameObject Child(GameObject parent, string name)
 		{
 			GameObject child = new GameObject(name);

@@ -86,25 +86,8 @@ namespace Game.Tests
 		public void PauseMenuPausesResumesRestartsAndReplays()
 		{
 			lock (RaceScene.Lock) {
-				ConfigApp.Load();
-				Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "RaceTests-" + Path.GetRandomFileName());
-				Directory.CreateDirectory(Application.persistentDataPath);
-				State.GetState<EditionState>().C("SC13");
-				State.GetState<ProfileManager>().SetConfig(new XmlProfiles { ProfilList = new List<XmlProfile> { new XmlProfile("DefaultUser", string.Empty) } });
-				UserConfigState store = State.GetState<UserConfigState>();
-				store.SetConfig(null);
-				ControlNode.f().AddChild(store);
-				RaceScene.BuildScene();
-				RaceScene.BuildHud();
-				if (AppHost.Get() == null) {
-					new GameObject("Game").AddComponent<AppHost>().OnEnable();
-				}
-				App.Skiing.RaceState race = State.GetState<App.Skiing.RaceState>();
-				AppHost.Get().AddChild(race);
+				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => Frames(1));
 				RaceStartMenu menu = State.GetState<RaceStartMenu>();
-				for (int i = 0; i < 100 && menu.GetLayout() == null; i++) {
-					Frames(1);
-				}
 				RaceManager course = race.GetController();
 				Vector3 start = course.GetSkier().Timer.GetPosition().ToVector3();
 				menu.ButtonStart.Clicked(menu.ButtonStart);
