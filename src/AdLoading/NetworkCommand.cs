@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using AppCore;
 
 namespace AdLoading
 {
@@ -108,6 +110,21 @@ namespace AdLoading
 		{
 			value = index < fields.Count ? fields[index] : null;
 			return value != null;
+		}
+
+		// a reply field that lists rows, ((a,b,...),(a,b,...)): each row's values to read; false on an error reply
+		protected bool ReadRows(int index, Action<DelimitedReader> row)
+		{
+			string list;
+			if (E() || !A(index, out list)) {
+				return false;
+			}
+			DelimitedReader reader = new DelimitedReader(ref list);
+			while (reader.HasMore()) {
+				string token = reader.ReadToken();
+				row(new DelimitedReader(ref token));
+			}
+			return true;
 		}
 
 		public bool A(string key, out int value)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AdLoading;
-using AppCore;
 using Magic.Game.Common.User;
 
 namespace Client
@@ -32,23 +31,13 @@ namespace Client
 
 		public override bool Execute()
 		{
-			string list;
-			if (E() || !A(0, out list)) {
-				return false;
-			}
-			DelimitedReader reader = new DelimitedReader(ref list);
-			while (reader.HasMore()) {
-				string token = reader.ReadToken();
-				DelimitedReader values = new DelimitedReader(ref token);
-				CheckedGameRecord game = new CheckedGameRecord();
-				game.Xc = values.ReadInt();
-				game.Xd = values.ReadInt();
-				game.XB = values.ReadInt();
-				game.Xa = values.ReadToken();
-				game.XD = values.ReadToken();
-				XA.Add(game);
-			}
-			return true;
+			return ReadRows(0, values => XA.Add(new CheckedGameRecord {
+				Xc = values.ReadInt(),
+				Xd = values.ReadInt(),
+				XB = values.ReadInt(),
+				Xa = values.ReadToken(),
+				XD = values.ReadToken()
+			}));
 		}
 	}
 }

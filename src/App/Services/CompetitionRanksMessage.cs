@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AdLoading;
-using AppCore;
 
 namespace App.Services
 {
@@ -15,22 +14,14 @@ namespace App.Services
 
 		public override bool Execute()
 		{
-			string list;
-			if (E() || !A(0, out list)) {
-				return false;
-			}
-			DelimitedReader reader = new DelimitedReader(ref list);
-			while (reader.HasMore()) {
-				string token = reader.ReadToken();
-				DelimitedReader values = new DelimitedReader(ref token);
+			return ReadRows(0, values => {
 				CompetitionRank rank = new CompetitionRank();
 				rank.Edition = values.ReadInt();
 				rank.IsAvailable = values.ReadInt() == 1;
 				rank.Time = values.ReadInt();
 				rank.Position = values.ReadInt();
 				wp[rank.Edition] = rank;
-			}
-			return true;
+			});
 		}
 	}
 }
