@@ -337,7 +337,7 @@ public partial class State : ControlNode
 	public bool IsBlocked()
 	{
 		State top = instances.Where(state => state.Modal && state.IsSet && !state.closing).OrderBy(state => state.openedAt).LastOrDefault();
-		return inputBlocked || Modals.Count > 0 || (top != null && !top.Subtree().Contains(this));
+		return inputBlocked || (top != null && !top.Subtree().Contains(this));
 	}
 
 	public bool E() { return IsBlocked(); }
