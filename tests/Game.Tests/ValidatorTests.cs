@@ -11,53 +11,60 @@ namespace Game.Tests
 {
 	public class ValidatorTests
 	{
-		// the race as the validator's re-simulation leaves it: the replay's skier has crossed the finish at finalTime
-		// (the re-simulation itself needs the track scene: camera, crash map, track root)
-		private class Replayed : RaceManager
-		{
-			public Replayed(App.Menu.RaceData race, int finalTime) : base("Kiz")
-			{
-				SkierController skier = new SkierController("SkierModel", "SkierLive_0", GetClock(), race, Weather.SUN, GameMode.DEFAULT, this, true, null);
-				race.FinalTime = finalTime;
-				AccumulatedTime = finalTime / 1000f;
-				SetPlayerSkier(skier);
-			}
-		}
-
 		private class Validator : App.Menu.RaceState
 		{
-			// the verdict on one submitted result whose replay re-simulates to finalTime
-			public bool Check(CheckedGameRecord game, int finalTime)
+			// the validator's steps, frame by frame, from the submitted result to the verdict: its re-simulation of the
+			// replay on the track (RaceScene) until the run ends, then its checks
+			public bool Check(CheckedGameRecord game)
 			{
+				TrackName = "Kiz";
+				Weather = Weather.SUN;
 				UncheckedGames = new Ef(this, 1, (int)Weather.SUN, MaxGames, 0, 1, 1, GameMode.DEFAULT);
 				UncheckedGames.XA.Add(game);
 				CurrentGameIndex = 0;
-				Assert.True(App.Menu.RaceData.TryLoad(game.XD, out RaceData));
-				Simulation = new Replayed(RaceData, finalTime);
-				Prepare();
+				CurrentStep = ValidationStep.Validating;
+				for (int frame = 0; frame < 3000 && PreviousStep != ValidationStep.LoggingIn; frame++) {
+					Time.Advance(1f / 30f);
+					UpdateStateMachine();
+				}
+				Assert.Equal(1f, Time.timeScale);
 				return game.XE;
 			}
 		}
 
-		private static bool Verdict(string replay, int storedTime)
+		private static bool Verdict(App.Menu.RaceData race, int storedTime)
 		{
 			Validator validator = new GameObject("Validator").AddComponent<Validator>();
-			CheckedGameRecord game = new CheckedGameRecord { Xc = 1, Xd = 1, XB = storedTime, Xa = "anna", XD = replay };
-			bool valid = validator.Check(game, 61234);
+			CheckedGameRecord game = new CheckedGameRecord { Xc = 1, Xd = 1, XB = storedTime, Xa = "anna", XD = race.Serialize() };
+			bool valid = validator.Check(game);
 			List<CheckedGameMessage> queued = State.GetState<NetworkTransferState>().GetCommands<CheckedGameMessage>();
 			CheckedGameMessage sent = queued[queued.Count - 1];
 			Assert.Equal(valid ? "2" : "-1", sent.c()[sent.C().IndexOf("result")]);
 			return valid;
 		}
 
-		[Fact]
-		public void AValidRunPassesAndARunWhoseStoredFinalTimeWasAlteredFails()
+		// a run recorded on Kiz, holding the throttle, steering at the given steps
+		private static App.Menu.RaceData Recorded(float seconds, params int[] steering)
 		{
-			App.Menu.RaceData race = new App.Menu.RaceData(App.Menus.RaceData.DataType.DATATYPE_QUALIFYING, 1, new ProfileFields { Value = "anna" }, new DressData(), new RaceSettings { Mode = GameMode.DEFAULT, TrackName = "Kiz", WeatherKind = Weather.SUN }, GameMode.DEFAULT);
-			race.FinalTime = 61234;
-			string replay = race.Serialize();
-			Assert.True(Verdict(replay, 61234));
-			Assert.False(Verdict(replay, 59876));
+			App.Menu.RaceData race = RaceScene.NewRace("Kiz");
+			race.KeyEvents.AddKey(0, (int)InputController.Controls.THROTTLE, 1f);
+			for (int i = 0; i + 1 < steering.Length; i += 2) {
+				race.KeyEvents.AddKey(steering[i], (int)InputController.Controls.STEERING_DIGITAL, steering[i + 1]);
+			}
+			RaceScene.Run(RaceScene.Course("Kiz"), race, seconds, new List<NullPhysics>());
+			return race;
+		}
+
+		[Fact]
+		public void AReplayedRunPassesWithItsTimeAndFailsWithAnAlteredTimeOrACrash()
+		{
+			lock (RaceScene.Lock) {
+				App.Menu.RaceData finished = Recorded(120f);
+				Assert.True(finished.FinalTime > 20000);
+				Assert.True(Verdict(finished, finished.FinalTime));
+				Assert.False(Verdict(finished, finished.FinalTime - 2000));
+				Assert.False(Verdict(Recorded(12f, 95, 1, 103, 0), 30000));
+			}
 		}
 	}
 }

@@ -684,6 +684,7 @@ namespace App.Skiing
 				{
 					global::AppCore.GameLog.A(LogCat.PHYSICS, "Finish, finaltime = " + interpolatedMillis);
 					this.Race.FinalTime = interpolatedMillis;
+					this.Course.AccumulatedTime = interpolatedMillis / 1000f;
 
 					Finish();
 				}

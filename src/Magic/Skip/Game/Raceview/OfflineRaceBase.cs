@@ -141,7 +141,7 @@ namespace App.Menu
 			{
 				Time.timeScale = 99f;
 				this.Simulation.Update();
-				if (this.Simulation.GetPlayerSkier().IsLoaded())
+				if (((SkierBase)this.Simulation.GetPlayerSkier()).IsLoaded())
 				{
 					this.CurrentStep = ValidationStep.LoggingIn;
 				}
