@@ -13,19 +13,20 @@ namespace GameServer
 		public const int EntrySeconds = 900;
 		public const int SubmitGraceSeconds = 60;
 		public const int TournamentSeconds = 24 * 3600;
-		public const int TournamentWeather = 0;
+		public const int TournamentWeather = 3;
 
 		private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		// Registration fields given back by userdata, in this order.
 		private static readonly string[] UserDataKeys = { "email", "accepted", "firstname", "lastname", "male", "birthday", "birthmonth", "birthyear", "street", "streetno", "place", "postcode", "country" };
 
-		// The achievement config: (id, level, weather, from, to) = rank from..to in a qualification of that weather.
+		// The achievement config: (id, level, weather, from, to) = rank from..to in a qualification of that weather
+		// (the game's weather ids: 2 ice, 3 sun, 4 snow).
 		private static readonly int[][] AchievementConfig =
 		{
-			new[] { 1, 1, 0, 1, 100 }, new[] { 1, 2, 0, 1, 10 }, new[] { 1, 3, 0, 1, 3 },
-			new[] { 2, 1, 1, 1, 100 }, new[] { 2, 2, 1, 1, 10 }, new[] { 2, 3, 1, 1, 3 },
-			new[] { 3, 1, 2, 1, 100 }, new[] { 3, 2, 2, 1, 10 }, new[] { 3, 3, 2, 1, 3 }
+			new[] { 1, 1, 2, 1, 100 }, new[] { 1, 2, 2, 1, 10 }, new[] { 1, 3, 2, 1, 3 },
+			new[] { 2, 1, 3, 1, 100 }, new[] { 2, 2, 3, 1, 10 }, new[] { 2, 3, 3, 1, 3 },
+			new[] { 3, 1, 4, 1, 100 }, new[] { 3, 2, 4, 1, 10 }, new[] { 3, 3, 4, 1, 3 }
 		};
 
 		private readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
