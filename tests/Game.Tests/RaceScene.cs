@@ -110,15 +110,17 @@ namespace Game.Tests
 			setup.RenderersToDisableForFirstPersonMode = new Renderer[0];
 		}
 
-		// the race HUD's objects and the touch and replay controls' images (under Input), in the HUD scene's root that
-		// a closed race destroys
+		// the race HUD's objects and the touch and replay controls' images (under Input, beside Hud: hiding the HUD
+		// switches off what lies under Hud, and the controls find Input while it is hidden), in the HUD scene's root
+		// that a closed race destroys
 		public static void BuildHud()
 		{
 			if (GameObject.Find("Hud") != null) {
 				return;
 			}
-			GameObject hud = Child(new GameObject("HudScene"), "Hud");
-			GameObject input = Child(hud, "Input");
+			GameObject scene = new GameObject("HudScene");
+			GameObject hud = Child(scene, "Hud");
+			GameObject input = Child(scene, "Input");
 			foreach (string name in new[] { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText", "InputPad", "InputBrake", "InputThrottle", "InputLeft", "InputRight", "Left", "Right", "Brake", "Throttle", "InputPadBackground", "InputPadThumb", "Replay", "ButtonSlower", "ButtonFaster", "ReplaySpeed", "Slower", "Faster", "Speed" }) {
 				// the touch and replay controls lie under Input, which switches them on and off together
 				GameObject part = Child(name.StartsWith("Hud") || name == "ButtonCamera" ? hud : input, name);
