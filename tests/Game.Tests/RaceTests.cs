@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using App.Menu;
 using App.Menus;
 using App.Skiing;
@@ -7,13 +8,14 @@ using App.Services;
 using Audio;
 using Client;
 using Magic.Game.Common.Profile;
+using Magic.Game.Common.User;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	// Whole training races through RaceManager (RaceScene): the replay of a race's key stream, and the race events of
-	// a crash and of a missed gate; the pause menu of a race run through the game's states.
+	// a crash and of a missed gate; a training race and the pause menu of a race run through the game's states.
 	public class RaceTests
 	{
 		private static App.Menu.RaceData Recorded(params float[] steering)
@@ -78,6 +80,47 @@ namespace Game.Tests
 			}
 			Input.SetKeyUp(key);
 			Input.EndFrame();
+		}
+
+		// a training race through the game's states: Start, the skier held to the finish of Kiz, the results page
+		// (StateGameRaceFinished) shows the time and keeps the run as the training ghost, Restart races against it. The
+		// results page reads the selected track and the signed track calendar, which nobody here has: the test supplies
+		// them by its own call (Kiz selected, a decoded empty calendar) and takes them back at the end.
+		[Fact]
+		public void TrainingRaceFinishesToItsResultsAndKeepsItsGhostForTheNextRace()
+		{
+			lock (RaceScene.Lock) {
+				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => Frames(1));
+				TrackSelectionState selection = State.GetState<TrackSelectionState>();
+				XmlTrackActivatorContainer calendar = State.GetState<UserConfigState>().GetConfig().TrackActivation;
+				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
+				selection.selectedTrack = new TrackSelectionState.TrackEntry { TrackName = "Kiz", TrackId = 1 };
+				decoded.SetValue(calendar, new XmlTrackActivator { Tracks = new XmlTrackActivatorEntry[0] });
+				try {
+					RaceStartMenu menu = State.GetState<RaceStartMenu>();
+					RaceResultsPage page = State.GetState<RaceResultsPage>();
+					menu.ButtonStart.Clicked(menu.ButtonStart);
+					Input.SetKeyDown(KeyCode.UpArrow);
+					for (int i = 0; i < 1500 && !page.IsOpen(); i++) {
+						Frames(1);
+					}
+					Input.SetKeyUp(KeyCode.UpArrow);
+					int time = race.GetController().GetSkier().Race.FinalTime;
+					Assert.True(page.IsOpen() && time > 20000);
+					Assert.Equal(Localizer.Get("Kiz"), page.LabelRankTitleSub.Text);
+					Assert.Equal(App.Skiing.RaceState.SetTrackId(time), page.GetLayout().GetControlById<Magic.Gui.Unity.Controls.Label>("LabelResult").Text);
+					XmlGameUserConfig.GhostDataPair ghost = Assert.Single(((XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig()).TrainingGhosts);
+					Assert.Equal("Kiz", ghost.Track);
+
+					page.ButtonRestart.Clicked(page.ButtonRestart);
+					Assert.True(State.GetState<RaceRacingState>().IsOpen());
+					Assert.Equal(2, race.GetController().GetSkiers().Count);
+				} finally {
+					selection.selectedTrack = null;
+					decoded.SetValue(calendar, null);
+					race.Close();
+				}
+			}
 		}
 
 		// the pause menu of a training race: Escape pauses (the race time stands), Resume counts down 3-2-1 and the race
