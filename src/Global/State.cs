@@ -252,6 +252,7 @@ public partial class State : ControlNode
 		Run("ThrottleFrame", ThrottleFrame);
 		Run("UpdateRace", UpdateRace);
 		Run("Tick", Tick);
+		Run("PrepareAvatarModel", PrepareAvatarModel);
 		Run("Layout", () => LayoutUpdate());
 	}
 

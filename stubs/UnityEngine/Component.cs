@@ -3,6 +3,7 @@
 // stops being active, OnDestroy when destroyed; the player stand-in sends Start, Update, LateUpdate, OnGUI and
 // OnApplicationQuit to the live behaviours it finds in Object.AllObjects.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -552,6 +553,19 @@ namespace UnityEngine
 					if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) is Object value && map.TryGetValue(value, out Object mapped))
 					{
 						f.SetValue(c, mapped);
+					}
+					else if (f.GetValue(c) is IList list && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+					{
+						// the clone gets its own array or list, as Unity's serialised copy does, with the objects of the tree remapped
+						IList copy = list is Array array ? (IList)array.Clone() : (IList)Activator.CreateInstance(f.FieldType, list);
+						for (int i = 0; i < copy.Count; i++)
+						{
+							if (copy[i] is Object item && map.TryGetValue(item, out Object mappedItem))
+							{
+								copy[i] = mappedItem;
+							}
+						}
+						f.SetValue(c, copy);
 					}
 				}
 			}

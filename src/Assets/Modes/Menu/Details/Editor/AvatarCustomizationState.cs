@@ -329,6 +329,7 @@ namespace App.Menu
 			}
 			this.SpawnSkierModel();
 			this.dressCustomizers = this.sceneRoot.GetComponentsInChildren<DressCustomizer>();
+			this.ApplyDressSettings();
 			this.sceneLoaded = true;
 			return true;
 		}
