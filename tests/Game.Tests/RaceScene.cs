@@ -94,12 +94,22 @@ namespace Game.Tests
 				sound.gameObject.AddComponent<ScriptSoundGroup>();
 			}
 
+			// the skier model the race and the avatar screen clone: the meshes with their levels of detail, the materials
+			// (opaque, transparent, legacy, customizer) and the dress customizer with its dresses; the animated "Skier".
+			// Inactive while its parts are set: the material switcher's Awake reads its materials.
 			GameObject skier = new GameObject("SkierModel");
+			skier.SetActive(false);
 			SkierSetup setup = skier.AddComponent<SkierSetup>();
 			setup.MeshesRoot = Child(skier, "MeshesRoot").transform;
-			setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>().Distances = new List<float> { 20f, 60f, 200f };
+			LevelOfDetail lod = setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>();
+			lod.Distances = new List<float> { 20f, 60f, 200f };
+			for (int i = 0; i < 3; i++) {
+				lod.Lods.Add(Child(setup.MeshesRoot.gameObject, "Body_LOD" + i).AddComponent<MeshRenderer>());
+			}
+			setup.MeshesRoot.gameObject.AddComponent<MaterialSwitcher>().Materials = new[] { new Material((Shader)null), new Material((Shader)null), new Material((Shader)null), new Material((Shader)null) };
+			setup.MeshesRoot.gameObject.AddComponent<DressCustomizer>().ColorblendTextures = new List<Texture2D> { new Texture2D(8, 8), new Texture2D(8, 8), new Texture2D(8, 8), new Texture2D(8, 8), new Texture2D(8, 8), new Texture2D(8, 8) };
 			setup.SkierRig = Child(skier, "SkierRig").transform;
-			setup.SkierAnimationRoot = Child(skier, "SkierAnimationRoot").transform;
+			setup.SkierAnimationRoot = Child(skier, "Skier").transform;
 			setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
 			setup.LeftFoot = Child(skier, "LeftFoot").transform;
 			setup.RightFoot = Child(skier, "RightFoot").transform;
@@ -108,6 +118,7 @@ namespace Game.Tests
 			setup.ShadowBlobMaterial = new Material((Shader)null);
 			setup.SkierSnowParticles = new ParticleEmitter[0];
 			setup.RenderersToDisableForFirstPersonMode = new Renderer[0];
+			skier.SetActive(true);
 		}
 
 		// the race HUD's objects and the touch and replay controls' images (under Input), in the HUD scene's root that
