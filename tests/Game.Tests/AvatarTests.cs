@@ -61,6 +61,7 @@ namespace Game.Tests
 				RaceScene.BuildScene();
 				ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
 				AvatarCustomizationState avatar = Open();
+				Assert.False(avatar.CanvasMenuBar.Active);
 				Assert.Equal(2, Model().ColorblendTexture);
 				Assert.Equal(player.Settings["DressColor1"], XmlProfile.ColorToString(Model().Color0));
 
