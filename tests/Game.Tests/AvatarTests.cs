@@ -14,22 +14,13 @@ namespace Game.Tests
 	// the choice kept in the profile's file and shown again at the next opening.
 	public class AvatarTests
 	{
-		private static void Frames(int count)
-		{
-			for (int i = 0; i < count; i++) {
-				Time.Advance(1f / 30f);
-				AppHost.Get().Update();
-				Input.EndFrame();
-			}
-		}
-
 		private static AvatarCustomizationState Open()
 		{
 			GameObject root = new GameObject("OptionsAvatar");
 			new GameObject("OptionsAvatarCamera").AddComponent<Camera>().transform.parent = root.transform;
 			new GameObject("SkierPosition").transform.parent = root.transform;
 			AvatarCustomizationState avatar = AppHost.Get().AddChild<AvatarCustomizationState>();
-			Frames(5);
+			RaceScene.Frames(5);
 			return avatar;
 		}
 
@@ -43,9 +34,9 @@ namespace Game.Tests
 			Rect rect = control.GetRect();
 			Vector3 point = new Vector3(rect.x + rect.width / 2f, Screen.height - rect.y - rect.height / 2f, 0f);
 			Input.SetMouse(point, true);
-			Frames(1);
+			RaceScene.Frames(1);
 			Input.SetMouse(point, false);
-			Frames(1);
+			RaceScene.Frames(1);
 		}
 
 		[Fact]

@@ -164,6 +164,32 @@ namespace Game.Tests
 			return new App.Menu.RaceData(App.Menus.RaceData.DataType.DATATYPE_TRAINING, 0, player, new DressData(), settings, GameMode.DEFAULT);
 		}
 
+		// a run on Kiz holding the throttle, steering (a value) at the given steps: step, value, step, value…
+		public static App.Menu.RaceData Recorded(params float[] steering)
+		{
+			App.Menu.RaceData race = NewRace("Kiz");
+			race.KeyEvents.AddKey(0, (int)InputController.Controls.THROTTLE, 1f);
+			for (int i = 0; i + 1 < steering.Length; i += 2) {
+				race.KeyEvents.AddKey((int)steering[i], (int)InputController.Controls.STEERING_DIGITAL, steering[i + 1]);
+			}
+			return race;
+		}
+
+		// frames of the player's 1/30 s through the app host, the key held down in each
+		public static void Frames(int count, KeyCode key = KeyCode.None)
+		{
+			for (int i = 0; i < count; i++) {
+				if (key != KeyCode.None) {
+					Input.SetKeyDown(key);
+				}
+				Time.Advance(1f / 30f);
+				AppHost.Get().Update();
+				Input.EndFrame();
+			}
+			Input.SetKeyUp(key);
+			Input.EndFrame();
+		}
+
 		// runs the race until the player's skier finishes or the time is up, frames of the player's 1/30 s; the skier's
 		// race events are collected, each step is shown to the observer
 		public static SkierController Run(RaceManager course, App.Menu.RaceData race, float seconds, List<NullPhysics> events, Action<SkierController> step = null)

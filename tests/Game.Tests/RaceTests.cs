@@ -18,22 +18,12 @@ namespace Game.Tests
 	// a crash and of a missed gate; a training race and the pause menu of a race run through the game's states.
 	public class RaceTests
 	{
-		private static App.Menu.RaceData Recorded(params float[] steering)
-		{
-			App.Menu.RaceData race = RaceScene.NewRace("Kiz");
-			race.KeyEvents.AddKey(0, (int)InputController.Controls.THROTTLE, 1f);
-			for (int i = 0; i + 1 < steering.Length; i += 2) {
-				race.KeyEvents.AddKey((int)steering[i], (int)InputController.Controls.STEERING_DIGITAL, steering[i + 1]);
-			}
-			return race;
-		}
-
 		[Fact]
 		public void TrainingRaceGivesTheSameFinalTimeWhenReplayedFromItsKeyStream()
 		{
 			lock (RaceScene.Lock) {
 				RaceManager course = RaceScene.Course("Kiz");
-				App.Menu.RaceData race = Recorded(400f, 1f, 401f, 0f, 500f, -1f, 501f, 0f);
+				App.Menu.RaceData race = RaceScene.Recorded(400f, 1f, 401f, 0f, 500f, -1f, 501f, 0f);
 				RaceScene.Run(course, race, 120f, new List<NullPhysics>());
 				Assert.True(race.FinalTime > 20000);
 				Assert.Equal(4, race.CheckpointTimes.Count);
@@ -54,32 +44,18 @@ namespace Game.Tests
 			lock (RaceScene.Lock) {
 				RaceManager course = RaceScene.Course("Kiz");
 				List<NullPhysics> missed = new List<NullPhysics>();
-				App.Menu.RaceData race = Recorded(95f, 1f, 98f, 0f);
+				App.Menu.RaceData race = RaceScene.Recorded(95f, 1f, 98f, 0f);
 				RaceScene.Run(course, race, 12f, missed);
 				RaceEvent2 flag = Assert.IsType<RaceEvent2>(Assert.Single(missed, e => !(e is RaceEvent)));
 				Assert.Equal(0, flag.Index);
 				Assert.Equal(0, race.CheckpointCount);
 
 				List<NullPhysics> crashed = new List<NullPhysics>();
-				race = Recorded(95f, 1f, 103f, 0f);
+				race = RaceScene.Recorded(95f, 1f, 103f, 0f);
 				RaceScene.Run(course, race, 12f, crashed);
 				Assert.IsType<EmptyEvent>(Assert.Single(crashed, e => !(e is RaceEvent)));
 				Assert.Equal(1, race.CheckpointCount);
 			}
-		}
-
-		private static void Frames(int count, KeyCode key = KeyCode.None)
-		{
-			for (int i = 0; i < count; i++) {
-				if (key != KeyCode.None) {
-					Input.SetKeyDown(key);
-				}
-				Time.Advance(1f / 30f);
-				AppHost.Get().Update();
-				Input.EndFrame();
-			}
-			Input.SetKeyUp(key);
-			Input.EndFrame();
 		}
 
 		// a training race through the game's states: Start, the skier held to the finish of Kiz, the results page
@@ -90,7 +66,7 @@ namespace Game.Tests
 		public void TrainingRaceFinishesToItsResultsAndKeepsItsGhostForTheNextRace()
 		{
 			lock (RaceScene.Lock) {
-				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => Frames(1));
+				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => RaceScene.Frames(1));
 				TrackSelectionState selection = State.GetState<TrackSelectionState>();
 				XmlTrackActivatorContainer calendar = State.GetState<UserConfigState>().GetConfig().TrackActivation;
 				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -102,7 +78,7 @@ namespace Game.Tests
 					menu.ButtonStart.Clicked(menu.ButtonStart);
 					Input.SetKeyDown(KeyCode.UpArrow);
 					for (int i = 0; i < 1500 && !page.IsOpen(); i++) {
-						Frames(1);
+						RaceScene.Frames(1);
 					}
 					Input.SetKeyUp(KeyCode.UpArrow);
 					int time = race.GetController().GetSkier().Race.FinalTime;
@@ -129,45 +105,45 @@ namespace Game.Tests
 		public void PauseMenuPausesResumesRestartsAndReplays()
 		{
 			lock (RaceScene.Lock) {
-				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => Frames(1));
+				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => RaceScene.Frames(1));
 				RaceStartMenu menu = State.GetState<RaceStartMenu>();
 				RaceManager course = race.GetController();
 				Vector3 start = course.GetSkier().Timer.GetPosition().ToVector3();
 				menu.ButtonStart.Clicked(menu.ButtonStart);
-				Frames(60, KeyCode.UpArrow);
+				RaceScene.Frames(60, KeyCode.UpArrow);
 				Assert.True(course.GetClock().GetSimulatedTime() > 0.5f);
 
-				Frames(1, KeyCode.Escape);
+				RaceScene.Frames(1, KeyCode.Escape);
 				RacePauseState pause = State.GetState<RacePauseState>();
 				Assert.True(pause.IsOpen());
 				float time = course.GetClock().GetSimulatedTime();
-				Frames(30);
+				RaceScene.Frames(30);
 				Assert.Equal(time, course.GetClock().GetSimulatedTime());
 
 				RaceOverlay overlay = State.GetState<RaceOverlay>();
 				overlay.ButtonResume.Clicked(overlay.ButtonResume);
 				RaceResumeState resume = State.GetState<RaceResumeState>();
-				Frames(45);
+				RaceScene.Frames(45);
 				Assert.Equal("2", resume.LabelResumeCountdown.Text);
 				Assert.Equal(time, course.GetClock().GetSimulatedTime());
-				Frames(60);
+				RaceScene.Frames(60);
 				Assert.False(resume.IsOpen());
 				Assert.True(course.GetClock().GetSimulatedTime() > time);
 
-				Frames(1, KeyCode.Escape);
+				RaceScene.Frames(1, KeyCode.Escape);
 				pause.ButtonRestart.Clicked(pause.ButtonRestart);
 				Assert.False(pause.IsOpen());
 				Assert.Equal(0f, course.GetClock().GetSimulatedTime());
 				Assert.Equal(start, course.GetSkier().Timer.GetPosition().ToVector3());
 
-				Frames(300, KeyCode.UpArrow);
-				Frames(1, KeyCode.Escape);
+				RaceScene.Frames(300, KeyCode.UpArrow);
+				RaceScene.Frames(1, KeyCode.Escape);
 				time = course.GetClock().GetSimulatedTime();
 				Vector3 stopped = course.GetSkier().Timer.GetPosition().ToVector3();
 				Assert.NotEqual(start, stopped);
 				pause.ButtonReplay.Clicked(pause.ButtonReplay);
 				Assert.True(race.IsLoaded());
-				Frames(400);
+				RaceScene.Frames(400);
 				Assert.Equal(stopped, course.GetSkier().Timer.GetPosition().ToVector3());
 				race.Close();
 			}

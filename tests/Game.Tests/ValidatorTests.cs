@@ -43,27 +43,19 @@ namespace Game.Tests
 			return valid;
 		}
 
-		// a run recorded on Kiz, holding the throttle, steering at the given steps
-		private static App.Menu.RaceData Recorded(float seconds, params int[] steering)
-		{
-			App.Menu.RaceData race = RaceScene.NewRace("Kiz");
-			race.KeyEvents.AddKey(0, (int)InputController.Controls.THROTTLE, 1f);
-			for (int i = 0; i + 1 < steering.Length; i += 2) {
-				race.KeyEvents.AddKey(steering[i], (int)InputController.Controls.STEERING_DIGITAL, steering[i + 1]);
-			}
-			RaceScene.Run(RaceScene.Course("Kiz"), race, seconds, new List<NullPhysics>());
-			return race;
-		}
-
 		[Fact]
 		public void AReplayedRunPassesWithItsTimeAndFailsWithAnAlteredTimeOrACrash()
 		{
 			lock (RaceScene.Lock) {
-				App.Menu.RaceData finished = Recorded(120f);
+				RaceManager course = RaceScene.Course("Kiz");
+				App.Menu.RaceData finished = RaceScene.Recorded();
+				RaceScene.Run(course, finished, 120f, new List<NullPhysics>());
 				Assert.True(finished.FinalTime > 20000);
 				Assert.True(Verdict(finished, finished.FinalTime));
 				Assert.False(Verdict(finished, finished.FinalTime - 2000));
-				Assert.False(Verdict(Recorded(12f, 95, 1, 103, 0), 30000));
+				App.Menu.RaceData crashed = RaceScene.Recorded(95f, 1f, 103f, 0f);
+				RaceScene.Run(course, crashed, 12f, new List<NullPhysics>());
+				Assert.False(Verdict(crashed, 30000));
 			}
 		}
 	}
