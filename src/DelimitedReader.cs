@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace AppCore
 {
@@ -53,7 +54,7 @@ namespace AppCore
         }
 
         public double ReadDouble() {
-            return Convert.ToDouble(ReadToken());
+            return Convert.ToDouble(ReadToken(), CultureInfo.InvariantCulture);
         }
 
         public int ReadInt() {

@@ -39,7 +39,7 @@ namespace AppCore
         }
 
         public int NextIntInRange(int min, int max) {
-            int i = NextInt(max - min);
+            int i = max != min ? NextInt(max - min) : 0;
             return i + min;
         }
 

@@ -40,7 +40,6 @@ public class XmlAppSectionDeviceQuality : XmlSection
                 if (p == null || spec.Quality.Level < p.Level)
                 {
                     p = spec.Quality;
-                    break;
                 }
             }
 
@@ -52,7 +51,6 @@ public class XmlAppSectionDeviceQuality : XmlSection
 					if (p == null || spec.Quality.Level > p.Level)
 					{
 						p = spec.Quality;
-						break;
 					}
 				}
 			}

@@ -39,7 +39,7 @@ public static class LocalizationInfo
 	// language, else of the edition
 	public static CultureInfo A(string culture, string language)
 	{
-		string region = string.IsNullOrEmpty(culture) ? string.Empty : culture.Substring(culture.IndexOf('-') + 1);
+		string region = string.IsNullOrEmpty(culture) || culture.IndexOf('-') < 0 ? string.Empty : culture.Substring(culture.IndexOf('-') + 1);
 		foreach (string name in new[] { language + "-" + region, language, culture }) {
 			try {
 				if (!string.IsNullOrEmpty(name)) {

@@ -25,6 +25,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DeviceQualityTakesTheBestSpecTheCpuFrequencyPasses()
+		{
+			XmlAppSectionDeviceQuality section = new XmlAppSectionDeviceQuality {
+				Specs = new[] {
+					new XmlAppQualityBySpecs { CpuFreq = 1, Quality = new XmlAppQuality { Level = 1 } },
+					new XmlAppQualityBySpecs { CpuFreq = 1500, Quality = new XmlAppQuality { Level = 2 } },
+				}
+			};
+			Assert.Equal(2, section.GetQualityBySpecs("any", 2000, 800, 480).Level);
+			Assert.Equal(1, section.GetQualityBySpecs("any", 1000, 800, 480).Level);
+		}
+
+		[Fact]
 		public void ConfigStoreMergesTheDefaultsIntoTheUsersFile()
 		{
 			ConfigApp.Load();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using AppCore;
 using Xunit;
 
@@ -27,6 +28,22 @@ namespace Game.Tests
 			string reply = "(x1,abc)";
 			DelimitedReader reader = new DelimitedReader(ref reply);
 			Assert.Throws<FormatException>(() => reader.ReadInt());
+		}
+
+		[Fact]
+		public void DelimitedReaderReadsADotDecimalInACommaDecimalCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try {
+				string reply = "(1,nick,12.5)";
+				DelimitedReader reader = new DelimitedReader(ref reply);
+				reader.ReadInt();
+				reader.ReadToken();
+				Assert.Equal(12.5, reader.ReadDouble());
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -29,7 +29,7 @@ namespace App.Services
 	         mergePending = false;
 	         if (null != Config)
 	         {
-	            MergeMissingFields(Config, ConfigApp.Get<T>());
+	            MergeMissingFields(Config, XmlTools.Clone<T>(ConfigApp.Get<T>()));
 	         }
 	
 	         Save();

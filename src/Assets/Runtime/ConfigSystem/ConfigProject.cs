@@ -19,7 +19,7 @@ public class ConfigProject
 	/// </summary>
 	public static void ForceLoad(bool logErrors = true)
 	{
-		ConfigManager.This.ForceLoad<ConfigProject>(SectionName, null, ProjectConfigFilePath, logErrors);
+		ConfigManager.This.ForceLoad<ConfigProject>("Assets/Resources/" + SectionName, null, ProjectConfigFilePath, logErrors);
 	}
 
 	/// <summary>
@@ -27,7 +27,7 @@ public class ConfigProject
 	/// </summary>
 	public static TType Get<TType>() where TType : XmlSection
 	{
-		ConfigManager.This.Load<ConfigProject>(SectionName, null, ProjectConfigFilePath, false);
+		ConfigManager.This.Load<ConfigProject>("Assets/Resources/" + SectionName, null, ProjectConfigFilePath, false);
 
 		TType section;
 		if (ConfigManager.This.HasSection<TType>(typeof(ConfigProject)))

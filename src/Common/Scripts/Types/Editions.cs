@@ -99,7 +99,7 @@ public class XmlAppEdition
 			    {
 			        XmlAppTrack t = tracks[i];
                     t.IsPremium = gameSettings.PremiumTracks.Contains(tn);
-                    t.IsBonus = gameSettings.BonusTracks.Contains(tn);
+                    t.IsBonus = gameSettings.BonusTracks.Split(',').Any(s => s.Trim() == tn);
                     TrackCache.Add(t);
 			    }
 			}
