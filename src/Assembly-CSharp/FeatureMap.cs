@@ -66,6 +66,9 @@ public class FeatureMap : MonoBehaviour
 			{
 				array[0, 1] = array[0, 0];
 			}
+			float num5 = this.FlipHorizontal ? ((float)((int)num) + 1f - num) : (num - (float)((int)num));
+			float num6 = this.FlipVertical ? ((float)((int)num2) + 1f - num2) : (num2 - (float)((int)num2));
+			feature = (array[0, 0] * (1f - num5) + array[1, 0] * num5) * (1f - num6) + (array[0, 1] * (1f - num5) + array[1, 1] * num5) * num6;
 		}
 		else
 		{

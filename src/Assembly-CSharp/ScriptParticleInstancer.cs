@@ -46,7 +46,7 @@ public class ScriptParticleInstancer : MonoBehaviour
 		if (this.instances == null)
 		{
 			UnityEngine.Random.seed = 0;
-			int num = (int)((float)particles.Length * this.ScaleFactor);
+			int num = Mathf.Min(particles.Length, (int)((float)particles.Length * this.ScaleFactor));
 			this.instances = new CombineInstance[num];
 			Vector3[] array = new Vector3[]
 			{
@@ -199,7 +199,10 @@ public class ScriptParticleInstancer : MonoBehaviour
 		{
 			for (int i = 0; i < this.instances.Length; i++)
 			{
-				UnityEngine.Object.Destroy(this.instances[i].mesh);
+				if (!this.AlignToView)
+				{
+					UnityEngine.Object.Destroy(this.instances[i].mesh);
+				}
 				this.instances[i].mesh = null;
 			}
 			this.instances = null;

@@ -15,7 +15,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// Whole training races through RaceManager (RaceScene): the replay of a race's key stream, and the race events of
-	// a crash and of a missed gate; a training race and the pause menu of a race run through the game's states.
+	// a crash and of a missed gate; the crash map's interpolated reading and the track's crowd; a training race and the
+	// pause menu of a race run through the game's states.
 	public class RaceTests
 	{
 		[Fact]
@@ -56,6 +57,66 @@ namespace Game.Tests
 				Assert.IsType<EmptyEvent>(Assert.Single(crashed, e => !(e is RaceEvent)));
 				Assert.Equal(1, race.CheckpointCount);
 			}
+		}
+
+		// the crash map read with interpolation: the pixels around the point, weighted by where it lies between them
+		[Fact]
+		public void CrashMapInterpolatesThePixelsAroundAPoint()
+		{
+			GameObject map = new GameObject("InterpolatedMap");
+			map.SetActive(false);
+			map.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(0f, 0f, 0f), new Vector3(2f, 0f, 2f) } };
+			Texture2D bitmap = new Texture2D(2, 2);
+			bitmap.SetPixels(new[] { Color.clear, Color.white, Color.clear, Color.white });
+			FeatureMap feature = map.AddComponent<FeatureMap>();
+			feature.Bitmap = bitmap;
+			feature.FlipHorizontal = feature.FlipVertical = false;
+			map.SetActive(true);
+			Color color;
+			Assert.True(feature.GetFeature2(new Vector2(0.5f, 0.5f), out color, true));
+			Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.5f), color);
+			UnityEngine.Object.Destroy(map);
+		}
+
+		// the crowd of a track: the emitter's particles made into quads of the source geometry, combined into one mesh
+		private static ScriptParticleInstancer Crowd(GameObject geometry, bool alignToView, float scaleFactor)
+		{
+			ScriptParticleInstancer crowd = new GameObject("Crowd").AddComponent<ScriptParticleInstancer>();
+			crowd.ParticeSystemEmitter = crowd.gameObject.AddComponent<ParticleEmitter>();
+			crowd.ParticeSystemEmitter.Emit(4);
+			crowd.InstanceGeometry = new[] { geometry };
+			crowd.AlignToView = alignToView;
+			crowd.ScaleFactor = scaleFactor;
+			return crowd;
+		}
+
+		private static GameObject Quad()
+		{
+			GameObject quad = new GameObject("CrowdQuad");
+			quad.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[4], uv = new Vector2[4] };
+			return quad;
+		}
+
+		[Fact]
+		public void CrowdScaledAboveOneMakesAQuadPerParticle()
+		{
+			GameObject quad = Quad();
+			ScriptParticleInstancer crowd = Crowd(quad, false, 2f);
+			crowd.LateUpdate();
+			Assert.Equal(16, crowd.GetComponent<MeshFilter>().mesh.vertices.Length);
+			UnityEngine.Object.Destroy(crowd.gameObject);
+			UnityEngine.Object.Destroy(quad);
+		}
+
+		[Fact]
+		public void CrowdFacingTheViewKeepsItsSourceMeshWhenDestroyed()
+		{
+			GameObject quad = Quad();
+			ScriptParticleInstancer crowd = Crowd(quad, true, 1f);
+			crowd.LateUpdate();
+			UnityEngine.Object.Destroy(crowd.gameObject);
+			Assert.True(quad.GetComponent<MeshFilter>().sharedMesh != null);
+			UnityEngine.Object.Destroy(quad);
 		}
 
 		// a training race through the game's states: Start, the skier held to the finish of Kiz, the results page
