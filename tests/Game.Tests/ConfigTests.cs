@@ -1,4 +1,5 @@
 using System.IO;
+using App.Menus;
 using App.Services;
 using UnityEngine;
 using Xunit;
@@ -22,6 +23,25 @@ namespace Game.Tests
 			Assert.Equal(2, bySpecs.Level);
 			Assert.Equal(0, bySpecs.UseLowMaterial);
 			Assert.Equal(1, section.GetQualityByDevice("gt-i9000").Level);
+		}
+
+		// an edition's replacement group with two textures: a renderer showing the first gets the first's new texture
+		[Fact]
+		public void ReplacementRendererReplacesOnlyTheTextureItShows()
+		{
+			AssetReplacementManager manager = State.GetState<AssetReplacementManager>();
+			XmlAppSectionReplacements shipped = manager.Replacements;
+			manager.Replacements = new XmlAppSectionReplacements { Groups = new[] { new XmlAppReplacementGroup { Edition = "Winter", Textures = new[] {
+				new XmlAppReplacementTexture { Id = "Snow", NewId = "Textures/SnowWinter.png" },
+				new XmlAppReplacementTexture { Id = "Sky", NewId = "Textures/SkyWinter.png" } } } } };
+			GameObject board = new GameObject("Board");
+			Texture2D snow = new Texture2D(4, 4) { name = "Snow" };
+			board.AddComponent<MeshRenderer>().material.mainTexture = snow;
+			board.AddComponent<ReplacementRenderer>().ApplyEdition("Winter");
+			Assert.NotSame(snow, board.renderer.material.mainTexture);
+			Assert.Equal("Snow", board.renderer.material.mainTexture.name);
+			UnityEngine.Object.Destroy(board);
+			manager.Replacements = shipped;
 		}
 
 		[Fact]

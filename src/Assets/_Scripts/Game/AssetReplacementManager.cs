@@ -20,7 +20,7 @@ namespace App.Menus
 		#region State
 		public override void OnEnable2()
 		{
-			base.Start();
+			base.OnEnable2();
 			this.Replacements = ConfigApp.Get<XmlAppSectionReplacements>();
 			this.Replacers = new List<ReplacementRenderer>();
 			this.RegisterAwakeScriptList<ReplacementRenderer>(this.Replacers);

@@ -73,8 +73,8 @@ namespace App.Menus
 					else
 					{
 						material.name = xmlAppReplacementMaterial.Id;
+						base.renderer.material = material;
 					}
-					base.renderer.material = material;
 				}
 			}
 		}
@@ -87,7 +87,7 @@ namespace App.Menus
 			}
 			foreach (XmlAppReplacementTexture xmlAppReplacementTexture in group.Textures)
 			{
-				if (base.renderer.material && base.renderer.material.mainTexture)
+				if (base.renderer.material && base.renderer.material.mainTexture && base.renderer.material.mainTexture.name == xmlAppReplacementTexture.Id)
 				{
 					Texture texture = TextureLoader.A((Audio.AssetContext)null, xmlAppReplacementTexture.NewId) as Texture;
 					if (!texture)
@@ -97,9 +97,9 @@ namespace App.Menus
 					else
 					{
 						texture.name = xmlAppReplacementTexture.Id;
+						Resources.UnloadAsset(base.renderer.material.mainTexture);
+						base.renderer.material.mainTexture = texture;
 					}
-					Resources.UnloadAsset(base.renderer.material.mainTexture);
-					base.renderer.material.mainTexture = texture;
 				}
 			}
 		}
