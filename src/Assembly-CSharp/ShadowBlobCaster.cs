@@ -82,7 +82,7 @@ public class ShadowBlobCaster : MonoBehaviour
 		this.cachedTransform.rotation = quaternion * Quaternion.FromToRotation(new Vector3(0f, 1f, 0f), normal);
 		Vector3 localPosition = point + new Vector3(0f, 0.1f, 0f);
 		this.cachedTransform.position = localPosition;
-		float num = Mathf.Lerp(1f, 0f, (distance - this.DistanceMin) / this.DistanceMax);
+		float num = Mathf.Lerp(1f, 0f, (distance - this.DistanceMin) / (this.DistanceMax - this.DistanceMin));
 		this.cachedTransform.localScale = this.originalScale * num;
 	}
 

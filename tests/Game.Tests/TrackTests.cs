@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using App.Ipc;
 using App.Menu;
 using App.Skiing;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	// The shipped track data run by SkierController: RaceManager loads the track's three files through TrackPhysics,
-	// TrackCurveLoader and FlagsLoader, spawns and places the skier (RaceScene) and steps it at 30 Hz.
+	// TrackCurveLoader and FlagsLoader, spawns and places the skier (RaceScene) and steps it at 30 Hz. The spline
+	// controller the track's centre line is made from, moving an object.
 	public class TrackTests
 	{
 		private const float HalfGate = 5f;
@@ -67,6 +69,27 @@ namespace Game.Tests
 				Assert.True(ride.OffsetAtFirstGate < HalfGate);
 				Assert.True(ride.MostOffset < 1f);
 			}
+		}
+
+		// a spline controller moving an object along three control points 10 m apart: drawing the spline's gizmos while
+		// it runs leaves the object's motion where it was
+		[Fact]
+		public void DrawingTheSplineKeepsTheMotionOfItsObject()
+		{
+			GameObject curve = new GameObject("FollowedCurve");
+			DSplineController spline = curve.AddComponent<DSplineController>();
+			for (int i = 0; i < 3; i++) {
+				new GameObject("P" + i).transform.parent = curve.transform;
+				curve.transform.GetChild(i).position = new Vector3(0f, 0f, 10f * i);
+			}
+			spline.ControlledObject = new GameObject("Follower");
+			spline.Start();
+			spline.Advance(0.25f);
+			spline.OnDrawGizmos();
+			spline.Advance(0.25f);
+			Assert.Equal(10f, spline.ControlledObject.transform.position.z, 3);
+			UnityEngine.Object.Destroy(spline.ControlledObject);
+			UnityEngine.Object.Destroy(curve);
 		}
 
 		[Fact]

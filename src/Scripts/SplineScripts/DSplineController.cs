@@ -32,10 +32,15 @@ public class DSplineController : SplineControllerBase
 		
 		// step through the spline at small intervals and
 		// draw lines to preview the curve. Color it red
-		// depending on the segment length.
+		// depending on the segment length. A spline set up
+		// by Start is drawn as it is: setting it up again
+		// would restart the object it moves.
 		//
-		SetInterpolationData(spInterp, points);
-		spInterp.Init(null, false, WrapMode);
+		if (spInterp != _splineInterp)
+		{
+			SetInterpolationData(spInterp, points);
+			spInterp.Init(null, false, WrapMode);
+		}
 		var currPos = points[0].position;
 		for (int i = 1; i <= DrawSteps; ++i)
 		{
@@ -150,7 +155,7 @@ public class DSplineController : SplineControllerBase
 				runningTotal += heading.magnitude;
 			}
 			
-			var nt = runningTotal/totalPath;
+			var nt = (totalPath > 0) ? runningTotal/totalPath : 0.0f;
 			
 			var rot = new Quaternion();
 			if (OrientationMode == EOrientationMode.OBJECT)
@@ -173,7 +178,7 @@ public class DSplineController : SplineControllerBase
 						rot = Quaternion.LookRotation(points[0].position - points[i].position,
 											points[i].up);
 					}
-					else if(i == points.Length - 1)
+					else if(i > 0)
 					{
 						rot = Quaternion.LookRotation(points[i].position - points[i-1].position,
 											points[i].up);
