@@ -74,11 +74,11 @@ namespace AdLoading
         /// <param name="text">The string.</param>
         public string Unescape(string text)
         {
-            text = text.Replace("\\92", "\\");
             text = text.Replace("\\61", "=");
             text = text.Replace("\\38", "&");
             text = text.Replace("\\10", "\n");
             text = text.Replace("\\59", ";");
+            text = text.Replace("\\92", "\\");
             return text;
         }
 

@@ -291,7 +291,7 @@ namespace AdLoading
                 var l = line.Split(new[] {": "}, StringSplitOptions.None);
                 if (l == null || l.Length != 2)
                     return null;
-                d.Add(l[0], l[1]);
+                d[l[0]] = l[1];
             }
             return d;
         }

@@ -94,11 +94,11 @@ namespace GameServer
 
 		public static string Unescape(string text)
 		{
-			text = text.Replace("\\92", "\\");
 			text = text.Replace("\\61", "=");
 			text = text.Replace("\\38", "&");
 			text = text.Replace("\\10", "\n");
 			text = text.Replace("\\59", ";");
+			text = text.Replace("\\92", "\\");
 			return text;
 		}
 

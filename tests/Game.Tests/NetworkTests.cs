@@ -1,8 +1,16 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO.Pipes;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using AdLoading;
+using App.Ipc;
 using App.Services;
+using AppCore;
 using Client;
 using GameServer;
 using Magic.Game.Common.User;
@@ -159,6 +167,164 @@ namespace Game.Tests
 			Assert.Equal(new[] { "bert", "anna" }, ranking.OnlineRanks.ConvertAll(r => r.Nickname));
 			Assert.Equal(61234, ranking.OnlineRanks[1].Time);
 			Assert.Empty(ranking.OtherRanks);
+
+			// an empty entry in a player list is an invalid answer, not a crash
+			FindPlayersRequest players = new FindPlayersRequest(null, "a");
+			request = new Request();
+			request.A(players);
+			protocol.ProcessResponseLines("findplayers;0;((1,anna),,(2,bert))\n", request);
+			Assert.True(players.E());
+		}
+
+		// a reply whose header comes twice (two cookies) is read
+		[Fact]
+		public void AHeaderSentTwiceIsRead()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			listener.BeginAcceptTcpClient(result => {
+				using (TcpClient client = listener.EndAcceptTcpClient(result)) {
+					client.GetStream().Read(new byte[4096], 0, 4096);
+					byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nSet-Cookie: a=1\r\nSet-Cookie: b=2\r\nContent-Length: 2\r\n\r\nok");
+					client.GetStream().Write(reply, 0, reply.Length);
+				}
+			}, null);
+			SimpleHttpRequest http = new SimpleHttpRequest();
+			http.Start("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/", new byte[] { 1 });
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!http.IsDone() && watch.ElapsedMilliseconds < 10000) {
+				Thread.Sleep(2);
+			}
+			Assert.Null(http.Error());
+			Assert.Equal("ok", Encoding.ASCII.GetString(http.ResponseBody()));
+			listener.Stop();
+		}
+
+		// the transfer state logs in with the client version and the user's language; the back key before its
+		// dialog shows (the first second) is taken and does nothing
+		[Fact]
+		public void TheTransferStateLogsInWithTheClientVersion()
+		{
+			ConfigApp.Load();
+			EditionState edition = State.GetState<EditionState>();
+			edition.C("SC13");
+			if (Audio.AppHost.Get() == null) {
+				new GameObject("Game").AddComponent<Audio.AppHost>().OnEnable();
+			}
+			Server server = StartServer();
+			Login(server, new GameObject("owner").AddComponent<Owner>(), "secret");
+			XmlAppServer shipped = edition.MY.Servers[0];
+			string url = shipped.Url;
+			shipped.Url = "http://127.0.0.1:" + server.Port + "/sc13/server";
+			NetworkTransferState transfer = State.GetState<NetworkTransferState>();
+			transfer.Login("anna", "secret");
+			Audio.AppHost.Get().AddChild(transfer);
+			bool handled = false;
+			transfer.OnEvent(new EscapeKeyPress(), ref handled);
+			Assert.True(handled);
+			GhostserverProtocol protocol = transfer.Request;
+			Pump(protocol, () => !transfer.i());
+			Assert.True(protocol.Name());
+			Assert.Equal(edition.E(), protocol.ClientVersion);
+			Assert.Equal(State.GetState<App.Menus.UserConfigState>().b().Language, protocol.ClientLanguage);
+			shipped.Url = url;
+			server.Stop();
+		}
+
+		// the host side of the pipe: each call is answered with the line set
+		private class PipeHost : ProtocolClient
+		{
+			public string Answer;
+
+			protected override bool ReadLine(out string line)
+			{
+				line = Answer;
+				Answer = string.Empty;
+				return true;
+			}
+
+			protected override bool WriteLine(string line)
+			{
+				return true;
+			}
+		}
+
+		[Fact]
+		public void APipeRequestWithoutAHandleFails()
+		{
+			PipeHost host = new PipeHost { Answer = "<OK;x;7\n" };
+			Assert.Equal(7, host.SendRequest("Compile", "a", null));
+			host.Answer = "<OK;7\n";
+			Assert.Equal(-1, host.SendRequest("Compile", "a", null));
+		}
+
+		// the Unix pipe client (macOS's libc, here Linux's) sends a request on one pipe and reads its answer from the other
+		[Fact]
+		public void AUnixPipeCarriesARequestAndItsAnswer()
+		{
+			NativeLibrary.SetDllImportResolver(typeof(NativeMethods).Assembly, (name, assembly, path) => name == "libc.dylib" ? NativeLibrary.Load("libc.so.6") : System.IntPtr.Zero);
+			using (AnonymousPipeServerStream toClient = new AnonymousPipeServerStream(PipeDirection.Out))
+			using (AnonymousPipeServerStream fromClient = new AnonymousPipeServerStream(PipeDirection.In)) {
+				UnixPipeClient client = new UnixPipeClient();
+				object[] pipes = { int.Parse(toClient.GetClientHandleAsString()), int.Parse(fromClient.GetClientHandleAsString()) };
+				Assert.True((bool)typeof(UnixPipeClient).GetMethod("ConnectInternal", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, pipes));
+				byte[] answer = Encoding.ASCII.GetBytes("<OK;x;7\n");
+				toClient.Write(answer, 0, answer.Length);
+				Assert.Equal(7, client.SendRequest("Compile", "a", null));
+				byte[] sent = new byte[64];
+				Assert.Equal("<SendRequest;Compile;a\n", Encoding.ASCII.GetString(sent, 0, fromClient.Read(sent, 0, sent.Length)));
+			}
+		}
+
+		// a stream connection: keeps what is sent, hands on what the test lets arrive
+		private class Stream : Connection
+		{
+			public readonly List<string> Sent = new List<string>();
+			public readonly Queue<byte[]> Arriving = new Queue<byte[]>();
+
+			public Stream(State owner) : base(owner)
+			{
+			}
+
+			public override ConnectionState a() { return ConnectionState.CONNECTED; }
+			public override void A(string host, int port, string user, string password) { }
+			public override void A(byte[] data) { Sent.Add(Encoding.UTF8.GetString(data)); }
+			public override bool Update() { return true; }
+			public override byte[] b() { return Arriving.Count > 0 ? Arriving.Dequeue() : null; }
+			public override void B() { }
+			public override void C() { }
+			public override void c() { }
+		}
+
+		// the stream protocol answers a lone batch, and sends a waiting batch once the one before is answered
+		[Fact]
+		public void TheStreamProtocolAnswersEachBatchInTurn()
+		{
+			Owner owner = new GameObject("owner").AddComponent<Owner>();
+			Stream stream = new Stream(owner);
+			MmxProtocol protocol = new MmxProtocol(stream, "lobby", 1);
+			NetworkCommand[] commands = new NetworkCommand[3];
+			for (int i = 0; i < 3; i++) {
+				commands[i] = new NetworkCommand(owner, "c" + i);
+				commands[i].A("n", i);
+				Request request = new Request();
+				request.A(commands[i]);
+				protocol.Enqueue(request);
+				if (i == 0) {
+					stream.Arriving.Enqueue(Encoding.UTF8.GetBytes("1reply=0"));
+					protocol.Update();
+				}
+			}
+			Assert.Equal(new[] { "n=0", "n=1" }, stream.Sent);
+			stream.Arriving.Enqueue(Encoding.UTF8.GetBytes("1reply=1"));
+			protocol.Update();
+			Assert.Equal(new[] { "n=0", "n=1", "n=2" }, stream.Sent);
+			stream.Arriving.Enqueue(Encoding.UTF8.GetBytes("1reply=2"));
+			protocol.Update();
+			Assert.Equal(commands, owner.Results);
+			string reply;
+			Assert.True(commands[2].A("reply", out reply));
+			Assert.Equal("2", reply);
 		}
 
 		// a qualification run: the entry, the result with its replay, the ranking, and the validator's list of results

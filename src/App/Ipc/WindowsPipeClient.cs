@@ -9,10 +9,10 @@ namespace App.Ipc
 			byte[] packet = new byte[1];
 			uint numberbytes;
 			while (Kernel32Methods.ReadFile(m_inpointer, packet, 1, out numberbytes, System.IntPtr.Zero) != 0 && numberbytes == 1) {
+				o_line += Encoding.ASCII.GetString(packet);
 				if (packet[0] == (byte)'\n') {
 					return true;
 				}
-				o_line += Encoding.ASCII.GetString(packet);
 			}
 			return o_line.Length > 0;
 		}

@@ -19,7 +19,7 @@ namespace App.Services
 	
 	      public bool Parse(string text)
 	      {
-	         if ('(' == text[0] && text.Length >= 2)
+	         if (text.Length >= 2 && '(' == text[0])
 	         {
 	            text = text.Substring(1, text.Length - 2);
 	         }

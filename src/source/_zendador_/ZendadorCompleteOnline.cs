@@ -97,7 +97,7 @@ namespace App.Menu
 					if(entryNodes[i].ChildNodes.Count >= 5)
 					{
 						entry.Title = entryNodes[i].ChildNodes[3].InnerText;
-						if(entryNodes[i].ChildNodes[4].Attributes.Count > 0)
+						if(entryNodes[i].ChildNodes[4].Attributes.GetNamedItem("href") != null)
 						{
 							entry.Link = entryNodes[i].ChildNodes[4].Attributes.GetNamedItem("href").InnerText;
 						}

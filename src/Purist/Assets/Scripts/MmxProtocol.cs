@@ -21,7 +21,7 @@ namespace AdLoading
         // the pending request = current batch command
         private CommandQueue pendingRequest = null;
 
-        // some batch commands waiting until the current one was performed
+        // the batch commands in turn: the first is the pending one until its response came, the others wait for it
         private List<CommandQueue> queuedRequests = new List<CommandQueue>();
 
         #region Constructor
@@ -121,6 +121,8 @@ namespace AdLoading
                     {
                         queuedRequests.RemoveAt(0);
                     }
+                    pendingRequest = null;                                    // and send the next one
+                    SendNextRequest();
 
                     break;
                 case GameStartNotification:                // server: start of game notification
@@ -235,6 +237,7 @@ namespace AdLoading
                 }
                 command.a(parts[0], parts[1]);
             }
+            command.A();                    // all pairs read: the command takes its values
 
             return true;
         }
@@ -351,8 +354,6 @@ namespace AdLoading
             pendingRequest = queuedRequests[0];
             byte[] data = EncodeRequest(pendingRequest);
             Connection.A(data);
-
-            queuedRequests.RemoveAt(0);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace App.Ipc
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Ansi, SetLastError = true)]
 		public static extern int PeekNamedPipe(IntPtr hNamedPipe,
-													 out byte[] lpBuffer,
+													 [Out] byte[] lpBuffer,
 													int nBufferSize,
 													out uint lpBytesRead,
 													out uint lpTotalBytesAvail,

@@ -66,7 +66,7 @@ namespace App.Ipc
 		public static extern int Close (int fd);
 
 		[DllImport ("libc.dylib", EntryPoint="select")]
-		public static extern int Select(int n, [In]FdSet readfds, IntPtr writefds, IntPtr errorfds, ref TimeVal timeout);
+		public static extern int Select(int n, [In, Out] int[] readfds, IntPtr writefds, IntPtr errorfds, ref TimeVal timeout);
 
 		[DllImport ("libc.dylib", EntryPoint="fclose")]
 		public static extern int FClose(IntPtr obj);

@@ -157,8 +157,8 @@ namespace App.Ipc
 			if (!SendRequestOut("SendRequest",in_callparams,out outaList)){
 				return -1;
 			}
-			int handle;
-			bool result=int.TryParse(outaList[1],out handle);
+			int handle=-1;
+			bool result=outaList.Count>1 && int.TryParse(outaList[1],out handle);
 			if (!result){
 				return -1;
 			}

@@ -19,10 +19,12 @@ namespace App.Ipc
 			if (fd_in != IntPtr.Zero) {
 				NativeMethods.FClose(fd_in);
 				fd_in = IntPtr.Zero;
+				m_quiticfiledes = -1;	// fclose closed it
 			}
 			if (fd_out != IntPtr.Zero){
 				NativeMethods.FClose(fd_out);
 				fd_out = IntPtr.Zero;
+				m_quitocfiledes = -1;	// fclose closed it
 			}
 			if (m_quiticfiledes >= 0) {
 				NativeMethods.Close(m_quiticfiledes);
@@ -85,7 +87,7 @@ namespace App.Ipc
 			readfds.SetBit(m_quiticfiledes);
 			NativeMethods.TimeVal tv = new NativeMethods.TimeVal();
 
-			int result = NativeMethods.Select(m_quiticfiledes + 1, readfds, IntPtr.Zero, IntPtr.Zero, ref tv); 
+			int result = NativeMethods.Select(m_quiticfiledes + 1, readfds.Bits, IntPtr.Zero, IntPtr.Zero, ref tv); 
 			if (result < 0) {
 				GameLog.LogError("select error: "+result);
 				return false;

@@ -56,6 +56,7 @@ namespace App.Ipc
 			if (result==0)
 			{
 				GameLog.Print("Error: " + Marshal.GetLastWin32Error());
+				return false;
 			}
 			return true;
 		}

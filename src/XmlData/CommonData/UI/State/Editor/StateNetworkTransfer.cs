@@ -209,7 +209,7 @@ namespace Client
     {
       handled = true;
 
-      Button btn = activeCanvas.GetControlById<Button>("ButtonCancel");
+      Button btn = activeCanvas != null ? activeCanvas.GetControlById<Button>("ButtonCancel") : null;
       if (btn != null && btn.E() && btn.aAZ)
         confirmAction();
     }
@@ -332,11 +332,11 @@ namespace Client
       XmlUserConfig u = GetState<UserConfigState>().b();
       Request.Nickname = username;
       Request.Password = password;
-      Request.ClientVersion = u.Language;
+      Request.ClientVersion = n.E();
       Request.ClientDeviceId = GameLog.E();
       Request.ClientDevice = DeviceInfo.C();
       Request.ClientName = n.VX.Id;
-      Request.ClientLanguage = n.E();
+      Request.ClientLanguage = u.Language;
       Request.ClientPlatform = string.Empty;
       Request.ServerToken = string.Empty;
       Request.ServerHost = string.Empty;
