@@ -296,8 +296,9 @@ namespace Client
 				lConfig.UiHints.Add (UiHintBundle);
 			}
 			UiHintsThisLevel = new List<UiHintEntry> ();
-			if (UiHintsAllLevels.TryGetValue(UiHintBundle.Level, out UiHintsThisLevel)) {
-				foreach (UiHintEntry lUiHint in UiHintsThisLevel) {
+			List<UiHintEntry> lLevelHints;
+			if (UiHintsAllLevels.TryGetValue(UiHintBundle.Level, out lLevelHints)) {
+				foreach (UiHintEntry lUiHint in lLevelHints) {
 
 					if (lUiHint.TargetControl == null || !lUiHint.TargetControl.Active || !lUiHint.TargetControl.Feedback ()) {
 						continue;
@@ -319,6 +320,7 @@ namespace Client
 					lUiHint.Canvas = lCanvas;
 
 					SetHintVisible (lUiHint, true);
+					UiHintsThisLevel.Add (lUiHint);
 				}
 			}
 		}
