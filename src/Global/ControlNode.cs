@@ -204,6 +204,7 @@ public class ControlNode : AssetContext
 	{
 		foreach (ControlNode child in children.ToArray()) {
 			action(child);
+			child.DoForAllDescendants(action);
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace Game.Tests
@@ -70,6 +71,18 @@ namespace Game.Tests
 			ControlNode.A(new object(), true);
 			Assert.Equal(1, inner.Heard);
 			Assert.Equal(0, outer.Heard);
+			ControlNode.f().RemoveChild(outer);
+		}
+
+		[Fact]
+		public void DoForAllDescendantsReachesTheChildrensChildren()
+		{
+			Outer outer = (Outer)ControlNode.f().AddChild(State.GetState<Outer>());
+			Inner inner = outer.AddChild<Inner>();
+			OnlyMenuScreen innermost = inner.AddChild<OnlyMenuScreen>();
+			List<ControlNode> reached = new List<ControlNode>();
+			outer.DoForAllDescendants(reached.Add);
+			Assert.Equal(new ControlNode[] { inner, innermost }, reached);
 			ControlNode.f().RemoveChild(outer);
 		}
 	}
