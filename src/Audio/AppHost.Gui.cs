@@ -2,9 +2,10 @@ using UnityEngine;
 
 namespace Audio
 {
-	// The game's GUI skin: the base styles of the layouts' controls (GuiHelper.GetStyle copies them).
+	// The game's GUI skin: the base styles of the layouts' controls (GuiHelper.GetStyle copies them); made when the host
+	// is enabled unless the scene gives one (GUI.skin may only be read in the GUI pass).
 	public partial class AppHost
 	{
-		public GUISkin Pc = GUI.skin;
+		public GUISkin Pc;
 	}
 }

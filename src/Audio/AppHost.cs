@@ -61,6 +61,9 @@ namespace Audio
 				return;
 			}
 			running = true;
+			if (Pc == null) {
+				Pc = ScriptableObject.CreateInstance<GUISkin>();
+			}
 			instance = this;
 			f().AddChild(this);
 			if (PD.a("walk").Length > 0) {

@@ -174,7 +174,7 @@ namespace UnityEngine
 		}
 	}
 
-	public partial class GUISkin : Object
+	public partial class GUISkin : ScriptableObject
 	{
 		public Font font;
 		public GUIStyle box = Named("box");

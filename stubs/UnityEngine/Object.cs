@@ -180,4 +180,12 @@ namespace UnityEngine
 			}
 		}
 	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)Activator.CreateInstance(typeof(T), true);
+		}
+	}
 }
