@@ -120,6 +120,15 @@ namespace Magic.Gui.Unity.Controls
         public Button(Button clone)
             : base(clone)
         {
+            Clicked = clone.Clicked;
+            Opacity = clone.Opacity;
+            Focusable = clone.Focusable;
+            AutoRepeat = clone.AutoRepeat;
+            Border = clone.Border;
+            Sound = clone.Sound;
+            Down = clone.Down;
+            BorderColor = clone.BorderColor;
+            Frame = clone.Frame;
         }
 
 

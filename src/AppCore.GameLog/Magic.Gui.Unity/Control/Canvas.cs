@@ -157,6 +157,24 @@ namespace Magic.Gui.Unity.Controls
         public Canvas(Canvas clone)
             : base(clone)
         {
+            ScrollPosition = clone.ScrollPosition;
+            ButtonEnter = clone.ButtonEnter;
+            AutoExpand = clone.AutoExpand;
+            ButtonEsc = clone.ButtonEsc;
+            ScrollBarNeeded = clone.ScrollBarNeeded;
+            Scrolling = clone.Scrolling;
+            Swipe = clone.Swipe;
+            EnterStateName = clone.EnterStateName;
+            HThumbStyle = clone.HThumbStyle;
+            EscStateName = clone.EscStateName;
+            HTrackStyle = clone.HTrackStyle;
+            AspectRatio = clone.AspectRatio;
+            HThumbSize = clone.HThumbSize;
+            _attachedCamera = clone._attachedCamera;
+            VThumbStyle = clone.VThumbStyle;
+            VTrackStyle = clone.VTrackStyle;
+            _viewRect = clone._viewRect;
+            VThumbSize = clone.VThumbSize;
         }
 
 

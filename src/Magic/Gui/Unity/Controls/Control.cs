@@ -52,6 +52,8 @@ namespace Magic.Gui.Unity.Controls
 			Source = clone.Source;
 			Tint = clone.Tint;
 			Visible = clone.Visible;
+			OnUpdate = clone.OnUpdate;
+			OnDeactivated = clone.OnDeactivated;
 			Scale = clone.Scale;
 			left = clone.left;
 			top = clone.top;
@@ -61,6 +63,8 @@ namespace Magic.Gui.Unity.Controls
 			height = clone.height;
 			original = clone.original;
 			enabled = clone.enabled;
+			rotation = clone.rotation;
+			rotateAroundCenter = clone.rotateAroundCenter;
 		}
 
 		private static float? Anchor(XmlNode node, string name)

@@ -39,7 +39,13 @@ namespace Magic.Gui.Unity.Controls
 		public TextControl(TextControl clone)
 			: base(clone)
 		{
+			FontWeight = clone.FontWeight;
+			FontStyle = clone.FontStyle;
+			FontFamily = clone.FontFamily;
+			FontSize = clone.FontSize;
 			LabelStyle = new GUIStyle(clone.LabelStyle);
+			Flash = clone.Flash;
+			ToolTip = clone.ToolTip;
 			textKey = clone.textKey;
 			text = clone.text;
 		}
