@@ -8,7 +8,7 @@ public class SplashScreenState : State
 	// a download progress as a percentage
 	public static string FormatProgress(int progress, int size)
 	{
-		return 100 * progress / size + "%";
+		return 100L * progress / size + "%";
 	}
 
 	public override void OnEvent(object evt, ref bool handled)

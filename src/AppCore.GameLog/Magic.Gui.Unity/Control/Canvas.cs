@@ -90,6 +90,7 @@ namespace Magic.Gui.Unity.Controls
                         HThumbStyle.overflow.right = 0;
                 }
 
+                skinAttributes.Clear();
                 Texture2D skinTexture = LoadTextureFromAttribute(node, "horizontalScrollBarStyleName", "trackSkin", skinAttributes);
                 if (skinTexture != null)
                 {

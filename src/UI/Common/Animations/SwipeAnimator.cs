@@ -404,7 +404,7 @@ namespace Client
           bool right = childpos - parentpos > 0.0f;
           if (right)
           {
-            float parentposTranslated = parentposRight + child.h().width * 0.5f;
+            float parentposTranslated = parentposRight + GetSize(child) * 0.5f;
             float lnght = parentposTranslated - parentpos;
             float proc = (childpos - parentpos) / lnght;
 
@@ -412,7 +412,7 @@ namespace Client
           }
           else
           {
-            float parentposTranslated = parentposLeft - child.h().width * 0.5f;
+            float parentposTranslated = parentposLeft - GetSize(child) * 0.5f;
             float lnght = parentpos - parentposTranslated;
             float proc = (parentpos - childpos) / lnght;
 
