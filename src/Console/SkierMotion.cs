@@ -287,6 +287,9 @@ namespace App.Skiing
 			}
 			if (groundHit.material.MaterialId != trackMaterialId)
 			{
+				hasContact = false;
+				groundGap = 0f;
+				this.contacts.Clear();
 				return true;
 			}
 			if (found)
@@ -456,6 +459,7 @@ namespace App.Skiing
             }
             dragBoost /= 0.52f;
             groundDrag = !IsPowder ? baseGroundDrag : powderGroundDrag;
+            airborneHeight = !IsPowder ? 0.5f : LandingPushTime;
             groundDrag *= 1f + dragBoost * 1.9f;
             airDrag = baseAirDrag * (1f + dragBoost * 1.9f);
             float speedFactor = (Speed - 1f) * 2f + 1f;

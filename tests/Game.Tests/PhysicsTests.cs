@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using App.Ipc;
+using App.Menu;
 using Dynamics;
+using Magic.Game.Common.User;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +67,64 @@ namespace Game.Tests
 			Vector3F x = basis.a(0), y = basis.a(1), z = basis.a(2);
 			Quaternion2 fromAxes = Quaternion2.A(new Basis3(ref x, ref y, ref z, true));
 			Assert.True(Math.Abs(Math.Abs(fromAxes.UG * rotation.UG + fromAxes.Ug * rotation.Ug + fromAxes.UH * rotation.UH + fromAxes.Uf * rotation.Uf) - 1f) < 1e-5f);
+		}
+
+		// a skier that rested on the track and is then put on an obstacle has no contact there: it falls freely
+		[Fact]
+		public void SkierOnAnObstacleKeepsNoContactOfTheTrack()
+		{
+			AdLoading.PhysicsWorld world = new AdLoading.PhysicsWorld();
+			world.a();
+			for (int material = 0; material < 2; material++) {
+				float x = material * 100f;
+				Mesh mesh = new Mesh { vertices = new[] { new Vector3(x - 10f, 0f, -10f), new Vector3(x - 10f, 0f, 10f), new Vector3(x + 10f, 0f, 10f), new Vector3(x + 10f, 0f, -10f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+				RigidBody ground = world.A(world.aDq.CreateGrid(mesh, null), true);
+				ground.SetMaterial(new SurfaceMaterial(material, 0.85f));
+				world.AddBody(ground);
+			}
+			App.Skiing.SkierMotion skier = new App.Skiing.SkierMotion(world, Weather.SUN, 1, 0);
+			skier.ApplyInput(new RaceSettings { SpeedValue = 50, TurnValue = 50, BalanceValue = 50 });
+			skier.PlaceAt(Vector3F.ZeroVector, new Quaternion2(0f, 0f, 0f, 1f));
+			for (int i = 0; i < 60; i++) {
+				skier.Reset();
+			}
+			skier.SetPosition(Vector3F.ZeroVector);
+			skier.PlaceAt(new Vector3F(100f, 0f, 0f), new Quaternion2(0f, 0f, 0f, 1f));
+			skier.Reset();
+			Assert.Equal(1, skier.GetState().material.MaterialId);
+			Assert.True(skier.GetCheckpoint().Y < -0.3f, skier.GetCheckpoint().ToString());
+		}
+
+		// a tire sliding sideways: its force is cut back to the friction limit, not below it
+		[Fact]
+		public void SlidingTireForceIsHeldAtTheFrictionLimit()
+		{
+			AdLoading.PhysicsWorld world = new AdLoading.PhysicsWorld();
+			world.a();
+			RigidBody body = world.A(world.aDq.CreateSphere(1f), true);
+			body.SetVelocity(new Vector3F(10f, 0f, 0f));
+			TireForceModel tire = new TireForceModel();
+			TireSettings settings = new TireSettings();
+			settings.Curve.aEB = 0.3f;
+			Assert.True(tire.Initialize(new VehicleInput(body), settings));
+			tire.HasContact = true;
+			tire.Contact.normal = new Vector3F(0f, 1f, 0f);
+			tire.PlaneReaction = 1000f;
+			Vector3F position, force;
+			Assert.True(tire.ComputeContactForce(1f / 30f, out position, out force));
+			Assert.Equal(1000f * 0.3f * 0.85f * MathF.Sqrt(2.5f), force.Magnitude(), 1);
+		}
+
+		// a mesh shape of an object placed away from the origin holds its vertices where the object is
+		[Fact]
+		public void MeshShapeHoldsItsVerticesAtTheObjectsPosition()
+		{
+			GameObject placed = new GameObject("placed");
+			placed.transform.position = new Vector3(5f, 2f, 0f);
+			Mesh mesh = new Mesh { vertices = new[] { new Vector3(1f, 0f, 0f) } };
+			MeshShape shape = (MeshShape)new ShapeFactory().CreateMesh(mesh, placed.transform);
+			List<b.Vector3d> points = (List<b.Vector3d>)typeof(B.Bl).GetField("points", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shape.Geometry);
+			Assert.Equal(new Vector3F(6f, 2f, 0f), AdLoading.ShapeConvert.ToVector3(Assert.Single(points)));
 		}
 	}
 }

@@ -180,7 +180,7 @@ namespace Dynamics
 			SlideAmount = 0f;
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				float ratio = maxForce2 / forceLen2;
+				float ratio = MathUtil.H(maxForce2 / forceLen2);
 				latForce *= ratio;
 				longForce *= ratio;
 			}

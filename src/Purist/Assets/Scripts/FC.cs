@@ -25,7 +25,6 @@ namespace Dynamics
                     if (transform != null)
                     {
                         // actually no need to multiply it by the rootScale as root scale of prefabs is always 1, but who knows ..
-                        point += transform.localPosition;
                         point.Scale(transform.root.localScale);
                         point += transform.position;
                     }
