@@ -139,10 +139,9 @@ namespace App.Services
 	         stateReadIndex = stateEvents.Count - 1;
 	      }
 	
-	      bool advance = false;
-	      do
+	      bool advance = stateEvents[stateReadIndex].Frame <= frame;
+	      while (advance)
 	      {
-	         advance = true;
 	         stateReadIndex++;
 	         if (stateReadIndex >= stateEvents.Count)
 	         {
@@ -159,7 +158,6 @@ namespace App.Services
 	            }
 	         }
 	      }
-	      while (advance);
 	   }
 	
 	   public void AdvanceKeyTo(int frame)
@@ -174,10 +172,9 @@ namespace App.Services
 	         keyReadIndex = GetKeyEventCount() - 1;
 	      }
 	
-	      bool advance = false;
-	      do
+	      bool advance = keyEvents[keyReadIndex].Frame <= frame;
+	      while (advance)
 	      {
-	         advance = true;
 	         keyReadIndex++;
 	         if (keyReadIndex >= GetKeyEventCount())
 	         {
@@ -189,7 +186,6 @@ namespace App.Services
 	            advance = false;
 	         }
 	      }
-	      while (advance);
 	   }
 	
 	   public List<KeyEvent> GetKeyEvents()

@@ -67,6 +67,10 @@ namespace App.Menus
 
 		public override void Simplify(float tolerance)
 		{
+			if (zZ.Count < 2)
+			{
+				return;
+			}
 			int anchor = 0;
 			int current = 1;
 			float slope = (Get(current) - Get(anchor)) / (current - anchor);
@@ -99,6 +103,7 @@ namespace App.Menus
 				}
 				else
 				{
+					current--;
 					for (int i = anchor + 1; i < current; i++)
 					{
 						zZ[i].zz = true;
@@ -192,7 +197,7 @@ namespace App.Menus
 
 		public void ToDeltas()
 		{
-			for (int i = 1; i < zZ.Count; i++)
+			for (int i = zZ.Count - 1; i > 0; i--)
 			{
 				((FloatKey)zZ[i]).Value = ((FloatKey)zZ[i]).Value - ((FloatKey)zZ[i - 1]).Value;
 			}
@@ -207,7 +212,7 @@ namespace App.Menus
 		public float Evaluate(int frame)
 		{
 			int before = 0;
-			int after = 0;
+			int after = zZ.Count - 1;
 			int exact = -1;
 			for (int i = 0; i < zZ.Count; i++)
 			{

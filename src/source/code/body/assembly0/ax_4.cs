@@ -76,6 +76,10 @@ namespace App.Menus
 
 		public override void Simplify(float tolerance)
 		{
+			if (zZ.Count < 2)
+			{
+				return;
+			}
 			int anchor = 0;
 			int current = 1;
 			float toleranceSq = tolerance * tolerance;
@@ -109,6 +113,7 @@ namespace App.Menus
 				}
 				else
 				{
+					current--;
 					for (int i = anchor + 1; i < current; i++)
 					{
 						zZ[i].zz = true;
@@ -222,7 +227,7 @@ namespace App.Menus
 		public Vector3F Evaluate(int frame)
 		{
 			int before = 0;
-			int after = 0;
+			int after = zZ.Count - 1;
 			int exact = -1;
 			for (int i = 0; i < zZ.Count; i++)
 			{
