@@ -113,9 +113,9 @@ namespace App.Skiing {
 
         if (trackCollGrid == null) {
           GameLog.a("grid is emty!");
-          return;
+        } else {
+          data.Add(ObstacleCollider, new List<GridCell> { trackCollGrid });
         }
-        data.Add(ObstacleCollider, new List<GridCell> { trackCollGrid });
       }
       
       var creationTime = GameLog.g();

@@ -140,6 +140,7 @@ namespace App.Skiing
 			
 			if (m_trackCurve == null || Flag == null || PositionMap == null)
 			{
+				skier.Teardown();
 				return;
 			}
 			

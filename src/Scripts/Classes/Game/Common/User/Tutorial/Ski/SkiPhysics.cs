@@ -501,7 +501,6 @@ namespace App.Skiing
             float drag = (speed * speed * airFriction * deltaTime) / ReferenceSpeed;
             drag += carveFriction;
             speed *= cosCarve;
-            speed += -drag * deltaTime;
             float accel = -drag;
             accel += forwardSteep * Gravity;
             if (world.b() > SteerSmoothing) {
