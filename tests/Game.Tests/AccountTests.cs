@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using AdLoading;
+using App.Menu;
 using App.Menus;
 using App.Services;
 using AppCore;
+using Audio;
 using Client;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
@@ -14,6 +18,10 @@ namespace Game.Tests
 	public class AccountTests
 	{
 		private class Host : State
+		{
+		}
+
+		private class Saver : OnlineProfileSaver
 		{
 		}
 
@@ -99,6 +107,49 @@ namespace Game.Tests
 			register.C();
 			Assert.Equal(valid, ((Control)register.ButtonNext).E());
 			register.Close();
+		}
+
+		// the first info text of the form left empty: its box is hidden, the second box's button answers for the second
+		[Fact]
+		public void RegistrationInfoButtonWorksBehindAnEmptyInfoText()
+		{
+			Localizer.GetOrDefault("RegistrationInfoText1", null);
+			Dictionary<string, string> texts = (Dictionary<string, string>)typeof(Localizer).GetField("texts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			texts["RegistrationInfoText1"] = string.Empty;
+			Host host = State.GetState<Host>();
+			ControlNode.f().AddChild(host);
+			RegisterQuickState register = State.GetState<RegisterQuickState>();
+			register.IsEditing = true;
+			try {
+				host.AddChild(register);
+				Canvas info = register.GetLayout().GetControlById<Canvas>("CanvasInfo2");
+				Button button = info.GetControlById<Button>("ButtonInfo");
+				button.Clicked(button);
+				Assert.False(info.GetControlById<Image>("ImageAccepted").aAZ);
+			} finally {
+				register.Close();
+				Localizer.B();
+			}
+		}
+
+		// an upload of the appearance whose connection failed leaves it to be uploaded at the next menu action
+		[Fact]
+		public void AFailedUploadKeepsTheAppearanceToUpload()
+		{
+			XmlProfile profile = Profiles("anna").GetConfig();
+			profile.Settings.OnlineSaved = false;
+			NetworkTransferState session = State.GetState<NetworkTransferState>();
+			session.AddCommand(new ProfileDataCommand(Property.APPEARANCE, profile.Settings.ToString()));
+			session.HandlesConnectionEvents = true;
+			bool handled = false;
+			try {
+				session.OnEvent(new ConnectionErrorEvent(), ref handled);
+				State.GetState<Saver>().OnChildClosed(session);
+				Assert.False(profile.Settings.OnlineSaved);
+			} finally {
+				// as the transfer's next opening does
+				typeof(NetworkTransferState).GetField("isConnecting", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(session, false);
+			}
 		}
 	}
 }

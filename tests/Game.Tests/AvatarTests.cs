@@ -1,6 +1,7 @@
 using System.IO;
 using App.Menu;
 using App.Menus;
+using App.Services;
 using Audio;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
@@ -55,6 +56,8 @@ namespace Game.Tests
 				Assert.False(avatar.CanvasMenuBar.Active);
 				Assert.Equal(2, Model().ColorblendTexture);
 				Assert.Equal(player.Settings["DressColor1"], XmlProfile.ColorToString(Model().Color0));
+				// DressColor2 is not stored: its swatch shows the colour the model is given
+				Assert.Equal(XmlProfile.ColorToString(Model().Color1), XmlProfile.ColorToString(avatar.ImageColor2.Color));
 
 				avatar.ButtonDress.Clicked(avatar.ButtonDress);
 				Tap(avatar.CanvasDressChooser.GetControlById<Image>("ImageDress4"));
@@ -71,6 +74,35 @@ namespace Game.Tests
 				avatar = Open();
 				Assert.Equal(4, Model().ColorblendTexture);
 				avatar.Close();
+			}
+		}
+
+		// an edition with more locations than the flag chooser has flags: a tap on a flag chooses its location
+		[Fact]
+		public void TheFlagChooserOfAnEditionWithMoreLocationsThanFlagsTakesATappedFlag()
+		{
+			lock (RaceScene.Lock) {
+				if (AppHost.Get() == null) {
+					new GameObject("Game").AddComponent<AppHost>().OnEnable();
+				}
+				XmlProfile player = RaceScene.Player();
+				RaceScene.BuildScene();
+				ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
+				XmlAppEdition edition = State.GetState<EditionState>().Edition;
+				XmlAppLocation[] shipped = edition.Locations;
+				edition.Locations = new XmlAppLocation[9];
+				for (int i = 0; i < edition.Locations.Length; i++) {
+					edition.Locations[i] = new XmlAppLocation { Id = i + 1, Flag = "AT" };
+				}
+				try {
+					AvatarCustomizationState avatar = Open();
+					avatar.ButtonFlag.Clicked(avatar.ButtonFlag);
+					Tap(avatar.CanvasFlagChooser.GetControlById<Image>("ImageFlag1"));
+					Assert.Equal(2, player.Player.Location);
+					avatar.Close();
+				} finally {
+					edition.Locations = shipped;
+				}
 			}
 		}
 	}

@@ -33,13 +33,15 @@ namespace Game.Tests
 			return profiles.GetConfig();
 		}
 
-		// a new user's training race opened under the app host, run frame by frame (step) until its start menu shows
-		public static App.Skiing.RaceState OpenStartMenu(Action step)
+		// a new user's race on Kiz (a training race unless told) opened under the app host, run frame by frame (step)
+		// until its start menu shows
+		public static App.Skiing.RaceState OpenStartMenu(Action step, RaceType type = RaceType.TRAINING)
 		{
 			Player();
 			UserConfigState store = State.GetState<UserConfigState>();
 			store.SetConfig(null);
 			ControlNode.f().AddChild(store);
+			store.GetConfig().RaceType = (int)type;
 			BuildScene();
 			BuildHud();
 			if (AppHost.Get() == null) {

@@ -59,14 +59,18 @@ namespace Game.Tests
 		}
 
 		// a training race through the game's states: Start, the skier held to the finish of Kiz, the results page
-		// (StateGameRaceFinished) shows the time and keeps the run as the training ghost, Restart races against it. The
-		// results page reads the selected track and the signed track calendar, which nobody here has: the test supplies
-		// them by its own call (Kiz selected, a decoded empty calendar) and takes them back at the end.
+		// (StateGameRaceFinished) shows the time and keeps the run as the training ghost, and the camera at the track's end
+		// camera; Restart races against the ghost. The results page reads the selected track and the signed track
+		// calendar, which nobody here has: the test supplies them by its own call (Kiz selected, a decoded empty calendar)
+		// and takes them back at the end.
 		[Fact]
 		public void TrainingRaceFinishesToItsResultsAndKeepsItsGhostForTheNextRace()
 		{
 			lock (RaceScene.Lock) {
 				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => RaceScene.Frames(1));
+				new GameObject("EndPosition").transform.parent = GameObject.Find("Track").transform;
+				GameObject endCamera = new GameObject("EndCamera");
+				endCamera.transform.parent = GameObject.Find("Track").transform;
 				TrackSelectionState selection = State.GetState<TrackSelectionState>();
 				XmlTrackActivatorContainer calendar = State.GetState<UserConfigState>().GetConfig().TrackActivation;
 				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -87,6 +91,9 @@ namespace Game.Tests
 					Assert.Equal(App.Skiing.RaceState.SetTrackId(time), page.GetLayout().GetControlById<Magic.Gui.Unity.Controls.Label>("LabelResult").Text);
 					XmlGameUserConfig.GhostDataPair ghost = Assert.Single(((XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig()).TrainingGhosts);
 					Assert.Equal("Kiz", ghost.Track);
+					Transform camera = race.GetController().CameraRig.transform;
+					Assert.Same(endCamera.transform, camera.parent);
+					Assert.Equal(Vector3.one, camera.localScale);
 
 					page.ButtonRestart.Clicked(page.ButtonRestart);
 					Assert.True(State.GetState<RaceRacingState>().IsOpen());

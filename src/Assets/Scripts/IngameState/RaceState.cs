@@ -159,7 +159,10 @@ namespace App.Skiing
                 UnityEngine.Object.Destroy(trackHq);
             }
 
-            Physics.DestroyTextures();
+            if (Physics != null)
+            {
+                Physics.DestroyTextures();
+            }
             UnityEngine.Object.Destroy(GameObject.Find("HudScene"));
 
             base.OnDisable2();

@@ -272,7 +272,7 @@ namespace App.Skiing
 					transform.parent = gameObject2.transform;
 					transform.localPosition = Vector3.zero;
 					transform.localRotation = Quaternion.identity;
-					transform.localScale = Vector3.zero;
+					transform.localScale = Vector3.one;
 				}
 			}
 			CanvasContent.Visible = false;
@@ -492,6 +492,10 @@ namespace App.Skiing
 			if (scoreData == null || scoreData.Ranks == null)
 			{
 				return;
+			}
+			foreach (Canvas current in rankCanvasList)
+			{
+				current.GetParent().GetChildren().Remove(current);
 			}
 			rankCanvasList.Clear();
 			int count = scoreData.Ranks.Count;

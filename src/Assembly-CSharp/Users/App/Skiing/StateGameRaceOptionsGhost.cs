@@ -243,7 +243,7 @@ namespace App.Skiing
 		private bool IsInputValid()
 		{
 			return this.TextInput.HasText() && (this.ghostMode != GhostSettings.GhostModes.TIME
-					|| System.Text.RegularExpressions.Regex.IsMatch(this.TextInput.GetText(), @"^\d{0,2}:\d{0,2}.\d{0,1}$"));
+					|| System.Text.RegularExpressions.Regex.IsMatch(this.TextInput.GetText(), @"^\d{0,2}:\d{0,2}\.\d{0,1}$"));
 		}
 
 		private void UpdateShowGhostLabel()

@@ -129,6 +129,10 @@ namespace App.Menus
                     buttonById.Clicked = new Action<Button>(this.OnInfoButtonClicked);
                     this.SetInfoAccepted(controlById, item);
                 }
+                else
+                {
+                    this.acceptedInfos.Add(false);
+                }
                 num++;
             }
             Control control = this.F() as Control;

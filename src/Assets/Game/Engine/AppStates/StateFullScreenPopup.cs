@@ -42,6 +42,10 @@ namespace Client
             else
             {
                 AppCore.GameLog.b(LogCat.DEFAULT, "StateAchievementPopup: XmlAppTriggeredAchievement with Id " + num + " not found");
+                if (ShowNext())
+                {
+                    return true;
+                }
                 j();
                 return false;
             }

@@ -288,7 +288,7 @@ namespace App.Menus
 		public void SetTimeScale(float scale)
 		{
 			this.timeScale = scale;
-			Time.timeScale = scale;
+			Time.timeScale = ((!this.IsPaused()) ? scale : 0f);
 		}
 
 		public abstract void BuildRaceContext();

@@ -520,6 +520,7 @@ namespace App.Menu
 				float h = (float)this.random.NextDouble();
 				HsvColor fb = new HsvColor(s, h, 1f);
 				result = fb.GetColor();
+				this.OptionsDressColorSave(pColorName, result);
 			}
 			return result;
 		}
@@ -577,8 +578,8 @@ namespace App.Menu
 					{
 						item.Image.Active = true;
 						item.Image.SetTexture(TextureLoader.LoadTexture(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
+						this.flagEntries.Add(item);
 					}
-					this.flagEntries.Add(item);
 				}
 			}
 		}

@@ -64,7 +64,7 @@ namespace App.Menu
 					}
 				}
 				List<ProfileDataCommand> commands = profileUploadState.GetCommands<ProfileDataCommand>();
-				if (commands.Count > 0)
+				if (commands.Count > 0 && !profileUploadState.IsConnecting())
 				{
 					foreach (ProfileDataCommand current in commands)
 					{
@@ -80,10 +80,11 @@ namespace App.Menu
 						}
 					}
 				}
-				if (this.PendingCallback != null)
+				Action pendingCallback = this.PendingCallback;
+				this.PendingCallback = null;
+				if (pendingCallback != null)
 				{
-					this.PendingCallback();
-					this.PendingCallback = null;
+					pendingCallback();
 				}
 			}
 			base.OnChildClosed(child);

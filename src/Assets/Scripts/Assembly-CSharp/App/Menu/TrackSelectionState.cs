@@ -608,6 +608,10 @@ namespace App.Menu
 				}
 				flag3 = true;
 			}
+			else
+			{
+				this.entries = State.GetState<UserConfigState>().GetConfig().TrackActivation.GetDecoded().Tracks;
+			}
 			if (flag3)
 			{
 				State.GetState<NetworkTransferState>().HandlesConnectionEvents = true;
@@ -1176,7 +1180,7 @@ namespace App.Menu
 				this.ButtonQualification.a(this.selectedTrack.UnlockEntry != null);
 				this.ButtonTraining.a(true);
 				this.ButtonTournament.a(false);
-				if (this.selectedTrack.TournamentEntry != null && this.selectedTrack.TournamentState == StartTournamentModeRequest.TournamentState.NOTSTARTED)
+				if (this.selectedTrack.TournamentEntry != null && this.selectedTrack.TournamentState == StartTournamentModeRequest.TournamentState.ISRUNNING)
 				{
 					bool flag = System.DateTime.Now > this.selectedTrack.TournamentEntry.LocalStartDate && System.DateTime.Now < this.selectedTrack.TournamentEntry.LocalEndDate;
 					bool flag2 = this.selectedTrack.CompetitionRank != null && this.selectedTrack.CompetitionRank.wR;
