@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using App.Menu;
 using App.Menus;
 using App.Services;
@@ -87,12 +86,9 @@ namespace Game.Tests
 				store.SetConfig(null);
 				ControlNode.f().AddChild(store);
 				long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
-				XmlTrackActivatorContainer calendar = store.GetConfig().TrackActivation;
-				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
-				decoded.SetValue(calendar, new XmlTrackActivator { Tracks = new[] {
+				RaceScene.Calendar(
 					new XmlTrackActivatorEntry { Id = 1, TrackId = 1, WeatherId = 3, Enabled = true, StartTime = now - 86400000L, EndTime = now + 86400000L, IsQualifier = true },
-					new XmlTrackActivatorEntry { Id = 2, TrackId = 1, WeatherId = 3, Enabled = true, StartTime = now - 3600000L, EndTime = now + 3600000L }
-				} });
+					new XmlTrackActivatorEntry { Id = 2, TrackId = 1, WeatherId = 3, Enabled = true, StartTime = now - 3600000L, EndTime = now + 3600000L });
 				State.GetState<ModeGameMenu>().CompetitionRanks = new Dictionary<int, CompetitionRank> { { 2, new CompetitionRank { IsAvailable = true } } };
 				TrackSelectionState selection = State.GetState<TrackSelectionState>();
 				try {
@@ -102,7 +98,7 @@ namespace Game.Tests
 					Assert.True(((Control)selection.ButtonTournament).E());
 				} finally {
 					selection.Close();
-					decoded.SetValue(calendar, null);
+					RaceScene.Calendar(null);
 					State.GetState<ModeGameMenu>().CompetitionRanks = null;
 				}
 			}
@@ -117,10 +113,8 @@ namespace Game.Tests
 			lock (RaceScene.Lock) {
 				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => RaceScene.Frames(1), RaceType.QUALIFYING);
 				TrackSelectionState selection = State.GetState<TrackSelectionState>();
-				XmlTrackActivatorContainer calendar = State.GetState<UserConfigState>().GetConfig().TrackActivation;
-				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
 				selection.selectedTrack = new TrackSelectionState.TrackEntry { TrackName = "Kiz", TrackId = 1 };
-				decoded.SetValue(calendar, new XmlTrackActivator { Tracks = new XmlTrackActivatorEntry[0] });
+				RaceScene.Calendar();
 				try {
 					RaceResultsPage page = State.GetState<RaceResultsPage>();
 					page.OnlineRanks = page.OtherRanks = new List<VehicleSettingsGroup.ParticipantEntry> {
@@ -136,7 +130,7 @@ namespace Game.Tests
 					Assert.Equal(shown, rows.Count);
 				} finally {
 					selection.selectedTrack = null;
-					decoded.SetValue(calendar, null);
+					RaceScene.Calendar(null);
 					race.Close();
 				}
 			}

@@ -33,6 +33,14 @@ namespace Game.Tests
 			return profiles.GetConfig();
 		}
 
+		// the race calendar as decoded, which only the real server's key can sign: a test supplies its own (null takes it
+		// back)
+		public static void Calendar(params XmlTrackActivatorEntry[] tracks)
+		{
+			typeof(XmlTrackActivatorContainer).GetField("mXml", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.SetValue(State.GetState<UserConfigState>().GetConfig().TrackActivation, tracks == null ? null : new XmlTrackActivator { Tracks = tracks });
+		}
+
 		// a new user's race on Kiz (a training race unless told) opened under the app host, run frame by frame (step)
 		// until its start menu shows
 		public static App.Skiing.RaceState OpenStartMenu(Action step, RaceType type = RaceType.TRAINING)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using App.Menu;
 using App.Menus;
 using App.Skiing;
@@ -133,10 +132,8 @@ namespace Game.Tests
 				GameObject endCamera = new GameObject("EndCamera");
 				endCamera.transform.parent = GameObject.Find("Track").transform;
 				TrackSelectionState selection = State.GetState<TrackSelectionState>();
-				XmlTrackActivatorContainer calendar = State.GetState<UserConfigState>().GetConfig().TrackActivation;
-				FieldInfo decoded = typeof(XmlTrackActivatorContainer).GetField("mXml", BindingFlags.Instance | BindingFlags.NonPublic);
 				selection.selectedTrack = new TrackSelectionState.TrackEntry { TrackName = "Kiz", TrackId = 1 };
-				decoded.SetValue(calendar, new XmlTrackActivator { Tracks = new XmlTrackActivatorEntry[0] });
+				RaceScene.Calendar();
 				try {
 					RaceStartMenu menu = State.GetState<RaceStartMenu>();
 					RaceResultsPage page = State.GetState<RaceResultsPage>();
@@ -161,7 +158,7 @@ namespace Game.Tests
 					Assert.Equal(2, race.GetController().GetSkiers().Count);
 				} finally {
 					selection.selectedTrack = null;
-					decoded.SetValue(calendar, null);
+					RaceScene.Calendar(null);
 					race.Close();
 				}
 			}
