@@ -67,7 +67,7 @@ namespace App.Services
 	      {
 	         state.c(false);
 	         state.AddChild<T>();
-	      }, 0.25);
+	      }, TransitionDuration);
 	   }
 	
 	   public bool TryToggle()
@@ -100,7 +100,7 @@ namespace App.Services
 	      {
 	         state.c(false);
 	         state.ChangeState<T>();
-	      }, 0.25);
+	      }, TransitionDuration);
 	   }
 	
 	   public void ShowThen(State state, Action callback)
@@ -112,7 +112,7 @@ namespace App.Services
 	         {
 	            state.c(false);
 	            callback();
-	         }, 0.25);
+	         }, TransitionDuration);
 	      }
 	      else
 	      {
@@ -157,11 +157,11 @@ namespace App.Services
 	
 	      if (false == force)
 	      {
-	         progress = Mathf.Clamp01(progress + ((float)tdt / 0.25f) * ((float)(!targetShown.Value ? -1 : 1)));
+	         progress = Mathf.Clamp01(progress + (tdt / TransitionDuration) * (!targetShown.Value ? -1 : 1));
 	      }
 	      else
 	      {
-	         hiddenY = (float)Screen.height;
+	         hiddenY = Screen.height;
 	         shownY = canvas.h().y;
 	         if (null != onLayout)
 	         {
