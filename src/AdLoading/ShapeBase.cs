@@ -363,7 +363,7 @@ namespace AdLoading
         public override bool A()
         {
             base.A();
-            SetSpace((PhysicsSpace)null);
+            SetSpace(null);
             collisionSystem = null;
 
             return true;
