@@ -383,11 +383,9 @@ namespace AdLoading
         {
             if (full)
             {
-                var fi1 = new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, ClientDeviceId, ClientDevice, ClientPlatform, ServerToken);
-                return fi1;
+                return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, ClientDeviceId, ClientDevice, ClientPlatform, ServerToken);
             }
-            var fi2 = new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, string.Empty, string.Empty, string.Empty, ServerToken);
-            return fi2;
+            return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, string.Empty, string.Empty, string.Empty, ServerToken);
         }
 
         public void SetCommandError(Command command, Command.ErrorCodes code)
@@ -406,11 +404,11 @@ namespace AdLoading
                 if (!(command is SessionCommand)) continue;
                 if (command.E()) continue;
 
-                var fi = command as SessionCommand;
-                Nickname = fi.abv;
-                ServerToken = fi.abx;
-                ServerSequence = fi.abw;
-                ServerHost = fi.abX;
+                var session = command as SessionCommand;
+                Nickname = session.abv;
+                ServerToken = session.abx;
+                ServerSequence = session.abw;
+                ServerHost = session.abX;
             }
         }
 
