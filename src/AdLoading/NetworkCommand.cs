@@ -6,7 +6,7 @@ using AppCore;
 namespace AdLoading
 {
 	// One command of the game server: its name and parameters as sent, then the reply fields, error code and
-	// message as received. The state in abr is told of the result (OnCommandResult). Also called Command.
+	// message as received. The owner state is told of the result (OnCommandResult). Also called Command.
 	public class NetworkCommand
 	{
 		// GhostserverProtocol.HttpProtocolErrors without _HTTP; GROUP_EXISTS is the game server's 49

@@ -2,7 +2,7 @@ using System;
 
 namespace App.Ipc
 {
-	// Rotation quaternion of the simulation: UG = x, Ug = y, UH = z, Uf = w.
+	// Rotation quaternion of the simulation (x, y, z, w).
 	public struct Quaternion2
 	{
 		public float UG;

@@ -3,8 +3,8 @@ using App.Services;
 namespace App.Ipc
 {
 	// The version check before going online: the installed main bundle version (the build info) and whether the
-	// launcher found a newer one (launch parameter "versionhash", EditionState.A(true)). The check is local and
-	// answers at once.
+	// launcher found a newer one (launch parameter "versionhash", EditionState.SetUpdateRequired(true)). The check is
+	// local and answers at once.
 	public class UpdateManager : State
 	{
 		public enum SetOnlineModeResult

@@ -4,7 +4,7 @@ using AppCore;
 namespace App.Services
 {
 	// The edition the game runs as (tracks, locations, languages), the package's game settings, and whether the
-	// launcher found a newer main bundle. VX, Edition and Xml are the same edition.
+	// launcher found a newer main bundle.
 	public class EditionState : b.AppConfigLoader
 	{
 		private XmlAppEdition edition;
@@ -56,7 +56,7 @@ namespace App.Services
 		}
 
 		// the id of the edition's track; -1 for none
-		public new int b(string trackName)
+		public int b(string trackName)
 		{
 			XmlAppTrack track = edition.GetTrack(trackName);
 			return track != null ? track.Id : -1;
