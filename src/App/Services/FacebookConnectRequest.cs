@@ -12,17 +12,10 @@ namespace App.Services
 	   public FacebookConnectRequest(string id, string name)
 	   : base(null, "facebookconnect")
 	   {
-	      string value;
-	      const string idKey = "fbid";
-	      value = id;
-	
-	      SetFacebookId(value);
-	      A(idKey, value);
-	      const string nameKey = "fbname";
-	      value = name;
-	
-	      SetFacebookName(value);
-	      A(nameKey, value);
+	      SetFacebookId(id);
+	      A("fbid", id);
+	      SetFacebookName(name);
+	      A("fbname", name);
 	   }
 	
 	   [System.Runtime.CompilerServices.SpecialName()]
