@@ -50,32 +50,32 @@ namespace AdLoading
         {
             if (Input.GetMouseButton(0))
             {
-                var vector2 = Vector2.zero;
+                var delta = Vector2.zero;
                 Vector2 position = Control.GetMousePosition();
                 Rect rect = _canvas == null ? _bounds : _canvas.GetRect();
                 if (rect.Contains(position))
                 {
-                    vector2.x = _coord.x - position.x;
-                    vector2.y = _coord.y - position.y;
-                    float num1 = Mathf.Sqrt(vector2.x * vector2.x + vector2.y * vector2.y);
-                    float num2 = Mathf.Clamp(num1, 0.0f, _bounds.width * 0.5f);
-                    float angle = Vector3.Angle(new Vector3(-1f, 0f, 0f), vector2);
-                    if (vector2.y < 0.0)
+                    delta.x = _coord.x - position.x;
+                    delta.y = _coord.y - position.y;
+                    float distance = Mathf.Sqrt(delta.x * delta.x + delta.y * delta.y);
+                    float radius = Mathf.Clamp(distance, 0.0f, _bounds.width * 0.5f);
+                    float angle = Vector3.Angle(new Vector3(-1f, 0f, 0f), delta);
+                    if (delta.y < 0.0)
                     {
                         angle = 360f - angle;
                     }
 
                     _data.ang = angle / 360f;
-                    _data.sat = num2 / (_bounds.width * 0.5f);
+                    _data.sat = radius / (_bounds.width * 0.5f);
                 }
             }
 
             _data.br = _slider.Value;
-            float num3 = Mathf.Cos(_data.ang * 360f * Mathf.Deg2Rad);
-            float num4 = -Mathf.Sin(_data.ang * 360f * Mathf.Deg2Rad);
-            Vector2 vector2_1 = new Vector2(num3, num4) * _bounds.width * _data.sat * 0.5f;
-            _dot.Left(_coord.x + _dotoffset.x + vector2_1.x);
-            _dot.Top(_coord.y + _dotoffset.y + vector2_1.y);
+            float dirX = Mathf.Cos(_data.ang * 360f * Mathf.Deg2Rad);
+            float dirY = -Mathf.Sin(_data.ang * 360f * Mathf.Deg2Rad);
+            Vector2 offset = new Vector2(dirX, dirY) * _bounds.width * _data.sat * 0.5f;
+            _dot.Left(_coord.x + _dotoffset.x + offset.x);
+            _dot.Top(_coord.y + _dotoffset.y + offset.y);
             Color color = _data.GetColor();
             _dot.Color = color;
             var data = new HsvColor(_data.ang, _data.sat, 1f);
