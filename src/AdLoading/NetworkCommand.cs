@@ -65,7 +65,6 @@ namespace AdLoading
 		{
 			return values;
 		}
-
 		public List<string> c()
 		{
 			return GetParameters();

@@ -33,7 +33,6 @@ namespace App.Ipc
 		{
 			return p.x * q.x + p.y * q.y;
 		}
-
 		public static float B(ParameterRange p, ParameterRange q)
 		{
 			return Dot(p, q);

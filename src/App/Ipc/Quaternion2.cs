@@ -70,7 +70,6 @@ namespace App.Ipc
 		{
 			return new UnityEngine.Quaternion(UG, Ug, UH, Uf);
 		}
-
 		public UnityEngine.Quaternion A()
 		{
 			return ToQuaternion();

@@ -14,12 +14,10 @@ namespace App.Services
 		{
 			get { return edition; }
 		}
-
 		public XmlAppEdition VX
 		{
 			get { return edition; }
 		}
-
 		public XmlAppEdition Xml
 		{
 			get { return edition; }

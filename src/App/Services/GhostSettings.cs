@@ -37,12 +37,10 @@ namespace App.Services
 			A("tournamentid", tournamentId);
 			A("private", isPrivate ? 1 : 0);
 		}
-
 		public string Identifier
 		{
 			get { return GhostData; }
 		}
-
 		public List<VehicleSettingsGroup.ParticipantEntry> PlayerData
 		{
 			get { return Entries; }

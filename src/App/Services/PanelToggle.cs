@@ -120,11 +120,8 @@ namespace App.Services
 	         callback();
 	      }
 	   }
-	
 	   public void A(State state, Action callback) { ShowThen(state, callback); }
-
 	   public void Play(State state, Action callback) { ShowThen(state, callback); }
-
 	   public bool A() { return IsHidden(); }
 
 	   public void Update(bool force)

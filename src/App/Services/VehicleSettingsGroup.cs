@@ -38,7 +38,6 @@ namespace App.Services
 				get { return Nickname; }
 				set { Nickname = value; }
 			}
-
 			public int Wo
 			{
 				get { return Time; }
