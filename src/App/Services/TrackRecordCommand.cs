@@ -2,7 +2,7 @@ using Magic.Game.Common.User;
 
 namespace App.Services
 {
-	// The entry for the next race (PostRaceState): an EntryCommand under the names Record (entry id) and Settings (time limit).
+	// The entry for the next race (PostRaceState), an EntryCommand.
 	public class TrackRecordCommand : EntryCommand
 	{
 		public TrackRecordCommand(State owner, int trackId, int weather, GameMode raceClass) : base(owner, trackId, weather, raceClass)
