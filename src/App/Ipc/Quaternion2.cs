@@ -2,7 +2,7 @@ using System;
 
 namespace App.Ipc
 {
-	// Rotation quaternion of the simulation: UG = x, Ug = y, UH = z, Uf = w.
+	// Rotation quaternion of the simulation (x, y, z, w).
 	public struct Quaternion2
 	{
 		public float UG;
@@ -70,7 +70,6 @@ namespace App.Ipc
 		{
 			return new UnityEngine.Quaternion(UG, Ug, UH, Uf);
 		}
-
 		public UnityEngine.Quaternion A()
 		{
 			return ToQuaternion();
