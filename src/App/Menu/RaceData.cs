@@ -21,13 +21,13 @@ namespace App.Menu
 			switch (GameLog.b())
 			{
 			case MagicBuildTarget.iPhone:
-				this.DeviceType = 1;
+				this.DeviceType = (int)DeviceTypes.IPHONE;
 				break;
 			case MagicBuildTarget.Android:
-				this.DeviceType = 2;
+				this.DeviceType = (int)DeviceTypes.ANDROID;
 				break;
 			default:
-				this.DeviceType = 0;
+				this.DeviceType = (int)DeviceTypes.DEFAULT;
 				break;
 			}
 			this.gameModeValue = (int)mode;

@@ -56,7 +56,7 @@ namespace App.Menu
 
 		public bool IsSpeedValid()
 		{
-			return (float)this.SpeedValue >= 50f;
+			return this.SpeedValue >= MinimumFirstValue;
 		}
 
 		public bool IsSameAs(RaceSettings other)
@@ -93,29 +93,29 @@ namespace App.Menu
 			switch (preset2)
 			{
 			case RaceSettings.Preset.BALANCED:
-				this.SpeedValue = 33;
-				this.TurnValue = 33;
-				this.BalanceValue = 34;
+				this.SpeedValue = BalancedFirst;
+				this.TurnValue = BalancedSecond;
+				this.BalanceValue = BalancedThird;
 				break;
 			case RaceSettings.Preset.BEGINNER:
-				this.SpeedValue = 70;
-				this.TurnValue = 15;
-				this.BalanceValue = 15;
+				this.SpeedValue = BeginnerFirst;
+				this.TurnValue = BeginnerSecond;
+				this.BalanceValue = BeginnerThird;
 				break;
 			case RaceSettings.Preset.CLASSIC:
-				this.SpeedValue = 35;
-				this.TurnValue = 50;
-				this.BalanceValue = 15;
+				this.SpeedValue = ClassicFirst;
+				this.TurnValue = ClassicSecond;
+				this.BalanceValue = ClassicThird;
 				break;
 			case RaceSettings.Preset.EXTREME:
-				this.SpeedValue = 25;
-				this.TurnValue = 15;
-				this.BalanceValue = 60;
+				this.SpeedValue = ExtremeFirst;
+				this.TurnValue = ExtremeSecond;
+				this.BalanceValue = ExtremeThird;
 				break;
 			case RaceSettings.Preset.CUSTOM:
-				this.SpeedValue = 33;
-				this.TurnValue = 33;
-				this.BalanceValue = 34;
+				this.SpeedValue = CustomFirst;
+				this.TurnValue = CustomSecond;
+				this.BalanceValue = CustomThird;
 				break;
 			}
 		}

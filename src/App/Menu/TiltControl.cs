@@ -32,7 +32,7 @@ namespace App.Menu
 				return;
 			}
 			float t2 = (value - 0.5f) * 2f;
-			TiltControl.sensitivityFactor = Mathf.Lerp(1f, 4f, t2);
+			TiltControl.sensitivityFactor = Mathf.Lerp(1f, MaxFactor, t2);
 		}
 
 		public float IsSingleAxis()
@@ -50,7 +50,7 @@ namespace App.Menu
 				this.SetSensitivity(float.Parse(value));
 				return;
 			}
-			this.SetSensitivity(0.5f);
+			this.SetSensitivity(DefaultSensitivity);
 		}
 
 		public override bool NeedsRedraw()
@@ -96,6 +96,6 @@ namespace App.Menu
 
 		private static float sensitivityFactor = 1f;
 
-		private static float sensitivity = 0.5f;
+		private static float sensitivity = DefaultSensitivity;
 	}
 }

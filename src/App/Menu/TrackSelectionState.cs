@@ -561,15 +561,15 @@ namespace App.Menu
 
 			switch (xmlGameUserConfig.Weather)
 			{
-			case 4:
+			case (int)Magic.Game.Common.User.Weather.SNOW:
 				this.weatherIndex = 1;
 				break;
-			case 2:
+			case (int)Magic.Game.Common.User.Weather.ICE:
 				this.weatherIndex = 2;
 				break;
-			case 3:
+			case (int)Magic.Game.Common.User.Weather.SUN:
 			default:
-				xmlGameUserConfig.Weather = 3;
+				xmlGameUserConfig.Weather = (int)Magic.Game.Common.User.Weather.SUN;
 				this.weatherIndex = 0;
 				break;
 			}
@@ -653,7 +653,7 @@ namespace App.Menu
 			updateGuiTimer -= Time.deltaTime;
 			if (updateGuiTimer < 0f)
 			{
-				updateGuiTimer = 1f;
+				updateGuiTimer = updateTime;
 				this.UpdateTrackState(this.selectedTrack);
 			}
 		}

@@ -144,7 +144,7 @@ namespace App.Menus
 				GameLog.b("CreateFromModel failed.", null);
 				return (T)((T) null);
 			}
-			if (raceData.Version < 1)
+			if (raceData.Version < CurrentVersion)
 			{
 				GameLog.b("CreateFromModel wrong version: " + raceData.Version, null);
 				return (T)((T) null);
@@ -164,7 +164,7 @@ namespace App.Menus
 		/// <param name="model">Model.</param>
 		protected string SerializeToString(RaceData data, RuntimeTypeModel model)
 		{
-			this.Version = 1;
+			this.Version = CurrentVersion;
 			if (model == null)
 			{
 				model = TypeModel.Create();

@@ -153,7 +153,7 @@ namespace App.Menus
 		/// <returns>True if the time limit is exceeded.</returns>
 		public bool IsTimeLimitExceeded()
 		{
-			return this.GetRaceTime() > 660f;
+			return this.GetRaceTime() > TimeLimit;
 		}
 		
 		#region new ports

@@ -44,7 +44,7 @@ namespace App.Menus
         private List<KeyValuePair<string, string>> countries;
         private int countryIndex;
         private static CultureInfo BirthDateCulture = new CultureInfo("de-DE");
-        private static DateTime MinBirthDate = new DateTime(0x76c, 1, 1);
+        private static DateTime MinBirthDate = new DateTime(1900, 1, 1);
 
         protected override void SubmitRegistration()
         {
