@@ -301,11 +301,9 @@ namespace App.Menu
 				return false;
 			}
 			object[] array = UnityEngine.Object.FindSceneObjectsOfType(typeof(Camera));
-			object[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				object obj = array2[i];
-				Camera camera = obj as Camera;
+				Camera camera = array[i] as Camera;
 				if (camera != null && camera.gameObject.layer != this.avatarCamera.gameObject.layer)
 				{
 					this.disabledCameras.Add(camera);
@@ -315,11 +313,9 @@ namespace App.Menu
 			}
 			this.avatarCamera.enabled = true;
 			object[] array3 = UnityEngine.Object.FindSceneObjectsOfType(typeof(Light));
-			object[] array4 = array3;
-			for (int j = 0; j < array4.Length; j++)
+			for (int j = 0; j < array3.Length; j++)
 			{
-				object obj2 = array4[j];
-				Light light = obj2 as Light;
+				Light light = array3[j] as Light;
 				if (light != null && light.gameObject.layer != this.avatarCamera.gameObject.layer)
 				{
 					this.disabledLights.Add(light);
@@ -386,10 +382,9 @@ namespace App.Menu
 			if (this.dressCustomizers != null)
 			{
 				this.OptionsDressColorSave(pColorName, pColor);
-				DressCustomizer[] f = this.dressCustomizers;
-				for (int i = 0; i < f.Length; i++)
+				for (int i = 0; i < this.dressCustomizers.Length; i++)
 				{
-					DressCustomizer dressCustomizer = f[i];
+					DressCustomizer dressCustomizer = this.dressCustomizers[i];
 					if (pColorName.Equals("DressColor1"))
 					{
 						dressCustomizer.Color0 = pColor;
@@ -410,10 +405,9 @@ namespace App.Menu
 			this.dressIndex = this.OptionsDressParameterGet("Dress", num);
 			if (this.dressCustomizers != null)
 			{
-				DressCustomizer[] f = this.dressCustomizers;
-				for (int i = 0; i < f.Length; i++)
+				for (int i = 0; i < this.dressCustomizers.Length; i++)
 				{
-					DressCustomizer dressCustomizer = f[i];
+					DressCustomizer dressCustomizer = this.dressCustomizers[i];
 					dressCustomizer.Color0 = c;
 					dressCustomizer.Color1 = c2;
 					dressCustomizer.ColorblendTexture = this.dressIndex;
@@ -483,10 +477,9 @@ namespace App.Menu
 			MaterialSwitcher[] componentsInChildren = this.SkierInstance.GetComponentsInChildren<MaterialSwitcher>();
 			if (componentsInChildren != null)
 			{
-				MaterialSwitcher[] array = componentsInChildren;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < componentsInChildren.Length; i++)
 				{
-					MaterialSwitcher materialSwitcher = array[i];
+					MaterialSwitcher materialSwitcher = componentsInChildren[i];
 					XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
 					if (xmlGameEdition.DressCustomization && materialSwitcher.Materials.Length > 3)
 					{
@@ -619,10 +612,9 @@ namespace App.Menu
 			{
 				this.dressIndex = pDress;
 				this.OptionsDressParameterSave("Dress", pDress);
-				DressCustomizer[] f = this.dressCustomizers;
-				for (int i = 0; i < f.Length; i++)
+				for (int i = 0; i < this.dressCustomizers.Length; i++)
 				{
-					DressCustomizer dressCustomizer = f[i];
+					DressCustomizer dressCustomizer = this.dressCustomizers[i];
 					dressCustomizer.ColorblendTexture = pDress;
 				}
 			}
@@ -687,7 +679,7 @@ namespace App.Menu
 
 		private void OnButtonOkayClick(Button pButton)
 		{
-			this.CloseColorChooser((object)pButton == this.ButtonCancel);
+			this.CloseColorChooser(pButton == this.ButtonCancel);
 		}
 
 		private void OnButtonDressClick(Button pButton)

@@ -29,7 +29,7 @@ namespace App.Menu
 		{
 			base.OnEnable2();
 			MenuBarState.SetMenuBarVisible((State)this.c(), false);
-			this.a((UiLayout)GuiReader.A(this, "StateGameMenuFullVersion"));
+			this.a(GuiReader.A(this, "StateGameMenuFullVersion"));
 			this.ButtonCancel.aAe = new Action<Button>(this.OnCancelClicked);
 			this.ButtonStore.aAe = new Action<Button>(this.OnStoreClicked);
 		}

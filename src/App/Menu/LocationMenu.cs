@@ -31,14 +31,14 @@ namespace App.Menu
 			base.OnEnable2();
 			qb = true;
 			global::Client.MenuBarState.SetMenuBarVisible((State)c(), false);
-			XmlGameUserConfig config = (XmlGameUserConfig)(object)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
+			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
 			config.LocationChosen = true;
 			State.GetState<global::App.Menus.UserConfigState>().Save();
 			profile = State.GetState<global::Client.ProfileManager>().GetConfig();
 			XmlAppEdition edition = State.GetState<global::App.Services.EditionState>().VX;
 			if(edition.Locations.Length > 0)
 			{
-				a((UiLayout)GuiReader.A(this, "StateGameMenuLocation"));
+				a(GuiReader.A(this, "StateGameMenuLocation"));
 				ButtonOk.Clicked = OnOkClicked;
 				SetupFlags();
 				F().a();

@@ -109,9 +109,9 @@ namespace App.Menu
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			((State)this).a((UiLayout)GuiReader.A(this, "StateMenuMain"));
+			a(GuiReader.A(this, "StateMenuMain"));
 			InitializeMenu();
-			XmlGameUserConfig config = (XmlGameUserConfig)(object)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
+			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
 			if(config.MainMenuVisits > -1)
 			{
 				config.MainMenuVisits++;
@@ -121,7 +121,7 @@ namespace App.Menu
 			AddChild<NewsFeed>();
 			NewsFeed newsFeed = State.GetState<NewsFeed>();
 			newsFeed.StartLoad(global::Audio.Localizer.B("StateMenuMain.NewsUrl"));
-			XmlGameEdition edition = (XmlGameEdition)(object)State.GetState<global::App.Services.EditionState>().VX;
+			XmlGameEdition edition = (XmlGameEdition)State.GetState<global::App.Services.EditionState>().VX;
 			if(!edition.DressCustomization)
 			{
 				ButtonAvatar.aAZ = false;
@@ -243,7 +243,7 @@ namespace App.Menu
 		{
 			if(visible && hint.TargetControl == ButtonFeedback)
 			{
-				XmlGameUserConfig config = (XmlGameUserConfig)(object)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
+				XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
 				if(config.MainMenuVisits >= 4)
 				{
 					config.MainMenuVisits = -1;
@@ -266,7 +266,7 @@ namespace App.Menu
 				{
 					if(CanvasContent.aAZ && MenuAnimator.IsHidden())
 					{
-						if(!((State)this).E())
+						if(!E())
 						{
 							newsDragger.Update();
 						}
@@ -338,7 +338,7 @@ namespace App.Menu
 		private void StartGame()
 		{
 			AddChild<global::Client.LoadingState>();
-			((ControlNode)this).c().AddChild(State.GetState<TrackSelectionState>());
+			c().AddChild(State.GetState<TrackSelectionState>());
 		}
 		private bool ShowRequiredDialogs(bool force = false)
 		{

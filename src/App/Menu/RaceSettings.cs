@@ -89,8 +89,7 @@ namespace App.Menu
 
 		public void ApplyPreset(RaceSettings.Preset preset)
 		{
-			RaceSettings.Preset preset2 = preset;
-			switch (preset2)
+			switch (preset)
 			{
 			case RaceSettings.Preset.BALANCED:
 				this.SpeedValue = BalancedFirst;

@@ -448,7 +448,7 @@ namespace App.Menu
 
 			base.OnLateEnable();
 			State.GetState<ModeGameMenu>().EnabledCameraAds = false;
-			base.a((UiLayout)GuiReader.A(this, "StateMenuTrackSelection"));
+			base.a(GuiReader.A(this, "StateMenuTrackSelection"));
 			this.InitializeMenu();
 			this.CreateTrackEntries();
 
@@ -645,7 +645,7 @@ namespace App.Menu
 		public override void UpdateMenu()
 		{
 			base.UpdateMenu();
-			if (this.trackSelectionControl != null && this.CanvasContent != null && this.CanvasContent.aAZ && !((State)this).E())
+			if (this.trackSelectionControl != null && this.CanvasContent != null && this.CanvasContent.aAZ && !this.E())
 			{
 				this.trackSelectionControl.Update();
 			}
@@ -949,7 +949,7 @@ namespace App.Menu
 		{
 			List<XmlAppTrack> tracks = State.GetState<EditionState>().VX.GetTracks();
 			this.trackselection = new List<TrackEntry>();
-			Magic.Gui.Unity.Controls.Control canvas = (Magic.Gui.Unity.Controls.Control)((State)this).F();
+			Magic.Gui.Unity.Controls.Control canvas = this.F();
 			Magic.Gui.Unity.Controls.Canvas canvas2 = canvas.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasTrack");
 			canvas2.aAZ = false;
 			foreach (XmlAppTrack current in tracks)

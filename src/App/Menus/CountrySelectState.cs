@@ -17,15 +17,15 @@ namespace App.Menus
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), true);
+            MenuBarState.SetMenuBarVisible((State) this.c(), true);
             base.OnDisable2();
         }
 
         public override void OnEnable2()
         {
             base.qb = true;
-            base.a((UiLayout) GuiReader.A(this, "StateMenuSelCountry"));
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), false);
+            base.a(GuiReader.A(this, "StateMenuSelCountry"));
+            MenuBarState.SetMenuBarVisible((State) this.c(), false);
             this.ButtonClose.Clicked = new Action<Button>(this.OnCloseClicked);
             this.BuildCountryButtons();
         }

@@ -40,9 +40,7 @@ namespace App.Menus
 				{
 					if (FriendsRankingState.commandIds == null)
 					{
-						Dictionary<string, int> dictionary = new Dictionary<string, int>(1);
-						dictionary.Add("getAppFriends", 0);
-						FriendsRankingState.commandIds = dictionary;
+						FriendsRankingState.commandIds = new Dictionary<string, int>(1) { { "getAppFriends", 0 } };
 					}
 					int commandId;
 					if (FriendsRankingState.commandIds.TryGetValue(text, out commandId))

@@ -58,10 +58,8 @@ namespace App.Menus
 			{
 				cultureInfo.DateTimeFormat = cultureInfo2.DateTimeFormat;
 			}
-			Thread currentThread = Thread.CurrentThread;
-			CultureInfo cultureInfo3 = cultureInfo;
-			System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo3;
-			currentThread.CurrentCulture = cultureInfo3;
+			Thread.CurrentThread.CurrentUICulture = cultureInfo;
+			Thread.CurrentThread.CurrentCulture = cultureInfo;
 		}
 
 		private void DetectLanguage()

@@ -118,7 +118,7 @@ namespace App.Menus
 		{
 			if (!typeof(RaceData).IsAssignableFrom(typeof(T)) || string.IsNullOrEmpty(data))
 			{
-				return (T)((T) null);
+				return null;
 			}
 			RaceData raceData = null;
 			try
@@ -136,18 +136,18 @@ namespace App.Menus
 			catch (Exception ex)
 			{
 				GameLog.b(ex.Message, null);
-				return (T)((T) null);
+				return null;
 			}
 			T result = raceData as T;
 			if (result == null)
 			{
 				GameLog.b("CreateFromModel failed.", null);
-				return (T)((T) null);
+				return null;
 			}
 			if (raceData.Version < CurrentVersion)
 			{
 				GameLog.b("CreateFromModel wrong version: " + raceData.Version, null);
-				return (T)((T) null);
+				return null;
 			}
 			return result;
 		}

@@ -70,7 +70,7 @@ namespace App.Menus
                 else if (mey.HasNoCommands())
                 {
                     GhostserverProtocol se = State.GetState<NetworkTransferState>().Request;
-                    GameLog.A(((mey.IsConnecting() || (se != null)) ? true : false));
+                    GameLog.A(mey.IsConnecting() || (se != null));
                     if ((!mey.IsConnecting() && (se != null)))
                     {
                         ProfileManager ep = State.GetState<ProfileManager>();
@@ -95,7 +95,7 @@ namespace App.Menus
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), true);
+            MenuBarState.SetMenuBarVisible((State) this.c(), true);
             base.OnDisable2();
         }
 
@@ -104,8 +104,8 @@ namespace App.Menus
             base.OnEnable2();
             this.SetSubmitting(true);
             base.qb = true;
-            base.a((UiLayout) GuiReader.A(this, "StateMenuRegister"));
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), false);
+            base.a(GuiReader.A(this, "StateMenuRegister"));
+            MenuBarState.SetMenuBarVisible((State) this.c(), false);
             this.ButtonBack.Clicked = new Action<Button>(this.OnBackClicked);
             this.ButtonNext.A(Localizer.a(this.ButtonNext.e() + (this.IsEditing ? ".Register" : ".Save"), string.Empty));
             this.ButtonNext.Clicked = new Action<Button>(this.OnNextClicked);
@@ -113,7 +113,7 @@ namespace App.Menus
             this.acceptedInfos = new List<bool>();
             int num = 1;
             Canvas controlById;
-            while ((controlById = ((Control) this.F()).GetControlById<Canvas>("CanvasInfo" + num)) != null)
+            while ((controlById = this.F().GetControlById<Canvas>("CanvasInfo" + num)) != null)
             {
                 string s = Localizer.a("RegistrationInfoText" + num, string.Empty);
                 controlById.aAZ = !string.IsNullOrEmpty(s);
@@ -201,7 +201,7 @@ namespace App.Menus
             }
             for (int j = 0; j < this.acceptedInfos.Count; j++)
             {
-                Canvas canvas = ((Control) this.F()).GetControlById<Canvas>("CanvasInfo" + (j + 1));
+                Canvas canvas = this.F().GetControlById<Canvas>("CanvasInfo" + (j + 1));
                 this.SetInfoAccepted(canvas, this.acceptedInfos[j]);
             }
         }

@@ -18,15 +18,15 @@ namespace App.Menus
 
         public override void OnDisable2()
         {
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), true);
+            MenuBarState.SetMenuBarVisible((State) this.c(), true);
             base.OnDisable2();
         }
 
         public override void OnEnable2()
         {
             base.qb = true;
-            MenuBarState.SetMenuBarVisible((State) ((ControlNode) this).c(), false);
-            base.a((UiLayout) GuiReader.A(this, "StateMenuSignup"));
+            MenuBarState.SetMenuBarVisible((State) this.c(), false);
+            base.a(GuiReader.A(this, "StateMenuSignup"));
             this.ButtonBack.Clicked = new Action<Button>(this.OnBackClicked);
             if ((this.ButtonLogin != null) && (this.ButtonRegister != null))
             {

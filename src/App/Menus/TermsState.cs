@@ -26,7 +26,7 @@ namespace App.Menus {
             MenuBarState.SetMenuBarVisible((State)c(), false);
             qb = true;
             a(GuiReader.A(this, "StateMenuAgb"));
-            ((Control)F()).aAx = ActivateDragger;
+            F().aAx = ActivateDragger;
             if (CanvasText != null) {
                 dragger = new InertialDragger(CanvasText, AnimatorBase.SwipeAxis.Vertical);
             }
@@ -62,10 +62,9 @@ namespace App.Menus {
         }
 
         private void OnAcceptClicked(Button button) {
-            Image image = ImageAccepted;
             bool accepted = !((Control)ButtonNext).E();
             ButtonNext.a(accepted);
-            image.aAZ = accepted;
+            ImageAccepted.aAZ = accepted;
             ImageDeclined.aAZ = !ImageAccepted.aAZ;
         }
     }
