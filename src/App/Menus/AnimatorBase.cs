@@ -80,9 +80,7 @@ namespace App.Menus
       Backward = -1,
       Forward = 1,
       BackwardAlt = -1,
-      ForwardAlt = 1,
-      yg = Forward,
-      YG = Backward
+      ForwardAlt = 1
     }
 
     /// <summary>
