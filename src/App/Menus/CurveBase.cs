@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace App.Menus
 {
-	// Base of a ghost curve: frame-keyed values (zy floats each) kept in zZ, stored as frame deltas and
-	// byte, half or float values (zx: bytes per value of each stream type).
+	// Base of a ghost curve: frame-keyed values (one or more floats each), stored as frame deltas and
+	// byte, half or float values (with the bytes per value of each stream type).
 	public abstract class CurveBase
 	{
 		public enum StreamType
@@ -37,7 +37,7 @@ namespace App.Menus
 			return (float)BitConverter.ToHalf(data, offset);
 		}
 
-		// a key: its frame (aAA) and whether simplifying dropped it (zz)
+		// a key: its frame and whether simplifying dropped it
 		public class CurveKey
 		{
 			public int aAA;
