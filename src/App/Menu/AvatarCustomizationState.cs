@@ -511,8 +511,8 @@ namespace App.Menu
 			{
 				float s = (float)this.random.NextDouble();
 				float h = (float)this.random.NextDouble();
-				HsvColor fb = new HsvColor(s, h, 1f);
-				result = fb.GetColor();
+				HsvColor hsv = new HsvColor(s, h, 1f);
+				result = hsv.GetColor();
 				this.OptionsDressColorSave(pColorName, result);
 			}
 			return result;
@@ -589,20 +589,20 @@ namespace App.Menu
 		private void ShowMenuBar(bool pActive = true)
 		{
 			this.CanvasMenuBar.Active = pActive;
-			MainMenuState option = State.GetState<MainMenuState>();
-			RaceStartMenu option2 = State.GetState<RaceStartMenu>();
-			TrackSelectionState option3 = State.GetState<TrackSelectionState>();
-			if (option.IsActive())
+			MainMenuState mainMenu = State.GetState<MainMenuState>();
+			RaceStartMenu raceStartMenu = State.GetState<RaceStartMenu>();
+			TrackSelectionState trackSelection = State.GetState<TrackSelectionState>();
+			if (mainMenu.IsActive())
 			{
-				option.CanvasMenuBar.Active = !pActive;
+				mainMenu.CanvasMenuBar.Active = !pActive;
 			}
-			else if (option3.IsActive())
+			else if (trackSelection.IsActive())
 			{
-				option3.CanvasMenuBar.Active = !pActive;
+				trackSelection.CanvasMenuBar.Active = !pActive;
 			}
-			else if (option2.IsActive())
+			else if (raceStartMenu.IsActive())
 			{
-				option2.CanvasMenuBar.Active = !pActive;
+				raceStartMenu.CanvasMenuBar.Active = !pActive;
 			}
 		}
 

@@ -447,10 +447,10 @@ namespace App.Menu
 				}
 				started = true;
 			}
-			bool f = false;
-			bool s = false;
+			bool slowerChanged = false;
+			bool fasterChanged = false;
 			if(SpeedButtons.SlowerButton.IsPressed() != inControlSlower) {
-				f = true;
+				slowerChanged = true;
 				inControlSlower=SpeedButtons.SlowerButton.IsPressed();
 				if(inControlSlower){
 					FinishFade(this.SlowerTexture);
@@ -467,7 +467,7 @@ namespace App.Menu
 			}
 			
 			if(SpeedButtons.FasterButton.IsPressed() != inControlFaster) {
-				s = true;
+				fasterChanged = true;
 				inControlFaster=SpeedButtons.FasterButton.IsPressed();
 				if(inControlFaster){
 					FinishFade(this.FasterTexture);
@@ -482,7 +482,7 @@ namespace App.Menu
 					StartFade(this.FasterTexture);
 				}
 			}
-			if(f || s){
+			if(slowerChanged || fasterChanged){
 				if(inControlSlower || inControlFaster){
 					FinishFade(this.TextSpeed);
 					FinishFade(this.SpeedTexture);

@@ -127,8 +127,8 @@ namespace App.Menu
 			base.UpdateMenuAnimators();
 			for (int i = 0; i < this.trackselection.Count; i++)
 			{
-				TrackEntry index = this.trackselection[i];
-				index.Canvas.c((float)i * index.Canvas.h().width);
+				TrackEntry entry = this.trackselection[i];
+				entry.Canvas.c((float)i * entry.Canvas.h().width);
 			}
 
 			this.trackSelectionControl.Activate();

@@ -11,8 +11,6 @@ using Magic.Game.Common;
 
 namespace App.Menus
 {
-	using Ej = Client.CheckedGameMessage;
-
 	public abstract class BatchValidationState : State
 	{
 		protected enum ValidationStep
@@ -93,18 +91,17 @@ namespace App.Menus
 				}
 				else
 				{
-					Ef commandELEMENT = null;
-					commandELEMENT = transferState.GetCommand<Ef>();
-					if (commandELEMENT != null)
+					Ef uncheckedGames = transferState.GetCommand<Ef>();
+					if (uncheckedGames != null)
 					{
-						if (commandELEMENT.E())
+						if (uncheckedGames.E())
 						{
 							GameLog.B("getuncheckedgames returned an error", null);
 						}
-						if (commandELEMENT.XA.Count > 0)
+						if (uncheckedGames.XA.Count > 0)
 						{
 							this.CurrentGameIndex = 0;
-							this.UncheckedGames = commandELEMENT;
+							this.UncheckedGames = uncheckedGames;
 							this.CurrentStep = ValidationStep.Validating;
 						}
 						else
@@ -114,11 +111,10 @@ namespace App.Menus
 							this.SleepRemaining = RetrySeconds;
 						}
 					}
-					Ej commandELEMENT2 = null;
-					commandELEMENT2 = transferState.GetCommand<Ej>();
-					if (commandELEMENT2 != null)
+					CheckedGameMessage checkedGame = transferState.GetCommand<CheckedGameMessage>();
+					if (checkedGame != null)
 					{
-						if (commandELEMENT2.E())
+						if (checkedGame.E())
 						{
 							GameLog.a("commandsetcheckedgame failed", null);
 						}

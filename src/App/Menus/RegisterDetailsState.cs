@@ -49,7 +49,7 @@ namespace App.Menus
         protected override void SubmitRegistration()
         {
             base.SubmitRegistration();
-            XmlUserConfig b = State.GetState<UserConfigState>().b();
+            XmlUserConfig userConfig = State.GetState<UserConfigState>().b();
             XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
             RegisterData data = new RegisterData {
                 XN = ((TextControl) this.TextInputNickname).D(),
@@ -68,7 +68,7 @@ namespace App.Menus
                 XL = new bool?(this.RadioButtonGenderM.D()),
                 XM = new int?(profile.Player.Location),
                 Xh = State.GetState<EditionState>().VX.Id,
-                Xl = b.Language,
+                Xl = userConfig.Language,
                 Xj = DeviceInfo.C(),
                 Xk = GameLog.E(),
                 XK = this.GetAcceptedIndices()
@@ -87,10 +87,10 @@ namespace App.Menus
         public override void OnChildClosed(ControlNode k)
         {
             base.OnChildClosed(k);
-            NetworkTransferState mey = k as NetworkTransferState;
-            if ((mey != null) && (!mey.IsConnecting()))
+            NetworkTransferState transfer = k as NetworkTransferState;
+            if ((transfer != null) && (!transfer.IsConnecting()))
             {
-                UserDataCommand command = mey.GetCommand<UserDataCommand>();
+                UserDataCommand command = transfer.GetCommand<UserDataCommand>();
                 if (command != null)
                 {
                     this.TextInputName.A(command.wV);

@@ -15,10 +15,10 @@ namespace App.Menus
         public override void OnChildClosed(ControlNode k)
         {
             base.OnChildClosed(k);
-            NetworkTransferState mey = k as NetworkTransferState;
-            if ((mey != null) && (!mey.IsConnecting()))
+            NetworkTransferState transfer = k as NetworkTransferState;
+            if ((transfer != null) && (!transfer.IsConnecting()))
             {
-                UserDataCommand command = mey.GetCommand<UserDataCommand>();
+                UserDataCommand command = transfer.GetCommand<UserDataCommand>();
                 if (command != null)
                 {
                     this.TextInputEmail.A(command.wu);
@@ -47,7 +47,7 @@ namespace App.Menus
         protected override void SubmitRegistration()
         {
             base.SubmitRegistration();
-            XmlUserConfig b = State.GetState<UserConfigState>().b();
+            XmlUserConfig userConfig = State.GetState<UserConfigState>().b();
             XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
             RegisterData data = new RegisterData {
                 XN = ((TextControl) this.TextInputNickname).D(),
@@ -55,7 +55,7 @@ namespace App.Menus
                 XI = ((TextControl) this.TextInputEmail).D(),
                 XM = new int?(profile.Player.Location),
                 Xh = State.GetState<EditionState>().VX.Id,
-                Xl = b.Language,
+                Xl = userConfig.Language,
                 Xj = DeviceInfo.C(),
                 Xk = GameLog.E(),
                 XK = this.GetAcceptedIndices()

@@ -49,10 +49,10 @@ namespace App.Menus
         public override void OnChildClosed(ControlNode k)
         {
             base.OnChildClosed(k);
-            CheckVersionState l = k as CheckVersionState;
-            if (l != null)
+            CheckVersionState versionCheck = k as CheckVersionState;
+            if (versionCheck != null)
             {
-                if (l.UpdateFinished)
+                if (versionCheck.UpdateFinished)
                 {
                     State.GetState<NetworkTransferState>().Login(((TextControl) this.TextInputNickname).D(), this.ResolvePassword());
                     this.AddChild<NetworkTransferState>();
@@ -60,33 +60,33 @@ namespace App.Menus
                 }
                 j();
             }
-            NetworkTransferState mey = k as NetworkTransferState;
-            if ((mey != null) && (!mey.IsConnecting()))
+            NetworkTransferState transfer = k as NetworkTransferState;
+            if ((transfer != null) && (!transfer.IsConnecting()))
             {
-                if (mey.HasLoginCommand() || (mey.GetCommand<RegisterCommand>() != null))
+                if (transfer.HasLoginCommand() || (transfer.GetCommand<RegisterCommand>() != null))
                 {
                     this.AddChild<CheckVersionState>();
                 }
-                else if (mey.HasNoCommands())
+                else if (transfer.HasNoCommands())
                 {
-                    GhostserverProtocol se = State.GetState<NetworkTransferState>().Request;
-                    GameLog.A(mey.IsConnecting() || (se != null));
-                    if ((!mey.IsConnecting() && (se != null)))
+                    GhostserverProtocol protocol = State.GetState<NetworkTransferState>().Request;
+                    GameLog.A(transfer.IsConnecting() || (protocol != null));
+                    if ((!transfer.IsConnecting() && (protocol != null)))
                     {
-                        ProfileManager ep = State.GetState<ProfileManager>();
-                        XmlProfile b = State.GetState<ProfileManager>().GetConfig();
-                        if (b.IsDefaultProfile)
+                        ProfileManager profileManager = State.GetState<ProfileManager>();
+                        XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
+                        if (profile.IsDefaultProfile)
                         {
-                            ep.UpdateCurrentProfile(se.Nickname, se.Password);
-                            b.Settings.OnlineSaved = false;
-                            b.Controls.OnlineSaved = false;
+                            profileManager.UpdateCurrentProfile(protocol.Nickname, protocol.Password);
+                            profile.Settings.OnlineSaved = false;
+                            profile.Controls.OnlineSaved = false;
                         }
                         else
                         {
-                            ep.SelectProfile(se.Nickname, se.Password);
+                            profileManager.SelectProfile(protocol.Nickname, protocol.Password);
                         }
                         this.SetSubmitting(false);
-                        ((ConfigStore<XmlProfiles>) ep).Save();
+                        ((ConfigStore<XmlProfiles>) profileManager).Save();
                     }
                     j();
                 }
@@ -238,22 +238,22 @@ namespace App.Menus
         private void OnInfoButtonClicked(Button k)
         {
             Canvas canvas = k.H() as Canvas;
-            Image control = k.H().GetControlById<Image>("ImageAccepted");
-            Image image2 = k.H().GetControlById<Image>("ImageDeclined");
-            GameLog.A(((canvas != null) && (control != null)) && (image2 != null));
-            control.aAZ = !control.aAZ;
-            image2.aAZ = !image2.aAZ;
+            Image imageAccepted = k.H().GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = k.H().GetControlById<Image>("ImageDeclined");
+            GameLog.A(((canvas != null) && (imageAccepted != null)) && (imageDeclined != null));
+            imageAccepted.aAZ = !imageAccepted.aAZ;
+            imageDeclined.aAZ = !imageDeclined.aAZ;
             int index = Convert.ToInt32(canvas.G().Replace("CanvasInfo", string.Empty));
-            this.acceptedInfos[index - 1] = control.aAZ;
+            this.acceptedInfos[index - 1] = imageAccepted.aAZ;
         }
 
         private void SetInfoAccepted(Canvas k, bool l)
         {
-            Image control = k.GetControlById<Image>("ImageAccepted");
-            Image image2 = k.GetControlById<Image>("ImageDeclined");
-            GameLog.A((control != null) && (image2 != null));
-            control.aAZ = l;
-            image2.aAZ = !l;
+            Image imageAccepted = k.GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = k.GetControlById<Image>("ImageDeclined");
+            GameLog.A((imageAccepted != null) && (imageDeclined != null));
+            imageAccepted.aAZ = l;
+            imageDeclined.aAZ = !l;
         }
 
         private void OnBackClicked(Button k)
