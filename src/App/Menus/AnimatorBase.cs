@@ -55,7 +55,6 @@ namespace App.Menus
       public ref bool yh { get { return ref IsSnapping; } }
       public ref DragPhase yj { get { return ref Phase; } }
       public ref float yk { get { return ref Elapsed; } }
-
       public void CopyFrom(DragState other)
       {
         Position = other.Position;
