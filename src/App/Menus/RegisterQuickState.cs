@@ -1,0 +1,82 @@
+namespace App.Menus
+{
+    using App.Services;
+    using AppCore;
+    using Audio;
+    using Client;
+    using Magic.Game.Common.Profile;
+    using Magic.Game.Common.User;
+    using Magic.Gui.Unity.Controls;
+    using System;
+
+
+    public class RegisterQuickState : RegisterState
+    {
+        public override void OnChildClosed(ControlNode k)
+        {
+            base.OnChildClosed(k);
+            NetworkTransferState transfer = k as NetworkTransferState;
+            if ((transfer != null) && (!transfer.IsConnecting()))
+            {
+                UserDataCommand command = transfer.GetCommand<UserDataCommand>();
+                if (command != null)
+                {
+                    this.TextInputEmail.A(command.wu);
+                    this.SetAcceptedIndices(command.wv);
+                }
+            }
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = this.IsEditing;
+            this.CanvasPasswordInvisible.aAZ = !this.IsEditing;
+            this.ButtonChangePwd.Clicked = new Action<Button>(this.OnChangePasswordClicked);
+            if (!this.IsEditing)
+            {
+                this.TextInputNickname.A(State.GetState<ProfileManager>().GetConfig().Player.Nickname);
+                this.TextInputNickname.a(false);
+                this.LabelNicknameD.aAZ = false;
+                this.LabelTitel.A(Localizer.B(this.LabelTitel.e() + ".Change"));
+                State.GetState<NetworkTransferState>().AddCommand(new UserDataCommand(null));
+                this.AddChild<NetworkTransferState>();
+            }
+        }
+
+        protected override void SubmitRegistration()
+        {
+            base.SubmitRegistration();
+            XmlUserConfig userConfig = State.GetState<UserConfigState>().b();
+            XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
+            RegisterData data = new RegisterData {
+                XN = ((TextControl) this.TextInputNickname).D(),
+                Xi = this.ResolvePassword(),
+                XI = ((TextControl) this.TextInputEmail).D(),
+                XM = new int?(profile.Player.Location),
+                Xh = State.GetState<EditionState>().VX.Id,
+                Xl = userConfig.Language,
+                Xj = DeviceInfo.C(),
+                Xk = GameLog.E(),
+                XK = this.GetAcceptedIndices()
+            };
+            if (this.IsEditing)
+            {
+                State.GetState<NetworkTransferState>().AddRegisterCommand(data);
+            }
+            else
+            {
+                State.GetState<NetworkTransferState>().AddCommand(new RegisterCommand(null, data));
+            }
+            this.AddChild<NetworkTransferState>();
+        }
+
+        private void OnChangePasswordClicked(Button k)
+        {
+            this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = true;
+            this.CanvasPasswordInvisible.aAZ = false;
+            this.TextInputPassword.A(string.Empty);
+            this.TextInputConfirm.A(string.Empty);
+        }
+    }
+}
