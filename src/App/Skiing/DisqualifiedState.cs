@@ -55,7 +55,7 @@ namespace App.Skiing
             staticAdMobManager = State.GetState<AdMobPluginManager>();
             staticAdMobManager.SetVisible(true);
 
-            ((State)this).a(GuiReader.A(this, "StateGameRaceDisqualified"));
+            a(GuiReader.A(this, "StateGameRaceDisqualified"));
 
             this.InitializeMenu();
 
@@ -92,7 +92,7 @@ namespace App.Skiing
             if(this.bannerAdEnabled &&
                staticAdMobManager != null && 
                staticAdMobManager.HasResult() &&
-               ((State)this).F() != null &&
+               F() != null &&
                staticAdMobManager.AdHeight > 0)
             {
                 CanvasContent.D(CanvasContent.h().y + staticAdMobManager.AdHeight);

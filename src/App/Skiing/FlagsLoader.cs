@@ -75,9 +75,9 @@ namespace App.Skiing {
         curve.A(out rotationVec, t);
         ParameterRange normal = new ParameterRange(rotationVec.Z, -rotationVec.X);
         SignedLine plane = new SignedLine(normal,
-            new ParameterRange((float) closestPoint.X, (float) closestPoint.Z));
+            new ParameterRange(closestPoint.X, closestPoint.Z));
 
-        float num2 = plane.SignedDistance(new ParameterRange((float) vector3.X, (float) vector3.Z));
+        float num2 = plane.SignedDistance(new ParameterRange(vector3.X, vector3.Z));
         var flag = num2 < 0.0 ? new WallSegment(ib, vector3, vector4) : new WallSegment(ib, vector4, vector3);
         flag.Width = (key2 + key3) / 2f;
         Flags.Add(flag);

@@ -240,7 +240,7 @@ namespace App.Skiing
                 StartDistance = xmlTrack.SplineStartPos;
                 for (int i = 0; i <= xmlTrack.Checkpoints.Length - 1; i++)
                 {
-                    Checkpoints.Add((float)xmlTrack.Checkpoints[i]);
+                    Checkpoints.Add(xmlTrack.Checkpoints[i]);
                 }
             }
             bool initedCrashMap = InitCrashMap();

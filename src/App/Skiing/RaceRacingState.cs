@@ -468,7 +468,7 @@ namespace App.Skiing {
             if (this.raceSession.IsLoaded())
             {
                 this.replaySpeedIndex = 1;
-                this.raceSession.Physics.GetReplayLayout().TextSpeed.text = ((float) this.replaySpeeds[this.replaySpeedIndex]) + "x";
+                this.raceSession.Physics.GetReplayLayout().TextSpeed.text = this.replaySpeeds[this.replaySpeedIndex] + "x";
             }
             if (((this.raceSession.GetScene() != null) && this.raceSession.GetScene().Enabled) && (this.raceSession.GetScene().GetSelectedScheme() is TiltControl))
             {
@@ -491,7 +491,7 @@ namespace App.Skiing {
             if ((((App.Menus.RaceState)this.raceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING) && !this.raceSession.IsLoaded())
             {
                 string ghostData;
-                this.raceSession.RequestTrack((string) null);
+                this.raceSession.RequestTrack(null);
                 IEnumerable<XmlGameUserConfig.GhostDataPair> query = this.userConfig.TrainingGhosts.Where(this.MatchesCurrentRace);
                 if (!string.IsNullOrEmpty(ghostData = query.Select(pair => pair.Data).FirstOrDefault()))
                 {

@@ -761,7 +761,7 @@ namespace App.Skiing
 		private string FormatTime(float time)
 		{
 			int num = (int)(time / 60f);
-			time -= (float)(num * 60);
+			time -= num * 60;
 			return num + ":" + time.ToString("00.000");
 		}
 

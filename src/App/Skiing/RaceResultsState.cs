@@ -86,7 +86,7 @@ namespace App.Skiing
             }
             this.AddChild<NetworkTransferState>();
             race.Initialize(0, 0f);
-            race.RequestTrack((string) null);
+            race.RequestTrack(null);
         }
 
         private int GetAdSlot()

@@ -190,7 +190,7 @@ namespace App.Skiing {
             gameData.BuildRaceContext();
             gameData.HandleLoaded(false);
             gameData.Physics.Reset();
-            ((State)this).a((UiLayout)GuiReader.A((State)this, "StateGameRaceStartMenu"));
+            a(GuiReader.A(this, "StateGameRaceStartMenu"));
             this.InitializeMenu();
             this.ButtonStart.Clicked = this.OnStartClicked;
             this.ButtonBack.Clicked = this.OnBackClicked;
@@ -200,7 +200,7 @@ namespace App.Skiing {
             this.ButtonControls.Clicked = this.OnSubMenuClicked;
             this.ButtonSki.Clicked = this.OnSubMenuClicked;
             this.ButtonGhost.Clicked = this.OnSubMenuClicked;
-            ((State)this).F().a();
+            F().a();
             this.startMenuCamera = GameObject.Find("StartMenuCam");
             if (this.startMenuCamera != null) {
                 this.cameraObject = gameData.GetController().CameraRig;
@@ -230,17 +230,17 @@ namespace App.Skiing {
 
         private void OnSettingsClicked(Button k)
         {
-            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen(this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnSettingsNoAvatarClicked(Button k)
         {
-            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen(this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnAvatarClicked(Button k)
         {
-            this.MenuAnimator.ShowThen((State)this, () => this.OnSubMenuClicked(k));
+            this.MenuAnimator.ShowThen(this, () => this.OnSubMenuClicked(k));
         }
 
         private void OnStartClosed()

@@ -225,9 +225,9 @@ namespace App.Skiing
             }
             A("Hud", true);
 
-            ((State)this).b("Sounds");
+            b("Sounds");
 
-            ((State)this).b("Physic" + base.GetTrackName());
+            b("Physic" + base.GetTrackName());
 
             GameObject skierSceneRoot = GameObject.Find("SkierScene");
 
@@ -237,7 +237,7 @@ namespace App.Skiing
             }
 
             LoadingState physicRoot = State.GetState<LoadingState>();
-            if (!((State)physicRoot).i())
+            if (!physicRoot.i())
             {
                 AddChild(physicRoot);
                 physicRoot.IsNested = false;
@@ -343,7 +343,7 @@ namespace App.Skiing
 
         public void OnApplicationPause()
         {
-            if (!((State)this).i())
+            if (!i())
             {
                 return;
             }
@@ -495,7 +495,7 @@ namespace App.Skiing
         public new void GetCheckpoint()
         {
             LoadingState loadingState = State.GetState<LoadingState>();
-            if (!((State)loadingState).i())
+            if (!loadingState.i())
             {
                 FatalError = false;
                 GameLog.a("FatalError, returning to MainMenu", null);

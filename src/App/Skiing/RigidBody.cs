@@ -32,7 +32,7 @@ namespace App.Skiing {
     public void AddForce(Vector3F deltaForce) {
       Force += deltaForce;
       float num = Force.Magnitude();
-      if ((double) num > 2000000.0) {
+      if (num > 2000000.0) {
         GameLog.A("HUGE FORCE");
       }
     }
@@ -65,7 +65,7 @@ namespace App.Skiing {
     public void SetForce(Vector3F newForce) {
       Force = newForce;
       float num = Force.Magnitude();
-      if ((double) num > 2000000.0) {
+      if (num > 2000000.0) {
         GameLog.A("HUGE FORCE");
       }
     }
@@ -92,14 +92,14 @@ namespace App.Skiing {
       Position += Velocity * InvMass * fixedDeltaTime;
       Vector3F vec = vector3 - Position;
       if (vec.Magnitude() > 100f) {
-        GameLog.B(@"HUGE BODY TRANSLATION DELTA - SIM ERROR", (UnityEngine.Object) null);
+        GameLog.B(@"HUGE BODY TRANSLATION DELTA - SIM ERROR", null);
       }
       Vector3F vec2 = WorldInertia * AngularMomentum;
       float num1 = vec2.SqrMagnitude() * fixedDeltaTime * fixedDeltaTime;
-      if ((double) num1 > 9.8696050643920898) {
+      if (num1 > 9.8696050643920898) {
         AngularMomentum = Vector3F.ZeroVector;
       }
-      else if ((double) num1 > 0.0) {
+      else if (num1 > 0.0) {
         float angle = vec2.Normalize() * fixedDeltaTime;
         Matrix3 quaternion = Matrix3.FromAxisAngle(vec2, angle);
         LocalInertia = quaternion * LocalInertia;
@@ -109,10 +109,9 @@ namespace App.Skiing {
       InvLocalInertia = LocalInertia.Transpose();
       WorldInertia = LocalInertia * RotationInverse;
       WorldInertia *= InvLocalInertia;
-      Vector3F vector32 = Position;
-      num1 = vector32.Magnitude();
-      if ((double) num1 >= 2000000.0)
-        GameLog.B(@"HUGE BODY TRANSLATION - SIM ERROR", (UnityEngine.Object) null);
+      num1 = Position.Magnitude();
+      if (num1 >= 2000000.0)
+        GameLog.B(@"HUGE BODY TRANSLATION - SIM ERROR", null);
     }
   }
 }
