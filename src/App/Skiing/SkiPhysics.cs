@@ -403,7 +403,7 @@ namespace App.Skiing
             float airFriction;
 
             if (carving) {
-                airFriction = 3.0f / balanceFactor;
+                airFriction = CarveDragConstant / balanceFactor;
             } else if (!skidding) {
                 airFriction = GlideDragConstant / balanceFactor;
             } else {

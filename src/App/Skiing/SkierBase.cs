@@ -433,7 +433,7 @@ namespace App.Skiing
                 {
                     while (enumerator.MoveNext())
                     {
-                        float num = (float)enumerator.Current;
+                        float num = enumerator.Current;
                         MaxLodDistance = Mathf.Max(MaxLodDistance, num);
                     }
                 }
@@ -660,9 +660,9 @@ namespace App.Skiing
                 if (AnimationObject.animation.IsPlaying("start"))
                 {
                     float startTime = AnimationObject.animation["start"].time;
-                    if (startTime > 3.3f)
+                    if (startTime > StartBlendEnd)
                     {
-                        FinishBlend = (startTime - 3.3f) / 1f;
+                        FinishBlend = (startTime - StartBlendEnd) / UnitBlend;
                         FinishBlend = Mathf.Min(FinishBlend, 1f);
                         AnimationObject.animation["start"].weight = 1f - FinishBlend;
                     }
@@ -769,10 +769,10 @@ namespace App.Skiing
             int steerStart = (steer < 0f) ? 0 : 1;
             float stanceWeight = stance;
             int stanceSteps = 3;
-            float stancePosition = (float)stanceSteps * (1f - stanceWeight);
+            float stancePosition = stanceSteps * (1f - stanceWeight);
             int stanceStart = (stancePosition <= 1f) ? 0 : 1;
             float stanceSpan = (stancePosition > 1f) ? 2 : 1;
-            stanceWeight = 1f - (stancePosition - (float)stanceStart) / stanceSpan;
+            stanceWeight = 1f - (stancePosition - stanceStart) / stanceSpan;
             int stanceStride = 1;
             float leanShare = lean * 0.75f;
             float crouchWeight = 1f - (crouch + leanShare);
@@ -982,7 +982,7 @@ namespace App.Skiing
             }
             if (((SkierBase)raceState.GetController().GetPlayerSkier()).IsLoaded())
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < ControlCount; i++)
                 {
                     currentValues[i] = 0f;
                 }
@@ -998,14 +998,14 @@ namespace App.Skiing
             if (!initialSent)
             {
                 initialSent = true;
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < ControlCount; i++)
                 {
                     keyEvents.AddKey(frame, i, currentValues[i]);
                 }
             }
             else
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < ControlCount; i++)
                 {
                     if (currentValues[i] != previousValues[i])
                     {
@@ -1061,11 +1061,11 @@ namespace App.Skiing
         }
         private bool cameraTilt;
         private bool initialSent;
-        private float[] previousValues = new float[5];
+        private float[] previousValues = new float[ControlCount];
         private bool smoothing;
         private int sampleIndex;
         private RaceState raceState;
-        private float[] currentValues = new float[5];
+        private float[] currentValues = new float[ControlCount];
         private int selectedIndex;
         private List<ControlBase> schemes;
         private float[] steeringSamples = new float[5];
