@@ -480,11 +480,11 @@ namespace App.Skiing
 			sprayDestination += rayStart;
 			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(true);
 
-			CollisionResult ikea;
-			bool _found = this.Profile.A(out ikea, sprayLocation, sprayDestination);
+			CollisionResult sprayHit;
+			bool found = this.Profile.A(out sprayHit, sprayLocation, sprayDestination);
 			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(false);
 
-			if (_found && ikea.material.MaterialId == EB.CH)
+			if (found && sprayHit.material.MaterialId == EB.CH)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: obstacle", null);
 				this.CrashDistance = this.mInternalSkier.GetCheckpoint().Magnitude();
@@ -661,13 +661,13 @@ namespace App.Skiing
 
 		private bool RecordTiming()
 		{
-			float world = this.SplitTimes[this.NextSplitIndex];
-			if (this.FreezeBody() >= world)
+			float splitDistance = this.SplitTimes[this.NextSplitIndex];
+			if (this.FreezeBody() >= splitDistance)
 			{
 				float mPrevTime = this.Profile.b();
 
 				// compute fractional
-				float fraction = (world - this.PreviousPosition) / (
+				float fraction = (splitDistance - this.PreviousPosition) / (
 					(this.FreezeBody() - this.PreviousPosition));
 
 				float interpolatedSeconds = mPrevTime + (this.Profile.aDr * fraction);
@@ -721,7 +721,7 @@ namespace App.Skiing
 			}
 			this.PreviousPosition = this.FreezeBody();
 			this.PlaceOnTrack();
-			this.mInternalSkier.SetRotation(10f);
+			this.mInternalSkier.SetRotation(ResetSpeed);
 		}
 
 		#endregion
@@ -739,7 +739,7 @@ namespace App.Skiing
 			if (base.GetStatus() == SkierStatus.STARTANIMATION)
 			{
 				// ok., slow start.
-				this.mInternalSkier.SetRotation(5.0f);
+				this.mInternalSkier.SetRotation(StartSpeed);
 				base.SetStatus(SkierStatus.STARTING);
 			}
 			else if (base.GetStatus() == SkierStatus.STARTING && this.Profile.b() > StartDelay)
@@ -872,7 +872,7 @@ namespace App.Skiing
 
 		private void UpdateAirFriction()
 		{
-			float fric = 1f;
+			float fric = DefaultFriction;
 			if (this.mAirfrictions != null)
 			{
 				// Fetch Current Airfriction
@@ -932,9 +932,9 @@ namespace App.Skiing
 			}
 
 			bool noAccel = Profile.b() <= 1f;
-			bool doAccel = Profile.b() > 1f && Profile.b() <= 3f && !this.Rebuild();
+			bool doAccel = Profile.b() > 1f && Profile.b() <= StartDelay && !this.Rebuild();
 
-			if (Profile.b() <= 3f)
+			if (Profile.b() <= StartDelay)
 			{
 				mInternalSkier.Throttle = 0;
 				mInternalSkier.Brake = 0;
