@@ -5,7 +5,6 @@ using b;
 namespace Dynamics
 {
 	// Base of the physics world: the fixed-step clock, the bodies, the shape factory and segment queries.
-	// aDr = TimeStep, aDR = StepCount, b() = GetSimulatedTime(), A(RigidBody) = AddBody.
 	public abstract class PhysicsWorld
 	{
 		public float TimeStep = 1f / 30f;

@@ -1,7 +1,7 @@
 namespace Dynamics
 {
-	// Base of a tire: the vehicle it is on (c()), its input (adO), the axle torque gathered in a step (adP),
-	// the spin rate (adQ), steering range and slip curve scale.
+	// Base of a tire: the vehicle it is on, its input, the axle torque gathered in a step,
+	// the spin rate, steering range and slip curve scale.
 	public class TireBase
 	{
 		public VehicleInput adO;

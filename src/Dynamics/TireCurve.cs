@@ -2,8 +2,8 @@ using System;
 
 namespace Dynamics
 {
-	// Tire force curve: stiffnesses (aEA lateral, aEb longitudinal), friction (aEd base, adz fall-off with load,
-	// aEB longitudinal ratio, aEa load offset), curve shape aEC and peak aEc, sliding from aED.
+	// Tire force curve: lateral and longitudinal stiffness, friction (base, fall-off with load, longitudinal
+	// ratio, load offset), curve shape and peak, and the slip from which the tire slides.
 	public class TireCurve
 	{
 		public float aEA = 1f;

@@ -3,7 +3,7 @@ using App.Ipc;
 namespace Dynamics
 {
 	// The vehicle as its tires see it: steering angle, the body they push, its frame and the log switches
-	// (aeA: force model steps, aed: velocities and forces).
+	// (of the force model's steps, and of the velocities and forces).
 	public class VehicleInput
 	{
 		public float SteeringAngle;

@@ -1,6 +1,6 @@
 namespace b
 {
-	// Orientation quaternion of the collision core: LQ = x, LS = y, LU = z, LW = w; LV is the identity.
+	// Orientation quaternion of the collision core: x, y, z, w, and the identity.
 	public struct Quaternion4
 	{
 		public float LQ;

@@ -9,7 +9,7 @@ namespace b
 {
 	// Loads the game's assets: those of the bundles loaded ("Assets/<bundle>/<path>"; a bundle is the folder
 	// Assets/<bundle>, or a bundle of the AppConfig bundles section whose directories are in Resources), else from
-	// Resources. A, Load, LoadAssetSync and LoadTexture are the same load.
+	// Resources.
 	public class TextureLoader : State
 	{
 		private static readonly Dictionary<string, AssetBundle> bundles = new Dictionary<string, AssetBundle>();
@@ -69,7 +69,7 @@ namespace b
 		}
 
 		// the files of a Resources directory as "<directory>/<file>"; null when there is no such directory
-		public new string[] A(string directory, bool recursive)
+		public string[] A(string directory, bool recursive)
 		{
 			string resources = Path.Combine(Application.dataPath, "Resources");
 			string folder = Path.Combine(resources, directory);

@@ -2,7 +2,7 @@ using ProtoBuf;
 
 namespace b
 {
-	// 3-vector of the collision core: lN = x, ln = y, lO = z.
+	// 3-vector of the collision core.
 	[ProtoContract]
 	public struct Vector3d
 	{

@@ -1,6 +1,6 @@
 namespace b
 {
-	// 4-vector of the collision core (a quaternion's x, y, z, w as lj, lK, lk, lL).
+	// 4-vector of the collision core (a quaternion's x, y, z, w).
 	public struct Vector4d
 	{
 		public float lj;
