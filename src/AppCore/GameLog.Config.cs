@@ -1,5 +1,3 @@
-using System;
-
 namespace AppCore
 {
 	// The project settings (ProjectOptions) as the code reads them through the log helpers.
@@ -16,7 +14,5 @@ namespace AppCore
 		{
 			return H().Settings;
 		}
-
-		public static void A(string message, Exception ex) { Write("ERROR", LogCat.DEFAULT, message, ex); }
 	}
 }

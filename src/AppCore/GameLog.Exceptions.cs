@@ -2,9 +2,11 @@ using System;
 
 namespace AppCore
 {
-	// The race's logging call that carries an exception.
+	// The error logging calls that carry an exception.
 	public static partial class GameLog
 	{
+		public static void A(string message, Exception ex) { Write("ERROR", LogCat.DEFAULT, message, ex); }
+
 		public static void A(string message, Exception ex, UnityEngine.Object context) { Write("ERROR", LogCat.DEFAULT, message, ex); }
 	}
 }

@@ -8,8 +8,9 @@ using UnityEngine;
 namespace AppCore
 {
 	// The game's log and the small static services the code reaches through it: time, platform,
-	// launch arguments, runtime flags and quitting. The obfuscated overloads keep the names the callers use:
-	// A/Log/Info/B/F/Trace/Print = info, a/Warning/LogWarning = warning, A(string)/b/Error/LogError = error.
+	// launch arguments, runtime flags and quitting. Log/Info/Print/LogApp and A(LogCat, string) write at info level,
+	// LogWarning/Warning at warning level, Error/LogError/LogAppError/LogException at error level; A(bool, string)
+	// and Assert log a failed condition. g() is GetTime() and A(DebugFlags) is IsFlagSet(DebugFlags).
 	public static partial class GameLog
 	{
 		public static bool[] RuntimeFlags = new bool[0];
