@@ -4,7 +4,7 @@ using b;
 
 namespace B
 {
-	// Collision system: the bodies segment queries look at. IE: disabled bodies are hit too.
+	// Collision system: the bodies segment queries look at. IncludeDisabledBodies: disabled bodies are hit too.
 	public abstract class BC
 	{
 		protected readonly List<ShapeBody> Bodies = new List<ShapeBody>();

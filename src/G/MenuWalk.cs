@@ -18,7 +18,7 @@ namespace G
 
 		public static void A(BaseScreen screen, LicenseTestConfig config)
 		{
-			GB walk = new GameObject("GB").AddComponent<GB>();
+			GB walk = new GameObject("MenuWalk").AddComponent<GB>();
 			walk.screen = screen;
 			walk.steps = screen.BuildBindings(config);
 			GameLog.Written += walk.OnLogWritten;
