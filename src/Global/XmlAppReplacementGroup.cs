@@ -2,19 +2,15 @@ using Magic.Gui.Unity;
 using Magic.Game.Common;
 using System.Xml.Serialization;
 
-[XmlTypeAttribute("Group")]
+[XmlType("Group")]
 public class XmlAppReplacementGroup : XmlSection
 {
-	[XmlAttributeAttribute]
+	[XmlAttribute]
 	public string Edition;
 
-	[XmlArrayAttribute]
+	[XmlArray]
 	public XmlAppReplacementMaterial[] Materials;
 
-	[XmlArrayAttribute]
+	[XmlArray]
 	public XmlAppReplacementTexture[] Textures;
-
-	public XmlAppReplacementGroup()
-	{
-	}
 }

@@ -2,16 +2,12 @@ using Magic.Gui.Unity;
 using Magic.Game.Common;
 using System.Xml.Serialization;
 
-[XmlTypeAttribute("Material")]
+[XmlType("Material")]
 public class XmlAppReplacementMaterial : XmlSection
 {
-	[XmlAttributeAttribute]
+	[XmlAttribute]
 	public string Id;
 
-	[XmlAttributeAttribute]
+	[XmlAttribute]
 	public string NewId;
-
-	public XmlAppReplacementMaterial()
-	{
-	}
 }

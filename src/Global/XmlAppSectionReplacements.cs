@@ -2,9 +2,9 @@ using Magic.Gui.Unity;
 using Magic.Game.Common;
 using System.Xml.Serialization;
 
-[XmlTypeAttribute("AppSectionReplacements")]
+[XmlType("AppSectionReplacements")]
 public class XmlAppSectionReplacements : XmlSection
 {
-	[XmlArrayAttribute]
+	[XmlArray]
 	public XmlAppReplacementGroup[] Groups;
 }
