@@ -301,7 +301,7 @@ public class ConfigManager
 			GameLog.LogAppError("ConfigManager.GetSectionEntry: Section " + typeof(TTypeSection).Name + " not found");
 		}
 
-		return entry != null ? entry.Section as TTypeSection : (TTypeSection)(object)null;
+		return entry != null ? entry.Section as TTypeSection : null;
 	}
 	
 	//Returns the config section entry corresponding to the selected type inside the requested config file
@@ -310,7 +310,7 @@ public class ConfigManager
 		ConfigSource configEntry;
 		if (configs.TryGetValue(typeConfig, out configEntry))
 		{
-            return configEntry.Entries.Where<SectionEntry>(x => typeSection.IsAssignableFrom(x.Section.GetType())).FirstOrDefault();
+            return configEntry.Entries.Where(x => typeSection.IsAssignableFrom(x.Section.GetType())).FirstOrDefault();
         }
 		else
 		{

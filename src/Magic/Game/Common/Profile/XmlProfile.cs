@@ -42,7 +42,7 @@ namespace Magic.Game.Common.Profile
             if (string.IsNullOrEmpty(colorString) || !colorString.Contains("-"))
             {
                 AppCore.GameLog.a("ColorFromString: Error - corrupt colorString: '" + colorString + "'", null);
-                return global::UnityEngine.Color.white;
+                return Color.white;
             }
             string[] arrColorString = colorString.Split('-');
 
