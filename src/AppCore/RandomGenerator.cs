@@ -22,20 +22,15 @@ namespace AppCore
         }
 
         public double NextDouble() {
-            double g = Get();
-            g /= 4.294967295e9;
-            return g;
+            return Get() / 4.294967295e9;
         }
 
         public float NextFloat() {
-            float g = Get();
-            g /= 4.2949673e9f;
-            return g;
+            return Get() / 4.2949673e9f;
         }
 
         public int NextInt(int max) {
-            uint h = Get() % (uint)max;
-            return (int)h;
+            return (int)(Get() % (uint)max);
         }
 
         public int NextIntInRange(int min, int max) {
