@@ -27,8 +27,7 @@ namespace Magic.Game.Common.Profile
                 {
                     text = text + current + ";";
                 }
-                string text2 = Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
-                Triggered = text2;
+                Triggered = Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
             }
             ApplyTriggeredAchievements();
         }
@@ -41,8 +40,7 @@ namespace Magic.Game.Common.Profile
                 List<PairEntry> definitions = State.GetState<AchievementManager>().AchievementDefinitions;
                 foreach (int current in triggeredIds)
                 {
-                    bool flag = definitions.Any(entry => entry.Id == current);
-                    if (!flag)
+                    if (!definitions.Any(entry => entry.Id == current))
                     {
                         PairEntry achievementItem = new PairEntry(current, 1);
                         AppCore.GameLog.A(LogCat.ACHIEVEMENTS, "adding triggered achievement from profile for display: " +
