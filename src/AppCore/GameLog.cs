@@ -88,7 +88,6 @@ namespace AppCore
 			}
 			return MagicPlatform.DESKTOP;
 		}
-
 		public static MagicPlatform GetPlatform() { return G(); }
 
 		public static MagicBuildTarget b()
