@@ -10,7 +10,8 @@ namespace AppCore
 	// The game's log and the small static services the code reaches through it: time, platform,
 	// launch arguments, runtime flags and quitting. Log/Info/Print/LogApp and A(LogCat, string) write at info level,
 	// LogWarning/Warning at warning level, Error/LogError/LogAppError/LogException at error level; A(bool, string)
-	// and Assert log a failed condition. g() is GetTime() and A(DebugFlags) is IsFlagSet(DebugFlags).
+	// and Assert log a failed condition. g() is GetTime(), b() is GetAppTargetForPlataform() and A(DebugFlags) is
+	// IsFlagSet(DebugFlags).
 	public static partial class GameLog
 	{
 		public static bool[] RuntimeFlags = new bool[0];
