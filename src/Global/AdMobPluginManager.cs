@@ -85,7 +85,7 @@ public class AdMobPluginManager : PluginManager
 
 	public void SetPosition(VerticalAlignment vertical, HorizontalAlignment horizontal)
 	{
-		string text = ((vertical == VerticalAlignment.Top) ? "true" : "false");
+		string top = ((vertical == VerticalAlignment.Top) ? "true" : "false");
 		string alignment = "right";
 		switch (horizontal)
 		{
@@ -102,7 +102,7 @@ public class AdMobPluginManager : PluginManager
 			GameLog.a("AdMobPluginManager.SetPosition: Error: alignmentH is wrong: " + horizontal);
 			break;
 		}
-		CallIfInitialized("SetPosition", text, alignment);
+		CallIfInitialized("SetPosition", top, alignment);
 	}
 
 	public void SetVisible(bool visible)

@@ -21,19 +21,19 @@ public class FeatureMap : MonoBehaviour
 		{
 			return false;
 		}
-		float num = (position.x - this.WorldMin.x) / this.WorldWidth * (float)this.BitmapWidth;
-		float num2 = (position.y - this.WorldMin.y) / this.WorldHeight * (float)this.BitmapHeight;
-		int num3 = (int)num;
-		int num4 = (int)num2;
+		float pixelX = (position.x - this.WorldMin.x) / this.WorldWidth * this.BitmapWidth;
+		float pixelY = (position.y - this.WorldMin.y) / this.WorldHeight * this.BitmapHeight;
+		int column = (int)pixelX;
+		int row = (int)pixelY;
 		if (this.FlipHorizontal)
 		{
-			num3 = (int)App.Ipc.MathUtil.Abs((float)(num3 - (this.Bitmap.width - 1)));
+			column = (int)App.Ipc.MathUtil.Abs(column - (this.Bitmap.width - 1));
 		}
 		if (this.FlipVertical)
 		{
-			num4 = (int)App.Ipc.MathUtil.Abs((float)(num4 - (this.Bitmap.height - 1)));
+			row = (int)App.Ipc.MathUtil.Abs(row - (this.Bitmap.height - 1));
 		}
-		if (num3 < 0 || num3 >= this.BitmapWidth || num4 < 0 || num4 >= this.BitmapHeight)
+		if (column < 0 || column >= this.BitmapWidth || row < 0 || row >= this.BitmapHeight)
 		{
 			GameLog.LogError("FeatureMap::GetFeature() bad coords", null);
 			return false;
@@ -41,38 +41,38 @@ public class FeatureMap : MonoBehaviour
 		if (interpolate)
 		{
 			Color[,] array = new Color[2, 2];
-			array[0, 0] = this.Bitmap.GetPixel(num3, num4);
-			if (num3 < this.BitmapWidth - 1)
+			array[0, 0] = this.Bitmap.GetPixel(column, row);
+			if (column < this.BitmapWidth - 1)
 			{
-				array[1, 0] = this.Bitmap.GetPixel(num3 + 1, num4);
+				array[1, 0] = this.Bitmap.GetPixel(column + 1, row);
 			}
 			else
 			{
 				array[1, 0] = array[0, 0];
 			}
-			if (num3 < this.BitmapWidth - 1 && num4 < this.BitmapHeight - 1)
+			if (column < this.BitmapWidth - 1 && row < this.BitmapHeight - 1)
 			{
-				array[1, 1] = this.Bitmap.GetPixel(num3 + 1, num4 + 1);
+				array[1, 1] = this.Bitmap.GetPixel(column + 1, row + 1);
 			}
 			else
 			{
 				array[1, 1] = array[1, 0];
 			}
-			if (num4 < this.BitmapHeight - 1)
+			if (row < this.BitmapHeight - 1)
 			{
-				array[0, 1] = this.Bitmap.GetPixel(num3, num4 + 1);
+				array[0, 1] = this.Bitmap.GetPixel(column, row + 1);
 			}
 			else
 			{
 				array[0, 1] = array[0, 0];
 			}
-			float num5 = this.FlipHorizontal ? ((float)((int)num) + 1f - num) : (num - (float)((int)num));
-			float num6 = this.FlipVertical ? ((float)((int)num2) + 1f - num2) : (num2 - (float)((int)num2));
-			feature = (array[0, 0] * (1f - num5) + array[1, 0] * num5) * (1f - num6) + (array[0, 1] * (1f - num5) + array[1, 1] * num5) * num6;
+			float weightX = this.FlipHorizontal ? ((int)pixelX + 1f - pixelX) : (pixelX - (int)pixelX);
+			float weightY = this.FlipVertical ? ((int)pixelY + 1f - pixelY) : (pixelY - (int)pixelY);
+			feature = (array[0, 0] * (1f - weightX) + array[1, 0] * weightX) * (1f - weightY) + (array[0, 1] * (1f - weightX) + array[1, 1] * weightX) * weightY;
 		}
 		else
 		{
-			feature = this.Bitmap.GetPixel(num3, num4);
+			feature = this.Bitmap.GetPixel(column, row);
 		}
 		return true;
 	}

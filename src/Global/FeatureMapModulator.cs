@@ -53,14 +53,14 @@ public class FeatureMapModulator : MonoBehaviour
 		Vector3 vector = this.FeatureCam.WorldToViewportPoint(base.transform.position);
 		int x = (int)(vector.x * (float)featureMap.width);
 		int y = (int)(vector.y * (float)featureMap.height);
-		Color pixel32 = featureMap.GetPixel(x, y);
+		Color pixel = featureMap.GetPixel(x, y);
 		if (this.materialSwitchers != null)
 		{
 			foreach (MaterialSwitcher materialSwitcher in this.materialSwitchers)
 			{
 				Material material = materialSwitcher.GetCurrentMaterial();
 				this.intensity *= 0.5f;
-				this.intensity += pixel32.a * 0.5f;
+				this.intensity += pixel.a * 0.5f;
 				if (material.HasProperty("_Intensity"))
 				{
 					material.SetFloat("_Intensity", this.intensity);
@@ -71,10 +71,10 @@ public class FeatureMapModulator : MonoBehaviour
 				}
 				if (material.HasProperty("_DiffuseColor"))
 				{
-					Color b = material.GetColor("_DiffuseColor");
-					b = new Color(pixel32.a, pixel32.a, pixel32.a, b.a);
+					Color diffuse = material.GetColor("_DiffuseColor");
+					diffuse = new Color(pixel.a, pixel.a, pixel.a, diffuse.a);
 					this.diffuseColor *= 0.5f;
-					this.diffuseColor += b * 0.5f;
+					this.diffuseColor += diffuse * 0.5f;
 					material.SetColor("_DiffuseColor", this.diffuseColor);
 				}
 			}
@@ -83,9 +83,9 @@ public class FeatureMapModulator : MonoBehaviour
 		{
 			foreach (ParticleAnimator particleAnimator in this.snowAnimators)
 			{
-				Color b2 = new Color(pixel32.a, pixel32.a, pixel32.a, pixel32.a * 0.5f);
+				Color snowTint = new Color(pixel.a, pixel.a, pixel.a, pixel.a * 0.5f);
 				Color[] colorAnimation = particleAnimator.colorAnimation;
-				colorAnimation[0] = this.baseSnowColor * b2;
+				colorAnimation[0] = this.baseSnowColor * snowTint;
 				particleAnimator.colorAnimation = colorAnimation;
 			}
 		}

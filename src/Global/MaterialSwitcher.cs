@@ -38,8 +38,8 @@ public class MaterialSwitcher : MonoBehaviour
 			{
 				if (gameObject.transform.parent)
 				{
-					GameObject gameObject2 = gameObject.transform.parent.gameObject;
-					LevelOfDetail component = gameObject2.GetComponent<LevelOfDetail>();
+					GameObject parent = gameObject.transform.parent.gameObject;
+					LevelOfDetail component = parent.GetComponent<LevelOfDetail>();
 					if (component)
 					{
 						component.enabled = visible;

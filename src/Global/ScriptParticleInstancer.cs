@@ -46,8 +46,8 @@ public class ScriptParticleInstancer : MonoBehaviour
 		if (this.instances == null)
 		{
 			UnityEngine.Random.seed = 0;
-			int num = Mathf.Min(particles.Length, (int)((float)particles.Length * this.ScaleFactor));
-			this.instances = new CombineInstance[num];
+			int count = Mathf.Min(particles.Length, (int)(particles.Length * this.ScaleFactor));
+			this.instances = new CombineInstance[count];
 			Vector3[] array = new Vector3[]
 			{
 				Vector3.zero,
@@ -64,20 +64,20 @@ public class ScriptParticleInstancer : MonoBehaviour
 				3,
 				2
 			};
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
-				int num2 = UnityEngine.Random.Range(0, this.InstanceGeometry.Length);
-				if (num2 == this.InstanceGeometry.Length)
+				int geometryIndex = UnityEngine.Random.Range(0, this.InstanceGeometry.Length);
+				if (geometryIndex == this.InstanceGeometry.Length)
 				{
-					num2--;
+					geometryIndex--;
 				}
 				if (this.AlignToView)
 				{
-					this.instances[i].mesh = this.InstanceGeometry[num2].GetComponent<MeshFilter>().sharedMesh;
+					this.instances[i].mesh = this.InstanceGeometry[geometryIndex].GetComponent<MeshFilter>().sharedMesh;
 				}
 				else
 				{
-					Mesh sharedMesh = this.InstanceGeometry[num2].GetComponent<MeshFilter>().sharedMesh;
+					Mesh sharedMesh = this.InstanceGeometry[geometryIndex].GetComponent<MeshFilter>().sharedMesh;
 					Vector2[] uv = sharedMesh.uv;
 					Vector3[] vertices = sharedMesh.vertices;
 					Color[] colors = null;
@@ -214,39 +214,39 @@ public class ScriptParticleInstancer : MonoBehaviour
 		colors = null;
 		if (this.Colors.Length > 0)
 		{
-			int num = UnityEngine.Random.Range(0, this.Colors.Length);
+			int colorIndex = UnityEngine.Random.Range(0, this.Colors.Length);
 			colors = new Color[4];
-			colors[0] = this.Colors[num];
-			colors[1] = this.Colors[num];
+			colors[0] = this.Colors[colorIndex];
+			colors[1] = this.Colors[colorIndex];
 			if (UnityEngine.Random.value > 0.9f)
 			{
-				num = UnityEngine.Random.Range(0, this.Colors.Length);
+				colorIndex = UnityEngine.Random.Range(0, this.Colors.Length);
 			}
-			colors[2] = this.Colors[num];
-			colors[3] = this.Colors[num];
+			colors[2] = this.Colors[colorIndex];
+			colors[3] = this.Colors[colorIndex];
 		}
-		float num2 = this.currentTilingSize + UnityEngine.Random.value * 0.2f - 0.1f;
-		float num3 = this.currentTilingSize + UnityEngine.Random.value * 0.2f - 0.1f;
+		float scaleX = this.currentTilingSize + UnityEngine.Random.value * 0.2f - 0.1f;
+		float scaleY = this.currentTilingSize + UnityEngine.Random.value * 0.2f - 0.1f;
 		Vector3[] array = new Vector3[4];
-		array[0] = new Vector3(vertices[0].x * num2, vertices[0].y * num3, vertices[0].z);
-		array[1] = new Vector3(vertices[1].x * num2, vertices[1].y * num3, vertices[1].z);
-		array[2] = new Vector3(vertices[2].x * num2, vertices[2].y * num3, vertices[2].z);
-		array[3] = new Vector3(vertices[3].x * num2, vertices[3].y * num3, vertices[3].z);
+		array[0] = new Vector3(vertices[0].x * scaleX, vertices[0].y * scaleY, vertices[0].z);
+		array[1] = new Vector3(vertices[1].x * scaleX, vertices[1].y * scaleY, vertices[1].z);
+		array[2] = new Vector3(vertices[2].x * scaleX, vertices[2].y * scaleY, vertices[2].z);
+		array[3] = new Vector3(vertices[3].x * scaleX, vertices[3].y * scaleY, vertices[3].z);
 		vertices = array;
 		if (this.TilingY != 1)
 		{
 			return;
 		}
-		int num4 = UnityEngine.Random.Range(0, this.TilingX);
-		float num5 = uvs[0].x + (float)num4 / (float)this.TilingX;
-		float num6 = uvs[1].x + (float)num4 / (float)this.TilingX;
-		float y = uvs[0].y;
-		float y2 = uvs[2].y;
+		int tile = UnityEngine.Random.Range(0, this.TilingX);
+		float left = uvs[0].x + (float)tile / this.TilingX;
+		float right = uvs[1].x + (float)tile / this.TilingX;
+		float bottom = uvs[0].y;
+		float top = uvs[2].y;
 		uvs = new Vector2[4];
-		uvs[0] = new Vector2(num5, y);
-		uvs[1] = new Vector2(num6, y);
-		uvs[3] = new Vector2(num6, y2);
-		uvs[2] = new Vector2(num5, y2);
+		uvs[0] = new Vector2(left, bottom);
+		uvs[1] = new Vector2(right, bottom);
+		uvs[3] = new Vector2(right, top);
+		uvs[2] = new Vector2(left, top);
 	}
 
 	public Color[] Colors;

@@ -45,33 +45,33 @@ public class ShaderDatabase : MonoBehaviour
 		{
 			return;
 		}
-		GameObject[] array2 = GameObject.FindGameObjectsWithTag("MainCamera");
-		if (array2 == null || array2.Length == 0)
+		GameObject[] cameras = GameObject.FindGameObjectsWithTag("MainCamera");
+		if (cameras == null || cameras.Length == 0)
 		{
 			GameLog.LogError("No MainCamera found", null);
 			return;
 		}
-		if (array2.Length > 1)
+		if (cameras.Length > 1)
 		{
 			GameLog.LogError("More than one MainCamera found!", null);
 			return;
 		}
-		Camera component = array2[0].GetComponent<Camera>();
-		if (component == null)
+		Camera mainCamera = cameras[0].GetComponent<Camera>();
+		if (mainCamera == null)
 		{
-			GameLog.LogError("GameObject tagged as MainCamera has no camera", array2[0]);
+			GameLog.LogError("GameObject tagged as MainCamera has no camera", cameras[0]);
 			return;
 		}
-		if (!component.enabled)
+		if (!mainCamera.enabled)
 		{
-			GameLog.LogError("MainCamera is disabled", array2[0]);
+			GameLog.LogError("MainCamera is disabled", cameras[0]);
 			return;
 		}
 		this.spawnedObjects = new GameObject[list.Count];
 		for (int j = 0; j < list.Count; j++)
 		{
 			this.spawnedObjects[j] = GameObject.CreatePrimitive(PrimitiveType.Cube);
-			this.spawnedObjects[j].transform.parent = array2[0].transform;
+			this.spawnedObjects[j].transform.parent = cameras[0].transform;
 			this.spawnedObjects[j].transform.localPosition = Vector3.zero;
 			Vector3 localPosition = this.spawnedObjects[j].transform.localPosition;
 			localPosition.z += 4f + (float)j * 0.5f;
