@@ -102,7 +102,7 @@ public class DressCustomizer : MonoBehaviour
 
 	public void ApplyTexture(Texture2D texture)
 	{
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < (int)MaterialSwitcher.EMaterial.CUSTOMIZER; i++)
 		{
 			_materialSwitch.Materials[i].SetTexture("_MainTex", texture);
 		}
@@ -145,41 +145,41 @@ public class DressCustomizer : MonoBehaviour
 		{
 			return null;
 		}
-		Material material = _materialSwitch.Materials[3];
-		Texture2D texture2D = material.GetTexture("_MainTex") as Texture2D;
-		Texture2D texture2D2 = material.GetTexture("_ColorDetailTex") as Texture2D;
-		Texture2D texture2D3 = material.GetTexture("_ShirtTex") as Texture2D;
-		if (texture2D == null || texture2D2 == null || texture2D3 == null)
+		Material material = _materialSwitch.Materials[(int)MaterialSwitcher.EMaterial.CUSTOMIZER];
+		Texture2D blendTexture = material.GetTexture("_MainTex") as Texture2D;
+		Texture2D detailTexture = material.GetTexture("_ColorDetailTex") as Texture2D;
+		Texture2D shirtTexture = material.GetTexture("_ShirtTex") as Texture2D;
+		if (blendTexture == null || detailTexture == null || shirtTexture == null)
 		{
 			GameLog.a("Cannot Merge() textures, at least one is missing", base.gameObject);
 			return null;
 		}
-		int width = texture2D.width;
-		int height = texture2D.height;
-		bool flag = width == texture2D2.width && width == texture2D3.width && height == texture2D2.height && height == texture2D3.height;
-		GameLog.A(flag, GetType().Name + ": Textures do not have the same size.");
-		Color[] pixels = texture2D.GetPixels();
-		Color[] pixels2 = texture2D2.GetPixels();
-		Color[] pixels3 = texture2D3.GetPixels();
+		int width = blendTexture.width;
+		int height = blendTexture.height;
+		bool sameSize = width == detailTexture.width && width == shirtTexture.width && height == detailTexture.height && height == shirtTexture.height;
+		GameLog.A(sameSize, GetType().Name + ": Textures do not have the same size.");
+		Color[] pixels = blendTexture.GetPixels();
+		Color[] detailPixels = detailTexture.GetPixels();
+		Color[] shirtPixels = shirtTexture.GetPixels();
 		Color[] array = new Color[pixels.Length];
 		for (int i = 0; i < pixels.Length; i++)
 		{
 			array[i].r = pixels[i].r * Color0.r + (1f - pixels[i].r) * Color1.r;
 			array[i].g = pixels[i].g * Color0.g + (1f - pixels[i].g) * Color1.g;
 			array[i].b = pixels[i].b * Color0.b + (1f - pixels[i].b) * Color1.b;
-			array[i].r = pixels2[i].r * pixels2[i].a + array[i].r * (1f - pixels2[i].a);
-			array[i].g = pixels2[i].g * pixels2[i].a + array[i].g * (1f - pixels2[i].a);
-			array[i].b = pixels2[i].b * pixels2[i].a + array[i].b * (1f - pixels2[i].a);
-			array[i].r = pixels3[i].r * pixels3[i].a + array[i].r * (1f - pixels3[i].a);
-			array[i].g = pixels3[i].g * pixels3[i].a + array[i].g * (1f - pixels3[i].a);
-			array[i].b = pixels3[i].b * pixels3[i].a + array[i].b * (1f - pixels3[i].a);
+			array[i].r = detailPixels[i].r * detailPixels[i].a + array[i].r * (1f - detailPixels[i].a);
+			array[i].g = detailPixels[i].g * detailPixels[i].a + array[i].g * (1f - detailPixels[i].a);
+			array[i].b = detailPixels[i].b * detailPixels[i].a + array[i].b * (1f - detailPixels[i].a);
+			array[i].r = shirtPixels[i].r * shirtPixels[i].a + array[i].r * (1f - shirtPixels[i].a);
+			array[i].g = shirtPixels[i].g * shirtPixels[i].a + array[i].g * (1f - shirtPixels[i].a);
+			array[i].b = shirtPixels[i].b * shirtPixels[i].a + array[i].b * (1f - shirtPixels[i].a);
 			array[i].a = pixels[i].a;
 		}
-		Texture2D texture2D4 = new Texture2D(width, height, TextureFormat.RGBA32, true);
-		texture2D4.SetPixels(array);
-		texture2D4.Apply(updateMipmaps: true, makeNoLongerReadable: true);
-		ApplyTexture(texture2D4);
-		return texture2D4;
+		Texture2D mergedTexture = new Texture2D(width, height, TextureFormat.RGBA32, true);
+		mergedTexture.SetPixels(array);
+		mergedTexture.Apply(updateMipmaps: true, makeNoLongerReadable: true);
+		ApplyTexture(mergedTexture);
+		return mergedTexture;
 	}
 
 	private void SetMaterialColor(string property, Color value)
@@ -212,6 +212,6 @@ public class DressCustomizer : MonoBehaviour
 
 	private static bool HasCustomizerMaterial(MaterialSwitcher s)
 	{
-		return s.Materials != null && s.Materials.Length > 3;
+		return s.Materials != null && s.Materials.Length > (int)MaterialSwitcher.EMaterial.CUSTOMIZER;
 	}
 }

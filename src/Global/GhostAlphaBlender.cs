@@ -21,39 +21,39 @@ public class GhostAlphaBlender : MonoBehaviour
 		{
 			return;
 		}
-		float num = Vector3.Distance(this.cachedTransform.position, this.Target.position);
-		float num2 = 0f;
+		float distance = Vector3.Distance(this.cachedTransform.position, this.Target.position);
+		float alpha = 0f;
 		MaterialSwitcher.EMaterial material = MaterialSwitcher.EMaterial.TRANSPARENT;
-		if (num > this.MaxDistance)
+		if (distance > this.MaxDistance)
 		{
-			num2 = 1f;
+			alpha = 1f;
 			material = MaterialSwitcher.EMaterial.OPAQUE;
 		}
-		else if (num > this.MinDistance)
+		else if (distance > this.MinDistance)
 		{
-			num2 = (num - this.MinDistance) / (this.MaxDistance - this.MinDistance);
+			alpha = (distance - this.MinDistance) / (this.MaxDistance - this.MinDistance);
 		}
 		foreach (MaterialSwitcher materialSwitcher in this.switchers)
 		{
-			MaterialSwitcher.EMaterial material2 = material;
-			if (SystemInfo.graphicsShaderLevel < 20 && materialSwitcher.Materials.Length > 2)
+			MaterialSwitcher.EMaterial switcherMaterial = material;
+			if (SystemInfo.graphicsShaderLevel < 20 && materialSwitcher.Materials.Length > (int)MaterialSwitcher.EMaterial.TRANSPARENT_LEGACY)
 			{
-				material2 = MaterialSwitcher.EMaterial.TRANSPARENT_LEGACY;
+				switcherMaterial = MaterialSwitcher.EMaterial.TRANSPARENT_LEGACY;
 			}
-			bool flag = GameLog.GetPlatform() == MagicPlatform.MOBILE;
-			materialSwitcher.ApplyMaterial(material2, num2 != 0f || !flag);
-			if (material2 != MaterialSwitcher.EMaterial.OPAQUE)
+			bool isMobile = GameLog.GetPlatform() == MagicPlatform.MOBILE;
+			materialSwitcher.ApplyMaterial(switcherMaterial, alpha != 0f || !isMobile);
+			if (switcherMaterial != MaterialSwitcher.EMaterial.OPAQUE)
 			{
-				int materialNum = (int)material2;
+				int materialNum = (int)switcherMaterial;
 				if (materialSwitcher.Materials[materialNum].HasProperty("_Color"))
 				{
 					Color color = materialSwitcher.Materials[materialNum].color;
-					materialSwitcher.Materials[materialNum].color = new Color(color.r, color.g, color.b, num2);
+					materialSwitcher.Materials[materialNum].color = new Color(color.r, color.g, color.b, alpha);
 				}
 				else if (materialSwitcher.Materials[materialNum].HasProperty("_DiffuseColor"))
 				{
 					Color color2 = materialSwitcher.Materials[materialNum].GetColor("_DiffuseColor");
-					materialSwitcher.Materials[materialNum].SetColor("_DiffuseColor", new Color(color2.r, color2.g, color2.b, num2));
+					materialSwitcher.Materials[materialNum].SetColor("_DiffuseColor", new Color(color2.r, color2.g, color2.b, alpha));
 				}
 			}
 		}
