@@ -22,8 +22,7 @@ public class AudioPluginManager : PluginManager
 			GameLog.B("empty callback");
 			return;
 		}
-		string text = callbackParts[0];
-		switch (text)
+		switch (callbackParts[0])
 		{
 		case "sound":
 			if (State.GetState<SoundGroupManager>() != null)
@@ -44,7 +43,6 @@ public class AudioPluginManager : PluginManager
 	public bool InitAudio(int settings)
 	{
 		Call("Init", settings.ToString());
-		bool result = false;
-		return result;
+		return false;
 	}
 }

@@ -39,8 +39,7 @@ public class ShadowBlobCaster : MonoBehaviour
 		{
 			return;
 		}
-		App.Ipc.Vector3F interpolatedPoint = this.pointState.InterpolatePosition(t);
-		Vector3 point = interpolatedPoint.ToVector3();
+		Vector3 point = this.pointState.InterpolatePosition(t).ToVector3();
 		Vector3 normal = this.normalState.InterpolatePosition(t).ToVector3();
 		float dist = Mathf.Lerp(this.previousDistance, this.currentDistance, t);
 		this.PlaceBlob(point, normal, dist);
@@ -80,10 +79,9 @@ public class ShadowBlobCaster : MonoBehaviour
 	{
 		Quaternion quaternion = Quaternion.AngleAxis(this.Source.rotation.eulerAngles.y, normal);
 		this.cachedTransform.rotation = quaternion * Quaternion.FromToRotation(new Vector3(0f, 1f, 0f), normal);
-		Vector3 localPosition = point + new Vector3(0f, 0.1f, 0f);
-		this.cachedTransform.position = localPosition;
-		float num = Mathf.Lerp(1f, 0f, (distance - this.DistanceMin) / (this.DistanceMax - this.DistanceMin));
-		this.cachedTransform.localScale = this.originalScale * num;
+		this.cachedTransform.position = point + new Vector3(0f, 0.1f, 0f);
+		float scale = Mathf.Lerp(1f, 0f, (distance - this.DistanceMin) / (this.DistanceMax - this.DistanceMin));
+		this.cachedTransform.localScale = this.originalScale * scale;
 	}
 
 	public bool ManualMode;
