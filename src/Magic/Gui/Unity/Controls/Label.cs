@@ -19,7 +19,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		public void A(Color color) { TextColor = color; }
-		public new Color E() { return TextColor; }
+		public Color E() { return TextColor; }
 
 		public override void Draw()
 		{

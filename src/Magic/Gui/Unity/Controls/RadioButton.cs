@@ -19,9 +19,9 @@ namespace Magic.Gui.Unity.Controls
 			}
 		}
 
-		public new bool D() { return selected; }
+		public bool D() { return selected; }
 
-		public new void a(bool value)
+		public void a(bool value)
 		{
 			if (value) {
 				foreach (RadioButton other in GetRoot().GetAllControlsByType<RadioButton>()) {

@@ -61,7 +61,7 @@ namespace Magic.Gui.Unity.Controls
 
 		public void SetText(string value) { Text = value; }
 		public void Set(string value) { Text = value; }
-		public new void A(string value) { Text = value; }
+		public void A(string value) { Text = value; }
 		public string D() { return text; }
 		public string GetLabel() { return text; }
 		public string GetTextKey() { return textKey; }
