@@ -1,7 +1,7 @@
 namespace Client
 {
-	// A submitted result the validator checks: game id (Xc), position (Xd), final time ms (XB), nick (Xa),
-	// replay data (XD) and, once checked, the verdict (XE).
+	// A submitted result the validator checks: game id, position, final time ms, nick, replay data and, once
+	// checked, the verdict.
 	public class CheckedGameRecord
 	{
 		public int Xc;

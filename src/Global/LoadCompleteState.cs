@@ -1,4 +1,4 @@
-// A state that requests bundles (b(id)) for what follows it, and closes when they are loaded.
+// A state that requests bundles for what follows it, and closes when they are loaded.
 public class LoadCompleteState : State
 {
 	public override void OnEvent(object evt, ref bool handled)

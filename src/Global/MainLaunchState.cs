@@ -1,6 +1,6 @@
 using AppCore;
 
-// The start of the game from outside (a launch request for a profile): keeps the pending request; A(null) drops it.
+// The start of the game from outside (a launch request for a profile): keeps the pending request; a null request drops it.
 public class MainLaunchState : State
 {
 	// A request to start the game for a profile.

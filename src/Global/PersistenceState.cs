@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The writing of the user's data: A(true) as the stores save at exit writes the PlayerPrefs out too.
+// The writing of the user's data: called as the stores save at exit, it writes the PlayerPrefs out too.
 public class PersistenceState : State
 {
 	public void A(bool exiting)

@@ -7,8 +7,8 @@ using UnityEngine;
 
 // A state of the game's state tree: one instance per type (GetState<T>), enabled when added to the tree
 // (OnEnable2 then OnLateEnable), pumped every frame while in the tree, disabled when closed (OnDisable2).
-// Obfuscated names the callers use stand beside the readable ones: j() = Close(), c() = GetParent(),
-// i() = IsOpen(), E() = IsBlocked(), qb = Modal, qC = the previous state, c(bool) = block input.
+// The callers' short names j() = Close() and c() = GetParent() stand beside the readable ones; qC is the state
+// that changed to this one.
 public partial class State : ControlNode
 {
 	private static readonly List<State> instances = new List<State>();
@@ -162,7 +162,7 @@ public partial class State : ControlNode
 	{
 	}
 
-	// a named loading stage is starting (A(string, BoolCallback))
+	// a named loading stage is starting
 	protected virtual void OnStageNamed(string name)
 	{
 	}
@@ -323,7 +323,7 @@ public partial class State : ControlNode
 		get { return Subtree().Skip(1).OfType<State>().Where(state => state.Modal).ToList(); }
 	}
 
-	// input is blocked while the state animates (c(true)) or is switched off (SetInputEnabled(false))
+	// input is blocked while the state animates or is switched off (SetInputEnabled(false))
 	public void SetInputEnabled(bool enabled)
 	{
 		if (inputBlocked == enabled) {

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Magic.Gui.Unity.Controls
 {
-	// A text field ("mx:TextInput", attributes displayAsPassword, maxChars, minChars, restrict="digits"); aBP masks it.
+	// A text field ("mx:TextInput", attributes displayAsPassword, maxChars, minChars, restrict="digits"); a password field is masked.
 	public class TextInput : TextControl
 	{
 		public string CharacterFilter = string.Empty;
