@@ -63,16 +63,16 @@ public class ModeMenu : State
 
     public override void OnChildClosed ( ControlNode child )
     {
-        var winningEcho = child as LoadingState;
-        if ( winningEcho != null && winningEcho.IsCancelRequested() && mNextState != null )
+        var loading = child as LoadingState;
+        if ( loading != null && loading.IsCancelRequested() && mNextState != null )
         {
             mNextState ();
             mNextState = null;
         }
-        var pvr = child as NetworkTransferState;
-        if  ( pvr!=null && pvr.GetCommand<ProfileDataCommand>()!=null )
+        var transfer = child as NetworkTransferState;
+        if  ( transfer!=null && transfer.GetCommand<ProfileDataCommand>()!=null )
         {
-            State.GetState<ProfileManager>().GetConfig().Settings.OnlineSaved = !pvr.IsConnecting ();
+            State.GetState<ProfileManager>().GetConfig().Settings.OnlineSaved = !transfer.IsConnecting ();
             AddChild<LoadingState>();
             GotoModePlayAction();
         }
