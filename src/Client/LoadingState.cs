@@ -145,10 +145,10 @@ namespace Client
 				return;
 			}
 
-			SetXml (GuiReader.GetFeedbackXml (this as State, "StateLoading"));
+			SetXml (GuiReader.GetFeedbackXml (this, "StateLoading"));
 
 			if (GetLayout () != null) {
-				((Control)GetLayout ()).OnUpdate = OnLoadingTick;
+				GetLayout ().OnUpdate = OnLoadingTick;
 				GetLayout ().Show ();
 			}
 

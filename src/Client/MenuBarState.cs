@@ -200,7 +200,7 @@ namespace Client
 				MenuAnimator = AddMenuAnimator (ButtonToggleMenu, CanvasSubMenu, ImageUp, OnToggleMenuPressed, OnAnimationStep);
 			}
 
-			((Control)GetLayout ()).OnUpdate = UpdateMenuAnimators;
+			GetLayout ().OnUpdate = UpdateMenuAnimators;
 		}
 
 		protected virtual void UpdateMenuAnimators ()
@@ -249,7 +249,7 @@ namespace Client
 		public static void SetMenuBarVisible (State nState , bool nVisible = true)
 		{
 			if (nState != null && nState.GetLayout () != null) {
-				Canvas lCanvas = ((Control)nState.GetLayout ()).GetControlById<Canvas> ("CanvasMenuBar");
+				Canvas lCanvas = nState.GetLayout ().GetControlById<Canvas> ("CanvasMenuBar");
 				if (lCanvas != null) {
 					lCanvas.Active = nVisible;
 				}
@@ -350,7 +350,7 @@ namespace Client
 
 					UiHintEntry lHint = new UiHintEntry ();
 					lHint.HintKey = lLoc.Key;
-					lHint.TargetControl = ((Control)GetLayout ()).GetControlById<Control> (lControlName);
+					lHint.TargetControl = GetLayout ().GetControlById<Control> (lControlName);
 					lHint.Canvas = null;
 
 					if (lHint.TargetControl == null)

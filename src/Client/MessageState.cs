@@ -30,7 +30,7 @@ namespace Client
 		{
 			Modal = true;
 
-			SetXml (GuiReader.GetFeedbackXml (this as State , GetMessageKey ()));
+			SetXml (GuiReader.GetFeedbackXml (this , GetMessageKey ()));
 
 			MenuBarState.SetMenuBarVisible ( GetParent () as State , false );
 

@@ -496,7 +496,7 @@ namespace Client
         return;
 
       MenuBarState.SetMenuBarVisible((State)c(), false);
-      base.a((UiLayout)GuiReader.A(this, "StateNetworkTransfer"));
+      base.a(GuiReader.A(this, "StateNetworkTransfer"));
 
       if (base.F() != null)
         base.F().a();

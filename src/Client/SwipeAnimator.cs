@@ -80,7 +80,7 @@ namespace Client
         selectedDotImage.aAZ = false;
 
       items = new List<Control>();
-      foreach (Control child in ((Control)content).d())
+      foreach (Control child in content.d())
       {
         if (child.G().StartsWith("Content") || child.G().StartsWith("CanvasContent"))
           items.Add(child);

@@ -99,7 +99,7 @@ public class ModeMenu : State
         base.OnLateEnable ();
         LevelOfDetail.CameraTransform = null;
         LevelOfDetail.Enabled = true;
-        a ((UiLayout) Magic.Gui.Unity.Reader.GuiReader.A ( this, "ModeMenu"));
+        a (Magic.Gui.Unity.Reader.GuiReader.A ( this, "ModeMenu"));
 
         if (ButtonHelp != null)
         {

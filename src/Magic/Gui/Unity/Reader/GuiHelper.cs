@@ -50,7 +50,7 @@ namespace Magic.Gui.Unity.Reader
 			}
 			else
 			{
-				Control control = state.GetLayout() as Control;
+				Control control = state.GetLayout();
 				if( control != null )
 					result = control.GetAllControlsByType<TType>().Where( c => c.Id == id ).FirstOrDefault();
 			}
