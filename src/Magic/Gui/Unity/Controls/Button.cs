@@ -45,7 +45,7 @@ namespace Magic.Gui.Unity.Controls
 
             GuiReader.GetOrSetAttribute(node, "fontWeight", out FontWeight, "bold");
             GuiReader.GetOrSetAttribute(node, "fontStyle", out FontStyle, "normal");
-            GuiReader.GetOrSetAttribute(node, "fontFamily", out FontFamily, "Ubuntu");
+            GuiReader.GetOrSetAttribute(node, "fontFamily", out FontFamily, GuiHelper.DefaultFontName);
 
             LabelStyle.alignment = alignment == "left" ?
                                        TextAnchor.MiddleLeft :
