@@ -1,5 +1,4 @@
-// State: what the network transfer dialog calls on its state, and the events a network connection posts to the
-// state that owns it.
+// State: what a network connection and its transfer dialog call on the state that owns them.
 public partial class State
 {
 	// the state's work runs (a transfer is under way) or stopped (on a message)
