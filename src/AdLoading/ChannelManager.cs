@@ -70,7 +70,7 @@ namespace AdLoading
                 Connection connection = channel.GetConnection();
                 if (connection != null)
                 {
-                    connection.B();
+                    connection.Disconnect();
                 }
                 else
                 {

@@ -3,7 +3,7 @@ namespace AdLoading
 	// The check sum the game server gets after a request's commands: CRC-32 (IEEE), most significant byte first.
 	public static class Compressor
 	{
-		public static void A(out byte[] hash, byte[] data, int length)
+		public static void Compute(out byte[] hash, byte[] data, int length)
 		{
 			uint crc = 0xFFFFFFFF;
 			for (int i = 0; i < length; i++) {

@@ -11,29 +11,29 @@ namespace AdLoading
 			this.owner = owner;
 		}
 
-		public State A()
+		public State GetOwner()
 		{
 			return owner;
 		}
 
-		public abstract ConnectionState a();
+		public abstract ConnectionState GetState();
 
-		public abstract void A(string host, int port, string user, string password);
+		public abstract void Open(string host, int port, string user, string password);
 
-		public abstract void A(byte[] data);
+		public abstract void Send(byte[] data);
 
 		// false once sending or receiving failed
 		public abstract bool Update();
 
 		// the next received block, or null
-		public abstract byte[] b();
+		public abstract byte[] Receive();
 
 		// disconnects (the game quits)
-		public abstract void B();
+		public abstract void Disconnect();
 
-		public abstract void C();
+		public abstract void Close();
 
 		// forgets a failure, before the protocol sends again
-		public abstract void c();
+		public abstract void ClearError();
 	}
 }

@@ -15,9 +15,9 @@ namespace AdLoading
         public string ClientDevice;
         public string ClientDeviceId;
         public string ClientVersion;
-        public int ServerSequence;
-        public string ServerHost;
-        public string ServerToken;
+        public int SocialNetworkType;
+        public string SocialName;
+        public string SocialId;
         public string ClientLanguage;
         private Request currentRequest;
         protected int commandCounter;
@@ -36,7 +36,7 @@ namespace AdLoading
         public override void Close()
         {
             GameLog.B(LogCat.NETWORK, "ProtocolGhostserver.Close()");
-            Connection.C();
+            Connection.Close();
             state = ProtocolState.IDLE;
         }
 
@@ -59,7 +59,7 @@ namespace AdLoading
             catch (Exception ex)
             {
                 GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + ex.Message);
-                currentRequest.A(Request.Error.ERROR_PROTOCOL);
+                currentRequest.SetError(Request.Error.ERROR_PROTOCOL);
             }
 
             GameLog.B(LogCat.NETWORK, "network receive: " + s);
@@ -68,29 +68,29 @@ namespace AdLoading
 
             ProcessResponseLines(s, request);
 
-            switch (request.B())
+            switch (request.GetError())
             {
                 case Request.Error.ERROR_PROTOCOL:
                 case Request.Error.ERROR_STOPPED:
                     state = ProtocolState.IDLE;
                     State.GetState<ChannelManager>().RemoveChannelsOf(Connection);
-                    Connection.A().A(new AuthEvent(false), true, true);
+                    Connection.GetOwner().A(new AuthEvent(false), true, true);
                     break;
                 case Request.Error.ERROR_COMMAND:
-                    if (request.C() == Command.ErrorCodes.ERROR_NEWSESSIONID)
+                    if (request.GetErrorCode() == Command.ErrorCodes.ERROR_NEWSESSIONID)
                     {
                         commandCounter = 1;
 
-                        request.b().A(0, out sessionId);
+                        request.GetErrorCommand().GetField(0, out sessionId);
                         if (!Name())
                         {
                             GameLog.a(LogCat.NETWORK, "Network error: could not get session id");
-                            request.A(Request.Error.ERROR_PROTOCOL);
+                            request.SetError(Request.Error.ERROR_PROTOCOL);
                             state = ProtocolState.IDLE;
                             if (needsLogin)
                             {
                                 State.GetState<ChannelManager>().RemoveChannelsOf(Connection);
-                                Connection.A().A(new AuthEvent(true), true, true);
+                                Connection.GetOwner().A(new AuthEvent(true), true, true);
                             }
                         }
                         else
@@ -119,7 +119,7 @@ namespace AdLoading
                             }
                         }
                     }
-                    else if (request.c() == 0) Connection.A().A(new CommandErrorEvent(request.C(), request.D()), true, true);
+                    else if (request.GetErrorIndex() == 0) Connection.GetOwner().A(new CommandErrorEvent(request.GetErrorCode(), request.GetErrorMessage()), true, true);
 
                     break;
             }
@@ -127,17 +127,17 @@ namespace AdLoading
             CopySessionInfo(request);
 
 
-            if (state == ProtocolState.CONNECTING2 && request.B() == Request.Error.ERROR_NONE)
+            if (state == ProtocolState.CONNECTING2 && request.GetError() == Request.Error.ERROR_NONE)
             {
                 GameLog.B(LogCat.NETWORK, "got response to second authorize, setting username.");
                 state = ProtocolState.CONNECTED;
-                Connection.A().A(new ConnectedEvent(), true, true);
+                Connection.GetOwner().A(new ConnectedEvent(), true, true);
             }
 
             if (currentRequest != null)
             {
-                currentRequest.E();
-                currentRequest.A();
+                currentRequest.ClearError();
+                currentRequest.Complete();
             }
             currentRequest = null;
             loginRequest = null;
@@ -148,17 +148,17 @@ namespace AdLoading
             if (state != ProtocolState.IDLE)
                 GameLog.A("ProtocolGhostserver:Open: state is not idle");
 
-            Connection.A(base.Name(), base.Id(), null, null);
+            Connection.Open(base.Name(), base.Id(), null, null);
             needsLogin = reconnect;
             if (needsLogin)
             {
                 loginRequest = new Request();
                 SessionCommand command = CreateCommand(true, 0);
                 commandCounter = 1;
-                loginRequest.A(command);
+                loginRequest.AddCommand(command);
                 var str = EncodeRequest(loginRequest);
                 var buffer = Encoding.UTF8.GetBytes(str);
-                Connection.A(buffer);
+                Connection.Send(buffer);
                 state = ProtocolState.CONNECTING;
             }
             else
@@ -178,7 +178,7 @@ namespace AdLoading
             {
                 GameLog.B(LogCat.NETWORK, "retrying last request");
                 state = ProtocolState.CONNECTED;
-                base.GetConnection().c();
+                base.GetConnection().ClearError();
                 GetConnection();
             }
             else
@@ -196,7 +196,7 @@ namespace AdLoading
         {
             if (base.GetConnection().Update())
             {
-                var buffer = base.GetConnection().b();
+                var buffer = base.GetConnection().Receive();
                 if (buffer != null && buffer.Length > 0)
                     GameLog.B(LogCat.NETWORK, "update, received " + buffer.Length + " bytes");
                 ProcessResponse(buffer);
@@ -206,11 +206,11 @@ namespace AdLoading
                 if (currentRequest != null)
                 {
                     GameLog.B(LogCat.NETWORK, "setting connection error");
-                    currentRequest.A(Request.Error.ERROR_CONNECTION);
+                    currentRequest.SetError(Request.Error.ERROR_CONNECTION);
                 }
                 state = ProtocolState.RETRYABLE;
                 GameLog.B(LogCat.NETWORK, "sending networkeventconnectionerror");
-                Connection.A().A(new ConnectionErrorEvent(), true, true);
+                Connection.GetOwner().A(new ConnectionErrorEvent(), true, true);
             }
             if (state == ProtocolState.CONNECTED)
                 IsConnected();
@@ -225,22 +225,22 @@ namespace AdLoading
         {
             if (req == null)
                 req = new Request();
-            req.E();
+            req.ClearError();
 
             if (needsLogin)
             {
                 var r = new Request();
-                r.A(CreateCommand(!Name(), sessionId));
+                r.AddCommand(CreateCommand(!Name(), sessionId));
 
-                if (req.a() > 0)
+                if (req.GetCommandCount() > 0)
                 {
-                    GameLog.B(LogCat.NETWORK, "adding " + req.a() + " commands to session request");
+                    GameLog.B(LogCat.NETWORK, "adding " + req.GetCommandCount() + " commands to session request");
 
-                    for (var i = 0; i < req.a(); i++)
+                    for (var i = 0; i < req.GetCommandCount(); i++)
                     {
-                        GameLog.B(LogCat.NETWORK, "command: " + req.A(i).b());
-                        if (!(req.A(i) is SessionCommand))
-                            r.A(req.A(i));
+                        GameLog.B(LogCat.NETWORK, "command: " + req.GetCommand(i).GetName());
+                        if (!(req.GetCommand(i) is SessionCommand))
+                            r.AddCommand(req.GetCommand(i));
                     }
                 }
 
@@ -268,16 +268,16 @@ namespace AdLoading
                 return false;
             }
 
-            response.a("commandname", columns[0]);
+            response.SetField("commandname", columns[0]);
 
-            if (!response.b().Equals(columns[0]))
+            if (!response.GetName().Equals(columns[0]))
             {
                 GameLog.a(LogCat.NETWORK, "Network: Response command name and request command name do not match");
                 SetCommandError(response, Command.ErrorCodes.ERROR_WRONGCOMMAND);
                 return false;
             }
 
-            response.a("errorcode", columns[1]);
+            response.SetField("errorcode", columns[1]);
             var error = false;
 
             if (columns[1].Trim() != "0")
@@ -299,7 +299,7 @@ namespace AdLoading
                 }
 
                 SetCommandError(response, (Command.ErrorCodes)code);
-                response.A(Unescape(columns[2]));
+                response.SetErrorMessage(Unescape(columns[2]));
             }
 
             for (var i = 0; i < columns.Length - 2; i++)
@@ -310,10 +310,10 @@ namespace AdLoading
                     if (i == 0) key = "errormessage";
                     else if (i == 1) key = "errorurl";
                 }
-                response.a(key, Unescape(columns[i + 2]));
+                response.SetField(key, Unescape(columns[i + 2]));
             }
 
-            response.A();
+            response.CompleteReply();
             return true;
         }
 
@@ -321,17 +321,17 @@ namespace AdLoading
         {
             var lines = responseString.Split('\n');
 
-            if (lines.Length > request.a() + 1)
+            if (lines.Length > request.GetCommandCount() + 1)
             {
                 GameLog.A("got more response lines than commands sent: " + responseString);
-                request.A(Request.Error.ERROR_PROTOCOL);
+                request.SetError(Request.Error.ERROR_PROTOCOL);
                 return;
             }
 
             if (lines[lines.Length - 1].Length > 0)
             {
                 GameLog.A("network response: last line is not empty" + responseString);
-                request.A(Request.Error.ERROR_PROTOCOL);
+                request.SetError(Request.Error.ERROR_PROTOCOL);
                 return;
             }
 
@@ -339,17 +339,17 @@ namespace AdLoading
             {
                 if (lines[i].Length == 0)
                     continue; // last line
-                ParseResponseLine(lines[i], request.A(i));
+                ParseResponseLine(lines[i], request.GetCommand(i));
             }
         }
 
         protected new string SendCommand(Command command)
         {
-            var str = "command=" + command.b();
-            for (var i = 0; i < command.C().Count; i++)
+            var str = "command=" + command.GetName();
+            for (var i = 0; i < command.GetParameterNames().Count; i++)
             {
                 str += "&";
-                str += Escape(command.C()[i]) + "=" + Escape(command.c()[i]);
+                str += Escape(command.GetParameterNames()[i]) + "=" + Escape(command.GetParameters()[i]);
             }
             return str;
         }
@@ -359,17 +359,17 @@ namespace AdLoading
             var l = string.Empty;
             var encodedString = string.Empty;
             int i;
-            for (i = 0; i < request.a(); i++)
+            for (i = 0; i < request.GetCommandCount(); i++)
             {
-                l += SendCommand(request.A(i));
-                encodedString += SendCommand(request.A(i));
-                if (i != (request.a() - 1))
+                l += SendCommand(request.GetCommand(i));
+                encodedString += SendCommand(request.GetCommand(i));
+                if (i != (request.GetCommandCount() - 1))
                     l += "\n";
             }
 
             byte[] crc;
             var cc = Encoding.UTF8.GetBytes(encodedString);
-            Compressor.A(out crc, cc, cc.Length);
+            Compressor.Compute(out crc, cc, cc.Length);
             l += "\n";
             for (i = 0; i < crc.Length; i++)
                 l += crc[i].ToString("x2");
@@ -383,32 +383,32 @@ namespace AdLoading
         {
             if (full)
             {
-                return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, ClientDeviceId, ClientDevice, ClientPlatform, ServerToken);
+                return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, ClientDeviceId, ClientDevice, ClientPlatform, SocialId);
             }
-            return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, string.Empty, string.Empty, string.Empty, ServerToken);
+            return new SessionCommand(ClientName, ClientVersion, Nickname, Password, ClientLanguage, code, commandCounter, string.Empty, string.Empty, string.Empty, SocialId);
         }
 
         public void SetCommandError(Command command, Command.ErrorCodes code)
         {
-            command.A(code);
+            command.SetErrorCode(code);
             var request = state == ProtocolState.CONNECTING ? loginRequest : currentRequest;
             if (request != null)
-                request.A(Request.Error.ERROR_COMMAND);
+                request.SetError(Request.Error.ERROR_COMMAND);
         }
 
         protected void CopySessionInfo(Request request)
         {
-            for (var i = 0; i < request.a(); i++)
+            for (var i = 0; i < request.GetCommandCount(); i++)
             {
-                var command = request.A(i);
+                var command = request.GetCommand(i);
                 if (!(command is SessionCommand)) continue;
-                if (command.E()) continue;
+                if (command.HasError()) continue;
 
                 var session = command as SessionCommand;
-                Nickname = session.abv;
-                ServerToken = session.abx;
-                ServerSequence = session.abw;
-                ServerHost = session.abX;
+                Nickname = session.Nickname;
+                SocialId = session.SocialId;
+                SocialNetworkType = session.SocialNetworkType;
+                SocialName = session.SocialName;
             }
         }
 
@@ -432,7 +432,7 @@ namespace AdLoading
             currentRequest = PrepareRequest(currentRequest);
             var h = EncodeRequest(currentRequest);
             var m = Encoding.UTF8.GetBytes(h);
-            Connection.A(m);
+            Connection.Send(m);
         }
 
         protected new void IsConnected()
@@ -447,7 +447,7 @@ namespace AdLoading
 
             var h = EncodeRequest(currentRequest);
             var m = Encoding.UTF8.GetBytes(h);
-            Connection.A(m);
+            Connection.Send(m);
 
             sendQueue.RemoveAt(0);
         }

@@ -4,7 +4,7 @@ namespace AdLoading
 {
 	// The game server connection of a state: each block sent is one HTTP POST to the server's URL, its reply body
 	// the block received.
-	public class FK : Connection
+	public class HttpConnection : Connection
 	{
 		private string url;
 		private ConnectionState state = ConnectionState.DISCONNECTED;
@@ -12,16 +12,16 @@ namespace AdLoading
 		private byte[] received;
 		private bool failed;
 
-		public FK(State owner) : base(owner)
+		public HttpConnection(State owner) : base(owner)
 		{
 		}
 
-		public override ConnectionState a()
+		public override ConnectionState GetState()
 		{
 			return state;
 		}
 
-		public override void A(string host, int port, string user, string password)
+		public override void Open(string host, int port, string user, string password)
 		{
 			url = host;
 			state = ConnectionState.CONNECTED;
@@ -29,7 +29,7 @@ namespace AdLoading
 			GameLog.B(LogCat.NETWORK, "connection to game server " + url);
 		}
 
-		public override void A(byte[] data)
+		public override void Send(byte[] data)
 		{
 			received = null;
 			request = new SimpleHttpRequest();
@@ -46,19 +46,19 @@ namespace AdLoading
 			return !failed;
 		}
 
-		public override byte[] b()
+		public override byte[] Receive()
 		{
 			byte[] data = received;
 			received = null;
 			return data;
 		}
 
-		public override void B()
+		public override void Disconnect()
 		{
-			C();
+			Close();
 		}
 
-		public override void C()
+		public override void Close()
 		{
 			request = null;
 			received = null;
@@ -66,7 +66,7 @@ namespace AdLoading
 			state = ConnectionState.DISCONNECTED;
 		}
 
-		public override void c()
+		public override void ClearError()
 		{
 			failed = false;
 		}

@@ -26,7 +26,7 @@ namespace AdLoading
 
         public override ProtocolState GetState()
         {
-            switch (Connection.a())
+            switch (Connection.GetState())
             {
                 case ConnectionState.DISCONNECTED:
                     return ProtocolState.IDLE;

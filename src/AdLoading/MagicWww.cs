@@ -1,7 +1,7 @@
 namespace AdLoading
 {
 	// A web request (base of SimpleHttpRequest).
-	public abstract class FN
+	public abstract class MagicWww
 	{
 	}
 }

@@ -44,7 +44,7 @@ namespace AdLoading
         /// </summary>
         public override void Initialize()
         {
-            Connection.c();
+            Connection.ClearError();
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace AdLoading
         public override void Close()
         {
             // close the connection
-            Connection.C();
+            Connection.Close();
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace AdLoading
                     }
                     else
                     {
-                        pendingRequest.A();                                   // complete the pending request, we got the answer
+                        pendingRequest.Complete();                                   // complete the pending request, we got the answer
                     }
 
                     // remove this command from the batch queue
@@ -129,12 +129,12 @@ namespace AdLoading
                     FormResponse response = DecodeNotification(content);        // read out contents of the message
                     if (response != null)                                        // message was ok
                     {
-                        Connection.A().A(new DataEvent(response), true, true);   // pass message on, game is starting...
+                        Connection.GetOwner().A(new DataEvent(response), true, true);   // pass message on, game is starting...
                     }
 
                     break;
                 case ShutdownNotification:             // server: global shutdown
-                    Connection.A().A(new ConnectionErrorEvent(), true, true);    // notify, connection will be closed
+                    Connection.GetOwner().A(new ConnectionErrorEvent(), true, true);    // notify, connection will be closed
                     break;
                 default:                                                    // the response is not understood
                     AppCore.GameLog.A("ProtocolMMX: an undefined response value was received");
@@ -149,7 +149,7 @@ namespace AdLoading
         public override void Open(bool needsLogin)
         {
             this.needsLogin = needsLogin;
-            Connection.A(Name(), Id(), null, null);
+            Connection.Open(Name(), Id(), null, null);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace AdLoading
             if (pendingRequest != null)
             {
                 byte[] data = EncodeRequest(pendingRequest);
-                Connection.A(data);
+                Connection.Send(data);
             }
         }
 
@@ -172,11 +172,11 @@ namespace AdLoading
             GetConnection().Update();
 
             // read out received messages and input them in the protocol
-            byte[] message = GetConnection().b();
+            byte[] message = GetConnection().Receive();
             while (message != null)
             {
                 ProcessResponse(message);
-                message = GetConnection().b();
+                message = GetConnection().Receive();
             }
         }
 
@@ -186,7 +186,7 @@ namespace AdLoading
         /// <returns>A ProtocolState value</returns>
         public override ProtocolState GetState()
         {
-            switch (Connection.a())
+            switch (Connection.GetState())
             {
                 case ConnectionState.DISCONNECTED:  // the connection is idle, this implies a disconnect
                     return ProtocolState.IDLE;
@@ -206,10 +206,10 @@ namespace AdLoading
         protected string SendCommand(NetworkCommand command)
         {
             string text = string.Empty;
-            for (int i = 0; i < command.C().Count; i++)  // encode the current commands value by value
+            for (int i = 0; i < command.GetParameterNames().Count; i++)  // encode the current commands value by value
             {
-                text += Escape(command.C()[i]) + '=' + Escape(command.c()[i]);
-                if (i != command.C().Count - 1)       // not the last pair, so insert a divider
+                text += Escape(command.GetParameterNames()[i]) + '=' + Escape(command.GetParameters()[i]);
+                if (i != command.GetParameterNames().Count - 1)       // not the last pair, so insert a divider
                 {
                     text += '&';             // thus &-symbol as divider, cannot interfere with key-value-pairs
                 }
@@ -235,9 +235,9 @@ namespace AdLoading
                     AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: could not decode response " + pair, null);
                     return false;
                 }
-                command.a(parts[0], parts[1]);
+                command.SetField(parts[0], parts[1]);
             }
-            command.A();                    // all pairs read: the command takes its values
+            command.CompleteReply();                    // all pairs read: the command takes its values
 
             return true;
         }
@@ -257,30 +257,30 @@ namespace AdLoading
             catch (Exception exception)
             {
                 AppCore.GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
-                pendingRequest.A(CommandQueue.Error.ERROR_PROTOCOL);
+                pendingRequest.SetError(CommandQueue.Error.ERROR_PROTOCOL);
                 return false;
             }
             // split the command block in command1\ncommand2\n ....
             string[] lines = text.Split('\n');
 
-            if (lines.Length > pendingRequest.a())      // got more response commands than send
+            if (lines.Length > pendingRequest.GetCommandCount())      // got more response commands than send
             {
                 AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: got more response lines than commands sent", null);
                 return false;
             }
-            if (lines.Length < pendingRequest.a())   // not all command resposes have been covered
+            if (lines.Length < pendingRequest.GetCommandCount())   // not all command resposes have been covered
             {
                 AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: not all commands have been answered", null);
                 return false;
             }
             // get out all single responses and write their contents to their individual commands
-            for (int index = 0; index < pendingRequest.a(); index++)
+            for (int index = 0; index < pendingRequest.GetCommandCount(); index++)
             {
-                if (pendingRequest.A(index) == null)   // no command to take the response data, so just continue
+                if (pendingRequest.GetCommand(index) == null)   // no command to take the response data, so just continue
                 {
                     continue;
                 }
-                if (!DecodeInto(pendingRequest.A(index), lines[index]))
+                if (!DecodeInto(pendingRequest.GetCommand(index), lines[index]))
                 {
                     return false;
                 }
@@ -304,7 +304,7 @@ namespace AdLoading
             catch (Exception exception)
             {
                 AppCore.GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
-                pendingRequest.A(CommandQueue.Error.ERROR_PROTOCOL);
+                pendingRequest.SetError(CommandQueue.Error.ERROR_PROTOCOL);
                 return null;
             }
             // split the command block in command1\ncommand2 ....
@@ -324,10 +324,10 @@ namespace AdLoading
         private byte[] EncodeRequest(CommandQueue request)
         {
             string text = string.Empty;
-            for (int i = 0; i < request.a(); i++)  // encode all contained commands
+            for (int i = 0; i < request.GetCommandCount(); i++)  // encode all contained commands
             {
-                text += SendCommand(request.A(i));
-                if (i != request.a() - 1)     // not the last command, so insert the batch command divider
+                text += SendCommand(request.GetCommand(i));
+                if (i != request.GetCommandCount() - 1)     // not the last command, so insert the batch command divider
                 {
                     text += '\n';          // thus the LF-character
                 }
@@ -353,7 +353,7 @@ namespace AdLoading
             }
             pendingRequest = queuedRequests[0];
             byte[] data = EncodeRequest(pendingRequest);
-            Connection.A(data);
+            Connection.Send(data);
         }
     }
 }

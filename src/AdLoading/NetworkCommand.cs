@@ -34,7 +34,7 @@ namespace AdLoading
 			ERROR_GROUP_EXISTS = 49
 		}
 
-		public State abr;
+		public State Owner;
 		private readonly string name;
 		private readonly List<string> keys = new List<string>();
 		private readonly List<string> values = new List<string>();
@@ -46,17 +46,17 @@ namespace AdLoading
 
 		public NetworkCommand(State owner, string name)
 		{
-			abr = owner;
+			Owner = owner;
 			this.name = name;
 		}
 
-		public string b()
+		public string GetName()
 		{
 			return name;
 		}
 
 		// the parameter names and values, in the order they are sent
-		public List<string> C()
+		public List<string> GetParameterNames()
 		{
 			return keys;
 		}
@@ -64,10 +64,6 @@ namespace AdLoading
 		public List<string> GetParameters()
 		{
 			return values;
-		}
-		public List<string> c()
-		{
-			return GetParameters();
 		}
 
 		public void A(string key, string value)
@@ -87,7 +83,7 @@ namespace AdLoading
 		}
 
 		// a reply field; the fields after the name and the code are also numbered in their order
-		public void a(string key, string value)
+		public void SetField(string key, string value)
 		{
 			reply[key] = value;
 			if (key != "commandname" && key != "errorcode") {
@@ -95,17 +91,17 @@ namespace AdLoading
 			}
 		}
 
-		public int D()
+		public int GetFieldCount()
 		{
 			return fields.Count;
 		}
 
-		public bool A(string key, out string value)
+		public bool GetField(string key, out string value)
 		{
 			return reply.TryGetValue(key, out value);
 		}
 
-		public bool A(int index, out string value)
+		public bool GetField(int index, out string value)
 		{
 			value = index < fields.Count ? fields[index] : null;
 			return value != null;
@@ -115,7 +111,7 @@ namespace AdLoading
 		protected bool ReadRows(int index, Action<DelimitedReader> row)
 		{
 			string list;
-			if (E() || !A(index, out list)) {
+			if (HasError() || !GetField(index, out list)) {
 				return false;
 			}
 			DelimitedReader reader = new DelimitedReader(ref list);
@@ -126,48 +122,48 @@ namespace AdLoading
 			return true;
 		}
 
-		public bool A(string key, out int value)
+		public bool GetField(string key, out int value)
 		{
 			string text;
 			value = 0;
-			return A(key, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+			return GetField(key, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
 		}
 
-		public bool A(int index, out int value)
+		public bool GetField(int index, out int value)
 		{
 			string text;
 			value = 0;
-			return A(index, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+			return GetField(index, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
 		}
 
-		public bool A(string key, out long value)
+		public bool GetField(string key, out long value)
 		{
 			string text;
 			value = 0;
-			return A(key, out text) && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+			return GetField(key, out text) && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
 		}
 
-		public void A(ErrorCodes code)
+		public void SetErrorCode(ErrorCodes code)
 		{
 			errorCode = code;
 		}
 
-		public ErrorCodes a()
+		public ErrorCodes GetErrorCode()
 		{
 			return errorCode;
 		}
 
-		public void A(string message)
+		public void SetErrorMessage(string message)
 		{
 			errorMessage = message;
 		}
 
-		public string B()
+		public string GetErrorMessage()
 		{
 			return errorMessage;
 		}
 
-		public bool E()
+		public bool HasError()
 		{
 			return errorCode != ErrorCodes.ERROR_OK;
 		}
@@ -175,29 +171,29 @@ namespace AdLoading
 		// the command got no usable answer
 		public bool IsCanceled()
 		{
-			return !answered || E();
+			return !answered || HasError();
 		}
 
 		// the reply line is read: the command takes its values from it
-		public void A()
+		public void CompleteReply()
 		{
 			answered = true;
-			if (!Execute() && !E()) {
-				A(ErrorCodes.ERROR_WRONGARGUMENTS);
-				A("invalid answer to " + name);
+			if (!Execute() && !HasError()) {
+				SetErrorCode(ErrorCodes.ERROR_WRONGARGUMENTS);
+				SetErrorMessage("invalid answer to " + name);
 			}
 		}
 
 		public virtual bool Execute()
 		{
-			return !E();
+			return !HasError();
 		}
 
 		// the request is done: the owner is told of an answered or failed command
 		internal void Finish()
 		{
-			if (abr != null && (answered || E())) {
-				abr.OnCommandResult(this);
+			if (Owner != null && (answered || HasError())) {
+				Owner.OnCommandResult(this);
 			}
 		}
 	}

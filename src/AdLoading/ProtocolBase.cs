@@ -120,7 +120,7 @@ namespace AdLoading
         public void SendCommand(Command command)
         {
             var request = new Request();
-            request.A(command);
+            request.AddCommand(command);
             Enqueue(request);
         }
     }

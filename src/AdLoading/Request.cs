@@ -17,61 +17,61 @@ namespace AdLoading
 		private readonly List<NetworkCommand> commands = new List<NetworkCommand>();
 		private Error error;
 
-		public void A(NetworkCommand command)
+		public void AddCommand(NetworkCommand command)
 		{
 			commands.Add(command);
 		}
 
-		public int a()
+		public int GetCommandCount()
 		{
 			return commands.Count;
 		}
 
-		public NetworkCommand A(int index)
+		public NetworkCommand GetCommand(int index)
 		{
 			return commands[index];
 		}
 
-		public void A(Error value)
+		public void SetError(Error value)
 		{
 			error = value;
 		}
 
-		public Error B()
+		public Error GetError()
 		{
 			return error;
 		}
 
 		// clears the error before the request is sent again or handed on
-		public void E()
+		public void ClearError()
 		{
 			error = Error.ERROR_NONE;
 		}
 
 		// the index of the first command with an error, -1 if none
-		public int c()
+		public int GetErrorIndex()
 		{
-			return commands.FindIndex(command => command.E());
+			return commands.FindIndex(command => command.HasError());
 		}
 
-		public NetworkCommand b()
+		public NetworkCommand GetErrorCommand()
 		{
-			int index = c();
+			int index = GetErrorIndex();
 			return index < 0 ? null : commands[index];
 		}
 
-		public NetworkCommand.ErrorCodes C()
+		public NetworkCommand.ErrorCodes GetErrorCode()
 		{
-			return b() == null ? NetworkCommand.ErrorCodes.ERROR_OK : b().a();
+			return GetErrorCommand() == null ? NetworkCommand.ErrorCodes.ERROR_OK : GetErrorCommand().GetErrorCode();
 		}
 
-		public string D()
+		public string GetErrorMessage()
 		{
-			return b() == null ? null : b().B();
+			return GetErrorCommand() == null ? null : GetErrorCommand().GetErrorMessage();
 		}
 
 		// the answer is in: each command's owner is told
-		public void A()
+		public void Complete()
 		{
 			for (int i = 0; i < commands.Count; i++) {
 				commands[i].Finish();

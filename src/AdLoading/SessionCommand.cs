@@ -4,10 +4,10 @@ namespace AdLoading
 	// The answer names the player and the social network linked to the account.
 	public class SessionCommand : NetworkCommand
 	{
-		public string abv;
-		public int abw;
-		public string abx;
-		public string abX;
+		public string Nickname;
+		public int SocialNetworkType;
+		public string SocialId;
+		public string SocialName;
 
 		public SessionCommand(string clientName, string version, string nick, string password, string language, int code, int counter, string deviceId, string device, string platform, string token)
 			: base(null, "session")
@@ -27,13 +27,13 @@ namespace AdLoading
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
-			A(0, out abv);
-			A(1, out abw);
-			A(2, out abx);
-			A(3, out abX);
+			GetField(0, out Nickname);
+			GetField(1, out SocialNetworkType);
+			GetField(2, out SocialId);
+			GetField(3, out SocialName);
 			return true;
 		}
 	}

@@ -45,7 +45,7 @@ namespace AdLoading
 
         public static Vector4d ToVector4d(Quaternion2 rotation)
         {
-            return new Vector4d(rotation.UG, rotation.Ug, rotation.UH, rotation.Uf);
+            return new Vector4d(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
 
         public static Quaternion2 ToQuaternion2(Vector4d vector)
@@ -66,7 +66,7 @@ namespace AdLoading
 
         public static Quaternion4 ToQuaternion4(Quaternion2 rotation)
         {
-            Vector4d vector = new Vector4d(rotation.UG, rotation.Ug, rotation.UH, rotation.Uf);
+            Vector4d vector = new Vector4d(rotation.X, rotation.Y, rotation.Z, rotation.W);
             return Quaternion4.A(vector);
         }
     }

@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace AdLoading
 {
-    public class SimpleHttpRequest : FN
+    public class SimpleHttpRequest : MagicWww
     {
         private readonly byte[] receiveBuffer = new byte[65536];
         private byte[] received;

@@ -25,7 +25,7 @@ namespace Client
         public override void OnDisable2()
         {
             MenuBarState.SetMenuBarVisible((State)c(), true);
-            Scheduler.A();
+            Scheduler.ClearAll();
             base.OnDisable2();
         }
 
@@ -43,7 +43,7 @@ namespace Client
             c(true);
             UpdateFinished = false;
             updateManager = GetState<UpdateManager>();
-            Scheduler.A(OnTimeout, 0.5);
+            Scheduler.ScheduleSeconds(OnTimeout, 0.5);
             CheckUpdateManager();
         }
 
@@ -55,7 +55,7 @@ namespace Client
 
         public void RequestUpdate(System.Action action = null)
         {
-            Scheduler.A();
+            Scheduler.ClearAll();
             if (!i())
             {
                 return;
@@ -153,13 +153,13 @@ namespace Client
 
         private void CheckUpdateManager()
         {
-            if (updateManager == null || !updateManager.H())
+            if (updateManager == null || !updateManager.IsCheckDone())
             {
                 return;
             }
-            if (updateManager.g())
+            if (updateManager.HasVersionHistory())
             {
-                UpdateManager.SetOnlineModeResult result = updateManager.I();
+                UpdateManager.SetOnlineModeResult result = updateManager.SetOnlineMode();
                 switch (result)
                 {
                     case UpdateManager.SetOnlineModeResult.SUCCESS:
@@ -187,7 +187,7 @@ namespace Client
             {
                 if (!historyRequested)
                 {
-                    updateManager.h();
+                    updateManager.RequestVersionHistory();
                     historyRequested = true;
                 }
                 else

@@ -48,7 +48,7 @@ namespace Client
 		{
 			ResourcesReady = false;
 			NextState = null;
-			Scheduler.Reset ();
+			Scheduler.ClearAll ();
 			LabelTitelText = string.Empty;
 			LabelTitelPreparingTable = string.Empty;
 
@@ -69,7 +69,7 @@ namespace Client
 			if (ResourcesReady) {
 				StartLoading ();
 			} else {
-				Scheduler.Call (delegate { StartLoading (); }, 0.5);
+				Scheduler.ScheduleSeconds (delegate { StartLoading (); }, 0.5);
 			}
 
 		}
@@ -113,7 +113,7 @@ namespace Client
 			case LoadingPhase.POSTACTIONS:
 				if (GetLayout () == null) {
 					StartLoading ();
-					Scheduler.Reset ();
+					Scheduler.ClearAll ();
 				}
 				break;
 			case LoadingPhase.FINISHED:

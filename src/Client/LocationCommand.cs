@@ -13,7 +13,7 @@ namespace Client
 
 		public override bool Execute()
 		{
-			return !E() && A(0, out wD);
+			return !HasError() && GetField(0, out wD);
 		}
 	}
 }

@@ -98,7 +98,7 @@ namespace Client
 
     public override void OnDisable2()
     {
-      Scheduler.A();
+      Scheduler.ClearAll();
 
       MenuBarState.SetMenuBarVisible((State)c(), true);
       
@@ -123,7 +123,7 @@ namespace Client
 
       confirmAction = handleOk;
 
-      Scheduler.A(showDialog, 1d);
+      Scheduler.ScheduleSeconds(showDialog, 1d);
 
       startTransfer();
     }
@@ -141,10 +141,10 @@ namespace Client
         isConnecting = true;
         handleDone();
       }
-      else if (Commands.a() == 0 && s is ConnectedEvent)
+      else if (Commands.GetCommandCount() == 0 && s is ConnectedEvent)
       {
         // Switch back to login saved execution stack:
-        if (savedCommands != null && savedCommands.a() > 0)
+        if (savedCommands != null && savedCommands.GetCommandCount() > 0)
         {
           GameLog.B(LogCat.NETWORK, "StateNetworkTransfer: relogin successfull", null);
 
@@ -217,17 +217,17 @@ namespace Client
     public override void OnCommandResult(object s)
     {
       NetworkCommand ns = (NetworkCommand)s;
-      for (int i = 0; i < Commands.a(); ++i)
+      for (int i = 0; i < Commands.GetCommandCount(); ++i)
       {
-        if (Commands.A(i) == ns)
+        if (Commands.GetCommand(i) == ns)
         {
           ++completedCount;
 
-          if (ns.E())
+          if (ns.HasError())
           {
             showDialog();
             isConnecting = true;
-            Text.A(ns.B());
+            Text.A(ns.GetErrorMessage());
             setCanvas(CanvasOk);
           }
           else if (ns is EditionStatsRequest)
@@ -237,7 +237,7 @@ namespace Client
         }
       }
 
-      if (!IsConnecting() && Commands.a() > 0 && Commands.a() == completedCount)
+      if (!IsConnecting() && Commands.GetCommandCount() > 0 && Commands.GetCommandCount() == completedCount)
         handleDone();
 
       base.OnCommandResult(s);
@@ -263,7 +263,7 @@ namespace Client
       if (i())
         GameLog.A("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
 
-      if (Commands.a() > 0)
+      if (Commands.GetCommandCount() > 0)
       {
         if (!resetOnAdd)
           GameLog.a("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
@@ -273,7 +273,7 @@ namespace Client
       }
 
       connectAction = defaultAction;
-      Commands.A(new Eh(GetState<NetworkTransferState>(), n));
+      Commands.AddCommand(new Eh(GetState<NetworkTransferState>(), n));
       resetOnAdd = false;
     }
 
@@ -288,10 +288,10 @@ namespace Client
 
     public TType GetCommand<TType>() where TType : NetworkCommand
     {
-      for (int i = 0; i < Commands.a(); ++i)
+      for (int i = 0; i < Commands.GetCommandCount(); ++i)
       {
-        if (Commands.A(i) is TType)
-          return Commands.A(i) as TType;
+        if (Commands.GetCommand(i) is TType)
+          return Commands.GetCommand(i) as TType;
       }
 
       return null;
@@ -301,10 +301,10 @@ namespace Client
     {
       List<TType> result = new List<TType>();
 
-      for (int i = 0; i < Commands.a(); ++i)
+      for (int i = 0; i < Commands.GetCommandCount(); ++i)
       {
-        if (Commands.A(i) is TType)
-          result.Add(Commands.A(i) as TType);
+        if (Commands.GetCommand(i) is TType)
+          result.Add(Commands.GetCommand(i) as TType);
       }
 
       return result;
@@ -312,7 +312,7 @@ namespace Client
 
     public bool HasNoCommands()
     {
-      return Commands.a() == 0;
+      return Commands.GetCommandCount() == 0;
     }
 
     public bool HasLoginCommand()
@@ -327,20 +327,20 @@ namespace Client
       deactivateNetworkHelper();
 
       EditionState n = GetState<EditionState>();
-      Request = new GhostserverProtocol(new FK(this), ((AppConfigLoader)n).d(), 0);
+      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).d(), 0);
       
       XmlUserConfig u = GetState<UserConfigState>().b();
       Request.Nickname = username;
       Request.Password = password;
-      Request.ClientVersion = n.E();
+      Request.ClientVersion = n.GetClientVersion();
       Request.ClientDeviceId = GameLog.E();
       Request.ClientDevice = DeviceInfo.C();
-      Request.ClientName = n.VX.Id;
+      Request.ClientName = n.Edition.Id;
       Request.ClientLanguage = u.Language;
       Request.ClientPlatform = string.Empty;
-      Request.ServerToken = string.Empty;
-      Request.ServerHost = string.Empty;
-      Request.ServerSequence = 1;
+      Request.SocialId = string.Empty;
+      Request.SocialName = string.Empty;
+      Request.SocialNetworkType = 1;
       
       Request.Open(true);
     }
@@ -350,7 +350,7 @@ namespace Client
       deactivateNetworkHelper();
 
       EditionState n = GetState<EditionState>();
-      Request = new GhostserverProtocol(new FK(this), ((AppConfigLoader)n).d(), 0);
+      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).d(), 0);
 
       Request.Open(false);
     }
@@ -359,7 +359,7 @@ namespace Client
     {
       if (c != null)
       {
-        c.abr = this;
+        c.Owner = this;
 
         if (resetOnAdd)
         {
@@ -368,7 +368,7 @@ namespace Client
           resetOnAdd = false;
         }
 
-        Commands.A(c);
+        Commands.AddCommand(c);
       }
     }
 
@@ -377,7 +377,7 @@ namespace Client
       if (!keepExecuteStack && i())
         GameLog.A("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
 
-      if (Commands.a() > 0)
+      if (Commands.GetCommandCount() > 0)
       {
         if (!resetOnAdd)
         {
@@ -403,7 +403,7 @@ namespace Client
         isConnecting = false;
         C(true);
 
-        if (Commands.a() > 0)
+        if (Commands.GetCommandCount() > 0)
           Request.Retry();
         else
           startTransfer();
@@ -427,7 +427,7 @@ namespace Client
         savedCommands = null;
       }
 
-      Scheduler.A();
+      Scheduler.ClearAll();
 
       base.j();
     }
@@ -449,7 +449,7 @@ namespace Client
       isConnecting = true;
       IsWaiting = true;
 
-      GetState<UpdateManager>().h();
+      GetState<UpdateManager>().RequestVersionHistory();
       AddChild<CheckVersionState>().RequestUpdate(null);
     }
 
@@ -458,13 +458,13 @@ namespace Client
       isConnecting = false;
       C(true);
 
-      if (connectAction == null && Commands.a() == 0)
+      if (connectAction == null && Commands.GetCommandCount() == 0)
       {
         handleDone();
         return;
       }
 
-      if (connectAction == null && Commands.a() > 0)
+      if (connectAction == null && Commands.GetCommandCount() > 0)
       {
         if (Request == null || !Request.Name())
         {
@@ -486,7 +486,7 @@ namespace Client
 
       completedCount = 0; // You have to reset the counter, if the execution starts anew
 
-      if (Request != null && Commands.a() > 0)
+      if (Request != null && Commands.GetCommandCount() > 0)
         Request.Enqueue(Commands);
     }
 

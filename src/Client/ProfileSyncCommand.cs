@@ -15,14 +15,14 @@ namespace Client
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
-			for (int i = 0; i + 1 < D(); i += 2) {
+			for (int i = 0; i + 1 < GetFieldCount(); i += 2) {
 				string name, xml;
 				Property property;
-				A(i, out name);
-				A(i + 1, out xml);
+				GetField(i, out name);
+				GetField(i + 1, out xml);
 				if (Enum.TryParse(name, true, out property)) {
 					wP[property] = xml;
 				}

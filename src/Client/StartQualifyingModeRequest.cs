@@ -9,10 +9,10 @@ namespace Client
 
         public override bool Execute()
         {
-            if (!E())
+            if (!HasError())
             {
-                this.A("0", out QualifyingToken);
-                this.A("1", out QualifyingUrl);
+                this.GetField("0", out QualifyingToken);
+                this.GetField("1", out QualifyingUrl);
 
                 return true;
             }

@@ -18,24 +18,24 @@ namespace Client
 
         public override bool Execute()
         {
-            if(!E())
+            if(!HasError())
             {
                 int tourneyState;
                 long startTimestamp;
                 long endTimestamp;
                 TournamentData tourney = new TournamentData();
 
-                this.A("0", out tourney.Name);
-                this.A("1", out tourney.Id);
-                this.A("2", out tourney.Description);
-                this.A("3", out tourneyState);
-                this.A("4", out tourney.MaxPlayers);
-                this.A("5", out tourney.Status);
-                this.A("6", out tourney.Entries);
-                this.A("7", out tourney.Points);
-                this.A("8", out tourney.Prize);
-                this.A("9", out startTimestamp);
-                this.A("10", out endTimestamp);
+                this.GetField("0", out tourney.Name);
+                this.GetField("1", out tourney.Id);
+                this.GetField("2", out tourney.Description);
+                this.GetField("3", out tourneyState);
+                this.GetField("4", out tourney.MaxPlayers);
+                this.GetField("5", out tourney.Status);
+                this.GetField("6", out tourney.Entries);
+                this.GetField("7", out tourney.Points);
+                this.GetField("8", out tourney.Prize);
+                this.GetField("9", out startTimestamp);
+                this.GetField("10", out endTimestamp);
 
                 tourney.IsOfficial = tourneyState == 1;
 

@@ -27,17 +27,17 @@ namespace Client
 
         public override bool Execute()
         {
-            if (!E() && D() > 2)
+            if (!HasError() && GetFieldCount() > 2)
             {
                 string primary;
-                A(0, out primary);
+                GetField(0, out primary);
                 string secondary;
-                A(1, out secondary);
+                GetField(1, out secondary);
                 AppCore.DelimitedReader reader = new AppCore.DelimitedReader(ref primary);
                 while (reader.HasMore())
                 {
                     App.Services.VehicleSettingsGroup.ParticipantEntry entry = new App.Services.VehicleSettingsGroup.ParticipantEntry();
-                    if (!entry.A(reader.ReadToken()))
+                    if (!entry.Parse(reader.ReadToken()))
                     {
                         return false;
                     }
@@ -47,7 +47,7 @@ namespace Client
                 while (reader.HasMore())
                 {
                     App.Services.VehicleSettingsGroup.ParticipantEntry entry = new App.Services.VehicleSettingsGroup.ParticipantEntry();
-                    if (!entry.A(reader.ReadToken()))
+                    if (!entry.Parse(reader.ReadToken()))
                     {
                         return false;
                     }

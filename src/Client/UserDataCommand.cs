@@ -24,23 +24,23 @@ namespace Client
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
 			string male, day, month, year;
-			A(0, out wu);
-			A(1, out wv);
-			A(2, out wV);
-			A(3, out wW);
-			A(4, out male);
-			A(5, out day);
-			A(6, out month);
-			A(7, out year);
-			A(8, out wy);
-			A(9, out wZ);
-			A(10, out wY);
-			A(11, out wz);
-			A(12, out wU);
+			GetField(0, out wu);
+			GetField(1, out wv);
+			GetField(2, out wV);
+			GetField(3, out wW);
+			GetField(4, out male);
+			GetField(5, out day);
+			GetField(6, out month);
+			GetField(7, out year);
+			GetField(8, out wy);
+			GetField(9, out wZ);
+			GetField(10, out wY);
+			GetField(11, out wz);
+			GetField(12, out wU);
 			wX = male == "1";
 			int d, m, y;
 			if (int.TryParse(day, out d) && int.TryParse(month, out m) && int.TryParse(year, out y)) {

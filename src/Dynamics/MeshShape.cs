@@ -301,7 +301,7 @@ namespace Dynamics
             }
             t = Mathf.Max(t, 0.0f);
             t = Mathf.Min(t, 1.0f);
-            return Quaternion2.A(rotations[previousIndex], rotations[currentIndex], t);
+            return Quaternion2.Slerp(rotations[previousIndex], rotations[currentIndex], t);
         }
 
         public void GetState(out Vector3F position, out Quaternion2 rotation)
@@ -539,19 +539,19 @@ namespace Dynamics
 
         public static UnityEngine.Quaternion ToQuaternion(Quaternion2 rotation)
         {
-            return new UnityEngine.Quaternion(rotation.UG, rotation.Ug, rotation.UH, rotation.Uf);
+            return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
 
         public static UnityEngine.Quaternion ToQuaternionFromDv(Basis3 basis)
         {
-            Quaternion2 rotation = Quaternion2.A(basis);
-            return new UnityEngine.Quaternion(rotation.UG, rotation.Ug, rotation.UH, rotation.Uf);
+            Quaternion2 rotation = Quaternion2.FromBasis(basis);
+            return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
 
         public static Basis3 ToDv(Quaternion rotation)
         {
             Quaternion2 converted = new Quaternion2(rotation.x, rotation.y, rotation.z, rotation.w);
-            return Basis3.a(converted);
+            return Basis3.FromQuaternion(converted);
         }
     }
 

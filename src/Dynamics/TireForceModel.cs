@@ -88,11 +88,11 @@ namespace Dynamics
 		private void ComputePatchAxes(out Vector3F longitudinal, out Vector3F lateral, Vector3F normal)
 		{
 			Basis3 frame = WheelFrame;
-			Vector3F axle = frame.A(0);
+			Vector3F axle = frame.GetRow(0);
 			float projection = Vector3F.Dot(axle, normal);
 			axle += normal * -projection;
 			axle.Normalize();
-			Vector3F forward = frame.A(2);
+			Vector3F forward = frame.GetRow(2);
 			projection = Vector3F.Dot(forward, normal);
 			forward += normal * -projection;
 			forward.Normalize();
@@ -111,14 +111,14 @@ namespace Dynamics
 			float curvePeak = curve.aEc;
 			float slideThreshold = curve.aED;
 			float planeReaction = PlaneReaction + curve.aEa;
-			float muY = frictionBase * MathUtil.D(-frictionFalloff * planeReaction);
+			float muY = frictionBase * MathUtil.Exp(-frictionFalloff * planeReaction);
 			float muX = muY * frictionRatio;
 			float latForce;
 			float longForce;
 			float normSlipAngle = latStiff * TanSlipAngle / (muY * planeReaction);
 			float normSlipRatio = longStiff * SlipVelocity / (muX * planeReaction);
 			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
-			float k = MathUtil.H(k2);
+			float k = MathUtil.Sqrt(k2);
 			if (c().aeA)
 			{
 				GameLog.B(string.Format("muY={0:X}", BitConverter.DoubleToInt64Bits((double)muY)), null);
@@ -153,7 +153,7 @@ namespace Dynamics
 				float quarterK2 = k2 / 4f;
 				float longTerm = normSlipRatio * (longStiff + latStiff * quarterK2);
 				float latTerm = normSlipAngle * latStiff * (1f + quarterK2);
-				float scale = curveValue / MathUtil.H(longTerm * longTerm + latTerm * latTerm);
+				float scale = curveValue / MathUtil.Sqrt(longTerm * longTerm + latTerm * latTerm);
 				float normFx = scale * longTerm;
 				float normFy = -scale * latTerm;
 				latForce = normFy * muY * planeReaction;
@@ -180,13 +180,13 @@ namespace Dynamics
 			SlideAmount = 0f;
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				float ratio = MathUtil.H(maxForce2 / forceLen2);
+				float ratio = MathUtil.Sqrt(maxForce2 / forceLen2);
 				latForce *= ratio;
 				longForce *= ratio;
 			}
-			if (MathUtil.d(k) > slideThreshold)
+			if (MathUtil.Abs(k) > slideThreshold)
 			{
-				float slide = 1f - slideThreshold / MathUtil.d(k);
+				float slide = 1f - slideThreshold / MathUtil.Abs(k);
 				IsSliding = true;
 				SlideAmount = slide;
 			}
@@ -196,7 +196,7 @@ namespace Dynamics
 			{
 				sign = -1f;
 			}
-			Vector3F lateralForce = patchLateral * MathUtil.d(latForce) * sign;
+			Vector3F lateralForce = patchLateral * MathUtil.Abs(latForce) * sign;
 			Vector3F longitudinalForce = patchLongitudinal * longForce * (0f - DirectionSign);
 			force = lateralForce + longitudinalForce;
 			if (c().aed)
@@ -238,8 +238,8 @@ namespace Dynamics
 			SlipAngleSign = -1f;
 			if (speed2 >= 25f)
 			{
-				SlipAngle = MathUtil.A(lateralSpeed, longitudinalSpeed);
-				TanSlipAngle = MathUtil.h(SlipAngle);
+				SlipAngle = MathUtil.Atan2(lateralSpeed, longitudinalSpeed);
+				TanSlipAngle = MathUtil.Tan(SlipAngle);
 				LateralSlipState = 0f;
 				if (c().aeA)
 				{
@@ -249,18 +249,18 @@ namespace Dynamics
 			}
 			else
 			{
-				if (MathUtil.B(LastLateralVelocity, lateralSpeed))
+				if (MathUtil.OppositeSigns(LastLateralVelocity, lateralSpeed))
 				{
 					LateralSlipState *= SlipDecay;
 				}
 				LastLateralVelocity = lateralSpeed;
-				float absLongitudinalSpeed = MathUtil.d(longitudinalSpeed);
+				float absLongitudinalSpeed = MathUtil.Abs(longitudinalSpeed);
 				float delta = lateralSpeed / relaxationLength - absLongitudinalSpeed / relaxationLength * LateralSlipState;
 				LateralSlipState += delta * deltaTime;
 				TanSlipAngle = LateralSlipState + damping * delta;
-				TanSlipAngle = MathUtil.C(10f, TanSlipAngle);
-				TanSlipAngle = MathUtil.b(-10f, TanSlipAngle);
-				SlipAngle = MathUtil.b(TanSlipAngle);
+				TanSlipAngle = MathUtil.Min(10f, TanSlipAngle);
+				TanSlipAngle = MathUtil.Max(-10f, TanSlipAngle);
+				SlipAngle = MathUtil.Atan(TanSlipAngle);
 				if (c().aeA)
 				{
 					GameLog.B(string.Format("lDelta={0:X}", BitConverter.DoubleToInt64Bits((double)delta)), null);
@@ -294,13 +294,13 @@ namespace Dynamics
 				DirectionSign = 1f;
 			}
 			float relaxationLength = 0.11f;
-			float travel = MathUtil.d(patchSpeed) * deltaTime / relaxationLength;
+			float travel = MathUtil.Abs(patchSpeed) * deltaTime / relaxationLength;
 			float slipRatio;
 			if (travel > 0.5f)
 			{
 				slipRatio = wheelSpeed / patchSpeed - 1f;
-				slipRatio = MathUtil.b(-10f, slipRatio);
-				slipRatio = MathUtil.C(10f, slipRatio);
+				slipRatio = MathUtil.Max(-10f, slipRatio);
+				slipRatio = MathUtil.Min(10f, slipRatio);
 				SlipVelocity = 0f - slipRatio;
 				if (c().aeA)
 				{
@@ -313,7 +313,7 @@ namespace Dynamics
 				{
 					GameLog.B("LastLongVel=" + LastLongitudinalVelocity + " lLongPatchSpeed=" + patchSpeed + " DifferentialSlipVelocity=" + DifferentialSlipVelocity, null);
 				}
-				if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
+				if (MathUtil.OppositeSigns(LastLongitudinalVelocity, patchSpeed))
 				{
 					DifferentialSlipVelocity = (0f - DifferentialSlipVelocity) * SlipDecay;
 				}
@@ -328,8 +328,8 @@ namespace Dynamics
 					delta = ((patchSpeed - wheelSpeed) / relaxationLength - patchSpeed / relaxationLength * DifferentialSlipVelocity);
 				}
 				DifferentialSlipVelocity += delta * deltaTime;
-				DifferentialSlipVelocity = MathUtil.b(-10f, DifferentialSlipVelocity);
-				DifferentialSlipVelocity = MathUtil.C(10f, DifferentialSlipVelocity);
+				DifferentialSlipVelocity = MathUtil.Max(-10f, DifferentialSlipVelocity);
+				DifferentialSlipVelocity = MathUtil.Min(10f, DifferentialSlipVelocity);
 				SlipVelocity = DifferentialSlipVelocity;
 			}
 		}

@@ -137,7 +137,7 @@ namespace Dynamics
 		{
 			base.c().d().AddForceAtPosition(point, force);
 			Basis3 frame = WheelFrame;
-			Vector3F axle = frame.A(0);
+			Vector3F axle = frame.GetRow(0);
 			Vector3F previous = PreviousContactPoint;
 			Vector3F arm = point - previous;
 			Vector3F torque = Vector3F.Cross(arm, force);
@@ -173,7 +173,7 @@ namespace Dynamics
 			}
 			else
 			{
-				Basis3 steering = Basis3.A(Vector3F.UpVector, GetVehicleScale());
+				Basis3 steering = Basis3.FromAxisAngle(Vector3F.UpVector, GetVehicleScale());
 				result = steering * vehicleFrame;
 			}
 			return result;
@@ -194,7 +194,7 @@ namespace Dynamics
 			WheelSpinRate += base.adP * base.a() * base.B() * deltaTime;
 			WheelRotation += WheelSpinRate * deltaTime;
 			adQ = WheelSpinRate;
-			WheelRotation = MathUtil.a(MathUtil.a(WheelRotation, 6.2831855f) + 6.2831855f, 6.2831855f);
+			WheelRotation = MathUtil.Mod(MathUtil.Mod(WheelRotation, 6.2831855f) + 6.2831855f, 6.2831855f);
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace Dynamics
 
 		public Basis3 a()
 		{
-			return Basis3.a(body.state.GetRotation());
+			return Basis3.FromQuaternion(body.state.GetRotation());
 		}
 	}
 }

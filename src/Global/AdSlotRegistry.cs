@@ -55,7 +55,7 @@ public class AdSlotRegistry : State
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		EditionStatsRequest stats = new EditionStatsRequest(null, string.Join("\n", GetState<UserConfigState>().GetConfig().ProfileStats), GetState<EditionState>().VX.Id);
+		EditionStatsRequest stats = new EditionStatsRequest(null, string.Join("\n", GetState<UserConfigState>().GetConfig().ProfileStats), GetState<EditionState>().Edition.Id);
 		if (GetState<ProfileManager>().GetConfig().IsDefaultProfile) {
 			GetState<NetworkTransferState>().AddOfflineCommand(stats);
 		} else {

@@ -74,7 +74,7 @@ public class DSplineInterpolator : MonoBehaviour
 		point = Hermite(index, param);
 		if (rotations)
 		{
-			rotation = Quaternion2.A(nodes[index].Rotation, nodes[index + 1].Rotation, param);
+			rotation = Quaternion2.Slerp(nodes[index].Rotation, nodes[index + 1].Rotation, param);
 		}
 	}
 
@@ -100,7 +100,7 @@ public class DSplineInterpolator : MonoBehaviour
 		index = c - 1;
 		float span = nodes[index + 1].Time - nodes[index].Time;
 		param = span > 0f ? (t - nodes[index].Time) / span : 0f;
-		param = Ease(param, nodes[index].Ease.A(0), nodes[index].Ease.A(1));
+		param = Ease(param, nodes[index].Ease.Get(0), nodes[index].Ease.Get(1));
 		return true;
 	}
 

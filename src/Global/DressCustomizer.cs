@@ -124,7 +124,7 @@ public class DressCustomizer : MonoBehaviour
 		{
 			_materialSwitch = list[0];
 		}
-		XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().VX;
+		XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
 		if (xmlGameEdition.DressConfiguration == null)
 		{
 			return;

@@ -27,7 +27,7 @@ public class Game : StartupController
 	{
 		base.OnEnable2();
 		State.GetState<SoundGroupManager>().SetGroupVolume(SoundGroupManager.SoundGroup.MUSIC, 0.5f);
-		XmlGameSettings xmlGameSettings = (XmlGameSettings)State.GetState<EditionState>().Mx;
+		XmlGameSettings xmlGameSettings = (XmlGameSettings)State.GetState<EditionState>().GameSettings;
 		State.GetState<FbPluginManager>().Call("init", new string[]
 		                                       {
 					xmlGameSettings.FbAppId

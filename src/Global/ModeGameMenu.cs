@@ -70,7 +70,7 @@ public class ModeGameMenu : ModeMenu
 	public override void OnEnable2()
 	{
 		base.OnEnable2();
-		XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().VX;
+		XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
 		if (xmlGameEdition.DressConfiguration != null)
 		{
 			this.mDefaultDressId = xmlGameEdition.DressConfiguration.DefaultDressId;
@@ -265,7 +265,7 @@ public class ModeGameMenu : ModeMenu
 			MaterialSwitcher[] array = componentsInChildren;
 			foreach (MaterialSwitcher materialSwitcher in array)
 			{
-				XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().VX;
+				XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
 				if (xmlGameEdition.DressCustomization && materialSwitcher.Materials.Length > 3)
 				{
 					materialSwitcher.ApplyMaterial(MaterialSwitcher.EMaterial.CUSTOMIZER, true);

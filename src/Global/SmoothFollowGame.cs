@@ -56,7 +56,7 @@ public class SmoothFollowGame : MonoBehaviour
 			return;
 		}
 		previousTrail = trail;
-		trail += (Behind(followBody.GetPosition().ToVector3(), followBody.GetRotation().A()) - trail) * Mathf.Min(Damping * step, 1f);
+		trail += (Behind(followBody.GetPosition().ToVector3(), followBody.GetRotation().ToQuaternion()) - trail) * Mathf.Min(Damping * step, 1f);
 	}
 
 	// places the camera at alpha (0..1) between the last two ticks
@@ -66,7 +66,7 @@ public class SmoothFollowGame : MonoBehaviour
 			return;
 		}
 		Vector3 position = followBody.InterpolatePosition(alpha).ToVector3();
-		Quaternion rotation = followBody.InterpolateRotation(alpha).A();
+		Quaternion rotation = followBody.InterpolateRotation(alpha).ToQuaternion();
 		if (snap) {
 			trail = previousTrail = Behind(position, rotation);
 			snap = false;

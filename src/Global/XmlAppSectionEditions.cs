@@ -88,7 +88,7 @@ public class XmlAppEdition
 		{
 		    var projectTracks = ConfigApp.Get<XmlAppSectionTracks>();
 		    var gameId = State.GetState<b.AppConfigLoader>().MX;
-			var gameSettings = (XmlGameSettings) State.GetState<App.Services.EditionState>().Mx;
+			var gameSettings = (XmlGameSettings) State.GetState<App.Services.EditionState>().GameSettings;
 		    foreach (string trackName in Tracks.Split(new[]{','}))
 			{
 			    var tn = trackName.Trim();

@@ -28,7 +28,7 @@ namespace Game.Tests
 		public AccountTests()
 		{
 			ConfigApp.Load();
-			State.GetState<EditionState>().C("SC13");
+			State.GetState<EditionState>().SelectEdition("SC13");
 			if (Audio.AppHost.Get() == null) {
 				new GameObject("Game").AddComponent<Audio.AppHost>().OnEnable();
 			}

@@ -52,8 +52,8 @@ namespace Game.Tests
 		{
 			Request request = new Request();
 			foreach (NetworkCommand command in commands) {
-				command.abr = owner;
-				request.A(command);
+				command.Owner = owner;
+				request.AddCommand(command);
 			}
 			int count = owner.Results.Count;
 			protocol.Enqueue(request);
@@ -64,12 +64,12 @@ namespace Game.Tests
 		private static GhostserverProtocol Login(Server server, Owner owner, string password, string nick = "anna")
 		{
 			string url = "http://127.0.0.1:" + server.Port + "/sc13/server";
-			GhostserverProtocol register = new GhostserverProtocol(new FK(owner), url, 0);
+			GhostserverProtocol register = new GhostserverProtocol(new HttpConnection(owner), url, 0);
 			register.Open(false);
 			Send(register, owner, new Eh(null, new RegisterData { XN = nick, Xi = "secret", XI = nick + "@example.org", XM = 3 }));
-			Assert.False(owner.Results[0].E());
+			Assert.False(owner.Results[0].HasError());
 
-			GhostserverProtocol protocol = new GhostserverProtocol(new FK(owner), url, 0) { Nickname = nick, Password = password, ClientName = "edition" };
+			GhostserverProtocol protocol = new GhostserverProtocol(new HttpConnection(owner), url, 0) { Nickname = nick, Password = password, ClientName = "edition" };
 			protocol.Open(true);
 			Pump(protocol, () => owner.Events.Exists(e => e is ConnectedEvent || e is CommandErrorEvent));
 			return protocol;
@@ -91,15 +91,15 @@ namespace Game.Tests
 			Assert.Contains(owner.Events, e => e is ConnectedEvent);
 			Assert.True(protocol.Name());
 			Assert.Equal("anna", protocol.Nickname);
-			Assert.Equal(-1, protocol.ServerSequence);
+			Assert.Equal(-1, protocol.SocialNetworkType);
 
 			GetCompetitionCalendarRequest calendar = new GetCompetitionCalendarRequest(null, "edition");
 			LocationCommand location = new LocationCommand();
 			Send(protocol, owner, calendar, location);
-			Assert.False(calendar.E());
-			Assert.Equal(1, calendar.D());
+			Assert.False(calendar.HasError());
+			Assert.Equal(1, calendar.GetFieldCount());
 			Assert.Null(calendar.EditionName);
-			Assert.False(location.E());
+			Assert.False(location.HasError());
 			Assert.Equal(3, location.wD);
 			server.Stop();
 		}
@@ -112,12 +112,12 @@ namespace Game.Tests
 			GhostserverProtocol protocol = Login(server, owner, "secret");
 			DeletePrivateTournamentRequest delete = new DeletePrivateTournamentRequest(null, 99);
 			Send(protocol, owner, delete);
-			Assert.True(delete.E());
-			Assert.Equal(NetworkCommand.ErrorCodes.ERROR_NOTOURNAMENT, delete.a());
-			Assert.Equal("no private tournament 99", delete.B());
+			Assert.True(delete.HasError());
+			Assert.Equal(NetworkCommand.ErrorCodes.ERROR_NOTOURNAMENT, delete.GetErrorCode());
+			Assert.Equal("no private tournament 99", delete.GetErrorMessage());
 
 			Owner other = new GameObject("other").AddComponent<Owner>();
-			protocol = new GhostserverProtocol(new FK(other), "http://127.0.0.1:" + server.Port + "/", 0) { Nickname = "anna", Password = "wrong" };
+			protocol = new GhostserverProtocol(new HttpConnection(other), "http://127.0.0.1:" + server.Port + "/", 0) { Nickname = "anna", Password = "wrong" };
 			protocol.Open(true);
 			Pump(protocol, () => other.Events.Count > 0);
 			CommandErrorEvent error = Assert.IsType<CommandErrorEvent>(other.Events[0]);
@@ -147,7 +147,7 @@ namespace Game.Tests
 		public void ReadsRankingRowsAndReplies()
 		{
 			VehicleSettingsGroup.ParticipantEntry entry = new VehicleSettingsGroup.ParticipantEntry();
-			Assert.True(entry.A("(2,anna,edition,3,61234,50,Anna B)"));
+			Assert.True(entry.Parse("(2,anna,edition,3,61234,50,Anna B)"));
 			Assert.Equal(2, entry.Position);
 			Assert.Equal("anna", entry.Nickname);
 			Assert.Equal("edition", entry.Edition);
@@ -155,15 +155,15 @@ namespace Game.Tests
 			Assert.Equal(61234, entry.BestTime);
 			Assert.Equal(50f, entry.Percentage);
 			Assert.Equal("Anna B", entry.SocialNick);
-			Assert.False(new VehicleSettingsGroup.ParticipantEntry().A("(x,anna)"));
+			Assert.False(new VehicleSettingsGroup.ParticipantEntry().Parse("(x,anna)"));
 
 			Owner owner = new GameObject("owner").AddComponent<Owner>();
-			GhostserverProtocol protocol = new GhostserverProtocol(new FK(owner), "http://127.0.0.1:1/", 0);
+			GhostserverProtocol protocol = new GhostserverProtocol(new HttpConnection(owner), "http://127.0.0.1:1/", 0);
 			VehicleSettingsGroup ranking = new VehicleSettingsGroup(null, 1, 0, 9, GameMode.DEFAULT, VehicleSettingsGroup.LocationMode.Available);
 			Request request = new Request();
-			request.A(ranking);
+			request.AddCommand(ranking);
 			protocol.ProcessResponseLines("ranking;0;((1,bert,edition,4,60000,50,),(2,anna,edition,3,61234,100,Anna B));()\n", request);
-			Assert.False(ranking.E());
+			Assert.False(ranking.HasError());
 			Assert.Equal(new[] { "bert", "anna" }, ranking.OnlineRanks.ConvertAll(r => r.Nickname));
 			Assert.Equal(61234, ranking.OnlineRanks[1].Time);
 			Assert.Empty(ranking.OtherRanks);
@@ -171,9 +171,9 @@ namespace Game.Tests
 			// an empty entry in a player list is an invalid answer, not a crash
 			FindPlayersRequest players = new FindPlayersRequest(null, "a");
 			request = new Request();
-			request.A(players);
+			request.AddCommand(players);
 			protocol.ProcessResponseLines("findplayers;0;((1,anna),,(2,bert))\n", request);
-			Assert.True(players.E());
+			Assert.True(players.HasError());
 		}
 
 		// a reply whose header comes twice (two cookies) is read
@@ -207,7 +207,7 @@ namespace Game.Tests
 		{
 			ConfigApp.Load();
 			EditionState edition = State.GetState<EditionState>();
-			edition.C("SC13");
+			edition.SelectEdition("SC13");
 			if (Audio.AppHost.Get() == null) {
 				new GameObject("Game").AddComponent<Audio.AppHost>().OnEnable();
 			}
@@ -225,7 +225,7 @@ namespace Game.Tests
 			GhostserverProtocol protocol = transfer.Request;
 			Pump(protocol, () => !transfer.i());
 			Assert.True(protocol.Name());
-			Assert.Equal(edition.E(), protocol.ClientVersion);
+			Assert.Equal(edition.GetClientVersion(), protocol.ClientVersion);
 			Assert.Equal(State.GetState<App.Menus.UserConfigState>().b().Language, protocol.ClientLanguage);
 			shipped.Url = url;
 			server.Stop();
@@ -286,14 +286,14 @@ namespace Game.Tests
 			{
 			}
 
-			public override ConnectionState a() { return ConnectionState.CONNECTED; }
-			public override void A(string host, int port, string user, string password) { }
-			public override void A(byte[] data) { Sent.Add(Encoding.UTF8.GetString(data)); }
+			public override ConnectionState GetState() { return ConnectionState.CONNECTED; }
+			public override void Open(string host, int port, string user, string password) { }
+			public override void Send(byte[] data) { Sent.Add(Encoding.UTF8.GetString(data)); }
 			public override bool Update() { return true; }
-			public override byte[] b() { return Arriving.Count > 0 ? Arriving.Dequeue() : null; }
-			public override void B() { }
-			public override void C() { }
-			public override void c() { }
+			public override byte[] Receive() { return Arriving.Count > 0 ? Arriving.Dequeue() : null; }
+			public override void Disconnect() { }
+			public override void Close() { }
+			public override void ClearError() { }
 		}
 
 		// the stream protocol answers a lone batch, and sends a waiting batch once the one before is answered
@@ -308,7 +308,7 @@ namespace Game.Tests
 				commands[i] = new NetworkCommand(owner, "c" + i);
 				commands[i].A("n", i);
 				Request request = new Request();
-				request.A(commands[i]);
+				request.AddCommand(commands[i]);
 				protocol.Enqueue(request);
 				if (i == 0) {
 					stream.Arriving.Enqueue(Encoding.UTF8.GetBytes("1reply=0"));
@@ -323,7 +323,7 @@ namespace Game.Tests
 			protocol.Update();
 			Assert.Equal(commands, owner.Results);
 			string reply;
-			Assert.True(commands[2].A("reply", out reply));
+			Assert.True(commands[2].GetField("reply", out reply));
 			Assert.Equal("2", reply);
 		}
 
@@ -332,14 +332,14 @@ namespace Game.Tests
 		{
 			EntryCommand entry = new EntryCommand(null, 1, 3, GameMode.DEFAULT);
 			Send(protocol, owner, entry);
-			Assert.False(entry.E());
+			Assert.False(entry.HasError());
 			Assert.True(entry.TimeLimit > 0);
 			App.Menu.RaceData race = new App.Menu.RaceData();
 			race.Credit = entry.EntryId;
 			race.FinalTime = time;
 			SubmitResultCommand submit = new SubmitResultCommand(null, new SubmitResultCommand.ResultPayload { Credit = race.Credit, Data = race.Serialize(), Time = race.FinalTime });
 			Send(protocol, owner, submit);
-			Assert.False(submit.E());
+			Assert.False(submit.HasError());
 			return entry.EntryId;
 		}
 

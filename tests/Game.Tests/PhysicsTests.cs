@@ -52,21 +52,21 @@ namespace Game.Tests
 		{
 			Vector3F axis = new Vector3F(1f, 2f, 3f);
 			axis.Normalize();
-			Basis3 basis = Basis3.A(axis, 0.7f);
-			Quaternion2 rotation = Quaternion2.A(basis);
-			Basis3 back = Basis3.a(rotation);
+			Basis3 basis = Basis3.FromAxisAngle(axis, 0.7f);
+			Quaternion2 rotation = Quaternion2.FromBasis(basis);
+			Basis3 back = Basis3.FromQuaternion(rotation);
 			Vector3F v = new Vector3F(0.3f, -1.2f, 2f);
-			Vector3F byBasis = basis.a(0) * v.X + basis.a(1) * v.Y + basis.a(2) * v.Z;
-			Vector3F byRows = new Vector3F(basis.A(0).Dot(v), basis.A(1).Dot(v), basis.A(2).Dot(v));
-			Vector3F byUnity = new Vector3F(rotation.A() * v.ToVector3());
+			Vector3F byBasis = basis.GetColumn(0) * v.X + basis.GetColumn(1) * v.Y + basis.GetColumn(2) * v.Z;
+			Vector3F byRows = new Vector3F(basis.GetRow(0).Dot(v), basis.GetRow(1).Dot(v), basis.GetRow(2).Dot(v));
+			Vector3F byUnity = new Vector3F(rotation.ToQuaternion() * v.ToVector3());
 			Vector3F byCurve = v.CurveTo(axis, 0.7f);
-			foreach (Vector3F other in new[] { byRows, byUnity, byCurve, back.a(0) * v.X + back.a(1) * v.Y + back.a(2) * v.Z })
+			foreach (Vector3F other in new[] { byRows, byUnity, byCurve, back.GetColumn(0) * v.X + back.GetColumn(1) * v.Y + back.GetColumn(2) * v.Z })
 			{
 				Assert.True((other - byBasis).Magnitude() < 1e-5f, other + " != " + byBasis);
 			}
-			Vector3F x = basis.a(0), y = basis.a(1), z = basis.a(2);
-			Quaternion2 fromAxes = Quaternion2.A(new Basis3(ref x, ref y, ref z, true));
-			Assert.True(Math.Abs(Math.Abs(fromAxes.UG * rotation.UG + fromAxes.Ug * rotation.Ug + fromAxes.UH * rotation.UH + fromAxes.Uf * rotation.Uf) - 1f) < 1e-5f);
+			Vector3F x = basis.GetColumn(0), y = basis.GetColumn(1), z = basis.GetColumn(2);
+			Quaternion2 fromAxes = Quaternion2.FromBasis(new Basis3(ref x, ref y, ref z, true));
+			Assert.True(Math.Abs(Math.Abs(fromAxes.X * rotation.X + fromAxes.Y * rotation.Y + fromAxes.Z * rotation.Z + fromAxes.W * rotation.W) - 1f) < 1e-5f);
 		}
 
 		// a skier that rested on the track and is then put on an obstacle has no contact there: it falls freely

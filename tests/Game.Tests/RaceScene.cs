@@ -27,7 +27,7 @@ namespace Game.Tests
 			ConfigApp.Load();
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests-" + Path.GetRandomFileName());
 			Directory.CreateDirectory(Application.persistentDataPath);
-			State.GetState<EditionState>().C("SC13");
+			State.GetState<EditionState>().SelectEdition("SC13");
 			ProfileManager profiles = State.GetState<ProfileManager>();
 			profiles.SetConfig(new XmlProfiles { ProfilList = new List<XmlProfile> { new XmlProfile("DefaultUser", string.Empty) } });
 			return profiles.GetConfig();
@@ -153,7 +153,7 @@ namespace Game.Tests
 		public static RaceManager Course(string track)
 		{
 			ConfigApp.Load();
-			State.GetState<EditionState>().C("SC13");
+			State.GetState<EditionState>().SelectEdition("SC13");
 			App.Menu.RaceState validator = State.GetState<App.Menu.RaceState>();
 			validator.TrackName = track;
 			validator.Weather = Weather.SUN;

@@ -18,7 +18,7 @@ namespace Game.Tests
 			ConfigApp.Load();
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "UserConfigTests-" + Path.GetRandomFileName());
 			Directory.CreateDirectory(Application.persistentDataPath);
-			State.GetState<EditionState>().C("SC13");
+			State.GetState<EditionState>().SelectEdition("SC13");
 			UserConfigState store = State.GetState<UserConfigState>();
 			store.SetConfig(null);
 			ControlNode.f().AddChild(store);
@@ -72,7 +72,7 @@ namespace Game.Tests
 		public void TheLanguageButtonCyclesThroughTheEditionsLanguagesOnly()
 		{
 			UserConfigState store = StartStore();
-			string[] languages = State.GetState<EditionState>().VX.Languages;
+			string[] languages = State.GetState<EditionState>().Edition.Languages;
 			string first = store.GetConfig().Language = languages[0];
 			GameOptionsState options = OpenOptions();
 			for (int i = 0; i < languages.Length; i++) {
@@ -98,7 +98,7 @@ namespace Game.Tests
 				Application.systemLanguage = SystemLanguage.French;
 				State.GetState<LocalizationController>().OnChildClosed(State.GetState<EditionSelectState>());
 
-				Assert.Contains(store.GetConfig().Language, State.GetState<EditionState>().VX.Languages);
+				Assert.Contains(store.GetConfig().Language, State.GetState<EditionState>().Edition.Languages);
 			} finally {
 				Application.systemLanguage = systemLanguage;
 				Thread.CurrentThread.CurrentCulture = culture;

@@ -39,7 +39,7 @@ namespace Game.Tests
 			bool valid = validator.Check(game);
 			List<CheckedGameMessage> queued = State.GetState<NetworkTransferState>().GetCommands<CheckedGameMessage>();
 			CheckedGameMessage sent = queued[queued.Count - 1];
-			Assert.Equal(valid ? "2" : "-1", sent.c()[sent.C().IndexOf("result")]);
+			Assert.Equal(valid ? "2" : "-1", sent.GetParameters()[sent.GetParameterNames().IndexOf("result")]);
 			return valid;
 		}
 

@@ -33,9 +33,9 @@ namespace App.Ipc
 		}
 
 		// the rotation of a unit quaternion
-		public static Basis3 a(Quaternion2 q)
+		public static Basis3 FromQuaternion(Quaternion2 q)
 		{
-			float x = q.UG, y = q.Ug, z = q.UH, w = q.Uf;
+			float x = q.X, y = q.Y, z = q.Z, w = q.W;
 			return new Basis3(
 				1f - 2f * (y * y + z * z), 2f * (x * y - z * w), 2f * (x * z + y * w),
 				2f * (x * y + z * w), 1f - 2f * (x * x + z * z), 2f * (y * z - x * w),
@@ -43,7 +43,7 @@ namespace App.Ipc
 		}
 
 		// the rotation by angle (radians) about a unit axis
-		public static Basis3 A(Vector3F axis, float angle)
+		public static Basis3 FromAxisAngle(Vector3F axis, float angle)
 		{
 			float c = MathF.Cos(angle), s = MathF.Sin(angle), t = 1f - c;
 			float x = axis.X, y = axis.Y, z = axis.Z;
@@ -59,13 +59,13 @@ namespace App.Ipc
 		}
 
 		// row i
-		public Vector3F A(int i)
+		public Vector3F GetRow(int i)
 		{
 			return new Vector3F(m[i * 3], m[i * 3 + 1], m[i * 3 + 2]);
 		}
 
 		// column i: the rotated axis i
-		public Vector3F a(int i)
+		public Vector3F GetColumn(int i)
 		{
 			return new Vector3F(m[i], m[i + 3], m[i + 6]);
 		}

@@ -12,12 +12,12 @@ namespace App.Ipc
 			this.y = y;
 		}
 
-		public float A(int i)
+		public float Get(int i)
 		{
 			return i == 0 ? x : y;
 		}
 
-		public void A(int i, float value)
+		public void Set(int i, float value)
 		{
 			if (i == 0)
 			{
@@ -32,10 +32,6 @@ namespace App.Ipc
 		public static float Dot(ParameterRange p, ParameterRange q)
 		{
 			return p.x * q.x + p.y * q.y;
-		}
-		public static float B(ParameterRange p, ParameterRange q)
-		{
-			return Dot(p, q);
 		}
 	}
 }

@@ -5,17 +5,17 @@ namespace App.Ipc
 	// Rotation quaternion of the simulation (x, y, z, w).
 	public struct Quaternion2
 	{
-		public float UG;
-		public float Ug;
-		public float UH;
-		public float Uf;
+		public float X;
+		public float Y;
+		public float Z;
+		public float W;
 
 		public Quaternion2(float x, float y, float z, float w)
 		{
-			UG = x;
-			Ug = y;
-			UH = z;
-			Uf = w;
+			X = x;
+			Y = y;
+			Z = z;
+			W = w;
 		}
 
 		public Quaternion2(UnityEngine.Quaternion q) : this(q.x, q.y, q.z, q.w)
@@ -23,7 +23,7 @@ namespace App.Ipc
 		}
 
 		// the rotation that turns the unit axes into the basis' axes (its columns)
-		public static Quaternion2 A(Basis3 basis)
+		public static Quaternion2 FromBasis(Basis3 basis)
 		{
 			float m00 = basis.Get(0, 0), m11 = basis.Get(1, 1), m22 = basis.Get(2, 2);
 			float trace = m00 + m11 + m22;
@@ -47,13 +47,13 @@ namespace App.Ipc
 		}
 
 		// spherical interpolation from a to b, the short way round
-		public static Quaternion2 A(Quaternion2 a, Quaternion2 b, float t)
+		public static Quaternion2 Slerp(Quaternion2 a, Quaternion2 b, float t)
 		{
-			float dot = a.UG * b.UG + a.Ug * b.Ug + a.UH * b.UH + a.Uf * b.Uf;
+			float dot = a.X * b.X + a.Y * b.Y + a.Z * b.Z + a.W * b.W;
 			if (dot < 0f)
 			{
 				dot = -dot;
-				b = new Quaternion2(-b.UG, -b.Ug, -b.UH, -b.Uf);
+				b = new Quaternion2(-b.X, -b.Y, -b.Z, -b.W);
 			}
 			float wa = 1f - t, wb = t;
 			if (dot < 0.9995f)
@@ -63,16 +63,12 @@ namespace App.Ipc
 				wa = MathF.Sin(wa * angle) / sin;
 				wb = MathF.Sin(wb * angle) / sin;
 			}
-			return new Quaternion2(a.UG * wa + b.UG * wb, a.Ug * wa + b.Ug * wb, a.UH * wa + b.UH * wb, a.Uf * wa + b.Uf * wb);
+			return new Quaternion2(a.X * wa + b.X * wb, a.Y * wa + b.Y * wb, a.Z * wa + b.Z * wb, a.W * wa + b.W * wb);
 		}
 
 		public UnityEngine.Quaternion ToQuaternion()
 		{
-			return new UnityEngine.Quaternion(UG, Ug, UH, Uf);
-		}
-		public UnityEngine.Quaternion A()
-		{
-			return ToQuaternion();
+			return new UnityEngine.Quaternion(X, Y, Z, W);
 		}
 	}
 }

@@ -35,15 +35,11 @@ namespace App.Ipc
 		{
 			entries.Add(new Entry { Due = Now() + start, Interval = interval, Remaining = count, IndexedCall = callback });
 		}
-		public void A(Action action, double seconds) { ScheduleSeconds(action, seconds); }
-		public void Call(Action action, double seconds) { ScheduleSeconds(action, seconds); }
 
 		public void ClearAll()
 		{
 			entries.Clear();
 		}
-		public void A() { ClearAll(); }
-		public void Reset() { ClearAll(); }
 
 		public void Update()
 		{

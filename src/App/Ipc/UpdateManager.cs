@@ -27,36 +27,36 @@ namespace App.Ipc
 		}
 
 		// the installed version is known
-		public bool J()
+		public bool HasVersion()
 		{
 			return Version() != null;
 		}
 
 		// the installed main bundle version
-		public int b()
+		public int GetMainBundleVersion()
 		{
-			return J() ? version.MainBundleVersion : 0;
+			return HasVersion() ? version.MainBundleVersion : 0;
 		}
 
 		// the check has answered
-		public bool H()
+		public bool IsCheckDone()
 		{
 			return true;
 		}
 
 		// the installed version is known, so the launcher's check stands
-		public bool g()
+		public bool HasVersionHistory()
 		{
-			return J();
+			return HasVersion();
 		}
 
-		public SetOnlineModeResult I()
+		public SetOnlineModeResult SetOnlineMode()
 		{
 			return GetState<EditionState>().UpdateRequired ? SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED : SetOnlineModeResult.SUCCESS;
 		}
 
 		// asks for the version history: the installed version is read again
-		public void h()
+		public void RequestVersionHistory()
 		{
 			versionRead = false;
 		}

@@ -13,7 +13,7 @@ namespace App.Menu
 
 		public override void OnEnable2()
 		{
-			string[] editions = ((XmlGameSettings)State.GetState<EditionState>().Mx).Editions;
+			string[] editions = ((XmlGameSettings)State.GetState<EditionState>().GameSettings).Editions;
 			if (editions == null || editions.Length <= 1)
 			{
 				base.OnEnable2();

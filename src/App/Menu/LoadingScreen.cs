@@ -129,7 +129,7 @@ namespace App.Menu
 		private string FormatDate(DateTime date)
 		{
 			string language = State.GetState<UserConfigState>().b().Language;
-			string culture = State.GetState<EditionState>().VX.Culture;
+			string culture = State.GetState<EditionState>().Edition.Culture;
 			System.Globalization.CultureInfo formatProvider = LocalizationInfo.A(culture, language);
 			return date.ToString("g", formatProvider);
 		}

@@ -35,7 +35,7 @@ namespace App.Menu
 			config.LocationChosen = true;
 			State.GetState<global::App.Menus.UserConfigState>().Save();
 			profile = State.GetState<global::Client.ProfileManager>().GetConfig();
-			XmlAppEdition edition = State.GetState<global::App.Services.EditionState>().VX;
+			XmlAppEdition edition = State.GetState<global::App.Services.EditionState>().Edition;
 			if(edition.Locations.Length > 0)
 			{
 				a(GuiReader.A(this, "StateGameMenuLocation"));
@@ -90,7 +90,7 @@ namespace App.Menu
 				image.aAZ = false;
 			}
 			flags = new List<LocationFlag>();
-			XmlAppLocation[] locations = State.GetState<global::App.Services.EditionState>().VX.Locations;
+			XmlAppLocation[] locations = State.GetState<global::App.Services.EditionState>().Edition.Locations;
 			for(int i = 0; i < locations.Length; i = i + 1)
 			{
 				LocationFlag flag;

@@ -121,7 +121,7 @@ namespace App.Menu
 			AddChild<NewsFeed>();
 			NewsFeed newsFeed = State.GetState<NewsFeed>();
 			newsFeed.StartLoad(global::Audio.Localizer.B("StateMenuMain.NewsUrl"));
-			XmlGameEdition edition = (XmlGameEdition)State.GetState<global::App.Services.EditionState>().VX;
+			XmlGameEdition edition = (XmlGameEdition)State.GetState<global::App.Services.EditionState>().Edition;
 			if(!edition.DressCustomization)
 			{
 				ButtonAvatar.aAZ = false;
@@ -412,7 +412,7 @@ namespace App.Menu
 			body = body.Replace("%product%", State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier);
 			body = body.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			body = body.Replace("%device%", DeviceInfo.b());
-			body = body.Replace("%version%", State.GetState<global::App.Ipc.UpdateManager>().b().ToString());
+			body = body.Replace("%version%", State.GetState<global::App.Ipc.UpdateManager>().GetMainBundleVersion().ToString());
 			body = WWW.EscapeURL(body);
 			subject = WWW.EscapeURL(subject);
 			body = body.Replace("+", "%20");

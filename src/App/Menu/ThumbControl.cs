@@ -78,7 +78,7 @@ namespace App.Menu
 				float num3 = num2 / num;
 				bool flag = num3 < 0f;
 				num3 *= (float)((!flag) ? 1 : -1);
-				num3 = MathUtil.c(num3, 1.5f);
+				num3 = MathUtil.Pow(num3, 1.5f);
 				num3 *= (float)((!flag) ? 1 : -1);
 				num3 = ((num3 <= 1f) ? num3 : 1f);
 				num3 = ((num3 >= -1f) ? num3 : -1f);

@@ -90,7 +90,7 @@ namespace App.Menu
 					}
 				}
 			}
-			string id = State.GetState<EditionState>().VX.Id;
+			string id = State.GetState<EditionState>().Edition.Id;
 			State.GetState<NetworkTransferState>().AddCommand(new GetCompetitionCalendarRequest(null, id));
 			string text = Localizer.B("StateGameMenuActivateTracks.Text.ActivatingTrack");
 			text = text.Replace("%track%", Localizer.B(this.TrackKey));
@@ -101,7 +101,7 @@ namespace App.Menu
 		private string FormatDate(DateTime date)
 		{
 			string language = State.GetState<UserConfigState>().b().Language;
-			string culture = State.GetState<EditionState>().VX.Culture;
+			string culture = State.GetState<EditionState>().Edition.Culture;
 			System.Globalization.CultureInfo formatProvider = LocalizationInfo.A(culture, language);
 			return date.ToString("g", formatProvider);
 		}
@@ -109,7 +109,7 @@ namespace App.Menu
 		private XmlTrackActivatorEntry FindQualifierEntry()
 		{
 			XmlTrackActivatorEntry[] tracks = State.GetState<UserConfigState>().b().TrackActivation.GetDecoded().Tracks;
-			int trackId = State.GetState<EditionState>().b(this.TrackKey);
+			int trackId = State.GetState<EditionState>().GetTrackId(this.TrackKey);
 			for (int i = 0; i < tracks.Length; i++)
 			{
 				XmlTrackActivatorEntry xmlTrackActivatorEntry = tracks[i];

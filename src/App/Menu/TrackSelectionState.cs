@@ -244,7 +244,7 @@ namespace App.Menu
 
 				if (cs != null)
 				{
-					if (!cs.E() && !transfer.IsConnecting() && cs.EditionName != null)
+					if (!cs.HasError() && !transfer.IsConnecting() && cs.EditionName != null)
 					{
 						this.clockOffsetMilliseconds = (System.DateTime.Now.Ticks - cs.StartDate.Ticks) / 10000L;
 						State.GetState<TrackActivation>().ClockOffsetMilliseconds = this.clockOffsetMilliseconds;
@@ -262,9 +262,9 @@ namespace App.Menu
 
 				CompetitionRanksMessage cs2 = transfer.GetCommand<CompetitionRanksMessage>();
 
-				if (cs2 != null && !cs2.E() && !transfer.IsConnecting())
+				if (cs2 != null && !cs2.HasError() && !transfer.IsConnecting())
 				{
-					State.GetState<ModeGameMenu>().CompetitionRanks = cs2.wp;
+					State.GetState<ModeGameMenu>().CompetitionRanks = cs2.Ranks;
 
 					foreach (TrackEntry current in this.trackselection)
 					{
@@ -275,7 +275,7 @@ namespace App.Menu
 				}
 
 				StartQualifyingModeRequest cs3 = transfer.GetCommand<StartQualifyingModeRequest>();
-				if (!transfer.IsConnecting() && cs3 != null && !cs3.E())
+				if (!transfer.IsConnecting() && cs3 != null && !cs3.HasError())
 				{
 					if (!string.IsNullOrEmpty(cs3.QualifyingToken) && !State.GetState<ModeGameMenu>().MessageOfTheDay.Equals(cs3.QualifyingToken))
 					{
@@ -291,7 +291,7 @@ namespace App.Menu
 				StartTournamentModeRequest cs4 = transfer.GetCommand<StartTournamentModeRequest>();
 				if (!transfer.IsConnecting() && cs4 != null)
 				{
-					if (!cs4.E() && cs4.Tournament != null)
+					if (!cs4.HasError() && cs4.Tournament != null)
 					{
 						this.tournamentEntry = cs4.Tournament;
 						State.GetState<UserConfigState>().GetConfig().TournamentId = cs4.Tournament.Prize;
@@ -332,7 +332,7 @@ namespace App.Menu
 					}
 					else
 					{
-						if (cs4.a() == NetworkCommand.ErrorCodes.ERROR_SEASONOVER)
+						if (cs4.GetErrorCode() == NetworkCommand.ErrorCodes.ERROR_SEASONOVER)
 						{
 							ButtonTournament.a(false);
 						}
@@ -467,7 +467,7 @@ namespace App.Menu
 			PanelToggle dialogService = this.AddMenuAnimator(this.ButtonToggleUserMenu, this.CanvasSubUserMenu, this.ImageUserUp, null, null);
 			this.trackSelectionControl = new SwipeAnimator(this.CanvasTrackSwipe, AnimatorBase.SwipeAxis.Horizontal);
 			this.trackSelectionControl.OnPageChanged = new Action<int, int>(this.OnTrackChanged);
-			xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().VX;
+			xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
 			if (!xmlGameEdition.DressCustomization)
 			{
 				this.ButtonAvatar.aAZ = false;
@@ -587,7 +587,7 @@ namespace App.Menu
 			this.gameMode = xmlGameUserConfig.GameMode;
 			flag = !State.GetState<UserConfigState>().GetConfig().TrackActivation.HasXml;
 			flag2 = State.GetState<ModeMenu>().CompetitionRanks == null;
-			string id = State.GetState<EditionState>().VX.Id;
+			string id = State.GetState<EditionState>().Edition.Id;
 			bool flag3 = false;
 			if (flag2 && !State.GetState<ProfileManager>().GetConfig().IsDefaultProfile)
 			{
@@ -745,7 +745,7 @@ namespace App.Menu
 			text3 = text3.Replace("%product%", State.GetState<AppConfigLoader>().MY.ProductIdentifier);
 			text3 = text3.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			text3 = text3.Replace("%device%", DeviceInfo.b());
-			text3 = text3.Replace("%version%", State.GetState<UpdateManager>().b().ToString());
+			text3 = text3.Replace("%version%", State.GetState<UpdateManager>().GetMainBundleVersion().ToString());
 			text3 = WWW.EscapeURL(text3);
 			text2 = WWW.EscapeURL(text2);
 			text3 = text3.Replace("+", "%20");
@@ -842,7 +842,7 @@ namespace App.Menu
 		private string FormatDate(DateTime dt)
 		{
 			string language = State.GetState<UserConfigState>().GetConfig().Language;
-			string culture = State.GetState<EditionState>().VX.Culture;
+			string culture = State.GetState<EditionState>().Edition.Culture;
 			CultureInfo p = LocalizationInfo.A(culture, language);
 			return dt.ToString("g", p);
 		}
@@ -858,7 +858,7 @@ namespace App.Menu
 			{
 				if (this.lastSelectedButton == this.ButtonTournament)
 				{
-					int seasonId = State.GetState<EditionState>().b(this.selectedTrack.TrackName);
+					int seasonId = State.GetState<EditionState>().GetTrackId(this.selectedTrack.TrackName);
 					GameMode gameMode = State.GetState<UserConfigState>().GetConfig().GameMode;
 					State.GetState<NetworkTransferState>().AddCommand(new StartTournamentModeRequest(null, seasonId, gameMode));
 					this.AddChild<NetworkTransferState>();
@@ -876,7 +876,7 @@ namespace App.Menu
 			for (int i = this.entries.Length - 1; i >= 0; i--)
 			{
 				XmlTrackActivatorEntry entry = this.entries[i];
-				List<XmlAppTrack> tracks = State.GetState<EditionState>().VX.GetTracks();
+				List<XmlAppTrack> tracks = State.GetState<EditionState>().Edition.GetTracks();
 				bool flag = tracks.Any((XmlAppTrack t) => t.Id == entry.TrackId && !t.IsPremium && !t.IsBonus);
 				if (flag && entry.RaceClass == (int)this.gameMode)
 				{
@@ -899,7 +899,7 @@ namespace App.Menu
 
 			if (num >= 0)
 			{
-				return State.GetState<EditionState>().A(this.entries[num].TrackId);
+				return State.GetState<EditionState>().GetTrackName(this.entries[num].TrackId);
 			}
 
 			return string.Empty;
@@ -935,7 +935,7 @@ namespace App.Menu
 					{
 						xmlUserConfig.RaceType = (int)RaceType.TOURNAMENT;
 						xmlUserConfig.Weather = this.tournamentEntry.Points;
-						xmlUserConfig.TrackName = State.GetState<EditionState>().A(this.tournamentEntry.Entries);
+						xmlUserConfig.TrackName = State.GetState<EditionState>().GetTrackName(this.tournamentEntry.Entries);
 						this.tournamentEntry = null;
 					}
 				}
@@ -947,7 +947,7 @@ namespace App.Menu
 
 		private void CreateTrackEntries()
 		{
-			List<XmlAppTrack> tracks = State.GetState<EditionState>().VX.GetTracks();
+			List<XmlAppTrack> tracks = State.GetState<EditionState>().Edition.GetTracks();
 			this.trackselection = new List<TrackEntry>();
 			Magic.Gui.Unity.Controls.Control canvas = this.F();
 			Magic.Gui.Unity.Controls.Canvas canvas2 = canvas.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasTrack");
@@ -1123,9 +1123,9 @@ namespace App.Menu
 				if (controlById3 != null)
 				{
 					CompetitionRank rank = this.selectedTrack.CompetitionRank;
-					if (rank != null && rank.ws > 0 && rank.wS > 0)
+					if (rank != null && rank.Time > 0 && rank.Position > 0)
 					{
-						int ws = rank.ws;
+						int ws = rank.Time;
 						float num = (float)ws / 1000f;
 						int num2 = (int)(num / 60f);
 						num -= (float)(num2 * 60);
@@ -1135,7 +1135,7 @@ namespace App.Menu
 							":",
 							num.ToString("00.000")
 						});
-						string text4 = "(" + rank.wS + ".)";
+						string text4 = "(" + rank.Position + ".)";
 						controlById3.A(text3 + " " + text4);
 					}
 					else
@@ -1183,7 +1183,7 @@ namespace App.Menu
 				if (this.selectedTrack.TournamentEntry != null && this.selectedTrack.TournamentState == StartTournamentModeRequest.TournamentState.ISRUNNING)
 				{
 					bool flag = System.DateTime.Now > this.selectedTrack.TournamentEntry.LocalStartDate && System.DateTime.Now < this.selectedTrack.TournamentEntry.LocalEndDate;
-					bool flag2 = this.selectedTrack.CompetitionRank != null && this.selectedTrack.CompetitionRank.wR;
+					bool flag2 = this.selectedTrack.CompetitionRank != null && this.selectedTrack.CompetitionRank.IsAvailable;
 					bool flag3 = this.selectedTrack.TrackId == this.selectedTrack.TournamentEntry.TrackId;
 					if (flag && flag2 && flag3)
 					{
@@ -1277,7 +1277,7 @@ namespace App.Menu
 						competitionRanks.TryGetValue(container.TournamentEntry.Id, out container.CompetitionRank);
 					}
 
-					container.IsQualified = (container.CompetitionRank != null && container.CompetitionRank.wR);
+					container.IsQualified = (container.CompetitionRank != null && container.CompetitionRank.IsAvailable);
 				}
 			}
 		}

@@ -84,7 +84,7 @@ namespace App.Menus
 			NetworkTransferState transferState = child as NetworkTransferState;
 			if (transferState != null && !transferState.IsConnecting())
 			{
-				if (transferState.Commands.a() == 0)
+				if (transferState.Commands.GetCommandCount() == 0)
 				{
 					GameLog.B("login successful", null);
 					this.CurrentStep = ValidationStep.Requesting;
@@ -94,7 +94,7 @@ namespace App.Menus
 					Ef uncheckedGames = transferState.GetCommand<Ef>();
 					if (uncheckedGames != null)
 					{
-						if (uncheckedGames.E())
+						if (uncheckedGames.HasError())
 						{
 							GameLog.B("getuncheckedgames returned an error", null);
 						}
@@ -114,7 +114,7 @@ namespace App.Menus
 					CheckedGameMessage checkedGame = transferState.GetCommand<CheckedGameMessage>();
 					if (checkedGame != null)
 					{
-						if (checkedGame.E())
+						if (checkedGame.HasError())
 						{
 							GameLog.a("commandsetcheckedgame failed", null);
 						}
@@ -201,7 +201,7 @@ namespace App.Menus
 					return;
 				}
 			}
-			this.SetAttempts(State.GetState<EditionState>().b(this.TrackName));
+			this.SetAttempts(State.GetState<EditionState>().GetTrackId(this.TrackName));
 			this.PlayerPosition = 0;
 			string msgComplete = string.Concat(new object[]
 			{

@@ -19,8 +19,8 @@ namespace App.Menus {
             F().a();
             ButtonBack.Clicked = OnBackClicked;
             string revision = GetState<b.AppConfigLoader>().MW.SvnRevision;
-            if (GetState<App.Ipc.UpdateManager>().J()) {
-                revision = revision + " v" + GetState<App.Ipc.UpdateManager>().b();
+            if (GetState<App.Ipc.UpdateManager>().HasVersion()) {
+                revision = revision + " v" + GetState<App.Ipc.UpdateManager>().GetMainBundleVersion();
             }
 
             TextRevision.A(revision);

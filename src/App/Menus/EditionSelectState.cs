@@ -26,12 +26,12 @@ namespace App.Menus
 					text = xmlProjectSectionGame.BsStartupEdition;
 				}
 			}
-			string[] editions = ((XmlGameSettings)State.GetState<EditionState>().Mx).Editions;
+			string[] editions = ((XmlGameSettings)State.GetState<EditionState>().GameSettings).Editions;
 			if (string.IsNullOrEmpty(text) && editions != null && editions.Length > 0)
 			{
 				text = editions[0];
 			}
-			State.GetState<EditionState>().C(text);
+			State.GetState<EditionState>().SelectEdition(text);
 		}
 	}
 }

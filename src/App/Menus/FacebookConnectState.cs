@@ -29,7 +29,7 @@ namespace App.Menus {
             if (session != null) {
                 if (!session.IsConnecting()) {
                     var request = session.GetCommand<FacebookConnectRequest>();
-                    if (request != null && !request.E()) {
+                    if (request != null && !request.HasError()) {
                         XmlProfile profile = GetState<ProfileManager>().GetConfig();
                         profile.Player.SocialNetworkType = 2;
                         profile.Player.SocialId = request.GetFacebookId();

@@ -70,7 +70,7 @@ namespace App.Menus
 					if (!transferState.IsConnecting())
 					{
 						UpdateFriendRankingRequest commandELEMENT = transferState.GetCommand<UpdateFriendRankingRequest>();
-						if (commandELEMENT != null && !commandELEMENT.E())
+						if (commandELEMENT != null && !commandELEMENT.HasError())
 						{
 							this.FriendList = commandELEMENT.SecondaryRankings;
 							this.OnConfirmed();

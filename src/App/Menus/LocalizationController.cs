@@ -30,7 +30,7 @@ namespace App.Menus
 			base.OnEnable2();
 			this.AddChild<EditionSelectState>();
 			ControlNode.f().AddChild(State.GetState<NativeToolsPluginManager>());
-			this.b("Ads_" + State.GetState<EditionState>().VX.Id);
+			this.b("Ads_" + State.GetState<EditionState>().Edition.Id);
 			this.b("Ads_Tracks");
 		}
 
@@ -42,7 +42,7 @@ namespace App.Menus
 			}
 			CultureInfo cultureInfo = new CultureInfo("en-GB");
 			CultureInfo cultureInfo2 = null;
-			string culture = State.GetState<EditionState>().VX.Culture;
+			string culture = State.GetState<EditionState>().Edition.Culture;
 			if (!string.IsNullOrEmpty(culture))
 			{
 				try
@@ -70,10 +70,10 @@ namespace App.Menus
 				return;
 			}
 			string systemCulture = LocalizationInfo.A();
-			string[] languages = State.GetState<EditionState>().VX.Languages;
+			string[] languages = State.GetState<EditionState>().Edition.Languages;
 			if (languages.Length == 0)
 			{
-				GameLog.a("UserConfigManager: no languages defined for edition " + State.GetState<EditionState>().VX, null);
+				GameLog.a("UserConfigManager: no languages defined for edition " + State.GetState<EditionState>().Edition, null);
 				return;
 			}
 			SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;

@@ -59,9 +59,9 @@ namespace App.Menus {
                 if (!session.IsConnecting()) {
                     var protocol = GetState<NetworkTransferState>().Request;
                     var profile = GetState<ProfileManager>().SelectProfile(protocol.Nickname, protocol.Password);
-                    profile.Player.SocialId = protocol.ServerToken;
-                    profile.Player.SocialNetworkType = protocol.ServerSequence;
-                    profile.Player.SocialName = protocol.ServerHost;
+                    profile.Player.SocialId = protocol.SocialId;
+                    profile.Player.SocialNetworkType = protocol.SocialNetworkType;
+                    profile.Player.SocialName = protocol.SocialName;
                     if (!profile.IsDefaultProfile) {
                         if (profile.Controls.OnlineSaved == false) {
                             session.AddCommand(new ProfileDataCommand(Property.CONTROLS, profile.Controls.ToString()));

@@ -67,7 +67,7 @@ namespace App.Menus
                 XQ = ((TextControl) this.TextInputPostcode).D(),
                 XL = new bool?(this.RadioButtonGenderM.D()),
                 XM = new int?(profile.Player.Location),
-                Xh = State.GetState<EditionState>().VX.Id,
+                Xh = State.GetState<EditionState>().Edition.Id,
                 Xl = userConfig.Language,
                 Xj = DeviceInfo.C(),
                 Xk = GameLog.E(),

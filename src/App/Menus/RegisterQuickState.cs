@@ -54,7 +54,7 @@ namespace App.Menus
                 Xi = this.ResolvePassword(),
                 XI = ((TextControl) this.TextInputEmail).D(),
                 XM = new int?(profile.Player.Location),
-                Xh = State.GetState<EditionState>().VX.Id,
+                Xh = State.GetState<EditionState>().Edition.Id,
                 Xl = userConfig.Language,
                 Xj = DeviceInfo.C(),
                 Xk = GameLog.E(),

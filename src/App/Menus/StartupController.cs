@@ -36,7 +36,7 @@ namespace App.Menus
 				if (versionHash.Length > 0 && versionHash != "OK")
 				{
 					GameLog.B("got versionhash " + versionHash, null);
-					State.GetState<EditionState>().A(true);
+					State.GetState<EditionState>().SetUpdateRequired(true);
 				}
 				else
 				{
@@ -48,7 +48,7 @@ namespace App.Menus
 			this.ApplyAudioSettings();
 			ControlNode.f().AddChild(State.GetState<ChannelManager>());
 			ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
-			State.GetState<AssetReplacementManager>().Edition = State.GetState<EditionState>().VX.Id;
+			State.GetState<AssetReplacementManager>().Edition = State.GetState<EditionState>().Edition.Id;
 			Magic.Gui.Unity.Reader.GuiReader.A(new Func<State, XmlNode, Magic.Gui.Unity.Controls.Control>(AdImage.Create));
 			State.GetState<ModeMenu>().GotoModePlayAction = new Action(this.OpenPlayMode);
 			State.GetState<RaceStartState>().LoadCompleted = new Action(this.OpenModeMenu);
@@ -176,12 +176,12 @@ namespace App.Menus
 		{
 			XmlUserConfig userConfig = State.GetState<UserConfigState>().GetConfig();
 			EditionState editionState = State.GetState<EditionState>();
-			XmlAppEdition edition = editionState.VX;
+			XmlAppEdition edition = editionState.Edition;
 			Localizer.b();
 			Localizer.A("language", userConfig.Language);
 			Localizer.A("edition", edition.Id);
 			Localizer.A("platform", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-			Localizer.A("package", editionState.D());
+			Localizer.A("package", editionState.GetTemplateId());
 		}
 	}
 }

@@ -8,17 +8,5 @@ namespace App.Services
 		public int Time;
 		public int Position;
 		public bool HideTime;
-		public bool wR
-		{
-			get { return IsAvailable; }
-		}
-		public int ws
-		{
-			get { return Time; }
-		}
-		public int wS
-		{
-			get { return Position; }
-		}
 	}
 }

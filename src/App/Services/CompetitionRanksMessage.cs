@@ -6,7 +6,7 @@ namespace App.Services
 	// competitionranks: the player's standing per tournament, ((id,qualified,best ms,rank),...).
 	public class CompetitionRanksMessage : NetworkCommand
 	{
-		public Dictionary<int, CompetitionRank> wp = new Dictionary<int, CompetitionRank>();
+		public Dictionary<int, CompetitionRank> Ranks = new Dictionary<int, CompetitionRank>();
 
 		public CompetitionRanksMessage(State owner) : base(owner, "competitionranks")
 		{
@@ -20,7 +20,7 @@ namespace App.Services
 				rank.IsAvailable = values.ReadInt() == 1;
 				rank.Time = values.ReadInt();
 				rank.Position = values.ReadInt();
-				wp[rank.Edition] = rank;
+				Ranks[rank.Edition] = rank;
 			});
 		}
 	}

@@ -18,15 +18,15 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      if (E())
+	      if (HasError())
 	      {
-	         GameLog.F("error: " + a().ToString());
+	         GameLog.F("error: " + GetErrorCode().ToString());
 	
-	         if (a() == ErrorCodes.ERROR_GROUP_EXISTS)
+	         if (GetErrorCode() == ErrorCodes.ERROR_GROUP_EXISTS)
 	         {
 	            GameLog.F("set group exists");
 	            GroupAlreadyExists = true;
-	            A(ErrorCodes.ERROR_OK);
+	            SetErrorCode(ErrorCodes.ERROR_OK);
 	            return true;
 	         }
 	

@@ -36,7 +36,7 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      return !E();
+	      return !HasError();
 	   }
 	}
 }

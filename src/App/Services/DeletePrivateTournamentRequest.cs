@@ -13,7 +13,7 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      return !E();
+	      return !HasError();
 	   }
 	}
 }

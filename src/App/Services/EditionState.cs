@@ -14,54 +14,46 @@ namespace App.Services
 		{
 			get { return edition; }
 		}
-		public XmlAppEdition VX
-		{
-			get { return edition; }
-		}
-		public XmlAppEdition Xml
-		{
-			get { return edition; }
-		}
 
-		public XmlGameSettingsBase Mx
+		public XmlGameSettingsBase GameSettings
 		{
 			get { return MY.GameSettings; }
 		}
 
 		// selects the edition
-		public void C(string id)
+		public void SelectEdition(string id)
 		{
 			edition = ConfigApp.Get<XmlAppSectionEditions>().GetEdition(id);
 			GameLog.B(LogCat.STATE, "edition: " + id);
 		}
 
 		// a newer main bundle is out (the launcher's version hash)
-		public void A(bool updateRequired)
+		public void SetUpdateRequired(bool updateRequired)
 		{
 			UpdateRequired = updateRequired;
 		}
 
 		// the package id
-		public string D()
+		public string GetTemplateId()
 		{
 			return MY.TemplateId;
 		}
 
 		// the client version told to the game server
-		public string E()
+		public string GetClientVersion()
 		{
 			return MW.MainBundleVersion.ToString();
 		}
 
 		// the id of the edition's track; -1 for none
-		public int b(string trackName)
+		public int GetTrackId(string trackName)
 		{
 			XmlAppTrack track = edition.GetTrack(trackName);
 			return track != null ? track.Id : -1;
 		}
 
 		// the name of the edition's track with the id
-		public string A(int trackId)
+		public string GetTrackName(int trackId)
 		{
 			return edition.GetTracks().Where(t => t.Id == trackId).Select(t => t.Name).FirstOrDefault();
 		}

@@ -14,7 +14,7 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      return !E();
+	      return !HasError();
 	   }
 	}
 }

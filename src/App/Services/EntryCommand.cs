@@ -25,7 +25,7 @@ namespace App.Services
 		public override bool Execute()
 		{
 			int seconds;
-			if (E() || !A(0, out EntryId) || !A(1, out seconds)) {
+			if (HasError() || !GetField(0, out EntryId) || !GetField(1, out seconds)) {
 				return false;
 			}
 			TimeLimit = seconds;

@@ -44,7 +44,7 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      return !E();
+	      return !HasError();
 	   }
 	}
 }

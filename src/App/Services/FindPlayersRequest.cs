@@ -55,16 +55,16 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      if (E())
+	      if (HasError())
 	      {
 	         return false;
 	      }
 	
-	      int count = D();
+	      int count = GetFieldCount();
 	      if (count > 0)
 	      {
 	         string data;
-	         A(0, out data);
+	         GetField(0, out data);
 	         DelimitedReader reader = new DelimitedReader(ref data);
 	         while (reader.HasMore())
 	         {

@@ -17,11 +17,11 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      if (!E())
+	      if (!HasError())
 	      {
 	         Achievements = new List<AchievementConfigEntry>();
 	         string values;
-	         A("0", out values);
+	         GetField("0", out values);
 	         GameLog.F("values: " + values);
 	         System.Text.RegularExpressions.MatchCollection matches = Regex.Matches(values, "\\(([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*)\\)");
 	         foreach (System.Text.RegularExpressions.GroupCollection groups in matches.Cast<Match>().Select(delegate(Match match)

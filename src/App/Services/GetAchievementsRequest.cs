@@ -24,15 +24,15 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      if (!E())
+	      if (!HasError())
 	      {
-	         A("0", out RawVersion);
+	         GetField("0", out RawVersion);
 	         string pairData;
-	         A("1", out pairData);
+	         GetField("1", out pairData);
 	         string levelData;
-	         A("2", out levelData);
+	         GetField("2", out levelData);
 	         string weatherData;
-	         A("3", out weatherData);
+	         GetField("3", out weatherData);
 	         PairEntries = new List<PairEntry>();
 	         LevelEntries = new List<LevelEntry>();
 	         WeatherEntries = new List<WeatherEntry>();

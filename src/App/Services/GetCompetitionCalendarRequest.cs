@@ -20,19 +20,19 @@ namespace App.Services
 	
 	   public override bool Execute()
 	   {
-	      if (!E())
+	      if (!HasError())
 	      {
-	         int count = D();
+	         int count = GetFieldCount();
 	         if (count > 2)
 	         {
 	            string startText;
-	            A(0, out startText);
+	            GetField(0, out startText);
 	            long startMillis = long.Parse(startText);
 	            GetCompetitionCalendarRequest self = this;
 	            System.DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
 	            self.StartDate = epoch.AddMilliseconds((double)startMillis).ToLocalTime();
 	            ClientTime = GameLog.g();
-	            A(1, out EditionName);
+	            GetField(1, out EditionName);
 	         }
 	
 	         return true;

@@ -37,23 +37,15 @@ namespace App.Services
 			A("tournamentid", tournamentId);
 			A("private", isPrivate ? 1 : 0);
 		}
-		public string Identifier
-		{
-			get { return GhostData; }
-		}
-		public List<VehicleSettingsGroup.ParticipantEntry> PlayerData
-		{
-			get { return Entries; }
-		}
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
 			string entries;
-			A(0, out GhostData);
-			A(1, out entries);
+			GetField(0, out GhostData);
+			GetField(1, out entries);
 			Entries = VehicleSettingsGroup.ParticipantEntry.ReadList(entries ?? string.Empty);
 			return Entries != null;
 		}

@@ -63,7 +63,7 @@ namespace App.Services
 	   {
 	      state.c(true);
 	      Toggle();
-	      state.Scheduler.A(delegate
+	      state.Scheduler.ScheduleSeconds(delegate
 	      {
 	         state.c(false);
 	         state.AddChild<T>();
@@ -96,7 +96,7 @@ namespace App.Services
 	   {
 	      state.c(true);
 	      Toggle();
-	      state.Scheduler.A(delegate
+	      state.Scheduler.ScheduleSeconds(delegate
 	      {
 	         state.c(false);
 	         state.ChangeState<T>();
@@ -108,7 +108,7 @@ namespace App.Services
 	      state.c(true);
 	      if (TryToggle())
 	      {
-	         state.Scheduler.A(delegate
+	         state.Scheduler.ScheduleSeconds(delegate
 	         {
 	            state.c(false);
 	            callback();
@@ -120,9 +120,6 @@ namespace App.Services
 	         callback();
 	      }
 	   }
-	   public void A(State state, Action callback) { ShowThen(state, callback); }
-	   public void Play(State state, Action callback) { ShowThen(state, callback); }
-	   public bool A() { return IsHidden(); }
 
 	   public void Update(bool force)
 	   {

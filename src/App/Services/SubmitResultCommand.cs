@@ -30,15 +30,15 @@ namespace App.Services
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
 			string messages, competitions, ranks;
-			A(0, out BonusCode);
-			A(1, out messages);
-			A(2, out BestTimeMessage);
-			A(3, out competitions);
-			A(4, out ranks);
+			GetField(0, out BonusCode);
+			GetField(1, out messages);
+			GetField(2, out BestTimeMessage);
+			GetField(3, out competitions);
+			GetField(4, out ranks);
 			DelimitedReader reader = new DelimitedReader(ref messages);
 			while (reader.HasMore()) {
 				BonusMessages.Add(reader.ReadToken());

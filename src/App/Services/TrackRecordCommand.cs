@@ -12,13 +12,5 @@ namespace App.Services
 		public TrackRecordCommand(State owner, int tournamentId, bool isPrivate) : base(owner, tournamentId, isPrivate)
 		{
 		}
-		public int Record
-		{
-			get { return EntryId; }
-		}
-		public float Settings
-		{
-			get { return TimeLimit; }
-		}
 	}
 }

@@ -38,13 +38,8 @@ namespace App.Services
 				get { return Nickname; }
 				set { Nickname = value; }
 			}
-			public int Wo
-			{
-				get { return Time; }
-				set { Time = value; }
-			}
 
-			public bool A(string text)
+			public bool Parse(string text)
 			{
 				DelimitedReader reader = new DelimitedReader(ref text);
 				try {
@@ -68,7 +63,7 @@ namespace App.Services
 				DelimitedReader reader = new DelimitedReader(ref text);
 				while (reader.HasMore()) {
 					ParticipantEntry entry = new ParticipantEntry();
-					if (!entry.A(reader.ReadToken())) {
+					if (!entry.Parse(reader.ReadToken())) {
 						return null;
 					}
 					list.Add(entry);
@@ -98,12 +93,12 @@ namespace App.Services
 
 		public override bool Execute()
 		{
-			if (E()) {
+			if (HasError()) {
 				return false;
 			}
 			string online, other;
-			A(0, out online);
-			A(1, out other);
+			GetField(0, out online);
+			GetField(1, out other);
 			OnlineRanks = ParticipantEntry.ReadList(online ?? string.Empty);
 			OtherRanks = ParticipantEntry.ReadList(other ?? string.Empty);
 			return OnlineRanks != null && OtherRanks != null;

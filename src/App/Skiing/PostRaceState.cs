@@ -17,14 +17,14 @@ namespace App.Skiing
 				GhostSettings command = networkTransfer.GetCommand<GhostSettings>();
 				if (command != null)
 				{
-					raceState.RequestTrack(command.Identifier);
+					raceState.RequestTrack(command.GhostData);
 					raceState.GetTrackName();
-					raceState.PendingEntries = command.PlayerData;
+					raceState.PendingEntries = command.Entries;
 				}
 				TrackRecordCommand command2 = networkTransfer.GetCommand<TrackRecordCommand>();
 				if (command2 != null)
 				{
-					raceState.Initialize(command2.Record, command2.Settings);
+					raceState.Initialize(command2.EntryId, command2.TimeLimit);
 					ProceedWithAssetsReallocation();
 					return;
 				}

@@ -47,7 +47,7 @@ namespace App.Skiing {
                 return;
             }
             entry.Wm = raceData.Environment.Value;
-            entry.Wo = raceData.FinalTime;
+            entry.Time = raceData.FinalTime;
         }
     }
 }

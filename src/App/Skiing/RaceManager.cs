@@ -121,7 +121,7 @@ namespace App.Skiing
 			name += GetSkiers().Count;
 			bool isPlayer = !isGhost;
 
-			XmlAppTrack xmlTrack = State.GetState<App.Services.EditionState>().Xml.GetTrack(trackId);
+			XmlAppTrack xmlTrack = State.GetState<App.Services.EditionState>().Edition.GetTrack(trackId);
 			XmlAppTrackAirfriction[] airfrictions = xmlTrack.Airfrictions;
 			SkierController skier = new SkierController("SkierModel", name, GetClock(), raceData, weather, gameMode, this, isPlayer, airfrictions);
 			if (isGhost)
@@ -234,7 +234,7 @@ namespace App.Skiing
             m_smoothLookAt = CameraRig.GetComponent<SmoothLookAtGame>();
             CameraRig.GetComponentInChildren<Camera>().enabled = true;
             StartDistance = 0.0f;
-            XmlAppTrack xmlTrack = State.GetState<App.Services.EditionState>().Xml.GetTrack(TrackId);
+            XmlAppTrack xmlTrack = State.GetState<App.Services.EditionState>().Edition.GetTrack(TrackId);
             if (xmlTrack != null)
             {
                 StartDistance = xmlTrack.SplineStartPos;

@@ -62,7 +62,7 @@ namespace App.Skiing {
 
         protected override void InitializeMenu()
         {
-            XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().VX;
+            XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionState>().Edition;
             if (xmlGameEdition.DressCustomization) {
                 base.InitializeMenu();
                 this.CanvasSubMenuNoAvatar.aAZ = false;

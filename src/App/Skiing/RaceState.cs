@@ -78,7 +78,7 @@ namespace App.Skiing
             ProfileFields profileFields = new ProfileFields();
             ProfileManager profileManager = State.GetState<ProfileManager>();
             profileFields.Value = profileManager.GetConfig().Player.Nickname;
-            profileFields.Name = State.GetState<EditionState>().VX.Id;
+            profileFields.Name = State.GetState<EditionState>().Edition.Id;
             profileFields.Version = profileManager.GetConfig().Player.Location;
             DressData dress = new DressData(profileManager.GetConfig().Settings);
             RaceSettings settings = new RaceSettings(base.GetGameMode(), base.GetTrackName(), base.GetWeather());
@@ -183,7 +183,7 @@ namespace App.Skiing
 
             SetTrackName(config.TrackName);
 
-            Laps = State.GetState<EditionState>().b(base.GetTrackName());
+            Laps = State.GetState<EditionState>().GetTrackId(base.GetTrackName());
 
             base.SetWeather((Magic.Game.Common.User.Weather)config.Weather);
             base.SetRaceType((RaceType)config.RaceType);
@@ -613,7 +613,7 @@ namespace App.Skiing
         {
             string sign = time >= 0 ? "+" : "-";
 
-            time = (int)MathUtil.A(time);
+            time = (int)MathUtil.Abs(time);
 
             float seconds = time / 1000.0f;
             int minutes = (int)(seconds / 60);

@@ -103,7 +103,7 @@ namespace App.Skiing {
         float angle = vec2.Normalize() * fixedDeltaTime;
         Matrix3 quaternion = Matrix3.FromAxisAngle(vec2, angle);
         LocalInertia = quaternion * LocalInertia;
-        if (MathUtil.d(LocalInertia.Determinant() - 1f) > 0.029999999329447746)
+        if (MathUtil.Abs(LocalInertia.Determinant() - 1f) > 0.029999999329447746)
           LocalInertia.Orthonormalize();
       }
       InvLocalInertia = LocalInertia.Transpose();

@@ -14,10 +14,10 @@ namespace App.Skiing {
     }
     public SignedLine(ParameterRange normal, ParameterRange point) {
       this.normal = normal;
-      offset = ParameterRange.B(normal, point);
+      offset = ParameterRange.Dot(normal, point);
     }
     public float SignedDistance(ParameterRange point) {
-      float num = ParameterRange.B(normal, point) - offset;
+      float num = ParameterRange.Dot(normal, point) - offset;
       return num;
     }
     public int SideOf(ParameterRange point) {

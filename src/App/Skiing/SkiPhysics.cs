@@ -158,7 +158,7 @@ namespace App.Skiing
 
             speed = 0f;
             velocity = Vector3F.ZeroVector;
-            playerDirection = Basis3.a(orientation).a(2);
+            playerDirection = Basis3.FromQuaternion(orientation).GetColumn(2);
             airDirection = playerDirection;
             UpdateRotation();
         }
@@ -282,12 +282,12 @@ namespace App.Skiing
                     flatDirection.Normalize();
 
                     float angle =
-                       MathUtil.a(Vector3F.Dot(flatDirection, Vector3F.RightVector));
+                       MathUtil.Acos(Vector3F.Dot(flatDirection, Vector3F.RightVector));
                     if (flatDirection.Z < 0) {
                         angle = (6.2831855f) - angle;
                     }
-                    var basis = Basis3.A(groundNormal, angle);
-                    playerDirection = basis.a(0);
+                    var basis = Basis3.FromAxisAngle(groundNormal, angle);
+                    playerDirection = basis.GetColumn(0);
                 }
             }
 
@@ -376,7 +376,7 @@ namespace App.Skiing
             sideDirection = side;
             var basis = new Basis3(ref side, ref up, ref forward, false);
 
-            rotation = Quaternion2.A(basis);
+            rotation = Quaternion2.FromBasis(basis);
         }
 
         ///	\~english
@@ -462,8 +462,8 @@ namespace App.Skiing
             float accelCos = Vector3F.Dot(slopeDown, playerDirection);
             float steepness = -slopeDown.Y;
             float forwardSteep = accelCos * steepness;
-            float sinCarve = MathUtil.g(SteerRate);
-            float cosCarve = MathUtil.c(SteerRate);
+            float sinCarve = MathUtil.Sin(SteerRate);
+            float cosCarve = MathUtil.Cos(SteerRate);
             carve = forwardSteep * sinCarve;
             if (DebugLogging) {
                 GameLog.B(
@@ -584,13 +584,13 @@ namespace App.Skiing
         {
             if (asColumns)
             {
-                Elements[0] = first.A(0); Elements[1] = second.A(0);
-                Elements[2] = first.A(1); Elements[3] = second.A(1);
+                Elements[0] = first.Get(0); Elements[1] = second.Get(0);
+                Elements[2] = first.Get(1); Elements[3] = second.Get(1);
             }
             else
             {
-                Elements[0] = first.A(0); Elements[1] = first.A(1);
-                Elements[2] = second.A(0); Elements[3] = second.A(1);
+                Elements[0] = first.Get(0); Elements[1] = first.Get(1);
+                Elements[2] = second.Get(0); Elements[3] = second.Get(1);
             }
         }
 
@@ -598,13 +598,13 @@ namespace App.Skiing
         {
             if (asColumns)
             {
-                Elements[0] = vectors[0].A(0); Elements[1] = vectors[1].A(0);
-                Elements[2] = vectors[0].A(1); Elements[3] = vectors[1].A(1);
+                Elements[0] = vectors[0].Get(0); Elements[1] = vectors[1].Get(0);
+                Elements[2] = vectors[0].Get(1); Elements[3] = vectors[1].Get(1);
             }
             else
             {
-                Elements[0] = vectors[0].A(0); Elements[1] = vectors[0].A(1);
-                Elements[2] = vectors[1].A(0); Elements[3] = vectors[1].A(1);
+                Elements[0] = vectors[0].Get(0); Elements[1] = vectors[0].Get(1);
+                Elements[2] = vectors[1].Get(0); Elements[3] = vectors[1].Get(1);
             }
         }
 
@@ -625,8 +625,8 @@ namespace App.Skiing
 
         public void SetRotation(float angle)
         {
-            Elements[0] = MathUtil.c(angle);
-            Elements[2] = MathUtil.g(angle);
+            Elements[0] = MathUtil.Cos(angle);
+            Elements[2] = MathUtil.Sin(angle);
             Elements[1] = -Elements[2];
             Elements[3] = Elements[0];
         }
@@ -634,7 +634,7 @@ namespace App.Skiing
         public ParameterRange GetColumn(int column)
         {
             ParameterRange result = new ParameterRange();
-            for (int i = 0, j = column; i < 2; i++, j += 2) { result.A(i, Elements[j]); }
+            for (int i = 0, j = column; i < 2; i++, j += 2) { result.Set(i, Elements[j]); }
             return result;
         }
 
@@ -654,7 +654,7 @@ namespace App.Skiing
         public ParameterRange GetRow(int row)
         {
             ParameterRange result = new ParameterRange();
-            for (int i = 0, j = 2 * row; i < 2; i++, j++) { result.A(i, Elements[j]); }
+            for (int i = 0, j = 2 * row; i < 2; i++, j++) { result.Set(i, Elements[j]); }
             return result;
         }
 
@@ -663,7 +663,7 @@ namespace App.Skiing
             Matrix2 result = new Matrix2(true);
             float determinant = Elements[0] * Elements[3] - Elements[1] * Elements[2];
 
-            if (MathUtil.d(determinant) > 1.1920929e-12f)
+            if (MathUtil.Abs(determinant) > 1.1920929e-12f)
             {
                 float inverseDeterminant = 1.0F / determinant;
                 result.Elements[Index(0, 0)] = Elements[3] * inverseDeterminant;
@@ -699,10 +699,10 @@ namespace App.Skiing
 
         public void SetOuterProduct(ParameterRange first, ParameterRange second)
         {
-            Elements[0] = first.A(0) * second.A(0);
-            Elements[1] = first.A(0) * second.A(1);
-            Elements[2] = first.A(1) * second.A(0);
-            Elements[3] = first.A(1) * second.A(1);
+            Elements[0] = first.Get(0) * second.Get(0);
+            Elements[1] = first.Get(0) * second.Get(1);
+            Elements[2] = first.Get(1) * second.Get(0);
+            Elements[3] = first.Get(1) * second.Get(1);
         }
 
         public void Reset()
@@ -712,12 +712,12 @@ namespace App.Skiing
 
         public void SetColumn(int column, ParameterRange vector)
         {
-            for (int i = 0, j = column; i < 2; i++, j += 2) { Elements[j] = vector.A(i); }
+            for (int i = 0, j = column; i < 2; i++, j += 2) { Elements[j] = vector.Get(i); }
         }
 
         public void SetRow(int row, ParameterRange vector)
         {
-            for (int i = 0, j = 2 * row; i < 2; i++, j++) { Elements[j] = vector.A(i); }
+            for (int i = 0, j = 2 * row; i < 2; i++, j++) { Elements[j] = vector.Get(i); }
         }
 
         static int Index(int row, int column) {
@@ -729,11 +729,11 @@ namespace App.Skiing
             ParameterRange result = new ParameterRange();
             for (int i = 0; i < 2; i++)
             {
-                result.A(i, 0.0F);
+                result.Set(i, 0.0F);
                 for (int j = 0; j < 2; j++)
                 {
-                    float current = result.A(i);
-                    result.A(i, current + matrix.Elements[Index(i, j)] * vector.A(j));
+                    float current = result.Get(i);
+                    result.Set(i, current + matrix.Elements[Index(i, j)] * vector.Get(j));
                 }
             }
             return result;
@@ -820,8 +820,8 @@ namespace App.Skiing
 
         static public Matrix3 FromAxisAngle(Vector3F axis, float angle)
         {
-            float cos = MathUtil.c(angle);
-            float sin = MathUtil.g(angle);
+            float cos = MathUtil.Cos(angle);
+            float sin = MathUtil.Sin(angle);
             float omc = 1.0f - cos;
 
             float xx = axis.X * axis.X;
@@ -875,13 +875,13 @@ namespace App.Skiing
             float trace = Get(0, 0) + Get(1, 1) + Get(2, 2);
             if (trace > 0)
             {
-                float s = MathUtil.H(trace + 1);
-                result.Uf = s * 0.5f;
+                float s = MathUtil.Sqrt(trace + 1);
+                result.W = s * 0.5f;
                 s = 0.5f / s;
 
-                result.UG = (Get(1, 2) - Get(2, 1)) * s;
-                result.Ug = (Get(2, 0) - Get(0, 2)) * s;
-                result.UH = (Get(0, 1) - Get(1, 0)) * s;
+                result.X = (Get(1, 2) - Get(2, 1)) * s;
+                result.Y = (Get(2, 0) - Get(0, 2)) * s;
+                result.Z = (Get(0, 1) - Get(1, 0)) * s;
 
                 return result;
             }
@@ -889,37 +889,37 @@ namespace App.Skiing
             if (Get(0, 0) >= Get(1, 1) &&
                 Get(0, 0) >= Get(2, 2))
             {
-                float s = MathUtil.H(1.0f + Get(0, 0) - Get(1, 1) - Get(2, 2));
+                float s = MathUtil.Sqrt(1.0f + Get(0, 0) - Get(1, 1) - Get(2, 2));
                 float inv = 0.5f / s;
 
-                result.UG = 0.5f * s;
-                result.Ug = (Get(0, 1) + Get(1, 0)) * inv;
-                result.UH = (Get(0, 2) + Get(2, 0)) * inv;
-                result.Uf = (Get(1, 2) - Get(2, 1)) * inv;
+                result.X = 0.5f * s;
+                result.Y = (Get(0, 1) + Get(1, 0)) * inv;
+                result.Z = (Get(0, 2) + Get(2, 0)) * inv;
+                result.W = (Get(1, 2) - Get(2, 1)) * inv;
 
                 return result;
             }
 
             if (Get(1, 1) > Get(2, 2))
             {
-                float s = MathUtil.H(1.0f + Get(1, 1) - Get(0, 0) - Get(2, 2));
+                float s = MathUtil.Sqrt(1.0f + Get(1, 1) - Get(0, 0) - Get(2, 2));
                 float inv = 0.5f / s;
 
-                result.UG = (Get(1, 0) + Get(0, 1)) * inv;
-                result.Ug = 0.5f * s;
-                result.UH = (Get(2, 1) + Get(1, 2)) * inv;
-                result.Uf = (Get(2, 0) - Get(0, 2)) * inv;
+                result.X = (Get(1, 0) + Get(0, 1)) * inv;
+                result.Y = 0.5f * s;
+                result.Z = (Get(2, 1) + Get(1, 2)) * inv;
+                result.W = (Get(2, 0) - Get(0, 2)) * inv;
 
                 return result;
             }
             {
-                float s = MathUtil.H(1.0f + Get(2, 2) - Get(0, 0) - Get(1, 1));
+                float s = MathUtil.Sqrt(1.0f + Get(2, 2) - Get(0, 0) - Get(1, 1));
                 float inv = 0.5f / s;
 
-                result.UG = (Get(2, 0) + Get(0, 2)) * inv;
-                result.Ug = (Get(2, 1) + Get(1, 2)) * inv;
-                result.UH = 0.5f * s;
-                result.Uf = (Get(0, 1) - Get(1, 0)) * inv;
+                result.X = (Get(2, 0) + Get(0, 2)) * inv;
+                result.Y = (Get(2, 1) + Get(1, 2)) * inv;
+                result.Z = 0.5f * s;
+                result.W = (Get(0, 1) - Get(1, 0)) * inv;
 
                 return result;
             }
@@ -951,7 +951,7 @@ namespace App.Skiing
 
             float inv = elements[0] * result.elements[Index(0, 0)] + elements[1] * result.elements[Index(1, 0)] + elements[2] * result.elements[Index(2, 0)];
 
-            if (MathUtil.d(inv) <= 1.1920929e-12f)
+            if (MathUtil.Abs(inv) <= 1.1920929e-12f)
             {
                 return Zero();
             }
@@ -1031,7 +1031,7 @@ namespace App.Skiing
 
         public void Orthonormalize()
         {
-            float g = MathUtil.e(elements[0] * elements[0] + elements[3] * elements[3] + elements[6] * elements[6]);
+            float g = MathUtil.InverseSqrt(elements[0] * elements[0] + elements[3] * elements[3] + elements[6] * elements[6]);
             elements[0] *= g;
             elements[3] *= g;
             elements[6] *= g;
@@ -1042,7 +1042,7 @@ namespace App.Skiing
             elements[4] -= h * elements[3];
             elements[7] -= h * elements[6];
 
-            g = MathUtil.e(elements[1] * elements[1] + elements[4] * elements[4] + elements[7] * elements[7]);
+            g = MathUtil.InverseSqrt(elements[1] * elements[1] + elements[4] * elements[4] + elements[7] * elements[7]);
             elements[1] *= g;
             elements[4] *= g;
             elements[7] *= g;
@@ -1054,7 +1054,7 @@ namespace App.Skiing
             elements[5] -= h * elements[3] + i * elements[4];
             elements[8] -= h * elements[6] + i * elements[7];
 
-            g = MathUtil.e(elements[2] * elements[2] + elements[5] * elements[5] + elements[8] * elements[8]);
+            g = MathUtil.InverseSqrt(elements[2] * elements[2] + elements[5] * elements[5] + elements[8] * elements[8]);
             elements[2] *= g;
             elements[5] *= g;
             elements[8] *= g;

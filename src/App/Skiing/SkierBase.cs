@@ -539,7 +539,7 @@ namespace App.Skiing
         private void ApplyDress()
         {
             DressCustomizer[] componentsInChildren = Model.GetComponentsInChildren<DressCustomizer>();
-            XmlGameEdition edition = (XmlGameEdition)State.GetState<EditionState>().VX;
+            XmlGameEdition edition = (XmlGameEdition)State.GetState<EditionState>().Edition;
             if (componentsInChildren == null || !edition.DressCustomization)
             {
                 return;

@@ -330,7 +330,7 @@ namespace App.Skiing
 			this.BaseTransform.position = interOldPos.ToVector3();
 
 			Quaternion2 tmpNewRot = this.Timer.InterpolateRotation(dtNetworkFrame);
-			this.BaseTransform.rotation = tmpNewRot.A();
+			this.BaseTransform.rotation = tmpNewRot.ToQuaternion();
 
 			base.Simulate (t, dtNetworkFrame);
 
@@ -425,7 +425,7 @@ namespace App.Skiing
 
 			Basis3 _rot = new Basis3(ref dirStart2, ref cross,ref b, true);
 
-			this.mInternalSkier.PlaceAt(startPos,Quaternion2.A(_rot));
+			this.mInternalSkier.PlaceAt(startPos,Quaternion2.FromBasis(_rot));
 
 			this.MissedFlagTimeout = 0;
 
@@ -473,8 +473,8 @@ namespace App.Skiing
 			Vector3F spraydir = ((currentSkierSpeed >= 1.0f) ? this.mInternalSkier.GetCheckpoint() : this.mInternalSkier.GetPosition());
 			spraydir.Normalize();
 			float xzspeed = currentSkierSpeed / 20;
-			xzspeed = MathUtil.C(1.0f, xzspeed);
-			xzspeed = MathUtil.b(0.0f, xzspeed);
+			xzspeed = MathUtil.Min(1.0f, xzspeed);
+			xzspeed = MathUtil.Max(0.0f, xzspeed);
 			float spraylength = 1.0f + (4.0f * xzspeed);
 			Vector3F sprayDestination = this.mInternalSkier.GetSteerPoint() + (spraydir * spraylength);
 			sprayDestination += rayStart;
@@ -857,11 +857,11 @@ namespace App.Skiing
 				float left = this.FreezeBody() - range - 1f;
 				float right = this.FreezeBody() + range + 1f;
 
-				left = MathUtil.b(left, 0f);
-				left = MathUtil.C(left, this.TrackSurface.b());
+				left = MathUtil.Max(left, 0f);
+				left = MathUtil.Min(left, this.TrackSurface.b());
 
-				right = MathUtil.b(right, 0f);
-				right = MathUtil.C(right, this.TrackSurface.b());
+				right = MathUtil.Max(right, 0f);
+				right = MathUtil.Min(right, this.TrackSurface.b());
 
 				float xx = this.TrackSurface.A (mInternalSkier.GetSteerPoint(), left, right, false);
 				this.SetTrackPosition (xx);
@@ -982,7 +982,7 @@ namespace App.Skiing
 		{
 
 			Vector3F a;
-			bool directionPrediction = (MathUtil.A (this.mInternalSkier.GetLoad ()) > 6f && this.mInternalSkier.GetCheckpoint ().SqrMagnitude() > 9f);
+			bool directionPrediction = (MathUtil.Abs (this.mInternalSkier.GetLoad ()) > 6f && this.mInternalSkier.GetCheckpoint ().SqrMagnitude() > 9f);
 			if (directionPrediction) {
 				a = this.mInternalSkier.GetCheckpoint ();
 			} else {

@@ -183,8 +183,8 @@ namespace App.Skiing
 			{
 				body.Position = hit.position;
 				body.Position.Y += 0.1f;
-				Basis3 basis = Basis3.a(orientation);
-				body.LocalInertia = new Matrix3(basis.A(0), basis.A(1), basis.A(2), false);
+				Basis3 basis = Basis3.FromQuaternion(orientation);
+				body.LocalInertia = new Matrix3(basis.GetRow(0), basis.GetRow(1), basis.GetRow(2), false);
 				UpdateRotation();
 				previousPosition = position;
 				groundPoint = hit.position;
@@ -240,7 +240,7 @@ namespace App.Skiing
 			if (debugBoard != null)
 			{
 				debugBoard.transform.position = body.Position.ToVector3();
-				debugBoard.transform.rotation = rotation.A();
+				debugBoard.transform.rotation = rotation.ToQuaternion();
 			}
 		}
 		public override void ApplyInput(RaceSettings settings)
@@ -369,13 +369,13 @@ namespace App.Skiing
         {
             PhysicTuning result = new PhysicTuning();
 
-            balance = MathUtil.c(balance, balanceCurve);
+            balance = MathUtil.Pow(balance, balanceCurve);
             result.Tolerance = toleranceScale * (1f - balance) + toleranceBase;
-            speed = MathUtil.c(speed, speedCurve);
+            speed = MathUtil.Pow(speed, speedCurve);
             result.Thresholds[0] = threshold0Low * (1f - speed) + threshold0High * speed;
             result.Thresholds[1] = threshold1Low * (1f - speed) + threshold1High * speed;
             result.Thresholds[2] = threshold2Low * (1f - speed) + threshold2High * speed;
-            turn = MathUtil.c(turn, turnCurve);
+            turn = MathUtil.Pow(turn, turnCurve);
             result.Weights[0] = weight0Low * (1f - turn) + weight0High * turn;
             result.Weights[1] = weight1Low * (1f - turn) + weight1High * turn;
             result.Weights[2] = weight2Low * (1f - turn) + weight2High * turn;
@@ -393,7 +393,7 @@ namespace App.Skiing
             Vector3F pointVelocity = body.GetPointVelocity(offset);
             float upSpeed = Vector3F.Dot(pointVelocity, up);
             float approachSpeed = upSpeed * -1f;
-            depth = MathUtil.b(0f, depth - 0.02f);
+            depth = MathUtil.Max(0f, depth - 0.02f);
             Vector3F impulse = (!(approachSpeed > 0f)) ? Vector3F.ZeroVector : (massFactor * approachSpeed * up * 0.075f);
             impulse += up * depth * 50f;
             body.ApplyImpulseAt(offset, impulse);
@@ -435,7 +435,7 @@ namespace App.Skiing
             }
             float scaled = gripBlend * 2f;
             float snapMargin = 0.4f;
-            float lower = MathUtil.E(scaled);
+            float lower = MathUtil.Floor(scaled);
             if (lower == 2f)
             {
                 lower = 1f;
@@ -469,8 +469,8 @@ namespace App.Skiing
         private void UpdateGripBlend()
         {
             float step = world.aDr;
-            float target = MathUtil.A(0f, (Grip * -1f + 1f) * 0.5f, 1f);
-            if (MathUtil.d(target - 0.5f) > 0.1f)
+            float target = MathUtil.Clamp(0f, (Grip * -1f + 1f) * 0.5f, 1f);
+            if (MathUtil.Abs(target - 0.5f) > 0.1f)
             {
                 if (target < gripBlend)
                 {
@@ -497,8 +497,8 @@ namespace App.Skiing
                     gripBlend = 0.5f;
                 }
             }
-            gripBlend = MathUtil.C(1f, gripBlend);
-            gripBlend = MathUtil.b(0f, gripBlend);
+            gripBlend = MathUtil.Min(1f, gripBlend);
+            gripBlend = MathUtil.Max(0f, gripBlend);
         }
         private void UpdateAirState()
         {
@@ -535,8 +535,8 @@ namespace App.Skiing
             if (UseSideSlope && slopeForward.SqrMagnitude() != 0f)
             {
                 float blend = (velocity.Magnitude() - 11f) / 10f;
-                blend = MathUtil.b(0.2f, blend);
-                blend = MathUtil.C(0.75f, blend);
+                blend = MathUtil.Max(0.2f, blend);
+                blend = MathUtil.Min(0.75f, blend);
                 forward = Vector3F.Lerp(forward, slopeForward, blend);
             }
             Vector3F axisZ = forward;
@@ -544,7 +544,7 @@ namespace App.Skiing
             axisX.Normalize();
             Vector3F axisY = Vector3F.Cross(axisZ, axisX);
             Basis3 basis = new Basis3(ref axisX, ref axisY, ref axisZ, false);
-            rotation = Quaternion2.A(basis);
+            rotation = Quaternion2.FromBasis(basis);
         }
         private void ApplyForces()
         {
@@ -606,7 +606,7 @@ namespace App.Skiing
                 float turnStep = (turnAngle + random.NextFloat()) * 3.14159274f / 180f * step;
                 Vector3F turnTorque = body.LocalInertia * body.Rotation * body.InvLocalInertia * normal * turnStep;
                 float input = (Brake == 0f) ? Throttle : Brake;
-                float clampedInput = MathUtil.A(-1f, input, 1f);
+                float clampedInput = MathUtil.Clamp(-1f, input, 1f);
                 Vector3F steerTorque = turnTorque * clampedInput;
                 body.Torque += steerTorque * invStep;
                 Vector3F targetSpin = body.Rotation * Vector3F.UpVector * turnStep * clampedInput * invStep;
@@ -616,8 +616,8 @@ namespace App.Skiing
                 {
                     Vector3F halfSpin = body.RotationInverse * targetSpin / 2f;
                     float correctedInput = (((halfSpin - localSpin) * invStep + localSpin * 2f) / (invStep * turnStep)).Y;
-                    correctedInput = MathUtil.C(2f, correctedInput);
-                    correctedInput = MathUtil.b(-2f, correctedInput);
+                    correctedInput = MathUtil.Min(2f, correctedInput);
+                    correctedInput = MathUtil.Max(-2f, correctedInput);
                     float inputDelta = correctedInput - clampedInput;
                     if (inputDelta != 0f)
                     {
@@ -628,9 +628,9 @@ namespace App.Skiing
                 float weight = steerWeight;
                 float maxFriction = 9.81f * gripStrength;
                 float weightedForce = -sideSpeed * weight;
-                float weightedMagnitude = MathUtil.d(weightedForce);
+                float weightedMagnitude = MathUtil.Abs(weightedForce);
                 float stopForce = -sideSpeed * invStep;
-                float stopMagnitude = MathUtil.d(stopForce);
+                float stopMagnitude = MathUtil.Abs(stopForce);
                 if (stopMagnitude > maxFriction)
                 {
                     stopForce = stopForce * maxFriction / stopMagnitude;
@@ -648,7 +648,7 @@ namespace App.Skiing
                 ApplyImpulse(sideForce * slopeRight);
                 float forwardSpeed = Vector3F.Dot(slopeForward, bodyVelocity);
                 ApplyImpulse(slopeForward * -1f * forwardSpeed * sideDamping);
-                LateralForce = MathUtil.d(sideForce);
+                LateralForce = MathUtil.Abs(sideForce);
                 smoothedFriction = smoothedFriction * 0.9f + sideForce * 0.1f;
                 smoothedSlip = smoothedSlip * 0.9f + stopForce * 0.1f;
                 ApplyImpulse(-speed * speed * groundDrag * direction);

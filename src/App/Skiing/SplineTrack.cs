@@ -88,7 +88,7 @@ namespace App.Skiing
 		public float b(float distance)
 		{
 			float length = b();
-			return length > 0f ? MathUtil.A(0f, distance / length, 1f) : 0f;
+			return length > 0f ? MathUtil.Clamp(0f, distance / length, 1f) : 0f;
 		}
 
 		// point at a distance
@@ -97,7 +97,7 @@ namespace App.Skiing
 			float[] d = Distances();
 			int i = Segment(distance);
 			float span = d[i + 1] - d[i];
-			return Vector3F.Lerp(points[i], points[i + 1], span > 0f ? MathUtil.A(0f, (distance - d[i]) / span, 1f) : 0f);
+			return Vector3F.Lerp(points[i], points[i + 1], span > 0f ? MathUtil.Clamp(0f, (distance - d[i]) / span, 1f) : 0f);
 		}
 
 		// point at a parameter
@@ -139,8 +139,8 @@ namespace App.Skiing
 					offset.Y = 0f;
 				}
 				float squared = direction.SqrMagnitude();
-				float f = squared > 0f ? MathUtil.A(0f, Vector3F.Dot(offset, direction) / squared, 1f) : 0f;
-				float along = MathUtil.A(from, d[i] + f * (d[i + 1] - d[i]), to);
+				float f = squared > 0f ? MathUtil.Clamp(0f, Vector3F.Dot(offset, direction) / squared, 1f) : 0f;
+				float along = MathUtil.Clamp(from, d[i] + f * (d[i + 1] - d[i]), to);
 				Vector3F near = Vector3F.Lerp(points[i], points[i + 1], d[i + 1] > d[i] ? (along - d[i]) / (d[i + 1] - d[i]) : 0f) - p;
 				if (!inSpace)
 				{

@@ -29,7 +29,7 @@ namespace Magic.Game.Common.Profile
         {
             get
             {
-                var locations = State.GetState<App.Services.EditionState>().VX.Locations;
+                var locations = State.GetState<App.Services.EditionState>().Edition.Locations;
                 if (locations.Length > 0)
                 {
                     if (locations.Any(IsCurrentLocation))

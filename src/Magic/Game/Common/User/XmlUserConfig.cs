@@ -62,7 +62,7 @@ namespace Magic.Game.Common.User
         public XmlTrackActivatorContainer TrackActivation
         {
             get {
-                return ServerTrackActivation != null ? ServerTrackActivation : (ServerTrackActivation = State.GetState<App.Services.EditionState>().VX.TrackActivation);
+                return ServerTrackActivation != null ? ServerTrackActivation : (ServerTrackActivation = State.GetState<App.Services.EditionState>().Edition.TrackActivation);
             }
         }
 
