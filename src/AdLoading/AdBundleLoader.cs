@@ -13,8 +13,8 @@ namespace AdLoading
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			ControlNode.f().AddChild(State.GetState<ProfileManager>());
-			ControlNode.f().AddChild(State.GetState<App.Menus.UserConfigState>());
+			ControlNode.GetNode().AddChild(State.GetState<ProfileManager>());
+			ControlNode.GetNode().AddChild(State.GetState<App.Menus.UserConfigState>());
 		}
 
 		protected override void LoadBundle(string id)
@@ -22,7 +22,7 @@ namespace AdLoading
 			if (id.StartsWith("Ads_"))
 			{
 				GameLog.b("could not load adbundle " + id, null);
-				this.E(id);
+				this.MarkNotLoaded(id);
 				return;
 			}
 			base.LoadBundle(id);

@@ -74,7 +74,7 @@ namespace AdLoading
                 case Request.Error.ERROR_STOPPED:
                     state = ProtocolState.IDLE;
                     State.GetState<ChannelManager>().RemoveChannelsOf(Connection);
-                    Connection.GetOwner().A(new AuthEvent(false), true, true);
+                    Connection.GetOwner().PostEvent(new AuthEvent(false), true, true);
                     break;
                 case Request.Error.ERROR_COMMAND:
                     if (request.GetErrorCode() == Command.ErrorCodes.ERROR_NEWSESSIONID)
@@ -90,7 +90,7 @@ namespace AdLoading
                             if (needsLogin)
                             {
                                 State.GetState<ChannelManager>().RemoveChannelsOf(Connection);
-                                Connection.GetOwner().A(new AuthEvent(true), true, true);
+                                Connection.GetOwner().PostEvent(new AuthEvent(true), true, true);
                             }
                         }
                         else
@@ -119,7 +119,7 @@ namespace AdLoading
                             }
                         }
                     }
-                    else if (request.GetErrorIndex() == 0) Connection.GetOwner().A(new CommandErrorEvent(request.GetErrorCode(), request.GetErrorMessage()), true, true);
+                    else if (request.GetErrorIndex() == 0) Connection.GetOwner().PostEvent(new CommandErrorEvent(request.GetErrorCode(), request.GetErrorMessage()), true, true);
 
                     break;
             }
@@ -131,7 +131,7 @@ namespace AdLoading
             {
                 GameLog.B(LogCat.NETWORK, "got response to second authorize, setting username.");
                 state = ProtocolState.CONNECTED;
-                Connection.GetOwner().A(new ConnectedEvent(), true, true);
+                Connection.GetOwner().PostEvent(new ConnectedEvent(), true, true);
             }
 
             if (currentRequest != null)
@@ -210,7 +210,7 @@ namespace AdLoading
                 }
                 state = ProtocolState.RETRYABLE;
                 GameLog.B(LogCat.NETWORK, "sending networkeventconnectionerror");
-                Connection.GetOwner().A(new ConnectionErrorEvent(), true, true);
+                Connection.GetOwner().PostEvent(new ConnectionErrorEvent(), true, true);
             }
             if (state == ProtocolState.CONNECTED)
                 IsConnected();

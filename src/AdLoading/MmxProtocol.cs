@@ -129,12 +129,12 @@ namespace AdLoading
                     FormResponse response = DecodeNotification(content);        // read out contents of the message
                     if (response != null)                                        // message was ok
                     {
-                        Connection.GetOwner().A(new DataEvent(response), true, true);   // pass message on, game is starting...
+                        Connection.GetOwner().PostEvent(new DataEvent(response), true, true);   // pass message on, game is starting...
                     }
 
                     break;
                 case ShutdownNotification:             // server: global shutdown
-                    Connection.GetOwner().A(new ConnectionErrorEvent(), true, true);    // notify, connection will be closed
+                    Connection.GetOwner().PostEvent(new ConnectionErrorEvent(), true, true);    // notify, connection will be closed
                     break;
                 default:                                                    // the response is not understood
                     AppCore.GameLog.A("ProtocolMMX: an undefined response value was received");

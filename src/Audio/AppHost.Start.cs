@@ -13,7 +13,7 @@ namespace Audio
 		{
 			base.OnEnable2();
 			GetState<EditionState>();
-			f().AddChild(GetState<SoundGroupManager>());
+			GetNode().AddChild(GetState<SoundGroupManager>());
 			AddChild<AppLaunchState>();
 			AddChild<AdBundleLoader>();
 			AddChild<LocalizationController>();

@@ -12,7 +12,7 @@ namespace Audio
 		// the launch parameters: "-name value" or "name=value"; "" when not given
 		public class LaunchParameters
 		{
-			public string a(string name)
+			public string Get(string name)
 			{
 				return GameLog.c(name) ?? string.Empty;
 			}
@@ -28,13 +28,13 @@ namespace Audio
 		}
 
 		// the debug shortcuts are on in a debug build
-		public static bool B()
+		public static bool DebugShortcutsEnabled()
 		{
 			return Debug.isDebugBuild;
 		}
 
 		// a new version was installed: the game must be started again
-		public static void e()
+		public static void QuitForRestart()
 		{
 			GameLog.B(LogCat.STATE, "restart required");
 			GameLog.Quit();
@@ -46,7 +46,7 @@ namespace Audio
 		}
 
 		// the game's own automated walk through the menus
-		public virtual void A()
+		public virtual void StartMenuWalk()
 		{
 		}
 
@@ -65,13 +65,13 @@ namespace Audio
 				Pc = ScriptableObject.CreateInstance<GUISkin>();
 			}
 			instance = this;
-			f().AddChild(this);
-			if (PD.a("walk").Length > 0) {
-				A();
+			GetNode().AddChild(this);
+			if (PD.Get("walk").Length > 0) {
+				StartMenuWalk();
 			} else if (GameLog.e()) {
 				App.Menu.RaceState validator = GetState<App.Menu.RaceState>();
-				validator.TrackLabel = PD.a("user");
-				validator.TrackDisplayName = PD.a("password");
+				validator.TrackLabel = PD.Get("user");
+				validator.TrackDisplayName = PD.Get("password");
 				AddChild(validator);
 			}
 		}
@@ -82,13 +82,13 @@ namespace Audio
 			RootNode.RunPendingAction();
 			CheckDebugShortcut();
 			if (Input.GetKeyDown(KeyCode.Escape)) {
-				ControlNode.A(new EscapeKeyPress(), true);
+				ControlNode.Broadcast(new EscapeKeyPress(), true);
 			}
 			if (Input.GetKeyDown(KeyCode.Return)) {
-				ControlNode.A(new EnterKeyPress(), true);
+				ControlNode.Broadcast(new EnterKeyPress(), true);
 			}
 			Loader.Step();
-			foreach (ControlNode node in f().Subtree()) {
+			foreach (ControlNode node in GetNode().Subtree()) {
 				State state = node as State;
 				if (state != null) {
 					state.Pump(state != this);
@@ -98,7 +98,7 @@ namespace Audio
 
 		public void OnGUI()
 		{
-			foreach (ControlNode node in f().Subtree()) {
+			foreach (ControlNode node in GetNode().Subtree()) {
 				State state = node as State;
 				if (state != null) {
 					state.Draw();
@@ -112,13 +112,13 @@ namespace Audio
 				return;
 			}
 			running = false;
-			foreach (ControlNode node in f().Subtree()) {
+			foreach (ControlNode node in GetNode().Subtree()) {
 				State state = node as State;
 				if (state != null && state != this) {
 					state.OnApplicationQuit();
 				}
 			}
-			f().CloseChildren();
+			GetNode().CloseChildren();
 		}
 	}
 }

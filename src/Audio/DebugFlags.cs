@@ -3,8 +3,8 @@ namespace Audio
 	// Runtime flags of the project settings (XmlApplicationSettings.GsRuntimeFlags, indexed by ordinal).
 	public enum DebugFlags
 	{
-		pQ,
-		pK,
+		AdTestMode,
+		DevMode,
 		pN,
 		pj,
 		ClearConfig,

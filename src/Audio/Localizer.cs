@@ -17,7 +17,7 @@ namespace Audio
 		private static Dictionary<string, string> texts;
 
 		// sets a parameter
-		public static void A(string name, string value)
+		public static void SetParameter(string name, string value)
 		{
 			string old;
 			if (!parameters.TryGetValue(name, out old) || old != value) {
@@ -27,14 +27,14 @@ namespace Audio
 		}
 
 		// clears the parameters
-		public static void b()
+		public static void ClearParameters()
 		{
 			parameters.Clear();
 			texts = null;
 		}
 
 		// loads the texts again
-		public static void B()
+		public static void Reload()
 		{
 			texts = null;
 			Texts();
@@ -42,23 +42,21 @@ namespace Audio
 
 		public static string GetText(string key)
 		{
-			return a(key, key);
+			return GetOrDefault(key, key);
 		}
 
 		public static string B(string key) { return GetText(key); }
 		public static string Text(string key) { return GetText(key); }
 		public static string Get(string key) { return GetText(key); }
 		public static string Translate(string key) { return GetText(key); }
-		public static string Localize(string key) { return GetText(key); }
 
 		// the text of the key, or the default when there is none
-		public static string a(string key, string defaultText)
+		public static string GetOrDefault(string key, string defaultText)
 		{
 			string text;
 			return key != null && Texts().TryGetValue(key, out text) ? text : defaultText;
 		}
 
-		public static string GetOrDefault(string key, string defaultText) { return a(key, defaultText); }
 
 		// the texts whose keys match the pattern
 		public static List<KeyValuePair<string, string>> FindLocalisationsByKeyPattern(string pattern)
@@ -67,7 +65,6 @@ namespace Audio
 			return Texts().Where(pair => regex.IsMatch(pair.Key)).ToList();
 		}
 
-		public static List<KeyValuePair<string, string>> A(string pattern) { return FindLocalisationsByKeyPattern(pattern); }
 
 		private static Dictionary<string, string> Texts()
 		{

@@ -5,11 +5,11 @@ using AppCore;
 namespace Audio
 {
 	// The log file: every log line from then on is written to it too (the validator's "log" argument).
-	public static class cF
+	public static class LogFile
 	{
 		private static string path;
 
-		public static void A(string file, bool append)
+		public static void Open(string file, bool append)
 		{
 			if (!append) {
 				File.WriteAllText(file, string.Empty);

@@ -12,7 +12,7 @@ namespace Audio
         public const string VolumeKey = "VOLUME";
 
         private bool _mute;
-        private int _volume = 1;
+        private int _priorityLevel = 1;
         private float[] _maxVolume = new float[Enum.GetNames(typeof(SoundGroup)).Length];
         private float[] _volumePercent = new float[Enum.GetNames(typeof(SoundGroup)).Length];
 
@@ -20,12 +20,12 @@ namespace Audio
 
         public int GetPriorityLevel()
         {
-            return _volume;
+            return _priorityLevel;
         }
 
         public void SetPriorityLevel(int value)
         {
-            _volume = value;
+            _priorityLevel = value;
         }
 
         public override void OnEnable2()

@@ -31,12 +31,12 @@ namespace Client
             XmlAppTriggeredAchievement triggered = ConfigApp.Get<XmlAppSectionAchievements>().GetTriggered(num);
             if (triggered != null)
             {
-                a(GuiReader.A(this, "StateAchievementPopup"));
-                F().a();
+                SetLayout(GuiReader.Read(this, "StateAchievementPopup"));
+                GetLayout().Show();
                 var iconUrl = "Gui/Textures/" + triggered.Icon + ".png";
                 var iconTex = global::b.TextureLoader.A(this, iconUrl) as global::UnityEngine.Texture2D;
-                ImageIcon.A(iconTex);
-                LabelTitle.A(LabelTitle.D().Replace("%a%", Audio.Localizer.B("AchievementTri" + triggered.Id)));
+                ImageIcon.SetTexture(iconTex);
+                LabelTitle.A(LabelTitle.GetLabel().Replace("%a%", Audio.Localizer.B("AchievementTri" + triggered.Id)));
                 TextDesc.A(Audio.Localizer.B("AchievementTriDesc" + triggered.Id));
             }
             else

@@ -39,8 +39,8 @@ namespace Client
                 j();
                 return;
             }
-            qb = false;
-            c(true);
+            Modal = false;
+            BlockInput(true);
             UpdateFinished = false;
             updateManager = GetState<UpdateManager>();
             Scheduler.ScheduleSeconds(OnTimeout, 0.5);
@@ -56,24 +56,24 @@ namespace Client
         public void RequestUpdate(System.Action action = null)
         {
             Scheduler.ClearAll();
-            if (!i())
+            if (!IsOpen())
             {
                 return;
             }
-            if (F() == null)
+            if (GetLayout() == null)
             {
-                a(GuiReader.A(this, "StateNetworkTransfer"));
-                AppCore.GameLog.A(!(F() == null));
+                SetLayout(GuiReader.Read(this, "StateNetworkTransfer"));
+                AppCore.GameLog.A(!(GetLayout() == null));
             }
             MenuBarState.SetMenuBarVisible((State)c(), false);
             retryAction = action;
             ShowCanvas(action == null ? CanvasCancel : CanvasCancelRetry);
-            if (F() != null)
+            if (GetLayout() != null)
             {
-                F().a();
+                GetLayout().Show();
             }
-            c(false);
-            qb = true;
+            BlockInput(false);
+            Modal = true;
         }
 
         private void CloseWithoutUpdate()
@@ -119,7 +119,7 @@ namespace Client
             {
                 if (setOnlineModeResult == UpdateManager.SetOnlineModeResult.RESTART_REQUIRED)
                 {
-                    Audio.AppHost.e();
+                    Audio.AppHost.QuitForRestart();
                 }
             }
         }

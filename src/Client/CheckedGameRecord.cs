@@ -4,11 +4,11 @@ namespace Client
 	// checked, the verdict.
 	public class CheckedGameRecord
 	{
-		public int Xc;
-		public int Xd;
-		public int XB;
-		public string Xa;
-		public string XD;
-		public bool XE;
+		public int GameId;
+		public int Position;
+		public int FinalTime;
+		public string Nick;
+		public string ReplayData;
+		public bool IsValid;
 	}
 }

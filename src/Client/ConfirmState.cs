@@ -30,11 +30,11 @@ namespace Client
         public override void OnEnable2()
         {
             base.OnEnable2();
-            a(GuiReader.A(this, "StateConfirm"));
+            SetLayout(GuiReader.Read(this, "StateConfirm"));
             MenuBarState.SetMenuBarVisible((State)c(), false);
             ButtonOk.Clicked = OnButtonClicked;
             ButtonCancel.Clicked = OnButtonClicked;
-            qb = true;
+            Modal = true;
         }
 
         private void OnButtonClicked(Button f)

@@ -1,9 +1,9 @@
 namespace Client
 {
 	// The registration of a new account, sent before the login (NetworkTransferState.AddRegisterCommand).
-	public class Eh : RegisterCommand
+	public class CreateAccountCommand : RegisterCommand
 	{
-		public Eh(State owner, RegisterData data) : base(owner, data)
+		public CreateAccountCommand(State owner, RegisterData data) : base(owner, data)
 		{
 		}
 	}

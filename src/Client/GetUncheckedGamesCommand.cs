@@ -5,11 +5,11 @@ using Magic.Game.Common.User;
 namespace Client
 {
 	// getuncheckedgames: the results of a competition not checked yet, from a position on, at most max of them.
-	public class Ef : NetworkCommand
+	public class GetUncheckedGamesCommand : NetworkCommand
 	{
-		public List<CheckedGameRecord> XA = new List<CheckedGameRecord>();
+		public List<CheckedGameRecord> Games = new List<CheckedGameRecord>();
 
-		public Ef(State owner, int trackId, int weather, int max, int position, int mode, int sort, GameMode raceClass) : base(owner, "getuncheckedgames")
+		public GetUncheckedGamesCommand(State owner, int trackId, int weather, int max, int position, int mode, int sort, GameMode raceClass) : base(owner, "getuncheckedgames")
 		{
 			A("trackid", trackId);
 			A("weatherid", weather);
@@ -20,7 +20,7 @@ namespace Client
 			A("sort", sort);
 		}
 
-		public Ef(State owner, int tournamentId, int max, int position, int mode, int sort) : base(owner, "getuncheckedgames")
+		public GetUncheckedGamesCommand(State owner, int tournamentId, int max, int position, int mode, int sort) : base(owner, "getuncheckedgames")
 		{
 			A("tournamentid", tournamentId);
 			A("max", max);
@@ -31,12 +31,12 @@ namespace Client
 
 		public override bool Execute()
 		{
-			return ReadRows(0, values => XA.Add(new CheckedGameRecord {
-				Xc = values.ReadInt(),
-				Xd = values.ReadInt(),
-				XB = values.ReadInt(),
-				Xa = values.ReadToken(),
-				XD = values.ReadToken()
+			return ReadRows(0, values => Games.Add(new CheckedGameRecord {
+				GameId = values.ReadInt(),
+				Position = values.ReadInt(),
+				FinalTime = values.ReadInt(),
+				Nick = values.ReadToken(),
+				ReplayData = values.ReadToken()
 			}));
 		}
 	}

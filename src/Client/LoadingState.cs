@@ -64,7 +64,7 @@ namespace Client
 			IsNested = true;
 			Closing = false;
 
-			c (true);
+			BlockInput (true);
 
 			if (ResourcesReady) {
 				StartLoading ();
@@ -154,7 +154,7 @@ namespace Client
 
 			ButtonCancelLoading.Clicked = ButtonCancelClickedHandler;
 
-			c (false);
+			BlockInput (false);
 
 			Modal = true;
 

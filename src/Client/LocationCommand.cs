@@ -5,7 +5,7 @@ namespace Client
 	// location: the player's location (flag) as the server keeps it.
 	public class LocationCommand : NetworkCommand
 	{
-		public int wD;
+		public int Location;
 
 		public LocationCommand() : base(null, "location")
 		{
@@ -13,7 +13,7 @@ namespace Client
 
 		public override bool Execute()
 		{
-			return !HasError() && GetField(0, out wD);
+			return !HasError() && GetField(0, out Location);
 		}
 	}
 }

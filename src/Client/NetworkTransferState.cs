@@ -115,11 +115,11 @@ namespace Client
     {
       base.OnEnable2();
 
-      C(true);
-      qb = false;
+      Activate(true);
+      Modal = false;
 
       IsWaiting = false;
-      D(true);
+      BlockInput(true);
 
       confirmAction = handleOk;
 
@@ -164,7 +164,7 @@ namespace Client
         isConnecting = true;
         showDialog();
 
-        Text.A(Localizer.B(Text.e() + ".ConnectFailed"));
+        Text.A(Localizer.B(Text.GetTextKey() + ".ConnectFailed"));
         setCanvas(CanvasOk);
       }
       else if (s is AuthEvent)
@@ -172,7 +172,7 @@ namespace Client
         isConnecting = true;
         showDialog();
 
-        Text.A(Localizer.B(Text.e() + ".ConnectionClosed"));
+        Text.A(Localizer.B(Text.GetTextKey() + ".ConnectionClosed"));
         setCanvas(CanvasOk);
 
       }
@@ -181,7 +181,7 @@ namespace Client
         isConnecting = true;
         showDialog();
 
-        Text.A(Localizer.B(Text.e() + ".ConnectionError"));
+        Text.A(Localizer.B(Text.GetTextKey() + ".ConnectionError"));
         if (Request.IsRetryState())
           setCanvas(CanvasCancelRetry);
         else
@@ -202,7 +202,7 @@ namespace Client
       }
 
       if (IsConnecting())
-        C(false);
+        Activate(false);
     }
 
     public override void HandleBackKey(ref bool handled)
@@ -210,7 +210,7 @@ namespace Client
       handled = true;
 
       Button btn = activeCanvas != null ? activeCanvas.GetControlById<Button>("ButtonCancel") : null;
-      if (btn != null && btn.E() && btn.aAZ)
+      if (btn != null && btn.Enabled() && btn.aAZ)
         confirmAction();
     }
 
@@ -231,7 +231,7 @@ namespace Client
             setCanvas(CanvasOk);
           }
           else if (ns is EditionStatsRequest)
-            GetState<AdSlotRegistry>().d();
+            GetState<AdSlotRegistry>().OnStatsSent();
 
           break;
         }
@@ -247,20 +247,20 @@ namespace Client
     #region Interface
     public void AddCommand(NetworkCommand c)
     {
-      if (i())
+      if (IsOpen())
         GameLog.A("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
 
-      add(c);
+      Enqueue(c);
     }
 
     public void Login(string username, string password)
     {
-      Add(username, password, false);
+      PrepareLogin(username, password, false);
     }
 
     public void AddRegisterCommand(RegisterData n)
     {
-      if (i())
+      if (IsOpen())
         GameLog.A("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
 
       if (Commands.GetCommandCount() > 0)
@@ -273,17 +273,17 @@ namespace Client
       }
 
       connectAction = defaultAction;
-      Commands.AddCommand(new Eh(GetState<NetworkTransferState>(), n));
+      Commands.AddCommand(new CreateAccountCommand(GetState<NetworkTransferState>(), n));
       resetOnAdd = false;
     }
 
     public void AddOfflineCommand(NetworkCommand c)
     {
-      if (i())
+      if (IsOpen())
         GameLog.A("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
 
       connectAction = defaultAction;
-      add(c);
+      Enqueue(c);
     }
 
     public TType GetCommand<TType>() where TType : NetworkCommand
@@ -317,7 +317,7 @@ namespace Client
 
     public bool HasLoginCommand()
     {
-      return GetCommand<Eh>() != null;
+      return GetCommand<CreateAccountCommand>() != null;
     }
     #endregion
 
@@ -355,7 +355,7 @@ namespace Client
       Request.Open(false);
     }
 
-    private void add(NetworkCommand c)
+    private void Enqueue(NetworkCommand c)
     {
       if (c != null)
       {
@@ -372,9 +372,9 @@ namespace Client
       }
     }
 
-    private void Add(string username, string password, bool keepExecuteStack)
+    private void PrepareLogin(string username, string password, bool keepExecuteStack)
     {
-      if (!keepExecuteStack && i())
+      if (!keepExecuteStack && IsOpen())
         GameLog.A("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
 
       if (Commands.GetCommandCount() > 0)
@@ -399,9 +399,9 @@ namespace Client
 
       if (Request != null)
       {
-        Text.A(!string.IsNullOrEmpty(CustomMessage) ? CustomMessage : Localizer.B(Text.e()));
+        Text.A(!string.IsNullOrEmpty(CustomMessage) ? CustomMessage : Localizer.B(Text.GetTextKey()));
         isConnecting = false;
-        C(true);
+        Activate(true);
 
         if (Commands.GetCommandCount() > 0)
           Request.Retry();
@@ -456,7 +456,7 @@ namespace Client
     private void startTransfer()
     {
       isConnecting = false;
-      C(true);
+      Activate(true);
 
       if (connectAction == null && Commands.GetCommandCount() == 0)
       {
@@ -476,7 +476,7 @@ namespace Client
 
             Commands = new CommandQueue();
 
-            Add(profile.Player.Nickname, profile.Player.Password, true);
+            PrepareLogin(profile.Player.Nickname, profile.Player.Password, true);
           }
         }
       }
@@ -492,22 +492,22 @@ namespace Client
 
     private void showDialog()
     {
-      if (!i() || base.F() != null)
+      if (!IsOpen() || base.GetLayout() != null)
         return;
 
       MenuBarState.SetMenuBarVisible((State)c(), false);
-      base.a(GuiReader.A(this, "StateNetworkTransfer"));
+      base.SetLayout(GuiReader.Read(this, "StateNetworkTransfer"));
 
-      if (base.F() != null)
-        base.F().a();
+      if (base.GetLayout() != null)
+        base.GetLayout().Show();
 
       setCanvas(CanvasCancel);
 
       if (!string.IsNullOrEmpty(CustomMessage))
         Text.A(CustomMessage);
 
-      D(false);
-      qb = true;
+      BlockInput(false);
+      Modal = true;
     }
 
     private void setCanvas(Canvas c)

@@ -48,14 +48,14 @@ namespace Client
                 profileChange.IsNewProfile = true;
             }
 
-            ControlNode.A(profileChange, true);
+            ControlNode.Broadcast(profileChange, true);
             return xmlProfile;
         }
 
         public XmlProfile Save()
         {
             base.GetConfig().CurrentProfile = (base.GetConfig().CurrentProfile = (base.GetConfig().CurrentProfile + 1) % base.GetConfig().ProfilList.Count);
-            ControlNode.A(new ProfileChange(), true);
+            ControlNode.Broadcast(new ProfileChange(), true);
             return GetConfig();
         }
 
@@ -63,7 +63,7 @@ namespace Client
         {
             base.GetConfig().CurrentProfile =
                 (base.GetConfig().CurrentProfile = ((base.GetConfig().CurrentProfile - 1) + base.GetConfig().ProfilList.Count) % base.GetConfig().ProfilList.Count);
-            ControlNode.A(new ProfileChange(), true);
+            ControlNode.Broadcast(new ProfileChange(), true);
             return GetConfig();
         }
 
@@ -80,7 +80,7 @@ namespace Client
             {
                 base.GetConfig().CurrentProfile %= base.GetConfig().ProfilList.Count;
             }
-            ControlNode.A(new ProfileChange(), true);
+            ControlNode.Broadcast(new ProfileChange(), true);
         }
 
         public XmlProfile UpdateCurrentProfile(string userName, string pwd)

@@ -1,8 +1,8 @@
 namespace Client
 {
 	// Posted when a profile part came from the server (the login's profile sync).
-	public class ED
+	public class ProfilePropertyEvent
 	{
-		public Property wo;
+		public Property Property;
 	}
 }

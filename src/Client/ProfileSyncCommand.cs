@@ -7,7 +7,7 @@ namespace Client
 	// profilesync: the profile parts kept on the server, answered as pairs of name and xml.
 	public class ProfileSyncCommand : NetworkCommand
 	{
-		public Dictionary<Property, string> wP = new Dictionary<Property, string>();
+		public Dictionary<Property, string> Properties = new Dictionary<Property, string>();
 
 		public ProfileSyncCommand() : base(null, "profilesync")
 		{
@@ -24,7 +24,7 @@ namespace Client
 				GetField(i, out name);
 				GetField(i + 1, out xml);
 				if (Enum.TryParse(name, true, out property)) {
-					wP[property] = xml;
+					Properties[property] = xml;
 				}
 			}
 			return true;

@@ -7,26 +7,26 @@ namespace Client
 	{
 		public RegisterCommand(State owner, RegisterData data) : base(owner, "register")
 		{
-			Add("nick", data.XN);
-			Add("password", data.Xi);
-			Add("email", data.XI);
-			Add("firstname", data.Xm);
-			Add("lastname", data.Xp);
-			Add("birthday", data.Xf);
-			Add("birthmonth", data.XG);
-			Add("birthyear", data.Xg);
-			Add("country", data.XH.HasValue ? data.XH.Value.ToString() : null);
-			Add("street", data.Xo);
-			Add("streetno", data.XP);
-			Add("place", data.XO);
-			Add("postcode", data.XQ);
-			Add("male", data.XL.HasValue ? (data.XL.Value ? "1" : "0") : null);
-			Add("location", data.XM.HasValue ? data.XM.Value.ToString() : null);
-			Add("edition", data.Xh);
-			Add("language", data.Xl);
-			Add("device", data.Xj);
-			Add("deviceid", data.Xk);
-			Add("accepted", data.XK);
+			Add("nick", data.Nick);
+			Add("password", data.Password);
+			Add("email", data.Email);
+			Add("firstname", data.FirstName);
+			Add("lastname", data.LastName);
+			Add("birthday", data.BirthDay);
+			Add("birthmonth", data.BirthMonth);
+			Add("birthyear", data.BirthYear);
+			Add("country", data.Country.HasValue ? data.Country.Value.ToString() : null);
+			Add("street", data.Street);
+			Add("streetno", data.StreetNo);
+			Add("place", data.Place);
+			Add("postcode", data.Postcode);
+			Add("male", data.IsMale.HasValue ? (data.IsMale.Value ? "1" : "0") : null);
+			Add("location", data.Location.HasValue ? data.Location.Value.ToString() : null);
+			Add("edition", data.Edition);
+			Add("language", data.Language);
+			Add("device", data.Device);
+			Add("deviceid", data.DeviceId);
+			Add("accepted", data.Accepted);
 		}
 
 		private void Add(string key, string value)

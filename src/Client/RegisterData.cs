@@ -4,25 +4,25 @@ namespace Client
 	// language, device and the accepted terms. Fields left null are not sent.
 	public class RegisterData
 	{
-		public string XN;
-		public string Xi;
-		public string XI;
-		public string Xm;
-		public string Xp;
-		public string Xf;
-		public string XG;
-		public string Xg;
-		public int? XH;
-		public string Xo;
-		public string XP;
-		public string XO;
-		public string XQ;
-		public bool? XL;
-		public int? XM;
-		public string Xh;
-		public string Xl;
-		public string Xj;
-		public string Xk;
-		public string XK;
+		public string Nick;
+		public string Password;
+		public string Email;
+		public string FirstName;
+		public string LastName;
+		public string BirthDay;
+		public string BirthMonth;
+		public string BirthYear;
+		public int? Country;
+		public string Street;
+		public string StreetNo;
+		public string Place;
+		public string Postcode;
+		public bool? IsMale;
+		public int? Location;
+		public string Edition;
+		public string Language;
+		public string Device;
+		public string DeviceId;
+		public string Accepted;
 	}
 }

@@ -10,9 +10,9 @@ namespace Client
         protected LoginStage CurrentStage;
         protected FbPluginResult CurrentResponse;
 
-        public bool IsLoginStage()
+        public bool HasSucceeded()
         {
-            return CurrentStage == LoginStage.Cancelled;
+            return CurrentStage == LoginStage.Succeeded;
         }
 
         public override void OnChildClosed(ControlNode f)
@@ -86,7 +86,7 @@ namespace Client
                         OnFailed();
                         break;
                         
-                    case LoginStage.Cancelled:
+                    case LoginStage.Succeeded:
                         OnConfirmed();
                         break;
 
@@ -120,7 +120,7 @@ namespace Client
         {
             base.OnEnable2();
             CurrentResponse = null;
-            qb = true;
+            Modal = true;
             MenuBarState.SetMenuBarVisible((State)c(), false);
             if (!string.IsNullOrEmpty(LoginMessage))
             {
@@ -197,7 +197,7 @@ namespace Client
         {
             CurrentStage = fbState;
             ConfirmState stateConfirm = GetState<ConfirmState>();
-            if (stateConfirm.i())
+            if (stateConfirm.IsOpen())
             {
                 stateConfirm.Text.A(dialogText);
             }
@@ -211,7 +211,7 @@ namespace Client
 
         protected virtual void OnConfirmed()
         {
-            CurrentStage = LoginStage.Cancelled;
+            CurrentStage = LoginStage.Succeeded;
             j();
         }
 
@@ -241,7 +241,7 @@ namespace Client
             Confirming,
             Prompting,
             Failed,
-            Cancelled,
+            Succeeded,
             Retrying
         }
     }

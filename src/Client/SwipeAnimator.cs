@@ -80,9 +80,9 @@ namespace Client
         selectedDotImage.aAZ = false;
 
       items = new List<Control>();
-      foreach (Control child in content.d())
+      foreach (Control child in content.GetChildren())
       {
-        if (child.G().StartsWith("Content") || child.G().StartsWith("CanvasContent"))
+        if (child.GetAlias().StartsWith("Content") || child.GetAlias().StartsWith("CanvasContent"))
           items.Add(child);
       }
 
@@ -137,7 +137,7 @@ namespace Client
         float co = base.GetPosition(Viewport) + GetSize(Viewport) * 0.5f;
 
         if (cl <= co && cl + ContentLength >= co)
-          content.c(cl);
+          content.SetX(cl);
       }
     }
 
@@ -169,7 +169,7 @@ namespace Client
 
         int mu = (!InvertAxis) ? 1 : -1;
         float cl = StartPosition.y + Current.Delta.y * mu;
-        content.D(cl);
+        content.SetY(cl);
       }
     }
 
@@ -282,9 +282,9 @@ namespace Client
       float speed = PosOffs - ChildPos;
 
       if (Direction == SwipeAxis.Horizontal)
-        content.c(content.h().x + speed * deltaTime * snapSpeed);
+        content.SetX(content.GetRect().x + speed * deltaTime * snapSpeed);
       else
-        content.D(content.h().y + speed * deltaTime * snapSpeed);
+        content.SetY(content.GetRect().y + speed * deltaTime * snapSpeed);
     }
 
     /// <summary>
@@ -295,7 +295,7 @@ namespace Client
     {
       base.OnDragStart(deltaTime);
 
-      StartPosition = new Vector2(content.h().x, content.h().y);
+      StartPosition = new Vector2(content.GetRect().x, content.GetRect().y);
     }
 
     /// <summary>
@@ -358,7 +358,7 @@ namespace Client
         position.y = Screen.height - position.y;
 
       Vector2 point = position;
-      return items.FirstOrDefault((i) => { return i.h().Contains(point); });
+      return items.FirstOrDefault((i) => { return i.GetRect().Contains(point); });
     }
 
     /// <summary>
@@ -366,12 +366,12 @@ namespace Client
     /// </summary>
     private void SetAlpha(Control ctrl, float alpha)
     {
-      foreach (Control child in ctrl.d())
+      foreach (Control child in ctrl.GetChildren())
       {
         if (child is Canvas)
           SetAlpha(child, alpha);
 
-        child.aAv.a = alpha;
+        child.Tint.a = alpha;
       }
     }
 
@@ -436,9 +436,9 @@ namespace Client
       if (selectedDotImage != null)
       {
         selectedDotImage.aAZ = true;
-        Rect r = selectedDotImage.h();
+        Rect r = selectedDotImage.GetRect();
         float size = r.width;
-        selectedDotImage.c(dotsImage.h().x + size * (currentIndex * 2));
+        selectedDotImage.SetX(dotsImage.GetRect().x + size * (currentIndex * 2));
       }
 
       if (!send)

@@ -28,7 +28,7 @@ namespace Dynamics
 
 		protected State FindTarget()
 		{
-			State state = ControlNode.f().FindChild(TargetType.IsInstanceOfType) as State;
+			State state = ControlNode.GetNode().FindChild(TargetType.IsInstanceOfType) as State;
 			return state != null && state.IsSet && state.IsActive() && !state.IsExiting() ? state : null;
 		}
 

@@ -41,15 +41,11 @@ public class AdSlotRegistry : State
 	}
 
 	// fills the ad slots of the screens open
-	public void f()
+	public void Refresh()
 	{
 		GameLog.B(LogCat.STATE, "ad slots: no ad bundle loaded, no banners");
 	}
 
-	public void Refresh()
-	{
-		f();
-	}
 
 	// at the start: the statistics kept since the last start go to the server (a guest's without a session)
 	public override void OnEnable2()
@@ -65,7 +61,7 @@ public class AdSlotRegistry : State
 	}
 
 	// the edition statistics reached the server
-	public void d()
+	public void OnStatsSent()
 	{
 		GameLog.B(LogCat.STATE, "edition statistics sent");
 		GetState<UserConfigState>().GetConfig().ProfileStats.Clear();

@@ -24,12 +24,12 @@ public class ConfigLoadState : State
 	protected virtual void LoadBundle(string id)
 	{
 		if (!GetState<b.TextureLoader>().LoadBundle(id)) {
-			E(id);
+			MarkNotLoaded(id);
 		}
 	}
 
 	// the bundle is not loaded
-	protected void E(string id)
+	protected void MarkNotLoaded(string id)
 	{
 		loaded = false;
 	}

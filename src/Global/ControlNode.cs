@@ -91,7 +91,7 @@ public class ControlNode : AssetContext
 			}
 			if (!completeSent) {
 				completeSent = true;
-				A(new LoadCompleteEvent(), true);
+				Broadcast(new LoadCompleteEvent(), true);
 			}
 		}
 	}
@@ -105,7 +105,7 @@ public class ControlNode : AssetContext
 	private bool live;
 
 	// the root of the tree
-	public static ControlNode f()
+	public static ControlNode GetNode()
 	{
 		if (root == null) {
 			GameObject holder = new GameObject("RootNode");
@@ -115,22 +115,17 @@ public class ControlNode : AssetContext
 		return root;
 	}
 
-	public static ControlNode GetNode() { return f(); }
 
 	public LoadingPhase GetPhase() { return Loader.Phase; }
 
 	public ControlNode c() { return parent; }
 	public ControlNode GetParent() { return parent; }
 
-	public IEnumerable<ControlNode> NZ
+	public IEnumerable<ControlNode> Children
 	{
 		get { return children.ToArray(); }
 	}
 
-	public List<ControlNode> GetChildren()
-	{
-		return new List<ControlNode>(children);
-	}
 
 	public bool IsSet
 	{
@@ -143,7 +138,7 @@ public class ControlNode : AssetContext
 			return child;
 		}
 		if (child.parent != null) {
-			child.parent.D(child);
+			child.parent.RemoveChild(child);
 		}
 		child.parent = this;
 		children.Add(child);
@@ -164,7 +159,7 @@ public class ControlNode : AssetContext
 	}
 
 	// removes the child (and its subtree) from the tree
-	public void D(ControlNode child)
+	public void RemoveChild(ControlNode child)
 	{
 		if (child == null || child.parent != this) {
 			return;
@@ -175,13 +170,12 @@ public class ControlNode : AssetContext
 		child.Detach();
 	}
 
-	public void RemoveChild(ControlNode child) { D(child); }
 
 	public void CloseChildren()
 	{
 		for (int i = children.Count - 1; i >= 0; i--) {
 			if (i < children.Count) {
-				D(children[i]);
+				RemoveChild(children[i]);
 			}
 		}
 	}
@@ -264,15 +258,14 @@ public class ControlNode : AssetContext
 	}
 
 	// sends the event down the tree, the latest and deepest nodes first, until a node marks it handled
-	public static void A(object evt, bool broadcast)
+	public static void Broadcast(object evt, bool broadcast)
 	{
 		bool handled = false;
-		Deliver(f(), evt, ref handled);
+		Deliver(GetNode(), evt, ref handled);
 	}
 
-	public static void SendMessage(object evt, bool broadcast) { A(evt, broadcast); }
-	public static void FireEvent(object evt, bool broadcast) { A(evt, broadcast); }
-	public static void Broadcast(object evt, bool broadcast) { A(evt, broadcast); }
+	public static void SendMessage(object evt, bool broadcast) { Broadcast(evt, broadcast); }
+	public static void FireEvent(object evt, bool broadcast) { Broadcast(evt, broadcast); }
 
 	private static void Deliver(ControlNode node, object evt, ref bool handled)
 	{

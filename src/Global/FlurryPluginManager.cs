@@ -7,9 +7,9 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	public void OnStateEnabled(ControlNode node)
 	{
 		State state = node as State;
-		if (state != null && state.F() != null)
+		if (state != null && state.GetLayout() != null)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnEnable: State=" + node.GetType().Name + ", RootControl=" + state.F().A());
+			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnEnable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
 			LogTimedEvent(node.GetType().Name);
 		}
 	}
@@ -17,9 +17,9 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	public void OnStateDisabled(ControlNode node)
 	{
 		State state = node as State;
-		if (state != null && state.F() != null)
+		if (state != null && state.GetLayout() != null)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnDisable: State=" + node.GetType().Name + ", RootControl=" + state.F().A());
+			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnDisable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
 			EndTimedEvent(node.GetType().Name);
 		}
 	}
@@ -35,13 +35,13 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	public override void OnEnable2()
 	{
 		sessionActive = false;
-		if (State.qc != null)
+		if (State.StateListener != null)
 		{
 			GameLog.a(LogCat.PLUGINS, "FlurryPluginManager: ControlNode.TrackingListener already set");
 		}
 		else
 		{
-			State.qc = this;
+			State.StateListener = this;
 		}
 	}
 
@@ -99,7 +99,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 
 	public void StartSession(string apiKey)
 	{
-		ControlNode.f().AddChild(this);
+		ControlNode.GetNode().AddChild(this);
 		sessionActive = true;
 		GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnStartSession(" + apiKey + ")");
 		Call("onStartSession", apiKey);

@@ -18,7 +18,7 @@ public class Game : StartupController
 		}
 	}
 
-	public override void A()
+	public override void StartMenuWalk()
 	{
 		G.GB.A(new GameMenuBuilder(), new LicenseTestConfig());
 	}
@@ -38,7 +38,7 @@ public class Game : StartupController
 		}
 		if (!string.IsNullOrEmpty(xmlGameSettings.AdMobId))
 		{
-			State.GetState<AdMobPluginManager>().InitAd(xmlGameSettings.AdMobId, GameLog.A(DebugFlags.pQ));
+			State.GetState<AdMobPluginManager>().InitAd(xmlGameSettings.AdMobId, GameLog.A(DebugFlags.AdTestMode));
 			State.GetState<AdMobPluginManager>().RequestNewAd();
 		}
 		if (!string.IsNullOrEmpty(xmlGameSettings.FlurryId))

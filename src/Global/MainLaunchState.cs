@@ -10,7 +10,7 @@ public class MainLaunchState : State
 
 	private ProfileRequest request;
 
-	public void A(ProfileRequest request)
+	public void SetRequest(ProfileRequest request)
 	{
 		GameLog.B(LogCat.STATE, "launch request " + (request == null ? "reset" : "set"));
 		this.request = request;

@@ -76,11 +76,11 @@ public class ModeGameMenu : ModeMenu
 			this.mDefaultDressId = xmlGameEdition.DressConfiguration.DefaultDressId;
 		}
 		this.AddChild(this.ActiveChild ?? State.GetState<MainMenuState>());
-		base.A("Menu", false);
+		base.AddLooseNode("Menu", false);
 		GameObject gameObject = GameObject.Find("SkierScene");
 		if (!gameObject)
 		{
-			base.A("Skier", true);
+			base.AddLooseNode("Skier", true);
 		}
 	}
 
@@ -115,9 +115,9 @@ public class ModeGameMenu : ModeMenu
 		this.SetControlEnabled(this.mShowSkier);
 	}
 
-	protected override void A(string name)
+	protected override void OnSceneNodeAdded(string name)
 	{
-		base.A(name);
+		base.OnSceneNodeAdded(name);
 		this.ShowMenuScene();
 	}
 

@@ -99,7 +99,7 @@ public class ModeMenu : State
         base.OnLateEnable ();
         LevelOfDetail.CameraTransform = null;
         LevelOfDetail.Enabled = true;
-        a (Magic.Gui.Unity.Reader.GuiReader.A ( this, "ModeMenu"));
+        SetLayout (Magic.Gui.Unity.Reader.GuiReader.Read ( this, "ModeMenu"));
 
         if (ButtonHelp != null)
         {
@@ -123,8 +123,8 @@ public class ModeMenu : State
         }
         else
         {
-            ActiveChild = NZ.OfType<State>().FirstOrDefault();
-            D(ActiveChild);
+            ActiveChild = Children.OfType<State>().FirstOrDefault();
+            BlockInput(ActiveChild);
             mNextState = delegate {
                 ChangeState(this);
                 LoadingState loading = State.GetState<LoadingState>();
@@ -148,7 +148,7 @@ public class ModeMenu : State
     
     public virtual void SetControlEnabled (bool k)
     {
-        F().aAZ = k;
+        GetLayout().aAZ = k;
     }
     
     public void StartLogin (XmlProfile k)
@@ -159,7 +159,7 @@ public class ModeMenu : State
 
     private void AddStateToChild<TType>() where TType : State
     {
-        var firstParentState = NZ.OfType<State>().FirstOrDefault();
+        var firstParentState = Children.OfType<State>().FirstOrDefault();
         if (firstParentState != null)
         {
             firstParentState.AddChild<TType>();

@@ -38,12 +38,10 @@ public partial class State
 		layout.Layout();
 	}
 
-	public void a(UiLayout newLayout) { SetLayout(newLayout); }
 	public void InitGui(UiLayout newLayout) { SetLayout(newLayout); }
 	public void SetXml(UiLayout newLayout) { SetLayout(newLayout); }
 
 	public UiLayout GetLayout() { return layout; }
-	public UiLayout F() { return layout; }
 	public UiLayout GetRootControl() { return layout; }
 	public UiLayout GetContainer() { return layout; }
 

@@ -15,7 +15,7 @@ public partial class State : ControlNode
 	private static int blockedStates;
 
 	// told of every state enabled or disabled
-	public static IStateListener qc;
+	public static IStateListener StateListener;
 
 	public Scheduler Scheduler = new Scheduler();
 	public bool Modal;
@@ -31,11 +31,6 @@ public partial class State : ControlNode
 		instances.Add(this);
 	}
 
-	public bool qb
-	{
-		get { return Modal; }
-		set { Modal = value; }
-	}
 
 	// the state of type T, or of a subclass of T; made when there is none yet
 	public static T GetState<T>() where T : State
@@ -173,7 +168,7 @@ public partial class State : ControlNode
 	}
 
 	// the scene node was put in place (AddLooseNode)
-	protected virtual void A(string name)
+	protected virtual void OnSceneNodeAdded(string name)
 	{
 	}
 
@@ -202,8 +197,8 @@ public partial class State : ControlNode
 		activated = true;
 		Run("OnEnable2", OnEnable2);
 		Run("OnLateEnable", OnLateEnable);
-		if (qc != null) {
-			qc.OnStateEnabled(this);
+		if (StateListener != null) {
+			StateListener.OnStateEnabled(this);
 		}
 		base.Enable();
 	}
@@ -216,8 +211,8 @@ public partial class State : ControlNode
 		LayoutRelease();
 		Scheduler.ClearAll();
 		SetInputEnabled(true);
-		if (qc != null) {
-			qc.OnStateDisabled(this);
+		if (StateListener != null) {
+			StateListener.OnStateDisabled(this);
 		}
 		closing = false;
 	}
@@ -285,7 +280,7 @@ public partial class State : ControlNode
 			return next;
 		}
 		next.qC = this;
-		parent.D(this);
+		parent.RemoveChild(this);
 		parent.AddChild(next);
 		return next;
 	}
@@ -301,7 +296,7 @@ public partial class State : ControlNode
 		if (parent == null) {
 			return;
 		}
-		parent.D(this);
+		parent.RemoveChild(this);
 		State parentState = parent as State;
 		if (parentState != null) {
 			parentState.OnChildClosed(this);
@@ -311,7 +306,6 @@ public partial class State : ControlNode
 	public void j() { Close(); }
 
 	public bool IsOpen() { return IsSet; }
-	public bool i() { return IsSet; }
 	public bool IsActive() { return IsSet && activated; }
 	public void Activate(bool active) { activated = active; }
 	public bool IsReady() { return IsSet && !closing; }
@@ -332,7 +326,7 @@ public partial class State : ControlNode
 		}
 	}
 
-	public void c(bool block) { SetInputEnabled(!block); }
+	public void BlockInput(bool block) { SetInputEnabled(!block); }
 
 	// input is blocked too while the last opened modal state lies over this one (not in this state's own subtree)
 	public bool IsBlocked()
@@ -341,12 +335,11 @@ public partial class State : ControlNode
 		return inputBlocked || (top != null && !top.Subtree().Contains(this));
 	}
 
-	public bool E() { return IsBlocked(); }
 
 	// another state lies over this one
 	public bool IsObscured()
 	{
-		List<ControlNode> nodes = f().Subtree();
+		List<ControlNode> nodes = GetNode().Subtree();
 		int index = nodes.IndexOf(this);
 		return index >= 0 && nodes.Skip(index + 1).OfType<State>().Any(state => state.Modal && !Subtree().Contains(state));
 	}
@@ -355,24 +348,22 @@ public partial class State : ControlNode
 	public void AddLooseNode(string name, bool additive)
 	{
 		GameLog.B(LogCat.STATE, GetType().Name + ": scene node '" + name + "' (no scenes are loaded)");
-		A(name);
+		OnSceneNodeAdded(name);
 	}
 
-	public void A(string name, bool additive) { AddLooseNode(name, additive); }
 
 	// requests a bundle; the loading overlay follows it through the loading phases
-	public void b(string bundleId)
+	public void RequestBundle(string bundleId)
 	{
 		Loader.RequestBundle(bundleId);
 	}
 
 	// a named loading stage: the callback runs every frame after the bundles until it answers true
-	public void A(string name, BoolCallback callback)
+	public void AddLoadingStage(string name, BoolCallback callback)
 	{
 		Loader.AddStage(this, name, callback);
 	}
 
-	public void Waitor(string name, BoolCallback callback) { A(name, callback); }
 
 	// collects the scripts of type T that are awake in the scene into the list, calling register for each new one
 	public void RegisterAwakeScriptList<T>(List<T> list, Action<T> register = null, Action<T> unregister = null) where T : UnityEngine.Object

@@ -77,7 +77,7 @@ namespace Game.Tests
 			controls["Tilt"] = "1";
 			NetworkTransferState session = State.GetState<NetworkTransferState>();
 			ProfileSyncCommand sync = new ProfileSyncCommand();
-			sync.wP = new Dictionary<Property, string> { { Property.APPEARANCE, appearance.ToString() }, { Property.CONTROLS, controls.ToString() } };
+			sync.Properties = new Dictionary<Property, string> { { Property.APPEARANCE, appearance.ToString() }, { Property.CONTROLS, controls.ToString() } };
 			session.AddCommand(sync);
 			State.GetState<LoginState>().OnChildClosed(session);
 			XmlProfile profile = profiles.GetConfig();
@@ -96,7 +96,7 @@ namespace Game.Tests
 		public void RegistrationFormIsSentOnlyWhenValid(string nickname, string password, string confirm, string email, bool valid)
 		{
 			Host host = State.GetState<Host>();
-			ControlNode.f().AddChild(host);
+			ControlNode.GetNode().AddChild(host);
 			RegisterQuickState register = State.GetState<RegisterQuickState>();
 			register.IsEditing = true;
 			host.AddChild(register);
@@ -105,7 +105,7 @@ namespace Game.Tests
 			register.TextInputConfirm.A(confirm);
 			register.TextInputEmail.A(email);
 			register.C();
-			Assert.Equal(valid, ((Control)register.ButtonNext).E());
+			Assert.Equal(valid, ((Control)register.ButtonNext).Enabled());
 			register.Close();
 		}
 
@@ -117,7 +117,7 @@ namespace Game.Tests
 			Dictionary<string, string> texts = (Dictionary<string, string>)typeof(Localizer).GetField("texts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			texts["RegistrationInfoText1"] = string.Empty;
 			Host host = State.GetState<Host>();
-			ControlNode.f().AddChild(host);
+			ControlNode.GetNode().AddChild(host);
 			RegisterQuickState register = State.GetState<RegisterQuickState>();
 			register.IsEditing = true;
 			try {
@@ -128,7 +128,7 @@ namespace Game.Tests
 				Assert.False(info.GetControlById<Image>("ImageAccepted").aAZ);
 			} finally {
 				register.Close();
-				Localizer.B();
+				Localizer.Reload();
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace Game.Tests
 				player.Settings["Dress"] = "2";
 				player.Settings["DressColor1"] = XmlProfile.ColorToString(new Color(0.1f, 0.2f, 0.3f));
 				RaceScene.BuildScene();
-				ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
+				ControlNode.GetNode().AddChild(State.GetState<AssetReplacementManager>());
 				AvatarCustomizationState avatar = Open();
 				Assert.False(avatar.CanvasMenuBar.Active);
 				Assert.Equal(2, Model().ColorblendTexture);
@@ -87,7 +87,7 @@ namespace Game.Tests
 				}
 				XmlProfile player = RaceScene.Player();
 				RaceScene.BuildScene();
-				ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
+				ControlNode.GetNode().AddChild(State.GetState<AssetReplacementManager>());
 				XmlAppEdition edition = State.GetState<EditionState>().Edition;
 				XmlAppLocation[] shipped = edition.Locations;
 				edition.Locations = new XmlAppLocation[9];

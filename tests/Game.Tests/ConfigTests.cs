@@ -67,12 +67,12 @@ namespace Game.Tests
 			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Data", "AppSectionDeviceHardware.xml"), file);
 
 			HardwareStore store = State.GetState<HardwareStore>();
-			ControlNode.f().AddChild(store);
+			ControlNode.GetNode().AddChild(store);
 			XmlAppSectionDeviceHardware config = store.GetConfig();
 
 			Assert.Equal("Desktop PC", config.GetDevice("Desktop PC").Model);
 			Assert.Contains("GT-I9000", File.ReadAllText(file));
-			ControlNode.f().RemoveChild(store);
+			ControlNode.GetNode().RemoveChild(store);
 		}
 	}
 }

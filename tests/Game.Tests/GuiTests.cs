@@ -27,7 +27,7 @@ namespace Game.Tests
 			}
 			ControlNode.Shared.InputLocked = false; // a race left before this test locks the input when it closes
 			DialogState dialog = AppHost.Get().AddChild<DialogState>();
-			dialog.SetLayout(GuiReader.A(dialog, "StateConfirm"));
+			dialog.SetLayout(GuiReader.Read(dialog, "StateConfirm"));
 			return dialog;
 		}
 
@@ -77,7 +77,7 @@ namespace Game.Tests
 			DialogState dialog = OpenDialog();
 			Button pressed = null;
 			dialog.ButtonCancel.Clicked = button => pressed = button;
-			ControlNode.A(new EscapeKeyPress(), true);
+			ControlNode.Broadcast(new EscapeKeyPress(), true);
 			Assert.Same(dialog.ButtonCancel, pressed);
 			dialog.Close();
 		}
@@ -101,10 +101,10 @@ namespace Game.Tests
 			}
 			string assets = Resources.AssetRoot;
 			Resources.AssetRoot = root;
-			Localizer.B();
+			Localizer.Reload();
 			try {
 				HintBar bar = AppHost.Get().AddChild<HintBar>();
-				bar.SetLayout(GuiReader.A(bar, "StateHints"));
+				bar.SetLayout(GuiReader.Read(bar, "StateHints"));
 				Rect rect = bar.ButtonHinted.GetRect();
 				Input.SetMouse(new Vector3(rect.x + rect.width / 2f, Screen.height - rect.y - rect.height / 2f, 0f), true);
 				RootNode.ReadInput();
@@ -116,7 +116,7 @@ namespace Game.Tests
 				bar.Close();
 			} finally {
 				Resources.AssetRoot = assets;
-				Localizer.B();
+				Localizer.Reload();
 			}
 		}
 	}

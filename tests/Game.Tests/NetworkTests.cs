@@ -66,7 +66,7 @@ namespace Game.Tests
 			string url = "http://127.0.0.1:" + server.Port + "/sc13/server";
 			GhostserverProtocol register = new GhostserverProtocol(new HttpConnection(owner), url, 0);
 			register.Open(false);
-			Send(register, owner, new Eh(null, new RegisterData { XN = nick, Xi = "secret", XI = nick + "@example.org", XM = 3 }));
+			Send(register, owner, new CreateAccountCommand(null, new RegisterData { Nick = nick, Password = "secret", Email = nick + "@example.org", Location = 3 }));
 			Assert.False(owner.Results[0].HasError());
 
 			GhostserverProtocol protocol = new GhostserverProtocol(new HttpConnection(owner), url, 0) { Nickname = nick, Password = password, ClientName = "edition" };
@@ -100,7 +100,7 @@ namespace Game.Tests
 			Assert.Equal(1, calendar.GetFieldCount());
 			Assert.Null(calendar.EditionName);
 			Assert.False(location.HasError());
-			Assert.Equal(3, location.wD);
+			Assert.Equal(3, location.Location);
 			server.Stop();
 		}
 
@@ -139,7 +139,7 @@ namespace Game.Tests
 			Send(protocol, owner, new ProfileDataCommand(Property.APPEARANCE, text));
 			ProfileSyncCommand sync = new ProfileSyncCommand();
 			Send(protocol, owner, sync);
-			Assert.Equal(text, sync.wP[Property.APPEARANCE]);
+			Assert.Equal(text, sync.Properties[Property.APPEARANCE]);
 			server.Stop();
 		}
 
@@ -223,7 +223,7 @@ namespace Game.Tests
 			transfer.OnEvent(new EscapeKeyPress(), ref handled);
 			Assert.True(handled);
 			GhostserverProtocol protocol = transfer.Request;
-			Pump(protocol, () => !transfer.i());
+			Pump(protocol, () => !transfer.IsOpen());
 			Assert.True(protocol.Name());
 			Assert.Equal(edition.GetClientVersion(), protocol.ClientVersion);
 			Assert.Equal(State.GetState<App.Menus.UserConfigState>().b().Language, protocol.ClientLanguage);
@@ -355,15 +355,15 @@ namespace Game.Tests
 
 			VehicleSettingsGroup ranking = new VehicleSettingsGroup(null, 1, 3, 9, GameMode.DEFAULT, VehicleSettingsGroup.LocationMode.Available);
 			GhostSettings ghost = new GhostSettings(null, GhostSettings.GhostModes.BEST, string.Empty, 1, 3, GameMode.DEFAULT);
-			Ef results = new Ef(null, 1, 3, 10, 0, 1, 1, GameMode.DEFAULT);
+			GetUncheckedGamesCommand results = new GetUncheckedGamesCommand(null, 1, 3, 10, 0, 1, 1, GameMode.DEFAULT);
 			Send(anna, owner, ranking, ghost, results);
 			Assert.Equal(new[] { "bert", "anna" }, ranking.OnlineRanks.ConvertAll(r => r.Nickname));
 			Assert.Equal(61234, ranking.OnlineRanks[1].Time);
 			App.Menu.RaceData replay;
 			Assert.True(App.Menu.RaceData.TryLoad(ghost.GhostData, out replay));
 			Assert.Equal(60000, replay.FinalTime);
-			CheckedGameRecord annas = results.XA.Find(g => g.XB == 61234);
-			Assert.True(App.Menu.RaceData.TryLoad(annas.XD, out replay));
+			CheckedGameRecord annas = results.Games.Find(g => g.FinalTime == 61234);
+			Assert.True(App.Menu.RaceData.TryLoad(annas.ReplayData, out replay));
 			Assert.Equal(entryId, replay.Credit);
 			server.Stop();
 		}

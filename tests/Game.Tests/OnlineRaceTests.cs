@@ -31,7 +31,7 @@ namespace Game.Tests
 				new GameObject("Game").AddComponent<AppHost>().OnEnable();
 			}
 			Host host = State.GetState<Host>();
-			ControlNode.f().AddChild(host);
+			ControlNode.GetNode().AddChild(host);
 			foreach (bool crash in new[] { true, false }) {
 				host.AddChild<RaceRacingState>();
 				RaceRules rules = RaceRules.Create(mode, raceType);
@@ -41,13 +41,13 @@ namespace Game.Tests
 					rules.DisqualifyOnMissedFlag(null);
 				}
 				DisqualifiedState disqualified = State.GetState<DisqualifiedState>();
-				Assert.Equal(disqualifies, disqualified.i());
+				Assert.Equal(disqualifies, disqualified.IsOpen());
 				if (disqualifies) {
 					Assert.Equal(crash ? DisqualifiedState.DisqualifiedReason.REASON_CRASH : DisqualifiedState.DisqualifiedReason.REASON_FLAGMISSED, disqualified.Reason);
 				}
 				host.CloseChildren();
 			}
-			ControlNode.f().RemoveChild(host);
+			ControlNode.GetNode().RemoveChild(host);
 		}
 
 		// a triggered achievement pops up with its title for five seconds
@@ -61,13 +61,13 @@ namespace Game.Tests
 			AchievementPopupState popup = State.GetState<AchievementPopupState>();
 			popup.PendingAchievementIds.Enqueue(1);
 			AppHost.Get().AddChild(popup);
-			Assert.Contains(Localizer.B("AchievementTri1"), popup.LabelTitle.D());
-			Assert.Equal(Localizer.B("AchievementTriDesc1"), popup.TextDesc.D());
+			Assert.Contains(Localizer.B("AchievementTri1"), popup.LabelTitle.GetLabel());
+			Assert.Equal(Localizer.B("AchievementTriDesc1"), popup.TextDesc.GetLabel());
 			for (int frame = 0; frame < 160; frame++) {
 				Time.Advance(1f / 30f);
 				popup.Update();
 			}
-			Assert.False(popup.i());
+			Assert.False(popup.IsOpen());
 		}
 
 		// the track selection with the race calendar already at hand (none is asked for), given by the test's own call
@@ -84,7 +84,7 @@ namespace Game.Tests
 				State.GetState<ProfileManager>().SelectProfile("anna", "secret");
 				UserConfigState store = State.GetState<UserConfigState>();
 				store.SetConfig(null);
-				ControlNode.f().AddChild(store);
+				ControlNode.GetNode().AddChild(store);
 				long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
 				RaceScene.Calendar(
 					new XmlTrackActivatorEntry { Id = 1, TrackId = 1, WeatherId = 3, Enabled = true, StartTime = now - 86400000L, EndTime = now + 86400000L, IsQualifier = true },
@@ -95,7 +95,7 @@ namespace Game.Tests
 					AppHost.Get().AddChild(selection);
 					RaceScene.Frames(60);
 					Assert.Equal("Kiz", selection.selectedTrack.TrackName);
-					Assert.True(((Control)selection.ButtonTournament).E());
+					Assert.True(((Control)selection.ButtonTournament).Enabled());
 				} finally {
 					selection.Close();
 					RaceScene.Calendar(null);

@@ -61,7 +61,7 @@ namespace Game.Tests
 			PlayerPrefs.DeleteKey("licenseMaxRetries");
 			PlayerPrefs.DeleteKey("licenseTimestamp");
 			Listener listener = new GameObject("Listener").AddComponent<Listener>();
-			ControlNode.f().AddChild(listener);
+			ControlNode.GetNode().AddChild(listener);
 			Licence licence = new GameObject("Licence").AddComponent<Licence>();
 			// the key the game carries is a placeholder: no signed answer can be verified with it
 			licence.Initialize("com.example.game", "device", "YOUR_LICENSE_PUBLIC_KEY");
@@ -82,7 +82,7 @@ namespace Game.Tests
 			Assert.False(((LicensePluginManager.LicenseDeniedEvent)listener.Events[listener.Events.Count - 1]).Retryable);
 			licence.Respond(LicensePluginManager.ServerResponseCode.ServerError);
 			Assert.True(((LicensePluginManager.LicenseDeniedEvent)listener.Events[listener.Events.Count - 1]).Retryable);
-			ControlNode.f().D(listener);
+			ControlNode.GetNode().RemoveChild(listener);
 		}
 	}
 }

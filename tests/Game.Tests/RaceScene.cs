@@ -48,7 +48,7 @@ namespace Game.Tests
 			Player();
 			UserConfigState store = State.GetState<UserConfigState>();
 			store.SetConfig(null);
-			ControlNode.f().AddChild(store);
+			ControlNode.GetNode().AddChild(store);
 			store.GetConfig().RaceType = (int)type;
 			BuildScene();
 			BuildHud();

@@ -54,36 +54,36 @@ namespace Game.Tests
 		[Fact]
 		public void ClosingAChildTellsItsParent()
 		{
-			Parent parent = (Parent)ControlNode.f().AddChild(State.GetState<Parent>());
+			Parent parent = (Parent)ControlNode.GetNode().AddChild(State.GetState<Parent>());
 			State child = parent.AddChild<OnlyMenuScreen>();
 			child.Close();
 			Assert.Same(child, parent.Closed);
 			Assert.False(child.IsOpen());
-			ControlNode.f().RemoveChild(parent);
+			ControlNode.GetNode().RemoveChild(parent);
 		}
 
 		[Fact]
 		public void AnEventStopsAtTheFirstHandlerThatMarksItHandled()
 		{
-			Outer outer = (Outer)ControlNode.f().AddChild(State.GetState<Outer>());
+			Outer outer = (Outer)ControlNode.GetNode().AddChild(State.GetState<Outer>());
 			Inner inner = outer.AddChild<Inner>();
 			inner.MarksHandled = true;
-			ControlNode.A(new object(), true);
+			ControlNode.Broadcast(new object(), true);
 			Assert.Equal(1, inner.Heard);
 			Assert.Equal(0, outer.Heard);
-			ControlNode.f().RemoveChild(outer);
+			ControlNode.GetNode().RemoveChild(outer);
 		}
 
 		[Fact]
 		public void DoForAllDescendantsReachesTheChildrensChildren()
 		{
-			Outer outer = (Outer)ControlNode.f().AddChild(State.GetState<Outer>());
+			Outer outer = (Outer)ControlNode.GetNode().AddChild(State.GetState<Outer>());
 			Inner inner = outer.AddChild<Inner>();
 			OnlyMenuScreen innermost = inner.AddChild<OnlyMenuScreen>();
 			List<ControlNode> reached = new List<ControlNode>();
 			outer.DoForAllDescendants(reached.Add);
 			Assert.Equal(new ControlNode[] { inner, innermost }, reached);
-			ControlNode.f().RemoveChild(outer);
+			ControlNode.GetNode().RemoveChild(outer);
 		}
 	}
 }

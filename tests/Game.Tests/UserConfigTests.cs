@@ -21,7 +21,7 @@ namespace Game.Tests
 			State.GetState<EditionState>().SelectEdition("SC13");
 			UserConfigState store = State.GetState<UserConfigState>();
 			store.SetConfig(null);
-			ControlNode.f().AddChild(store);
+			ControlNode.GetNode().AddChild(store);
 			return store;
 		}
 
@@ -39,24 +39,24 @@ namespace Game.Tests
 		{
 			UserConfigState store = StartStore();
 			SoundGroupManager sounds = State.GetState<SoundGroupManager>();
-			ControlNode.f().RemoveChild(sounds);
+			ControlNode.GetNode().RemoveChild(sounds);
 			GameObject speaker = new GameObject("Music");
 			AudioSource source = speaker.AddComponent<AudioSource>();
 			speaker.AddComponent<ScriptSoundGroup>().SoundGroup = SoundGroupManager.SoundGroup.MUSIC;
-			ControlNode.f().AddChild(sounds);
+			ControlNode.GetNode().AddChild(sounds);
 			GameOptionsState options = OpenOptions();
 			XmlGameUserConfig config = (XmlGameUserConfig)store.GetConfig();
 			options.ButtonLanguage.Clicked(options.ButtonLanguage);
 			options.ButtonVibration.Clicked(options.ButtonVibration);
 			options.ButtonMusic.Clicked(options.ButtonMusic);
 			Assert.Equal(0f, source.volume);
-			Assert.Equal(Localizer.B("Off"), options.LabelMusicValue.D());
+			Assert.Equal(Localizer.B("Off"), options.LabelMusicValue.GetLabel());
 			options.Close();
 
 			// the next start: a new store reads the file and merges the defaults in
-			ControlNode.f().RemoveChild(store);
+			ControlNode.GetNode().RemoveChild(store);
 			UserConfigState next = new GameObject("UserConfigState").AddComponent<UserConfigState>();
-			ControlNode.f().AddChild(next);
+			ControlNode.GetNode().AddChild(next);
 			XmlGameUserConfig read = (XmlGameUserConfig)next.GetConfig();
 
 			Assert.NotSame(config, read);
@@ -65,7 +65,7 @@ namespace Game.Tests
 			Assert.False(read.Vibration);
 			Assert.Equal(0f, read.SoundVolumes.Find(pair => pair.Id == "MUSIC").Value);
 			Assert.Equal(1f, read.SoundVolumes.Find(pair => pair.Id == "AMBIENCE").Value);
-			ControlNode.f().RemoveChild(next);
+			ControlNode.GetNode().RemoveChild(next);
 		}
 
 		[Fact]
@@ -76,14 +76,14 @@ namespace Game.Tests
 			string first = store.GetConfig().Language = languages[0];
 			GameOptionsState options = OpenOptions();
 			for (int i = 0; i < languages.Length; i++) {
-				string label = options.LabelLanguageValue.D();
+				string label = options.LabelLanguageValue.GetLabel();
 				options.ButtonLanguage.Clicked(options.ButtonLanguage);
 				Assert.Contains(store.GetConfig().Language, languages);
-				Assert.NotEqual(label, options.LabelLanguageValue.D());
+				Assert.NotEqual(label, options.LabelLanguageValue.GetLabel());
 			}
 			Assert.Equal(first, store.GetConfig().Language);
 			options.Close();
-			ControlNode.f().RemoveChild(store);
+			ControlNode.GetNode().RemoveChild(store);
 		}
 
 		[Fact]
@@ -103,7 +103,7 @@ namespace Game.Tests
 				Application.systemLanguage = systemLanguage;
 				Thread.CurrentThread.CurrentCulture = culture;
 				Thread.CurrentThread.CurrentUICulture = uiCulture;
-				ControlNode.f().RemoveChild(store);
+				ControlNode.GetNode().RemoveChild(store);
 			}
 		}
 	}

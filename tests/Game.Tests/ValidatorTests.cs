@@ -19,8 +19,8 @@ namespace Game.Tests
 			{
 				TrackName = "Kiz";
 				Weather = Weather.SUN;
-				UncheckedGames = new Ef(this, 1, (int)Weather.SUN, MaxGames, 0, 1, 1, GameMode.DEFAULT);
-				UncheckedGames.XA.Add(game);
+				UncheckedGames = new GetUncheckedGamesCommand(this, 1, (int)Weather.SUN, MaxGames, 0, 1, 1, GameMode.DEFAULT);
+				UncheckedGames.Games.Add(game);
 				CurrentGameIndex = 0;
 				CurrentStep = ValidationStep.Validating;
 				for (int frame = 0; frame < 3000 && PreviousStep != ValidationStep.LoggingIn; frame++) {
@@ -28,14 +28,14 @@ namespace Game.Tests
 					UpdateStateMachine();
 				}
 				Assert.Equal(1f, Time.timeScale);
-				return game.XE;
+				return game.IsValid;
 			}
 		}
 
 		private static bool Verdict(App.Menu.RaceData race, int storedTime)
 		{
 			Validator validator = new GameObject("Validator").AddComponent<Validator>();
-			CheckedGameRecord game = new CheckedGameRecord { Xc = 1, Xd = 1, XB = storedTime, Xa = "anna", XD = race.Serialize() };
+			CheckedGameRecord game = new CheckedGameRecord { GameId = 1, Position = 1, FinalTime = storedTime, Nick = "anna", ReplayData = race.Serialize() };
 			bool valid = validator.Check(game);
 			List<CheckedGameMessage> queued = State.GetState<NetworkTransferState>().GetCommands<CheckedGameMessage>();
 			CheckedGameMessage sent = queued[queued.Count - 1];

@@ -178,18 +178,18 @@ namespace App.Menu
 				this.defaultDressId = xmlGameEdition.DressConfiguration.DefaultDressId;
 			}
 			base.AddLooseNode("OptionsAvatar", true);
-			this.Waitor("InitScene", new BoolCallback(this.LoadOptionsScene));
+			this.AddLoadingStage("InitScene", new BoolCallback(this.LoadOptionsScene));
 		}
 
 		public override void OnEvent(object pEvent, ref bool pHandled)
 		{
 			ProfileManager.ProfileChange ep = pEvent as ProfileManager.ProfileChange;
-			ED ed = pEvent as ED;
+			ProfilePropertyEvent ed = pEvent as ProfilePropertyEvent;
 			if (ep != null && !ep.IsNewProfile)
 			{
 				this.ApplyDressSettings();
 			}
-			else if (ed != null && ed.wo == Property.APPEARANCE)
+			else if (ed != null && ed.Property == Property.APPEARANCE)
 			{
 				this.ApplyDressSettings();
 			}

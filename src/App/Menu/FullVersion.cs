@@ -29,9 +29,9 @@ namespace App.Menu
 		{
 			base.OnEnable2();
 			MenuBarState.SetMenuBarVisible((State)this.c(), false);
-			this.a(GuiReader.A(this, "StateGameMenuFullVersion"));
-			this.ButtonCancel.aAe = new Action<Button>(this.OnCancelClicked);
-			this.ButtonStore.aAe = new Action<Button>(this.OnStoreClicked);
+			this.SetLayout(GuiReader.Read(this, "StateGameMenuFullVersion"));
+			this.ButtonCancel.Clicked = new Action<Button>(this.OnCancelClicked);
+			this.ButtonStore.Clicked = new Action<Button>(this.OnStoreClicked);
 		}
 
 		private void OpenStore()

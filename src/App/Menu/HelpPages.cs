@@ -22,17 +22,17 @@ namespace App.Menu
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.ButtonNextPage.aAe = new Action<Button>(this.OnPageButtonClicked);
-			this.ButtonPrevPage.aAe = new Action<Button>(this.OnPageButtonClicked);
+			this.ButtonNextPage.Clicked = new Action<Button>(this.OnPageButtonClicked);
+			this.ButtonPrevPage.Clicked = new Action<Button>(this.OnPageButtonClicked);
 			if (this.pageCount == 0)
 			{
 				bool flag = false;
 				int num = 0;
 				while (!flag)
 				{
-					string pageText = Localizer.a(string.Concat(new object[]
+					string pageText = Localizer.GetOrDefault(string.Concat(new object[]
 					        {
-										this.LabelTopic.e(),
+										this.LabelTopic.GetTextKey(),
 										".Page",
 										num++
 								}), string.Empty);
@@ -60,10 +60,10 @@ namespace App.Menu
 
 		private void ShowPage()
 		{
-			this.LabelTopic.A(Localizer.B(this.LabelTopic.e() + ".Page" + this.currentPage));
-			this.TextHelp.A(Localizer.B(this.TextHelp.e() + ".Page" + this.currentPage));
-			this.ButtonPrevPage.a(this.currentPage - 1 >= 0);
-			this.ButtonNextPage.a(this.currentPage + 1 < this.pageCount);
+			this.LabelTopic.A(Localizer.B(this.LabelTopic.GetTextKey() + ".Page" + this.currentPage));
+			this.TextHelp.A(Localizer.B(this.TextHelp.GetTextKey() + ".Page" + this.currentPage));
+			this.ButtonPrevPage.SetEnabled(this.currentPage - 1 >= 0);
+			this.ButtonNextPage.SetEnabled(this.currentPage + 1 < this.pageCount);
 		}
 	}
 }

@@ -31,24 +31,24 @@ namespace App.Menu
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			string text = Localizer.a("StateGameMenuLicense.TextLicense", string.Empty);
+			string text = Localizer.GetOrDefault("StateGameMenuLicense.TextLicense", string.Empty);
 			if (string.IsNullOrEmpty(text))
 			{
 				this.j();
 				return;
 			}
-			this.qb = true;
+			this.Modal = true;
 			MenuBarState.SetMenuBarVisible((State)this.c(), false);
-			this.a((UiLayout)GuiReader.A(this, "StateGameMenuLicense"));
-			this.F().aAx = new Action(this.ActivateDragger);
+			this.SetLayout((UiLayout)GuiReader.Read(this, "StateGameMenuLicense"));
+			this.GetLayout().OnUpdate = new Action(this.ActivateDragger);
 			this.dragger = new InertialDragger(this.CanvasText, AnimatorBase.SwipeAxis.Vertical);
-			this.ButtonOk.aAe = new Action<Button>(this.OnOkClicked);
+			this.ButtonOk.Clicked = new Action<Button>(this.OnOkClicked);
 		}
 
 		public override void C()
 		{
 			base.C();
-			if (this.dragger != null && this.CanvasContent != null && this.CanvasContent.aAZ && !this.E())
+			if (this.dragger != null && this.CanvasContent != null && this.CanvasContent.aAZ && !this.IsBlocked())
 			{
 				this.dragger.Update();
 			}

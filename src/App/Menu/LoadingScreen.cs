@@ -89,14 +89,14 @@ namespace App.Menu
 				Texture2D texture2D = TextureLoader.A(this, "Gui/Textures/Loading" + trackName + ".jpg") as Texture2D;
 				if (texture2D != null)
 				{
-					this.ImageLoadingscreen.A(texture2D);
+					this.ImageLoadingscreen.SetTexture(texture2D);
 				}
-				this.LabelTrack.A(Localizer.B(this.LabelTrack.e() + "." + trackName));
+				this.LabelTrack.A(Localizer.B(this.LabelTrack.GetTextKey() + "." + trackName));
 				this.ImageDiscipline.aAZ = !this.CanvasCancelLoading.aAZ;
 				texture2D = (TextureLoader.A(this, "Gui/Textures/Pointer" + trackName + ".png") as Texture2D);
 				if (texture2D != null)
 				{
-					this.ImagePointer.A(texture2D);
+					this.ImagePointer.SetTexture(texture2D);
 				}
 			}
 			this.BuildHints();
@@ -105,14 +105,14 @@ namespace App.Menu
 		public override void C()
 		{
 			base.C();
-			if (this.F() != null)
+			if (this.GetLayout() != null)
 			{
 				this.ImageDiscipline.aAZ = !this.CanvasCancelLoading.aAZ;
 			}
-			if (this.adjustForAd && this.adManager != null && this.adManager.HasResult() && this.F() != null && this.adManager.AdHeight > 0)
+			if (this.adjustForAd && this.adManager != null && this.adManager.HasResult() && this.GetLayout() != null && this.adManager.AdHeight > 0)
 			{
-				this.CanvasHint.D(this.CanvasHint.h().y + this.adManager.AdHeight);
-				this.CanvasMode.D(this.CanvasMode.h().y + this.adManager.AdHeight);
+				this.CanvasHint.SetY(this.CanvasHint.GetRect().y + this.adManager.AdHeight);
+				this.CanvasMode.SetY(this.CanvasMode.GetRect().y + this.adManager.AdHeight);
 				this.adjustForAd = false;
 			}
 			if (this.isLoading)
@@ -144,7 +144,7 @@ namespace App.Menu
 			string lastLoadingHint = this.userConfig.LastLoadingHint;
 			TrackSelectionState.TrackEntry selectedTrack = State.GetState<TrackSelectionState>().selectedTrack;
 			int unseenIndex = -1;
-			foreach (KeyValuePair<string, string> current in Localizer.A("^" + this.TextHint.e() + ".\\d+"))
+			foreach (KeyValuePair<string, string> current in Localizer.FindLocalisationsByKeyPattern("^" + this.TextHint.GetTextKey() + ".\\d+"))
 			{
 				if (!(lastLoadingHint == current.Key))
 				{
@@ -152,7 +152,7 @@ namespace App.Menu
 					this.hints.Add(item);
 				}
 			}
-			foreach (KeyValuePair<string, string> current2 in Localizer.A("^StateLoading." + this.modeKey + "." + this.raceTypeKey))
+			foreach (KeyValuePair<string, string> current2 in Localizer.FindLocalisationsByKeyPattern("^StateLoading." + this.modeKey + "." + this.raceTypeKey))
 			{
 				if (!(lastLoadingHint == current2.Key))
 				{
@@ -188,7 +188,7 @@ namespace App.Menu
 					}
 				}
 			}
-			List<KeyValuePair<string, string>> tournamentHints = Localizer.A("StateLoading.TournamentHint." + this.modeKey);
+			List<KeyValuePair<string, string>> tournamentHints = Localizer.FindLocalisationsByKeyPattern("StateLoading.TournamentHint." + this.modeKey);
 			TrackSelectionState.TrackEntry upcomingTrack = State.GetState<TrackSelectionState>().FindFirstUpcomingTrack();
 			if (upcomingTrack != null && upcomingTrack.TournamentEntry != null)
 			{

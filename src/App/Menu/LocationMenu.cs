@@ -29,7 +29,7 @@ namespace App.Menu
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			qb = true;
+			Modal = true;
 			global::Client.MenuBarState.SetMenuBarVisible((State)c(), false);
 			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
 			config.LocationChosen = true;
@@ -38,13 +38,13 @@ namespace App.Menu
 			XmlAppEdition edition = State.GetState<global::App.Services.EditionState>().Edition;
 			if(edition.Locations.Length > 0)
 			{
-				a(GuiReader.A(this, "StateGameMenuLocation"));
+				SetLayout(GuiReader.Read(this, "StateGameMenuLocation"));
 				ButtonOk.Clicked = OnOkClicked;
 				SetupFlags();
-				F().a();
+				GetLayout().Show();
 				foreach(LocationFlag flag in flags)
 				{
-					flag.Image.aAv.a = flag.Location.Id != profile.Player.Location ? 0.5f : 1f;
+					flag.Image.Tint.a = flag.Location.Id != profile.Player.Location ? 0.5f : 1f;
 				}
 			}
 			else
@@ -54,7 +54,7 @@ namespace App.Menu
 		}
 		public override void C()
 		{
-			if(F() != null && Input.GetMouseButton(0))
+			if(GetLayout() != null && Input.GetMouseButton(0))
 			{
 				LocationFlag current = flags[0];
 				bool hit = false;
@@ -64,21 +64,21 @@ namespace App.Menu
 					{
 						current = flag;
 					}
-					if(flag.Image.A(Magic.Gui.Unity.Controls.Control.O()))
+					if(flag.Image.IsHitTest(Magic.Gui.Unity.Controls.Control.GetMousePosition()))
 					{
 						hit = true;
-						flag.Image.aAv.a = 1f;
+						flag.Image.Tint.a = 1f;
 						profile.Player.Location = flag.Location.Id;
 						profile.Player.OnlineSaved = false;
 					}
 					else
 					{
-						flag.Image.aAv.a = 0.5f;
+						flag.Image.Tint.a = 0.5f;
 					}
 				}
 				if(!hit)
 				{
-					current.Image.aAv.a = current.Location.Id != profile.Player.Location ? 0.5f : 1f;
+					current.Image.Tint.a = current.Location.Id != profile.Player.Location ? 0.5f : 1f;
 				}
 			}
 			base.C();
@@ -100,7 +100,7 @@ namespace App.Menu
 				if(flag.Image != null)
 				{
 					flag.Image.aAZ = true;
-					flag.Image.A(global::b.TextureLoader.A(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
+					flag.Image.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
 				}
 				flags.Add(flag);
 			}

@@ -67,7 +67,7 @@ namespace App.Menu
 			else if(child is global::App.Menus.FacebookConnectState)
 			{
 				RefreshUserInfo();
-				if(((global::App.Menus.FacebookConnectState)child).IsLoginStage())
+				if(((global::App.Menus.FacebookConnectState)child).HasSucceeded())
 				{
 					AddChild<global::App.Menus.FacebookInviteState>();
 				}
@@ -87,8 +87,8 @@ namespace App.Menu
 		}
 		public override void OnEvent(object eventObject, ref bool handled)
 		{
-			global::Client.ED profileEvent = eventObject as global::Client.ED;
-			if(profileEvent != null && profileEvent.wo == 0)
+			global::Client.ProfilePropertyEvent profileEvent = eventObject as global::Client.ProfilePropertyEvent;
+			if(profileEvent != null && profileEvent.Property == 0)
 			{
 				State.GetState<ModeGameMenu>().LoadDressCustomization();
 			}
@@ -109,7 +109,7 @@ namespace App.Menu
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			a(GuiReader.A(this, "StateMenuMain"));
+			SetLayout(GuiReader.Read(this, "StateMenuMain"));
 			InitializeMenu();
 			XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<global::App.Menus.UserConfigState>().GetConfig();
 			if(config.MainMenuVisits > -1)
@@ -129,7 +129,7 @@ namespace App.Menu
 			}
 			State.GetState<ModeGameMenu>().SetControlEnabled(true);
 			State.GetState<ModeGameMenu>().EnabledCameraAds = true;
-			F().a();
+			GetLayout().Show();
 			exitAvailable = Application.platform == RuntimePlatform.Android;
 			ButtonBack.aAZ = false;
 			ButtonModeDefault.Clicked = (Button button)=>
@@ -266,7 +266,7 @@ namespace App.Menu
 				{
 					if(CanvasContent.aAZ && MenuAnimator.IsHidden())
 					{
-						if(!E())
+						if(!IsBlocked())
 						{
 							newsDragger.Update();
 						}
@@ -299,18 +299,18 @@ namespace App.Menu
 			bounds = default(Rect);
 			for(int i = 0; i < newsFeed.Entries().Count; i = i + 1)
 			{
-				float heightBefore = TextNews.h().height;
+				float heightBefore = TextNews.GetRect().height;
 				if(i > 0)
 				{
 					text = text + "\n";
 				}
 				text = text + newsFeed.Entries()[i].Title + "\n\n";
 				TextNews.A(text);
-				float heightAfter = TextNews.h().height;
+				float heightAfter = TextNews.GetRect().height;
 				float entryHeight = heightAfter - heightBefore;
 				if(i == 0)
 				{
-					bounds = TextNews.h();
+					bounds = TextNews.GetRect();
 				}
 				bounds.y = bounds.y + (i != 0 ? bounds.height : 0);
 				bounds.height = entryHeight;
@@ -321,7 +321,7 @@ namespace App.Menu
 			}
 			newsDragger = new global::App.Menus.InertialDragger(CanvasNewsText, global::App.Menus.AnimatorBase.SwipeAxis.Vertical);
 			newsDragger.PositionChanged = OnNewsClicked;
-			CanvasNewsText.N();
+			CanvasNewsText.UpdateLayout();
 			ActivateNewsDragger();
 		}
 		private void OnNewsClicked(Vector2 position)
@@ -408,7 +408,7 @@ namespace App.Menu
 			DismissHintForControl(ButtonFeedback);
 			string mailAddress = global::Audio.Localizer.B("FeedbackMail");
 			string subject = global::Audio.Localizer.B("FeedbackSubject");
-			string body = global::Audio.Localizer.a("FeedbackBody", string.Empty);
+			string body = global::Audio.Localizer.GetOrDefault("FeedbackBody", string.Empty);
 			body = body.Replace("%product%", State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier);
 			body = body.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			body = body.Replace("%device%", DeviceInfo.b());
@@ -434,7 +434,7 @@ namespace App.Menu
 			bool loggedIn = !profile.IsDefaultProfile;
 			CanvasLoggedIn.aAZ = loggedIn;
 			CanvasLoggedOut.aAZ = !loggedIn;
-			LabelUsername.A(loggedIn ? profile.Player.Nickname : global::Audio.Localizer.a(profile.Player.Nickname, profile.Player.Nickname));
+			LabelUsername.A(loggedIn ? profile.Player.Nickname : global::Audio.Localizer.GetOrDefault(profile.Player.Nickname, profile.Player.Nickname));
 			ButtonFbConnect.aAZ = string.IsNullOrEmpty(State.GetState<global::Client.ProfileManager>().GetConfig().Player.SocialId);
 			ButtonFbInvite.aAZ = !ButtonFbConnect.aAZ;
 		}

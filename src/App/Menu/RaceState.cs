@@ -15,10 +15,10 @@ namespace App.Menu
 		public override void Prepare()
 		{
 			Time.timeScale = 1f;
-			CheckedGameRecord game = this.UncheckedGames.XA[this.CurrentGameIndex];
+			CheckedGameRecord game = this.UncheckedGames.Games[this.CurrentGameIndex];
 			bool flag = this.RaceData != null;
 			bool parsed = flag;
-			if (parsed && game.XB != this.Simulation.GetPlayerSkier().Race.FinalTime)
+			if (parsed && game.FinalTime != this.Simulation.GetPlayerSkier().Race.FinalTime)
 			{
 				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time does not match", null);
 				flag = false;
@@ -49,19 +49,19 @@ namespace App.Menu
 			}
 			if (this.IsTestMode)
 			{
-				this.PlayerPosition = game.Xd + 1;
+				this.PlayerPosition = game.Position + 1;
 				this.CurrentStep = ValidationStep.Requesting;
 				return;
 			}
-			game.XE = flag;
+			game.IsValid = flag;
 			CheckedGameMessage checkedGameMessage;
 			if (this.TournamentId > -1)
 			{
-				checkedGameMessage = new CheckedGameMessage(this, this.TournamentId, game.Xc, result, string.Empty, game.Xa);
+				checkedGameMessage = new CheckedGameMessage(this, this.TournamentId, game.GameId, result, string.Empty, game.Nick);
 			}
 			else
 			{
-				checkedGameMessage = new CheckedGameMessage(this, this.GetAttempts(), (int)this.Weather, game.Xc, result, string.Empty, game.Xa, this.GameMode);
+				checkedGameMessage = new CheckedGameMessage(this, this.GetAttempts(), (int)this.Weather, game.GameId, result, string.Empty, game.Nick, this.GameMode);
 			}
 			this.CurrentGameIndex++;
 			GameLog.B("sending setcheckedgame " + flag, null);
@@ -82,7 +82,7 @@ namespace App.Menu
 
 		public override void ValidateGame(CheckedGameRecord game)
 		{
-			if (RaceData.TryLoad(game.XD, out this.RaceData))
+			if (RaceData.TryLoad(game.ReplayData, out this.RaceData))
 			{
 				this.TimeLimit = (float)this.RaceData.FinalTime / 1000f + 1f;
 				this.DisposeSimulation();
@@ -92,7 +92,7 @@ namespace App.Menu
 			}
 			else
 			{
-				GameLog.a("could not parse racedata '" + game.XD + "', disqualifying", null);
+				GameLog.a("could not parse racedata '" + game.ReplayData + "', disqualifying", null);
 				this.DisposeSimulation();
 				this.CurrentStep = ValidationStep.LoggingIn;
 			}
@@ -110,20 +110,20 @@ namespace App.Menu
 			base.OnEnable2();
 			this.SetProgress(0);
 			GameLog.B(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
-			this.A(this.TrackName, false);
-			this.b("Physic" + this.TrackName);
+			this.AddLooseNode(this.TrackName, false);
+			this.RequestBundle("Physic" + this.TrackName);
 			GameObject gameObject = GameObject.Find("SkierScene");
 			if (!gameObject)
 			{
-				this.A("Skier", true);
+				this.AddLooseNode("Skier", true);
 			}
 			LoadingState state = State.GetState<LoadingState>();
-			if (!state.i())
+			if (!state.IsOpen())
 			{
 				base.AddChild(state);
 				state.IsNested = false;
 			}
-			this.A("InitWorld", new BoolCallback(this.OnInitWorld));
+			this.AddLoadingStage("InitWorld", new BoolCallback(this.OnInitWorld));
 		}
 
 		protected override void SendLogin()

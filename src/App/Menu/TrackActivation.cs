@@ -66,7 +66,7 @@ namespace App.Menu
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.qb = true;
+			this.Modal = true;
 			MenuBarState.SetMenuBarVisible((State)this.c(), false);
 			this.Result = ActivationResult.RESULT_CANCEL;
 			if (this.CalendarFetchSeconds > 0.0)

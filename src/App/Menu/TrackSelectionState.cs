@@ -128,7 +128,7 @@ namespace App.Menu
 			for (int i = 0; i < this.trackselection.Count; i++)
 			{
 				TrackEntry entry = this.trackselection[i];
-				entry.Canvas.c((float)i * entry.Canvas.h().width);
+				entry.Canvas.SetX((float)i * entry.Canvas.GetRect().width);
 			}
 
 			this.trackSelectionControl.Activate();
@@ -223,7 +223,7 @@ namespace App.Menu
 			else if (node is FacebookConnectState)
 			{
 				this.UpdateUserInfo();
-				if ((node as FacebookConnectState).IsLoginStage())
+				if ((node as FacebookConnectState).HasSucceeded())
 				{
 					this.AddChild<FacebookInviteState>();
 				}
@@ -334,7 +334,7 @@ namespace App.Menu
 					{
 						if (cs4.GetErrorCode() == NetworkCommand.ErrorCodes.ERROR_SEASONOVER)
 						{
-							ButtonTournament.a(false);
+							ButtonTournament.SetEnabled(false);
 						}
 					}
 				}
@@ -448,7 +448,7 @@ namespace App.Menu
 
 			base.OnLateEnable();
 			State.GetState<ModeGameMenu>().EnabledCameraAds = false;
-			base.a(GuiReader.A(this, "StateMenuTrackSelection"));
+			base.SetLayout(GuiReader.Read(this, "StateMenuTrackSelection"));
 			this.InitializeMenu();
 			this.CreateTrackEntries();
 
@@ -579,7 +579,7 @@ namespace App.Menu
 			this.CanvasRankingDefault.aAZ = !this.CanvasRankingRowdy.aAZ;
 			if (this.handleRowdyLogic)
 			{
-				this.ButtonTraining.c(this.ButtonTournament.K());
+				this.ButtonTraining.SetTop(this.ButtonTournament.GetTop());
 				this.ButtonTournament.aAZ = false;
 			}
 
@@ -645,7 +645,7 @@ namespace App.Menu
 		public override void UpdateMenu()
 		{
 			base.UpdateMenu();
-			if (this.trackSelectionControl != null && this.CanvasContent != null && this.CanvasContent.aAZ && !this.E())
+			if (this.trackSelectionControl != null && this.CanvasContent != null && this.CanvasContent.aAZ && !this.IsBlocked())
 			{
 				this.trackSelectionControl.Update();
 			}
@@ -741,7 +741,7 @@ namespace App.Menu
 		{
 			string text = Localizer.B("FeedbackMail");
 			string text2 = Localizer.B("FeedbackSubject");
-			string text3 = Localizer.a("FeedbackBody", string.Empty);
+			string text3 = Localizer.GetOrDefault("FeedbackBody", string.Empty);
 			text3 = text3.Replace("%product%", State.GetState<AppConfigLoader>().MY.ProductIdentifier);
 			text3 = text3.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			text3 = text3.Replace("%device%", DeviceInfo.b());
@@ -949,17 +949,17 @@ namespace App.Menu
 		{
 			List<XmlAppTrack> tracks = State.GetState<EditionState>().Edition.GetTracks();
 			this.trackselection = new List<TrackEntry>();
-			Magic.Gui.Unity.Controls.Control canvas = this.F();
+			Magic.Gui.Unity.Controls.Control canvas = this.GetLayout();
 			Magic.Gui.Unity.Controls.Canvas canvas2 = canvas.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasTrack");
 			canvas2.aAZ = false;
 			foreach (XmlAppTrack current in tracks)
 			{
-				Magic.Gui.Unity.Controls.Canvas canvas3 = (Magic.Gui.Unity.Controls.Canvas)canvas2.B(true);
-				this.CanvasSwipeContent.A(canvas3);
+				Magic.Gui.Unity.Controls.Canvas canvas3 = (Magic.Gui.Unity.Controls.Canvas)canvas2.Clone(true);
+				this.CanvasSwipeContent.AddChild(canvas3);
 				canvas3.aAZ = true;
-				canvas3.A("Content" + current.Name);
+				canvas3.SetName("Content" + current.Name);
 				Magic.Gui.Unity.Controls.Image controlById = canvas3.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageTrack");
-				controlById.A(global::b.TextureLoader.A(this, "Gui/Textures/Map" + current.Name + ".jpg") as Texture2D);
+				controlById.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/Map" + current.Name + ".jpg") as Texture2D);
 				string text = Localizer.B(current.Name);
 				Magic.Gui.Unity.Controls.Label controlById2 = canvas3.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
 				controlById2.aAZ = false;
@@ -1007,7 +1007,7 @@ namespace App.Menu
 				}
 
 				container.ImageLocked.aAZ = true;
-				container.ImageLocked.A(global::b.TextureLoader.A(this, "Gui/Textures/" + ((!container.IsPremium) ? "MapLocked.png" : "MapPremium.png")) as Texture2D);
+				container.ImageLocked.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/" + ((!container.IsPremium) ? "MapLocked.png" : "MapPremium.png")) as Texture2D);
 				container.LabelNameLocked.aAZ = true;
 				container.LabelName.aAZ = false;
 			}
@@ -1080,11 +1080,11 @@ namespace App.Menu
 					{
 						if (this.selectedTrack.IsQualified)
 						{
-							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.e() + ".Qualified"));
+							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.GetTextKey() + ".Qualified"));
 						}
 						else
 						{
-							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.e() + ".NotQualified"));
+							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.GetTextKey() + ".NotQualified"));
 						}
 					}
 				}
@@ -1096,7 +1096,7 @@ namespace App.Menu
 						string text2 = string.Empty;
 						if (!this.selectedTrack.IsQualified)
 						{
-							text2 = Localizer.B(this.TextTournamentInfo.e() + ".NotQualified");
+							text2 = Localizer.B(this.TextTournamentInfo.GetTextKey() + ".NotQualified");
 						}
 						this.TextTournamentInfo.A(text2);
 					}
@@ -1105,7 +1105,7 @@ namespace App.Menu
 						if (this.CanvasTournamentClosed.aAZ)
 						{
 							canvas = this.CanvasTournamentClosed;
-							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.e() + ".Over"));
+							this.TextTournamentInfo.A(Localizer.B(this.TextTournamentInfo.GetTextKey() + ".Over"));
 						}
 					}
 				}
@@ -1171,15 +1171,15 @@ namespace App.Menu
 
 			if (this.selectedTrack.status == TrackStatus.Locked)
 			{
-				this.ButtonTournament.a(false);
-				this.ButtonQualification.a(false);
-				this.ButtonTraining.a(false);
+				this.ButtonTournament.SetEnabled(false);
+				this.ButtonQualification.SetEnabled(false);
+				this.ButtonTraining.SetEnabled(false);
 			}
 			else
 			{
-				this.ButtonQualification.a(this.selectedTrack.UnlockEntry != null);
-				this.ButtonTraining.a(true);
-				this.ButtonTournament.a(false);
+				this.ButtonQualification.SetEnabled(this.selectedTrack.UnlockEntry != null);
+				this.ButtonTraining.SetEnabled(true);
+				this.ButtonTournament.SetEnabled(false);
 				if (this.selectedTrack.TournamentEntry != null && this.selectedTrack.TournamentState == StartTournamentModeRequest.TournamentState.ISRUNNING)
 				{
 					bool flag = System.DateTime.Now > this.selectedTrack.TournamentEntry.LocalStartDate && System.DateTime.Now < this.selectedTrack.TournamentEntry.LocalEndDate;
@@ -1187,7 +1187,7 @@ namespace App.Menu
 					bool flag3 = this.selectedTrack.TrackId == this.selectedTrack.TournamentEntry.TrackId;
 					if (flag && flag2 && flag3)
 					{
-						this.ButtonTournament.a(true);
+						this.ButtonTournament.SetEnabled(true);
 					}
 				}
 			}
@@ -1197,7 +1197,7 @@ namespace App.Menu
 			this.ButtonTournament.aAZ = (!this.selectedTrack.IsPremium && !this.handleRowdyLogic);
 			if (this.selectedTrack.UnlockEntry != null)
 			{
-				text = Localizer.B(this.TextUnlock.e());
+				text = Localizer.B(this.TextUnlock.GetTextKey());
 				text = text.Replace("%date%", this.FormatDate(this.selectedTrack.UnlockEntry.LocalStartDate));
 				this.TextUnlock.A(text);
 			}
@@ -1217,11 +1217,11 @@ namespace App.Menu
 				this.ButtonQualification.A(Localizer.B("Qualification"));
 			}
 
-			string text6 = Localizer.a("EditionRankingUrl", string.Empty);
+			string text6 = Localizer.GetOrDefault("EditionRankingUrl", string.Empty);
 			if (string.IsNullOrEmpty(text6))
 			{
-				this.ButtonRanking.a(false);
-				this.ButtonRankingRowdy.a(false);
+				this.ButtonRanking.SetEnabled(false);
+				this.ButtonRankingRowdy.SetEnabled(false);
 			}
 			else
 			{
@@ -1246,8 +1246,8 @@ namespace App.Menu
 				text6 = text6.Replace("%nick%", text7);
 				text6 = text6.Replace("%id%", text8);
 				text6 = text6.Replace("%lang%", State.GetState<UserConfigState>().GetConfig().Language);
-				this.ButtonRankingRowdy.a(true);
-				this.ButtonRanking.a(true);
+				this.ButtonRankingRowdy.SetEnabled(true);
+				this.ButtonRanking.SetEnabled(true);
 				this.ButtonRanking.Clicked = (this.ButtonRankingRowdy.Clicked = delegate(Magic.Gui.Unity.Controls.Button button)
 				{
 					this.AddChild<WebViewPluginManager>().Call("Open", new string[]
@@ -1309,7 +1309,7 @@ namespace App.Menu
 							TimeSpan timeSpan = container.TournamentEntry.LocalEndDate - System.DateTime.Now;
 							if (timeSpan.TotalSeconds >= 0.0 && this.TextTournamentInfo != null)
 							{
-								string text = Localizer.B(this.TextTournamentInfo.e() + ".Running");
+								string text = Localizer.B(this.TextTournamentInfo.GetTextKey() + ".Running");
 								text = text.Replace("%time%", this.FormatTimeSpan(timeSpan));
 								this.TextTournamentInfo.A(text);
 							}
@@ -1348,7 +1348,7 @@ namespace App.Menu
 			CanvasLoggedIn.aAZ = flag;
 			CanvasLoggedOut.aAZ = !flag;
 			LabelUsername.A(
-				(!flag) ? Localizer.a(xmlProfile.Player.Nickname, xmlProfile.Player.Nickname)
+				(!flag) ? Localizer.GetOrDefault(xmlProfile.Player.Nickname, xmlProfile.Player.Nickname)
 				: xmlProfile.Player.Nickname
 			);
 
@@ -1364,17 +1364,17 @@ namespace App.Menu
 			switch (WeatherLoop[weatherIndex])
 			{
 				case Magic.Game.Common.User.Weather.SUN:
-					ImageWeather.A(
+					ImageWeather.SetTexture(
 						global::b.TextureLoader.A(this, "Gui/Textures/WeatherSun.png") as Texture2D
 					);
 					break;
 				case Magic.Game.Common.User.Weather.ICE:
-					ImageWeather.A(
+					ImageWeather.SetTexture(
 						global::b.TextureLoader.A(this, "Gui/Textures/WeatherIce.png") as Texture2D
 					);
 					break;
 				case Magic.Game.Common.User.Weather.SNOW:
-					ImageWeather.A(
+					ImageWeather.SetTexture(
 						global::b.TextureLoader.A(this, "Gui/Textures/WeatherSnow.png") as Texture2D
 					);
 					break;

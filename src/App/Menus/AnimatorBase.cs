@@ -129,17 +129,17 @@ namespace App.Menus
     protected float GetPosition(Control ctrl)
     {
       if (Direction == SwipeAxis.Horizontal)
-        return ctrl.h().x;
+        return ctrl.GetRect().x;
       else
-        return ctrl.h().y;
+        return ctrl.GetRect().y;
     }
 
     protected float GetSize(Control ctrl)
     {
       if (Direction == SwipeAxis.Horizontal)
-        return ctrl.h().width;
+        return ctrl.GetRect().width;
       else
-        return ctrl.h().height;
+        return ctrl.GetRect().height;
     }
 
     protected float GetAxisValue(Vector2 vec)
@@ -153,7 +153,7 @@ namespace App.Menus
     public virtual void Activate()
     {
       IsActive = true;
-      ClickArea = Viewport.h();
+      ClickArea = Viewport.GetRect();
     }
 
     /// <summary>
@@ -283,15 +283,15 @@ namespace App.Menus
       if (Current.IsPressed && Input.GetMouseButtonUp(0))
       {
         Current.Phase = DragPhase.Released;
-        Current.Position = Control.O();
+        Current.Position = Control.GetMousePosition();
         Current.IsPressed = false;
       }
       // The press button event
       // The Rect ClickArea defines the zone that will activate mouse control
-      else if (Input.GetMouseButtonDown(0) && ClickArea.Contains(Control.O()))
+      else if (Input.GetMouseButtonDown(0) && ClickArea.Contains(Control.GetMousePosition()))
       {
         Current.Phase = DragPhase.Pressed;
-        Current.Position = Control.O();
+        Current.Position = Control.GetMousePosition();
         Current.StartPoint = Current.Position;
         Current.LastPoint = Current.Position;
         Current.IsPressed = true;
@@ -299,7 +299,7 @@ namespace App.Menus
       else if (Current.IsPressed) // if the button is down...
       {
         Current.Phase = DragPhase.Dragging;
-        Current.Position = Control.O();
+        Current.Position = Control.GetMousePosition();
         Current.Delta = Current.Position - Current.StartPoint;
       }
     }
@@ -317,7 +317,7 @@ namespace App.Menus
         if ((touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled))
         {
           // Get the touch you want to process...           
-          if ((touch.phase == TouchPhase.Began && ClickArea.Contains(Control.O())) || phase == Current.TouchId)
+          if ((touch.phase == TouchPhase.Began && ClickArea.Contains(Control.GetMousePosition())) || phase == Current.TouchId)
           {
             Current.TouchId = phase;
 

@@ -34,7 +34,7 @@ namespace App.Menus
 		public bool IsLocalRun;
 		public bool IsTestMode;
 		protected int CurrentGameIndex;
-		protected Ef UncheckedGames;
+		protected GetUncheckedGamesCommand UncheckedGames;
 		protected ValidationStep PreviousStep;
 		protected int PlayerPosition;
 		protected float SleepRemaining;
@@ -91,14 +91,14 @@ namespace App.Menus
 				}
 				else
 				{
-					Ef uncheckedGames = transferState.GetCommand<Ef>();
+					GetUncheckedGamesCommand uncheckedGames = transferState.GetCommand<GetUncheckedGamesCommand>();
 					if (uncheckedGames != null)
 					{
 						if (uncheckedGames.HasError())
 						{
 							GameLog.B("getuncheckedgames returned an error", null);
 						}
-						if (uncheckedGames.XA.Count > 0)
+						if (uncheckedGames.Games.Count > 0)
 						{
 							this.CurrentGameIndex = 0;
 							this.UncheckedGames = uncheckedGames;
@@ -118,7 +118,7 @@ namespace App.Menus
 						{
 							GameLog.a("commandsetcheckedgame failed", null);
 						}
-						if (this.UncheckedGames != null && this.CurrentGameIndex < this.UncheckedGames.XA.Count)
+						if (this.UncheckedGames != null && this.CurrentGameIndex < this.UncheckedGames.Games.Count)
 						{
 							GameLog.B("starting next validation job", null);
 							this.CurrentStep = ValidationStep.Validating;
@@ -183,7 +183,7 @@ namespace App.Menus
 				string log = GameLog.c("log");
 				if (!string.IsNullOrEmpty(log))
 				{
-					Audio.cF.A(log, true);
+					Audio.LogFile.Open(log, true);
 				}
 				string armed = GameLog.c("armed");
 				if (armed != null && armed.Equals("0"))
@@ -252,7 +252,7 @@ namespace App.Menus
 			case ValidationStep.Validating:
 				if (this.CurrentStep != previousStep)
 				{
-					this.ValidateGame(this.UncheckedGames.XA[this.CurrentGameIndex]);
+					this.ValidateGame(this.UncheckedGames.Games[this.CurrentGameIndex]);
 				}
 				break;
 			default:
@@ -262,7 +262,7 @@ namespace App.Menus
 
 		public virtual void RequestUncheckedGames()
 		{
-			State.GetState<NetworkTransferState>().AddCommand((this.TournamentId <= -1) ? new Ef(this, this.GetAttempts(), (int)this.Weather, MaxGames, this.PlayerPosition, 1, 1, this.GameMode) : new Ef(this, this.TournamentId, MaxGames, this.PlayerPosition, 1, 1));
+			State.GetState<NetworkTransferState>().AddCommand((this.TournamentId <= -1) ? new GetUncheckedGamesCommand(this, this.GetAttempts(), (int)this.Weather, MaxGames, this.PlayerPosition, 1, 1, this.GameMode) : new GetUncheckedGamesCommand(this, this.TournamentId, MaxGames, this.PlayerPosition, 1, 1));
 			base.AddChild<NetworkTransferState>();
 		}
 	}

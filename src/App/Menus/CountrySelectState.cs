@@ -23,8 +23,8 @@ namespace App.Menus
 
         public override void OnEnable2()
         {
-            base.qb = true;
-            base.a(GuiReader.A(this, "StateMenuSelCountry"));
+            base.Modal = true;
+            base.SetLayout(GuiReader.Read(this, "StateMenuSelCountry"));
             MenuBarState.SetMenuBarVisible((State) this.c(), false);
             this.ButtonClose.Clicked = new Action<Button>(this.OnCloseClicked);
             this.BuildCountryButtons();
@@ -32,7 +32,7 @@ namespace App.Menus
 
         private void OnCountryClicked(object k)
         {
-            State.GetState<RegisterState>().SelectCountryIndex(Convert.ToInt32(((Button) k).G().Replace("Button", string.Empty)));
+            State.GetState<RegisterState>().SelectCountryIndex(Convert.ToInt32(((Button) k).GetAlias().Replace("Button", string.Empty)));
             j();
         }
 
@@ -41,27 +41,27 @@ namespace App.Menus
             this.ButtonCountry.Clicked = new Action<Button>(this.OnCountryClicked);
             float offsetX = 0f;
             float offsetY = 0f;
-            float? top = this.ButtonCountry.K();
+            float? top = this.ButtonCountry.GetTop();
             for (int i = 1; i < this.Countries.Count; i++)
             {
-                Button button = this.ButtonCountry.B(false) as Button;
+                Button button = this.ButtonCountry.Clone(false) as Button;
                 if (button != null)
                 {
-                    ((Control) button).A("Button" + i);
+                    ((Control) button).SetName("Button" + i);
                     button.A(this.Countries[i].Value);
                     if ((i % 2) != 0)
                     {
-                        button.b(this.ButtonCountry.g() + this.ButtonCountry.L() + offsetX);
+                        button.SetX(this.ButtonCountry.GetX() + this.ButtonCountry.GetWidth() + offsetX);
                     }
                     else
                     {
-                        top = top + this.ButtonCountry.F() + offsetY;
+                        top = top + this.ButtonCountry.GetHeight() + offsetY;
                     }
-                    button.c(top);
-                    this.ButtonCountry.H().A(button);
+                    button.SetTop(top);
+                    this.ButtonCountry.GetParent().AddChild(button);
                 }
             }
-            ((Control) this.ButtonCountry).A("Button" + 0);
+            ((Control) this.ButtonCountry).SetName("Button" + 0);
             this.ButtonCountry.A(this.Countries[0].Value);
         }
 

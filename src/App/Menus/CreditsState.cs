@@ -15,8 +15,8 @@ namespace App.Menus {
         private float scrollOffset;
 
         public override void OnEnable2() {
-            a(GuiReader.A(this, "StateMenuCredits"));
-            F().a();
+            SetLayout(GuiReader.Read(this, "StateMenuCredits"));
+            GetLayout().Show();
             ButtonBack.Clicked = OnBackClicked;
             string revision = GetState<b.AppConfigLoader>().MW.SvnRevision;
             if (GetState<App.Ipc.UpdateManager>().HasVersion()) {
@@ -24,11 +24,11 @@ namespace App.Menus {
             }
 
             TextRevision.A(revision);
-            Control content = F() as Control;
+            Control content = GetLayout() as Control;
             if (content != null) {
                 texts = new LinkedList<Text>();
                 texts.AddFirst(content.GetControlById<Text>("Text"));
-                content.aAx = UpdateTextPositions;
+                content.OnUpdate = UpdateTextPositions;
             }
 
             scrollOffset = 0f;
@@ -45,7 +45,7 @@ namespace App.Menus {
             base.C();
             scrollOffset += UnityEngine.Time.deltaTime*scrollSpeed;
             UpdateTextPositions();
-            if (UnityEngine.Input.GetMouseButtonDown(0) && CanvasClickArea.o()) {
+            if (UnityEngine.Input.GetMouseButtonDown(0) && CanvasClickArea.IsMouseOver()) {
                 ChangeState(qC);
             }
         }
@@ -56,8 +56,8 @@ namespace App.Menus {
             using (LinkedList<Text>.Enumerator enumerator = texts.GetEnumerator()) {
                 while (enumerator.MoveNext()) {
                     text = enumerator.Current;
-                    text.D(UnityEngine.Screen.height - scrollOffset + 0.5f);
-                    visible |= text.h().y + text.h().height > 0f;
+                    text.SetY(UnityEngine.Screen.height - scrollOffset + 0.5f);
+                    visible |= text.GetRect().y + text.GetRect().height > 0f;
                 }
             }
 

@@ -13,10 +13,10 @@ namespace App.Menus {
         public override void OnEnable2() {
             base.OnEnable2();
             MenuBarState.SetMenuBarVisible((State)c(), false);
-            a(GuiReader.A(this, "StateMenuExit"));
+            SetLayout(GuiReader.Read(this, "StateMenuExit"));
             ButtonBack.Clicked = OnBackClicked;
             ButtonExit.Clicked = exitHandler ?? (exitHandler = OnExitClicked);
-            qb = true;
+            Modal = true;
         }
 
         public override void OnDisable2() {

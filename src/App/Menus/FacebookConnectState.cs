@@ -37,7 +37,7 @@ namespace App.Menus {
                         ((ConfigStore<XmlProfiles>)GetState<ProfileManager>()).Save();
                         string message = Localizer.B("Facebook.Success");
                         message = message.Replace("%name%", facebookName);
-                        ShowStage(SocialLoginState.LoginStage.Cancelled, message, true, false);
+                        ShowStage(SocialLoginState.LoginStage.Succeeded, message, true, false);
                         return;
                     }
                 }

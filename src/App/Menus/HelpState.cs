@@ -9,7 +9,7 @@ namespace App.Menus {
 
         public override void OnEnable2() {
             base.OnEnable2();
-            a(GuiReader.A(this, "StateMenuHelp"));
+            SetLayout(GuiReader.Read(this, "StateMenuHelp"));
             GetState<ModeMenu>().SetHelpEnabled(false);
         }
     }

@@ -38,7 +38,7 @@ namespace App.Menus
         public override void Activate() {
             base.Activate();
 
-            ClickArea = Viewport.h();
+            ClickArea = Viewport.GetRect();
 
             if (  Direction == SwipeAxis.Horizontal ) {
                 ClickArea.height = RootCanvas.ContentBounds.height;

@@ -29,9 +29,9 @@ namespace App.Menus
 		{
 			base.OnEnable2();
 			this.AddChild<EditionSelectState>();
-			ControlNode.f().AddChild(State.GetState<NativeToolsPluginManager>());
-			this.b("Ads_" + State.GetState<EditionState>().Edition.Id);
-			this.b("Ads_Tracks");
+			ControlNode.GetNode().AddChild(State.GetState<NativeToolsPluginManager>());
+			this.RequestBundle("Ads_" + State.GetState<EditionState>().Edition.Id);
+			this.RequestBundle("Ads_Tracks");
 		}
 
 		private void ApplyCulture()

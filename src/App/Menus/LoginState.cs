@@ -42,8 +42,8 @@ namespace App.Menus {
             if (node is CheckVersionState) {
                 var check = node as CheckVersionState;
                 if (check.UpdateFinished) {
-                    var password = GameLog.EncodePassword(((TextControl)TextInputPassword).D());
-                    GetState<NetworkTransferState>().Login(((TextControl)TextInputNickname).D(), password);
+                    var password = GameLog.EncodePassword(((TextControl)TextInputPassword).GetLabel());
+                    GetState<NetworkTransferState>().Login(((TextControl)TextInputNickname).GetLabel(), password);
                     AddChild<NetworkTransferState>();
                 }
 
@@ -97,7 +97,7 @@ namespace App.Menus {
             if (location != null) {
                 var locationProfile = GetState<ProfileManager>().GetConfig();
                 if (!session.IsConnecting()) {
-                    locationProfile.Player.Location = location.wD;
+                    locationProfile.Player.Location = location.Location;
                     locationProfile.Player.OnlineSaved = true;
                 }
             }
@@ -107,24 +107,24 @@ namespace App.Menus {
                 var syncProfile = GetState<ProfileManager>().GetConfig();
                 if (!session.IsConnecting()) {
                     string appearanceXml;
-                    if (sync.wP.TryGetValue(Property.APPEARANCE, out appearanceXml)) {
+                    if (sync.Properties.TryGetValue(Property.APPEARANCE, out appearanceXml)) {
                         var settings = Magic.Game.Common.Profile.ContentTools.XmlTools.LoadXmlFromString(appearanceXml, typeof(XmlDictionary), true, null) as XmlDictionary;
                         if (settings != null) {
                             syncProfile.Settings = settings;
                             syncProfile.Settings.OnlineSaved = true;
-                            ControlNode.A(new ED(), true);
+                            ControlNode.Broadcast(new ProfilePropertyEvent(), true);
                         }
                     }
 
                     string controlsXml;
-                    if (sync.wP.TryGetValue(Property.CONTROLS, out controlsXml)) {
+                    if (sync.Properties.TryGetValue(Property.CONTROLS, out controlsXml)) {
                         var controls = XmlTools.LoadXmlFromString(controlsXml, typeof(XmlDictionary), true, null) as XmlDictionary;
                         if (controls != null) {
                             syncProfile.Controls = controls;
                             syncProfile.Controls.OnlineSaved = true;
-                            var changed = new ED();
-                            changed.wo = Property.CONTROLS;
-                            ControlNode.A(changed, true);
+                            var changed = new ProfilePropertyEvent();
+                            changed.Property = Property.CONTROLS;
+                            ControlNode.Broadcast(changed, true);
                         }
                     }
 
@@ -166,17 +166,17 @@ namespace App.Menus {
                 return;
             }
 
-            qb = true;
-            a(GuiReader.A(this, "StateMenuLogin"));
+            Modal = true;
+            SetLayout(GuiReader.Read(this, "StateMenuLogin"));
             ButtonBack.Clicked = OnBackClicked;
             ButtonNext.Clicked = OnNextClicked;
-            ButtonNext.a(false);
+            ButtonNext.SetEnabled(false);
             if (ButtonPassword != null) {
                 ForgottenPasswordLinkHandler handler = new ForgottenPasswordLinkHandler();
                 handler.url = Localizer.B("ForgottenPwdLink");
                 handler.url = handler.url.Replace("%lang%", GetState<UserConfigState>().b().Language);
                 if (string.IsNullOrEmpty(handler.url)) {
-                    ButtonPassword.a(false);
+                    ButtonPassword.SetEnabled(false);
                 }
                 else {
                     ButtonPassword.Clicked = handler.OpenForgottenPasswordLink;
@@ -186,14 +186,14 @@ namespace App.Menus {
             var profile = GetState<ProfileManager>().GetConfig();
             if (!(qC is SignupState) && !profile.IsDefaultProfile) {
                 TextInputNickname.A(profile.Player.Nickname);
-                TextInputNickname.a(false);
+                TextInputNickname.SetEnabled(false);
             }
         }
 
         public override void C() {
             base.C();
             if (ButtonNext != null) {
-                ButtonNext.a(TextInputPassword.D() && TextInputNickname.D());
+                ButtonNext.SetEnabled(TextInputPassword.HasText() && TextInputNickname.HasText());
             }
         }
 
@@ -206,13 +206,13 @@ namespace App.Menus {
         }
 
         private void OnBackClicked(Button button) {
-            if (((TextControl)TextInputNickname).D().Equals("blubb01") && string.IsNullOrEmpty(((TextControl)TextInputPassword).D())) {
+            if (((TextControl)TextInputNickname).GetLabel().Equals("blubb01") && string.IsNullOrEmpty(((TextControl)TextInputPassword).GetLabel())) {
                 GameLog.A(GameLog.C() + "/TestUpdateServer", new byte[1]);
                 UnityEngine.Application.Quit();
                 return;
             }
 
-            if (((TextControl)TextInputNickname).D().Equals("devserver") && (string.IsNullOrEmpty(((TextControl)TextInputPassword).D()))) {
+            if (((TextControl)TextInputNickname).GetLabel().Equals("devserver") && (string.IsNullOrEmpty(((TextControl)TextInputPassword).GetLabel()))) {
                 UnityEngine.PlayerPrefs.SetInt("DevServer", 1);
                 UnityEngine.Application.Quit();
                 return;

@@ -24,11 +24,11 @@ namespace App.Menus {
         }
 
         public override void OnEnable2() {
-            qb = true;
+            Modal = true;
             IsCancelled = false;
             MenuBarState.SetMenuBarVisible((State)c(), false);
-            a(GuiReader.A(this, "StateMenuProfileDelete"));
-            Text.A(string.Format(((TextControl)Text).D(), GetState<ProfileManager>().GetConfig().Player.Nickname));
+            SetLayout(GuiReader.Read(this, "StateMenuProfileDelete"));
+            Text.A(string.Format(((TextControl)Text).GetLabel(), GetState<ProfileManager>().GetConfig().Player.Nickname));
             ButtonCancel.Clicked = OnCancelClicked;
             ButtonDelete.Clicked = OnDeleteClicked;
         }

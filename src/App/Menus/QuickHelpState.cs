@@ -14,11 +14,11 @@ namespace App.Menus {
         }
 
         public override void OnEnable2() {
-            qb = true;
+            Modal = true;
             MenuBarState.SetMenuBarVisible((State)c(), false);
-            a(GuiReader.A(this, "StateMenuQuickHelp"));
+            SetLayout(GuiReader.Read(this, "StateMenuQuickHelp"));
             ButtonOk.Clicked = OnOkClicked;
-            Text.A(Audio.Localizer.B(Text.e() + "." + c().GetType().Name));
+            Text.A(Audio.Localizer.B(Text.GetTextKey() + "." + c().GetType().Name));
         }
 
         private void OnOkClicked(Button button) {

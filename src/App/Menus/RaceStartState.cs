@@ -20,7 +20,7 @@ namespace App.Menus
 		public virtual void LoadRace()
 		{
 			// check if we are already in transition
-			if (!State.GetState<LoadingState>().i())
+			if (!State.GetState<LoadingState>().IsOpen())
 			{
 				this.AddChild<LoadingState>();
 				

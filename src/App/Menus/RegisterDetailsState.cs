@@ -52,26 +52,26 @@ namespace App.Menus
             XmlUserConfig userConfig = State.GetState<UserConfigState>().b();
             XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
             RegisterData data = new RegisterData {
-                XN = ((TextControl) this.TextInputNickname).D(),
-                Xi = this.ResolvePassword(),
-                XI = ((TextControl) this.TextInputEmail).D(),
-                Xm = ((TextControl) this.TextInputName).D(),
-                Xp = ((TextControl) this.TextInputLastName).D(),
-                Xf = ((TextControl) this.TextInputBirthDay).D(),
-                XG = ((TextControl) this.TextInputBirthMonth).D(),
-                Xg = ((TextControl) this.TextInputBirthYear).D(),
-                XH = new int?(Convert.ToInt32(this.countries[this.countryIndex].Key.Replace("Country", string.Empty))),
-                Xo = ((TextControl) this.TextInputStreet).D(),
-                XP = ((TextControl) this.TextInputNr).D(),
-                XO = ((TextControl) this.TextInputPlace).D(),
-                XQ = ((TextControl) this.TextInputPostcode).D(),
-                XL = new bool?(this.RadioButtonGenderM.D()),
-                XM = new int?(profile.Player.Location),
-                Xh = State.GetState<EditionState>().Edition.Id,
-                Xl = userConfig.Language,
-                Xj = DeviceInfo.C(),
-                Xk = GameLog.E(),
-                XK = this.GetAcceptedIndices()
+                Nick = ((TextControl) this.TextInputNickname).GetLabel(),
+                Password = this.ResolvePassword(),
+                Email = ((TextControl) this.TextInputEmail).GetLabel(),
+                FirstName = ((TextControl) this.TextInputName).GetLabel(),
+                LastName = ((TextControl) this.TextInputLastName).GetLabel(),
+                BirthDay = ((TextControl) this.TextInputBirthDay).GetLabel(),
+                BirthMonth = ((TextControl) this.TextInputBirthMonth).GetLabel(),
+                BirthYear = ((TextControl) this.TextInputBirthYear).GetLabel(),
+                Country = new int?(Convert.ToInt32(this.countries[this.countryIndex].Key.Replace("Country", string.Empty))),
+                Street = ((TextControl) this.TextInputStreet).GetLabel(),
+                StreetNo = ((TextControl) this.TextInputNr).GetLabel(),
+                Place = ((TextControl) this.TextInputPlace).GetLabel(),
+                Postcode = ((TextControl) this.TextInputPostcode).GetLabel(),
+                IsMale = new bool?(this.RadioButtonGenderM.IsSelected()),
+                Location = new int?(profile.Player.Location),
+                Edition = State.GetState<EditionState>().Edition.Id,
+                Language = userConfig.Language,
+                Device = DeviceInfo.C(),
+                DeviceId = GameLog.E(),
+                Accepted = this.GetAcceptedIndices()
             };
             if (this.IsEditing)
             {
@@ -93,23 +93,23 @@ namespace App.Menus
                 UserDataCommand command = transfer.GetCommand<UserDataCommand>();
                 if (command != null)
                 {
-                    this.TextInputName.A(command.wV);
-                    this.TextInputLastName.A(command.wW);
-                    this.TextInputEmail.A(command.wu);
-                    this.RadioButtonGenderM.a(command.wX);
-                    this.RadioButtonGenderF.a(!command.wX);
-                    this.TextInputBirthDay.A(command.wT.Day.ToString());
-                    this.TextInputBirthMonth.A(command.wT.Month.ToString());
-                    this.TextInputBirthYear.A(command.wT.Year.ToString());
-                    this.TextInputStreet.A(command.wy);
-                    this.TextInputNr.A(command.wZ);
-                    this.TextInputPlace.A(command.wY);
-                    this.TextInputPostcode.A(command.wz);
-                    this.SetAcceptedIndices(command.wv);
+                    this.TextInputName.A(command.FirstName);
+                    this.TextInputLastName.A(command.LastName);
+                    this.TextInputEmail.A(command.Email);
+                    this.RadioButtonGenderM.SetSelected(command.IsMale);
+                    this.RadioButtonGenderF.SetSelected(!command.IsMale);
+                    this.TextInputBirthDay.A(command.BirthDate.Day.ToString());
+                    this.TextInputBirthMonth.A(command.BirthDate.Month.ToString());
+                    this.TextInputBirthYear.A(command.BirthDate.Year.ToString());
+                    this.TextInputStreet.A(command.Street);
+                    this.TextInputNr.A(command.StreetNo);
+                    this.TextInputPlace.A(command.Place);
+                    this.TextInputPostcode.A(command.Postcode);
+                    this.SetAcceptedIndices(command.Accepted);
                     for (int i = 0; i < this.countries.Count; i++)
                     {
                         KeyValuePair<string, string> pair = this.countries[i];
-                        if (pair.Key == ("Country" + command.wU))
+                        if (pair.Key == ("Country" + command.Country))
                         {
                             this.LabelSelCountry.A(this.countries[this.countryIndex = i].Value);
                             break;
@@ -122,7 +122,7 @@ namespace App.Menus
         public override void OnEnable2()
         {
             base.OnEnable2();
-            this.countries = Localizer.A("^Country\\d+$");
+            this.countries = Localizer.FindLocalisationsByKeyPattern("^Country\\d+$");
             this.countries.Sort(new Comparison<KeyValuePair<string, string>>(RegisterDetailsState.CompareCountries));
             for (int i = 0; i < this.countries.Count; i++)
             {
@@ -138,15 +138,15 @@ namespace App.Menus
             this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = this.IsEditing;
             this.CanvasPasswordInvisible.aAZ = !this.IsEditing;
             this.ButtonChangePwd.Clicked = new Action<Button>(this.OnChangePasswordClicked);
-            this.ButtonDevFill.aAZ = this.TextHint.aAZ = GameLog.A(DebugFlags.pK);
+            this.ButtonDevFill.aAZ = this.TextHint.aAZ = GameLog.A(DebugFlags.DevMode);
             this.TextHint.A("Dev-Mode: press '#' or use button below to fill inputs.");
             this.ButtonDevFill.Clicked = new Action<Button>(this.OnDevFillClicked);
             if (!this.IsEditing)
             {
                 this.TextInputNickname.A(State.GetState<ProfileManager>().GetConfig().Player.Nickname);
-                this.TextInputNickname.a(false);
+                this.TextInputNickname.SetEnabled(false);
                 this.LabelNicknameD.aAZ = false;
-                this.LabelTitel.A(Localizer.B(this.LabelTitel.e() + ".Change"));
+                this.LabelTitel.A(Localizer.B(this.LabelTitel.GetTextKey() + ".Change"));
                 State.GetState<NetworkTransferState>().AddCommand(new UserDataCommand(null));
                 this.AddChild<NetworkTransferState>();
             }
@@ -161,7 +161,7 @@ namespace App.Menus
         public override void C()
         {
             base.C();
-            if (GameLog.A(DebugFlags.pK) && (Input.anyKey && (Input.inputString == "#")))
+            if (GameLog.A(DebugFlags.DevMode) && (Input.anyKey && (Input.inputString == "#")))
             {
                 this.FillDevInputs();
             }
@@ -169,23 +169,23 @@ namespace App.Menus
 
         protected override bool ValidateForm()
         {
-            bool a = this.TextInputName.D();
-            this.LabelNameD.A(a ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag2 = this.TextInputLastName.D();
-            this.LabelLastNameD.A(flag2 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool a = this.TextInputName.HasText();
+            this.LabelNameD.SetTextColor(a ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag2 = this.TextInputLastName.HasText();
+            this.LabelLastNameD.SetTextColor(flag2 ? RegisterState.ValidColor : RegisterState.ErrorColor);
             DateTime time = DateTime.Now;
-            bool flag3 = (((this.TextInputBirthDay.D() && this.TextInputBirthMonth.D()) && this.TextInputBirthYear.D()) && DateTime.TryParseExact(((TextControl) this.TextInputBirthDay).D() + "." + ((TextControl) this.TextInputBirthMonth).D() + "." + ((TextControl) this.TextInputBirthYear).D(), "d.M.yyyy", BirthDateCulture, DateTimeStyles.None, out time)) && ((time < DateTime.Now) && (time > MinBirthDate));
-            this.LabelBirthDate.A(flag3 ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag4 = this.RadioButtonGenderF.D() || this.RadioButtonGenderM.D();
-            this.LabelGender.A(flag4 ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag5 = this.TextInputStreet.D();
-            this.LabelStreetD.A(flag5 ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag6 = this.TextInputNr.D();
-            this.LabelNrD.A(flag6 ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag7 = this.TextInputPlace.D();
-            this.LabelPlaceD.A(flag7 ? RegisterState.ValidColor : RegisterState.ErrorColor);
-            bool flag8 = this.TextInputPostcode.D();
-            this.LabelPostcodeD.A(flag8 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag3 = (((this.TextInputBirthDay.HasText() && this.TextInputBirthMonth.HasText()) && this.TextInputBirthYear.HasText()) && DateTime.TryParseExact(((TextControl) this.TextInputBirthDay).GetLabel() + "." + ((TextControl) this.TextInputBirthMonth).GetLabel() + "." + ((TextControl) this.TextInputBirthYear).GetLabel(), "d.M.yyyy", BirthDateCulture, DateTimeStyles.None, out time)) && ((time < DateTime.Now) && (time > MinBirthDate));
+            this.LabelBirthDate.SetTextColor(flag3 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag4 = this.RadioButtonGenderF.IsSelected() || this.RadioButtonGenderM.IsSelected();
+            this.LabelGender.SetTextColor(flag4 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag5 = this.TextInputStreet.HasText();
+            this.LabelStreetD.SetTextColor(flag5 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag6 = this.TextInputNr.HasText();
+            this.LabelNrD.SetTextColor(flag6 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag7 = this.TextInputPlace.HasText();
+            this.LabelPlaceD.SetTextColor(flag7 ? RegisterState.ValidColor : RegisterState.ErrorColor);
+            bool flag8 = this.TextInputPostcode.HasText();
+            this.LabelPostcodeD.SetTextColor(flag8 ? RegisterState.ValidColor : RegisterState.ErrorColor);
             return (((((((base.ValidateForm() && a) && flag2) && flag3) && flag4) && flag5) && flag6) && flag7) && flag8;
         }
 
@@ -206,14 +206,14 @@ namespace App.Menus
         {
             this.FillIfEmpty(this.TextInputPassword, "123456");
             this.FillIfEmpty(this.TextInputConfirm, "123456");
-            this.TextInputPassword.aBP = false;
-            this.TextInputConfirm.aBP = false;
+            this.TextInputPassword.DisplayAsPassword = false;
+            this.TextInputConfirm.DisplayAsPassword = false;
             this.FillIfEmpty(this.TextInputName, "123456");
             this.FillIfEmpty(this.TextInputLastName, "123456");
             this.FillIfEmpty(this.TextInputEmail, "123456@mail.example");
-            if (!this.RadioButtonGenderM.D() && !this.RadioButtonGenderF.D())
+            if (!this.RadioButtonGenderM.IsSelected() && !this.RadioButtonGenderF.IsSelected())
             {
-                this.RadioButtonGenderM.a(true);
+                this.RadioButtonGenderM.SetSelected(true);
             }
             this.FillIfEmpty(this.TextInputBirthDay, "1");
             this.FillIfEmpty(this.TextInputBirthMonth, "1");
@@ -226,7 +226,7 @@ namespace App.Menus
 
         private void FillIfEmpty(TextControl k, string l)
         {
-            if (string.IsNullOrEmpty(k.D()))
+            if (string.IsNullOrEmpty(k.GetLabel()))
             {
                 k.A(l);
             }

@@ -21,8 +21,8 @@ namespace App.Menus
                 UserDataCommand command = transfer.GetCommand<UserDataCommand>();
                 if (command != null)
                 {
-                    this.TextInputEmail.A(command.wu);
-                    this.SetAcceptedIndices(command.wv);
+                    this.TextInputEmail.A(command.Email);
+                    this.SetAcceptedIndices(command.Accepted);
                 }
             }
         }
@@ -36,9 +36,9 @@ namespace App.Menus
             if (!this.IsEditing)
             {
                 this.TextInputNickname.A(State.GetState<ProfileManager>().GetConfig().Player.Nickname);
-                this.TextInputNickname.a(false);
+                this.TextInputNickname.SetEnabled(false);
                 this.LabelNicknameD.aAZ = false;
-                this.LabelTitel.A(Localizer.B(this.LabelTitel.e() + ".Change"));
+                this.LabelTitel.A(Localizer.B(this.LabelTitel.GetTextKey() + ".Change"));
                 State.GetState<NetworkTransferState>().AddCommand(new UserDataCommand(null));
                 this.AddChild<NetworkTransferState>();
             }
@@ -50,15 +50,15 @@ namespace App.Menus
             XmlUserConfig userConfig = State.GetState<UserConfigState>().b();
             XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
             RegisterData data = new RegisterData {
-                XN = ((TextControl) this.TextInputNickname).D(),
-                Xi = this.ResolvePassword(),
-                XI = ((TextControl) this.TextInputEmail).D(),
-                XM = new int?(profile.Player.Location),
-                Xh = State.GetState<EditionState>().Edition.Id,
-                Xl = userConfig.Language,
-                Xj = DeviceInfo.C(),
-                Xk = GameLog.E(),
-                XK = this.GetAcceptedIndices()
+                Nick = ((TextControl) this.TextInputNickname).GetLabel(),
+                Password = this.ResolvePassword(),
+                Email = ((TextControl) this.TextInputEmail).GetLabel(),
+                Location = new int?(profile.Player.Location),
+                Edition = State.GetState<EditionState>().Edition.Id,
+                Language = userConfig.Language,
+                Device = DeviceInfo.C(),
+                DeviceId = GameLog.E(),
+                Accepted = this.GetAcceptedIndices()
             };
             if (this.IsEditing)
             {

@@ -54,7 +54,7 @@ namespace App.Menus
             {
                 if (versionCheck.UpdateFinished)
                 {
-                    State.GetState<NetworkTransferState>().Login(((TextControl) this.TextInputNickname).D(), this.ResolvePassword());
+                    State.GetState<NetworkTransferState>().Login(((TextControl) this.TextInputNickname).GetLabel(), this.ResolvePassword());
                     this.AddChild<NetworkTransferState>();
                     return;
                 }
@@ -103,19 +103,19 @@ namespace App.Menus
         {
             base.OnEnable2();
             this.SetSubmitting(true);
-            base.qb = true;
-            base.a(GuiReader.A(this, "StateMenuRegister"));
+            base.Modal = true;
+            base.SetLayout(GuiReader.Read(this, "StateMenuRegister"));
             MenuBarState.SetMenuBarVisible((State) this.c(), false);
             this.ButtonBack.Clicked = new Action<Button>(this.OnBackClicked);
-            this.ButtonNext.A(Localizer.a(this.ButtonNext.e() + (this.IsEditing ? ".Register" : ".Save"), string.Empty));
+            this.ButtonNext.A(Localizer.GetOrDefault(this.ButtonNext.GetTextKey() + (this.IsEditing ? ".Register" : ".Save"), string.Empty));
             this.ButtonNext.Clicked = new Action<Button>(this.OnNextClicked);
-            this.ButtonNext.a(false);
+            this.ButtonNext.SetEnabled(false);
             this.acceptedInfos = new List<bool>();
             int num = 1;
             Canvas controlById;
-            while ((controlById = this.F().GetControlById<Canvas>("CanvasInfo" + num)) != null)
+            while ((controlById = this.GetLayout().GetControlById<Canvas>("CanvasInfo" + num)) != null)
             {
-                string s = Localizer.a("RegistrationInfoText" + num, string.Empty);
+                string s = Localizer.GetOrDefault("RegistrationInfoText" + num, string.Empty);
                 controlById.aAZ = !string.IsNullOrEmpty(s);
                 if (!string.IsNullOrEmpty(s))
                 {
@@ -135,20 +135,20 @@ namespace App.Menus
                 }
                 num++;
             }
-            Control control = this.F() as Control;
+            Control control = this.GetLayout() as Control;
             if (control != null)
             {
                 Label label = control.GetControlById<Label>("LabelColorRegisterGood");
                 if (label != null)
                 {
-                    ValidColor = label.E();
-                    label.H().d().Remove(label);
+                    ValidColor = label.GetTextColor();
+                    label.GetParent().GetChildren().Remove(label);
                 }
                 label = control.GetControlById<Label>("LabelColorRegisterBad");
                 if (label != null)
                 {
-                    ErrorColor = label.E();
-                    label.H().d().Remove(label);
+                    ErrorColor = label.GetTextColor();
+                    label.GetParent().GetChildren().Remove(label);
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace App.Menus
         public override void C()
         {
             base.C();
-            this.ButtonNext.a(this.ValidateForm());
+            this.ButtonNext.SetEnabled(this.ValidateForm());
         }
 
         protected virtual void SubmitRegistration()
@@ -167,7 +167,7 @@ namespace App.Menus
         {
             if (this.TextInputPassword.aAZ)
             {
-                return GameLog.EncodePassword(((TextControl) this.TextInputPassword).D());
+                return GameLog.EncodePassword(((TextControl) this.TextInputPassword).GetLabel());
             }
             return State.GetState<ProfileManager>().GetConfig().Player.Password;
         }
@@ -201,7 +201,7 @@ namespace App.Menus
             }
             for (int j = 0; j < this.acceptedInfos.Count; j++)
             {
-                Canvas canvas = this.F().GetControlById<Canvas>("CanvasInfo" + (j + 1));
+                Canvas canvas = this.GetLayout().GetControlById<Canvas>("CanvasInfo" + (j + 1));
                 this.SetInfoAccepted(canvas, this.acceptedInfos[j]);
             }
         }
@@ -213,37 +213,37 @@ namespace App.Menus
         protected bool IsEmailValid()
         {
             bool flag = false;
-            string input = ((TextControl) this.TextInputEmail).D();
+            string input = ((TextControl) this.TextInputEmail).GetLabel();
             if (input != null)
             {
                 flag = Regex.IsMatch(input, @"^[\w-]+(?:\.[\w-]+)*@(?:[\w-]+\.)+[a-zA-Z]{2,7}$");
             }
-            return (flag && this.TextInputEmail.D());
+            return (flag && this.TextInputEmail.HasText());
         }
 
         protected virtual bool ValidateForm()
         {
-            bool nickname = this.TextInputNickname.D();
-            this.LabelNicknameD.A(nickname ? ValidColor : ErrorColor);
-            bool flag2 = !this.TextInputPassword.aAZ || this.TextInputPassword.D();
-            this.LabelPasswordD.A(flag2 ? ValidColor : ErrorColor);
-            bool flag3 = !this.TextInputPassword.aAZ || (this.TextInputConfirm.D() && (((TextControl) this.TextInputPassword).D() == ((TextControl) this.TextInputConfirm).D()));
-            this.LabelConfirmD.A(flag3 ? ValidColor : ErrorColor);
+            bool nickname = this.TextInputNickname.HasText();
+            this.LabelNicknameD.SetTextColor(nickname ? ValidColor : ErrorColor);
+            bool flag2 = !this.TextInputPassword.aAZ || this.TextInputPassword.HasText();
+            this.LabelPasswordD.SetTextColor(flag2 ? ValidColor : ErrorColor);
+            bool flag3 = !this.TextInputPassword.aAZ || (this.TextInputConfirm.HasText() && (((TextControl) this.TextInputPassword).GetLabel() == ((TextControl) this.TextInputConfirm).GetLabel()));
+            this.LabelConfirmD.SetTextColor(flag3 ? ValidColor : ErrorColor);
             bool flag4 = this.IsEmailValid();
-            this.LabelEmailD.A(flag4 ? ValidColor : ErrorColor);
+            this.LabelEmailD.SetTextColor(flag4 ? ValidColor : ErrorColor);
             bool flag5 = (this.CanvasPasswordVisible == null) || !this.CanvasPasswordVisible.aAZ || (flag2 && flag3);
             return (((nickname && flag5) && flag3) && flag4);
         }
 
         private void OnInfoButtonClicked(Button k)
         {
-            Canvas canvas = k.H() as Canvas;
-            Image imageAccepted = k.H().GetControlById<Image>("ImageAccepted");
-            Image imageDeclined = k.H().GetControlById<Image>("ImageDeclined");
+            Canvas canvas = k.GetParent() as Canvas;
+            Image imageAccepted = k.GetParent().GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = k.GetParent().GetControlById<Image>("ImageDeclined");
             GameLog.A(((canvas != null) && (imageAccepted != null)) && (imageDeclined != null));
             imageAccepted.aAZ = !imageAccepted.aAZ;
             imageDeclined.aAZ = !imageDeclined.aAZ;
-            int index = Convert.ToInt32(canvas.G().Replace("CanvasInfo", string.Empty));
+            int index = Convert.ToInt32(canvas.GetAlias().Replace("CanvasInfo", string.Empty));
             this.acceptedInfos[index - 1] = imageAccepted.aAZ;
         }
 

@@ -24,9 +24,9 @@ namespace App.Menus
 
         public override void OnEnable2()
         {
-            base.qb = true;
+            base.Modal = true;
             MenuBarState.SetMenuBarVisible((State) this.c(), false);
-            base.a(GuiReader.A(this, "StateMenuSignup"));
+            base.SetLayout(GuiReader.Read(this, "StateMenuSignup"));
             this.ButtonBack.Clicked = new Action<Button>(this.OnBackClicked);
             if ((this.ButtonLogin != null) && (this.ButtonRegister != null))
             {

@@ -22,9 +22,9 @@ namespace App.Menus
 		public override void OnDisable2()
 		{
 			base.OnDisable2();
-			this.c().D(State.GetState<ChannelManager>());
-			this.c().D(State.GetState<AssetReplacementManager>());
-			this.c().D(State.GetState<AdSlotRegistry>());
+			this.c().RemoveChild(State.GetState<ChannelManager>());
+			this.c().RemoveChild(State.GetState<AssetReplacementManager>());
+			this.c().RemoveChild(State.GetState<AdSlotRegistry>());
 		}
 
 		public override void OnEnable2()
@@ -32,7 +32,7 @@ namespace App.Menus
 			base.OnEnable2();
 			if (PD != null)
 			{
-				string versionHash = PD.a("versionhash");
+				string versionHash = PD.Get("versionhash");
 				if (versionHash.Length > 0 && versionHash != "OK")
 				{
 					GameLog.B("got versionhash " + versionHash, null);
@@ -46,18 +46,18 @@ namespace App.Menus
 			this.DetectDeviceQuality();
 			this.SetupLocalizer();
 			this.ApplyAudioSettings();
-			ControlNode.f().AddChild(State.GetState<ChannelManager>());
-			ControlNode.f().AddChild(State.GetState<AssetReplacementManager>());
+			ControlNode.GetNode().AddChild(State.GetState<ChannelManager>());
+			ControlNode.GetNode().AddChild(State.GetState<AssetReplacementManager>());
 			State.GetState<AssetReplacementManager>().Edition = State.GetState<EditionState>().Edition.Id;
-			Magic.Gui.Unity.Reader.GuiReader.A(new Func<State, XmlNode, Magic.Gui.Unity.Controls.Control>(AdImage.Create));
+			Magic.Gui.Unity.Reader.GuiReader.AddControlFactory(new Func<State, XmlNode, Magic.Gui.Unity.Controls.Control>(AdImage.Create));
 			State.GetState<ModeMenu>().GotoModePlayAction = new Action(this.OpenPlayMode);
 			State.GetState<RaceStartState>().LoadCompleted = new Action(this.OpenModeMenu);
-			State.GetState<AdSlotRegistry>().f();
+			State.GetState<AdSlotRegistry>().Refresh();
 			if (GameLog.b() == MagicBuildTarget.Android && FeatureFlags.IsEnabled)
 			{
 				string productId = State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier;
 				string publicKey = "YOUR_LICENSE_PUBLIC_KEY";
-				ControlNode.f().AddChild(State.GetState<LicensePluginManager>());
+				ControlNode.GetNode().AddChild(State.GetState<LicensePluginManager>());
 				State.GetState<LicensePluginManager>().Initialize(productId, SystemInfo.deviceUniqueIdentifier, publicKey);
 			}
 		}
@@ -69,7 +69,7 @@ namespace App.Menus
 			if (deniedEvent != null)
 			{
 				State cancelState = State.GetState<LicenseCancelState>();
-				if (cancelState.i())
+				if (cancelState.IsOpen())
 				{
 					cancelState.j();
 				}
@@ -82,13 +82,13 @@ namespace App.Menus
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			ControlNode.f().AddChild(State.GetState<AdSlotRegistry>());
+			ControlNode.GetNode().AddChild(State.GetState<AdSlotRegistry>());
 		}
 
 		public override void CheckDebugShortcut()
 		{
 			base.CheckDebugShortcut();
-			if (GameLog.A(DebugFlags.pK) && AppHost.B() && Input.GetKeyDown(KeyCode.F9))
+			if (GameLog.A(DebugFlags.DevMode) && AppHost.DebugShortcutsEnabled() && Input.GetKeyDown(KeyCode.F9))
 			{
 				this.ResetToRoot();
 			}
@@ -101,20 +101,20 @@ namespace App.Menus
 				State.GetState<ModeMenu>().TournamentInfo = null;
 			}
 			this.AddChild<ModeMenu>(ChildOptions.None);
-			State.GetState<AdSlotRegistry>().f();
+			State.GetState<AdSlotRegistry>().Refresh();
 		}
 
 		public virtual void OpenPlayMode()
 		{
 			this.AddChild<RaceStartState>(ChildOptions.None);
-			State.GetState<AdSlotRegistry>().f();
+			State.GetState<AdSlotRegistry>().Refresh();
 		}
 
 		public void ResetToRoot()
 		{
 			this.SetupLocalizer();
-			Localizer.B();
-			Magic.Gui.Unity.Controls.Control.A(ControlNode.f());
+			Localizer.Reload();
+			Magic.Gui.Unity.Controls.Control.LocalizeAll(ControlNode.GetNode());
 		}
 
 		public void ApplyAudioSettings()
@@ -177,11 +177,11 @@ namespace App.Menus
 			XmlUserConfig userConfig = State.GetState<UserConfigState>().GetConfig();
 			EditionState editionState = State.GetState<EditionState>();
 			XmlAppEdition edition = editionState.Edition;
-			Localizer.b();
-			Localizer.A("language", userConfig.Language);
-			Localizer.A("edition", edition.Id);
-			Localizer.A("platform", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-			Localizer.A("package", editionState.GetTemplateId());
+			Localizer.ClearParameters();
+			Localizer.SetParameter("language", userConfig.Language);
+			Localizer.SetParameter("edition", edition.Id);
+			Localizer.SetParameter("platform", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
+			Localizer.SetParameter("package", editionState.GetTemplateId());
 		}
 	}
 }

@@ -24,9 +24,9 @@ namespace App.Menus {
         public override void OnEnable2() {
             base.OnEnable2();
             MenuBarState.SetMenuBarVisible((State)c(), false);
-            qb = true;
-            a(GuiReader.A(this, "StateMenuAgb"));
-            F().aAx = ActivateDragger;
+            Modal = true;
+            SetLayout(GuiReader.Read(this, "StateMenuAgb"));
+            GetLayout().OnUpdate = ActivateDragger;
             if (CanvasText != null) {
                 dragger = new InertialDragger(CanvasText, AnimatorBase.SwipeAxis.Vertical);
             }
@@ -36,12 +36,12 @@ namespace App.Menus {
             ImageAccepted.aAZ = false;
             ImageDeclined.aAZ = true;
             ButtonAccept.Clicked = OnAcceptClicked;
-            ButtonNext.a(false);
+            ButtonNext.SetEnabled(false);
         }
 
         public override void C() {
             base.C();
-            if (dragger != null && CanvasContent != null && CanvasContent.aAZ && !E()) {
+            if (dragger != null && CanvasContent != null && CanvasContent.aAZ && !IsBlocked()) {
                 dragger.Update();
             }
         }
@@ -62,8 +62,8 @@ namespace App.Menus {
         }
 
         private void OnAcceptClicked(Button button) {
-            bool accepted = !((Control)ButtonNext).E();
-            ButtonNext.a(accepted);
+            bool accepted = !((Control)ButtonNext).Enabled();
+            ButtonNext.SetEnabled(accepted);
             ImageAccepted.aAZ = accepted;
             ImageDeclined.aAZ = !ImageAccepted.aAZ;
         }

@@ -48,7 +48,7 @@ namespace App.Services
 	   {
 	      if (State.GetState<AppLaunchState>().ReadyToExit)
 	      {
-	         State.GetState<PersistenceState>().A(true);
+	         State.GetState<PersistenceState>().Save(true);
 	         Save();
 	      }
 	

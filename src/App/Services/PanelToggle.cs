@@ -61,11 +61,11 @@ namespace App.Services
 	
 	   public void AddChildState<T>(State state) where T : State
 	   {
-	      state.c(true);
+	      state.BlockInput(true);
 	      Toggle();
 	      state.Scheduler.ScheduleSeconds(delegate
 	      {
-	         state.c(false);
+	         state.BlockInput(false);
 	         state.AddChild<T>();
 	      }, TransitionDuration);
 	   }
@@ -94,29 +94,29 @@ namespace App.Services
 	
 	   public void ChangeState<T>(State state) where T : State
 	   {
-	      state.c(true);
+	      state.BlockInput(true);
 	      Toggle();
 	      state.Scheduler.ScheduleSeconds(delegate
 	      {
-	         state.c(false);
+	         state.BlockInput(false);
 	         state.ChangeState<T>();
 	      }, TransitionDuration);
 	   }
 	
 	   public void ShowThen(State state, Action callback)
 	   {
-	      state.c(true);
+	      state.BlockInput(true);
 	      if (TryToggle())
 	      {
 	         state.Scheduler.ScheduleSeconds(delegate
 	         {
-	            state.c(false);
+	            state.BlockInput(false);
 	            callback();
 	         }, TransitionDuration);
 	      }
 	      else
 	      {
-	         state.c(false);
+	         state.BlockInput(false);
 	         callback();
 	      }
 	   }
@@ -138,7 +138,7 @@ namespace App.Services
 	
 	      if ((targetShown == true) || progress == 1)
 	      {
-	         if (Input.anyKey && false == canvas.o() && false == toggleButton.o())
+	         if (Input.anyKey && false == canvas.IsMouseOver() && false == toggleButton.IsMouseOver())
 	         {
 	            Toggle();
 	         }
@@ -156,7 +156,7 @@ namespace App.Services
 	      else
 	      {
 	         hiddenY = Screen.height;
-	         shownY = canvas.h().y;
+	         shownY = canvas.GetRect().y;
 	         if (null != onLayout)
 	         {
 	            onLayout(shownY);
@@ -171,11 +171,11 @@ namespace App.Services
 	         }
 	      }
 	
-	      canvas.D(hiddenY * (1f - progress) + shownY * progress);
+	      canvas.SetY(hiddenY * (1f - progress) + shownY * progress);
 	      canvas.aAZ = !(0 == progress);
 	      if (null != arrow)
 	      {
-	         arrow.A(progress * 180f, true);
+	         arrow.SetRotation(progress * 180f, true);
 	      }
 	   }
 	

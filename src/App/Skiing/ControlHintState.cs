@@ -36,7 +36,7 @@ namespace App.Skiing
 
             ControlNode.Shared.InputLocked = true;
 
-            a(GuiReader.A(this, "StateGameRaceControlHint"));
+            SetLayout(GuiReader.Read(this, "StateGameRaceControlHint"));
 
             RaceState _GameRaceState = State.GetState<RaceState>();
             XmlGameUserConfig config = ((XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig());
@@ -44,7 +44,7 @@ namespace App.Skiing
             {
                 ControlBase currentActor = _GameRaceState.GetScene().GetSelectedScheme();
                 Texture2D _texture = TextureLoader.A(this, "Gui/Textures/Scheme_" + currentActor.ControlName + ".png") as Texture2D;
-                ImageControls.A(_texture);
+                ImageControls.SetTexture(_texture);
                 if (currentActor is TiltControl)
                 {
                     this.IGSCIsTouch = true;
@@ -52,7 +52,7 @@ namespace App.Skiing
                 else
                 {
                     this.IGSCIsTouch = false;
-                    ImageControls.A(0.0f, true);
+                    ImageControls.SetRotation(0.0f, true);
                 }
             }
             else
@@ -81,7 +81,7 @@ namespace App.Skiing
 
                 float newlocaloffset = localoffset + (deltatime / ANIMATION_DELTA_OFFSET_TIME_IN_S) * (!reverse ? 1 : -1);
                 localoffset = Mathf.Clamp(newlocaloffset, -1.0f, 1.0f);
-                ImageControls.A(localoffset * ANIMATION_DELTA_OFFSET_X, true);
+                ImageControls.SetRotation(localoffset * ANIMATION_DELTA_OFFSET_X, true);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace App.Skiing
             staticAdMobManager = State.GetState<AdMobPluginManager>();
             staticAdMobManager.SetVisible(true);
 
-            a(GuiReader.A(this, "StateGameRaceDisqualified"));
+            SetLayout(GuiReader.Read(this, "StateGameRaceDisqualified"));
 
             this.InitializeMenu();
 
@@ -68,13 +68,13 @@ namespace App.Skiing
             switch (this.Reason)
             {
                 case DisqualifiedReason.REASON_CRASH:
-                    TextReason.A(Localizer.B(TextReason.e() + ".Crash"));
+                    TextReason.A(Localizer.B(TextReason.GetTextKey() + ".Crash"));
                     break;
                 case DisqualifiedReason.REASON_FLAGMISSED:
-                    TextReason.A(Localizer.B(TextReason.e() + ".FlagMissed"));
+                    TextReason.A(Localizer.B(TextReason.GetTextKey() + ".FlagMissed"));
                     break;
                 case DisqualifiedReason.REASON_TIMEOUT:
-                    TextReason.A(Localizer.B(TextReason.e() + ".Timeout"));
+                    TextReason.A(Localizer.B(TextReason.GetTextKey() + ".Timeout"));
                     break;
                 default:
                     break;
@@ -92,10 +92,10 @@ namespace App.Skiing
             if(this.bannerAdEnabled &&
                staticAdMobManager != null && 
                staticAdMobManager.HasResult() &&
-               F() != null &&
+               GetLayout() != null &&
                staticAdMobManager.AdHeight > 0)
             {
-                CanvasContent.D(CanvasContent.h().y + staticAdMobManager.AdHeight);
+                CanvasContent.SetY(CanvasContent.GetRect().y + staticAdMobManager.AdHeight);
                 this.bannerAdEnabled = false;
             }
 

@@ -227,7 +227,7 @@ namespace App.Skiing
 				new ValueBinding(typeof(MainMenuState), 11f, string.Empty, 120f),
 				new CallbackBinding(typeof(MainMenuState), delegate
 				{
-					ControlNode.A(new EscapeKeyPress(), true);
+					ControlNode.Broadcast(new EscapeKeyPress(), true);
 				}, string.Empty, 120f),
 				new ButtonBinding(typeof(ExitState), "ButtonExit", string.Empty, 120f)
 			};
@@ -244,7 +244,7 @@ namespace App.Skiing
 
 		private static void ResetLaunchProfile()
 		{
-			State.GetState<MainLaunchState>().A((MainLaunchState.ProfileRequest)null);
+			State.GetState<MainLaunchState>().SetRequest((MainLaunchState.ProfileRequest)null);
 		}
 
 		private static void DoNothing()

@@ -507,11 +507,11 @@ namespace App.Skiing {
             this.skier = this.raceSession.GetController().GetSkier();
             this.ghostRecord = !this.isGhostRace ? this.raceSession.PendingTrack : null;
             Magic.Game.Common.Profile.XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
-            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Environment.Value : Localizer.Localize(profile.Player.Nickname);
+            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Environment.Value : Localizer.GetText(profile.Player.Nickname);
             this.ghostName = string.Empty;
             if (this.ghostRecord != null)
             {
-                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Environment.Value : Localizer.Localize(profile.Player.Nickname);
+                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Environment.Value : Localizer.GetText(profile.Player.Nickname);
             }
             this.UpdateHud();
             if (this.raceSession.StartBeep != null)

@@ -162,7 +162,7 @@ namespace App.Skiing
 					playerHighScoreList[2].Ranks = friendsRanking.FriendList;
 					playerHighScoreList[2].HighlightIndex = num;
 				}
-				if (friendsRanking.IsLoginStage())
+				if (friendsRanking.HasSucceeded())
 				{
 					SwitchGetRank(RANK_INDEX_FACEBOOK);
 				}

@@ -69,7 +69,7 @@ namespace App.Skiing {
             } else {
                 this.MenuAnimator = this.AddMenuAnimator(this.ButtonToggleMenu, this.CanvasSubMenuNoAvatar, this.ImageUp, new Action(this.OnToggleMenuPressed), new Action<float>(this.OnAnimationStep));
                 this.CanvasSubMenu.aAZ = false;
-                F().aAx = new Action(this.UpdateMenuAnimators);
+                GetLayout().OnUpdate = new Action(this.UpdateMenuAnimators);
             }
         }
 
@@ -103,8 +103,8 @@ namespace App.Skiing {
             this.adManager.SetVisible(true);
             GetState<RaceState>().SetTimeScale(1.0f);
             LoadingState state = State.GetState<LoadingState>();
-            if (state.i()) {
-                State.GetState<RaceState>().A("InitScene", this.TryInitializeMenu);
+            if (state.IsOpen()) {
+                State.GetState<RaceState>().AddLoadingStage("InitScene", this.TryInitializeMenu);
             } else {
                 this.TryInitializeMenu();
             }
@@ -162,7 +162,7 @@ namespace App.Skiing {
 
         private void ReloadRace()
         {
-            if (!State.GetState<LoadingState>().i()) {
+            if (!State.GetState<LoadingState>().IsOpen()) {
                 State.GetState<RaceStartState>().LoadRace();
             }
         }
@@ -190,7 +190,7 @@ namespace App.Skiing {
             gameData.BuildRaceContext();
             gameData.HandleLoaded(false);
             gameData.Physics.Reset();
-            a(GuiReader.A(this, "StateGameRaceStartMenu"));
+            SetLayout(GuiReader.Read(this, "StateGameRaceStartMenu"));
             this.InitializeMenu();
             this.ButtonStart.Clicked = this.OnStartClicked;
             this.ButtonBack.Clicked = this.OnBackClicked;
@@ -200,7 +200,7 @@ namespace App.Skiing {
             this.ButtonControls.Clicked = this.OnSubMenuClicked;
             this.ButtonSki.Clicked = this.OnSubMenuClicked;
             this.ButtonGhost.Clicked = this.OnSubMenuClicked;
-            F().a();
+            GetLayout().Show();
             this.startMenuCamera = GameObject.Find("StartMenuCam");
             if (this.startMenuCamera != null) {
                 this.cameraObject = gameData.GetController().CameraRig;

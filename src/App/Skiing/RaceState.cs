@@ -218,34 +218,34 @@ namespace App.Skiing
 
             GameLog.B(LogCat.PHYSICS, "start loading track " + base.GetTrackName(), null);
 
-            A(base.GetTrackName(), false);
+            AddLooseNode(base.GetTrackName(), false);
             if (Quality >= GameQuality.NORMAL)
             {
-                A(base.GetTrackName() + "Hq", true);
+                AddLooseNode(base.GetTrackName() + "Hq", true);
             }
-            A("Hud", true);
+            AddLooseNode("Hud", true);
 
-            b("Sounds");
+            RequestBundle("Sounds");
 
-            b("Physic" + base.GetTrackName());
+            RequestBundle("Physic" + base.GetTrackName());
 
             GameObject skierSceneRoot = GameObject.Find("SkierScene");
 
             if (!skierSceneRoot)
             {
-                A("Skier", true);
+                AddLooseNode("Skier", true);
             }
 
             LoadingState physicRoot = State.GetState<LoadingState>();
-            if (!physicRoot.i())
+            if (!physicRoot.IsOpen())
             {
                 AddChild(physicRoot);
                 physicRoot.IsNested = false;
             }
 
-            A("InitWorld", new BoolCallback(InitWorld));
-            A("CookShadersEnable", new BoolCallback(CookShadersEnable));
-            A("CookShadersDisable", new BoolCallback(CookShadersDisable));
+            AddLoadingStage("InitWorld", new BoolCallback(InitWorld));
+            AddLoadingStage("CookShadersEnable", new BoolCallback(CookShadersEnable));
+            AddLoadingStage("CookShadersDisable", new BoolCallback(CookShadersDisable));
 
             SetController(new RaceManager(base.GetTrackName()));
 
@@ -343,7 +343,7 @@ namespace App.Skiing
 
         public void OnApplicationPause()
         {
-            if (!i())
+            if (!IsOpen())
             {
                 return;
             }
@@ -392,7 +392,7 @@ namespace App.Skiing
 
             GetController().InitializeSystems();
 
-            State.GetState<TextureLoader>().b("Physic" + base.GetTrackName());
+            State.GetState<TextureLoader>().RequestBundle("Physic" + base.GetTrackName());
 
             GetController().AttachCamera(_subSceneTrackRoot);
 
@@ -495,7 +495,7 @@ namespace App.Skiing
         public new void GetCheckpoint()
         {
             LoadingState loadingState = State.GetState<LoadingState>();
-            if (!loadingState.i())
+            if (!loadingState.IsOpen())
             {
                 FatalError = false;
                 GameLog.a("FatalError, returning to MainMenu", null);

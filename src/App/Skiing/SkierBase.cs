@@ -174,7 +174,7 @@ namespace App.Skiing
                             }
                             else if (channel == 3)
                             {
-                                if (GameLog.A(DebugFlags.pK))
+                                if (GameLog.A(DebugFlags.DevMode))
                                 {
                                     Split3Time = value;
                                 }

@@ -13,7 +13,6 @@ namespace Magic.Gui.Unity.Controls
          * ----------------------------------------------------------------------*/
 
         public Action<Button> Clicked;
-        public Action<Button> aAe { get { return Clicked; } set { Clicked = value; } }
         public float Opacity = 1f;
         public bool Focusable = true;
         private bool AutoRepeat;

@@ -438,10 +438,6 @@ namespace Magic.Gui.Unity.Controls
             ScrollPosition.y = GetRect().y - bottomRight.y;
         }
 
-        public void N()
-        {
-            UpdateLayout();
-        }
 
         public void UpdateLayout()
         {

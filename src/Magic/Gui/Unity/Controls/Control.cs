@@ -76,17 +76,12 @@ namespace Magic.Gui.Unity.Controls
 		// tree and names
 		public State GetState() { return state; }
 		public Control GetParent() { return parent; }
-		public Control H() { return parent; }
 		public Control GetContainer() { return parent; }
 		public Control GetRoot() { return parent == null ? this : parent.GetRoot(); }
 		public Control GetRootState() { return GetRoot(); }
 		public List<Control> GetChildren() { return children; }
-		public List<Control> d() { return children; }
-		public string G() { return Id; }
-		public string A() { return Id; }
 		public string GetAlias() { return Id; }
 		public void SetName(string name) { Id = name; }
-		public void A(string name) { SetName(name); }
 
 		public string GetFullName()
 		{
@@ -103,7 +98,6 @@ namespace Magic.Gui.Unity.Controls
 			return child;
 		}
 
-		public void A(Control child) { AddChild(child); }
 		public void AddControl(Control child) { AddChild(child); }
 		public void Add(Control child) { AddChild(child); }
 
@@ -148,7 +142,6 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		public Control Duplicate(bool deep) { return Clone(deep); }
-		public Control B(bool deep) { return Clone(deep); }
 
 		protected virtual void OnCloned()
 		{
@@ -159,30 +152,25 @@ namespace Magic.Gui.Unity.Controls
 		public bool aAZ { get { return Visible; } set { Visible = value; } }
 		public void SetActive(bool active) { Visible = active; }
 		public bool IsActive() { return Visible; }
-		public ref Color aAv { get { return ref Tint; } }
 		public bool Enabled() { return enabled; }
-		public bool E() { return enabled; }
 		public void SetEnabled(bool value) { enabled = value; }
-		public void a(bool value) { enabled = value; }
 
 		// the layout is leaving the screen: its state is closing
 		public bool IsOutgoing() { return state != null && state.IsClosing(); }
 
 		// geometry: the rect on the screen, and the anchors in the layout's units
 		public Rect GetRect() { return Source; }
-		public Rect h() { return Source; }
 		public Rect GetBounds() { return Source; }
 		public Vector2 GetSize() { return new Vector2(Source.width, Source.height); }
 		public Rect getOriginalRect() { return original; }
-		public float g() { return Source.x; }
-		public float L() { return Source.width; }
-		public float F() { return Source.height; }
+		public float GetX() { return Source.x; }
+		public float GetWidth() { return Source.width; }
+		public float GetHeight() { return Source.height; }
 		public float? Left() { return left; }
 		public float? Right() { return right; }
 		public float? Top() { return top; }
 		public float? Bottom() { return bottom; }
 		public float? GetTop() { return top; }
-		public float? K() { return top; }
 		public float GetSpacing() { return original.height; }
 
 		public void SetTop(float? value)
@@ -193,14 +181,10 @@ namespace Magic.Gui.Unity.Controls
 			}
 		}
 
-		public void c(float? value) { SetTop(value); }
 		public void SetX(float x) { ShiftHorizontal(x - Source.x); }
 		public void SetY(float y) { ShiftVertical(y - Source.y); }
 		public void Left(float x) { SetX(x); }
 		public void Top(float y) { SetY(y); }
-		public void b(float x) { SetX(x); }
-		public void c(float x) { SetX(x); }
-		public void D(float y) { SetY(y); }
 		public void SetWidth(float value) { Source.width = value; }
 		public void SetHeight(float value) { Source.height = value; }
 
@@ -239,22 +223,19 @@ namespace Magic.Gui.Unity.Controls
 			rotateAroundCenter = aroundCenter;
 		}
 
-		public void A(float angle, bool aroundCenter) { SetRotation(angle, aroundCenter); }
 		public void Rotate(float angle, bool aroundCenter) { SetRotation(angle, aroundCenter); }
 
 		// the pointer, in GUI coordinates
 		public static Vector2 GetMousePosition() { return RootNode.MousePosition; }
-		public static Vector2 O() { return RootNode.MousePosition; }
 		public static Vector2 MousePosition() { return RootNode.MousePosition; }
 
 		public bool IsHitTest(Vector2 point) { return Visible && Source.Contains(point); }
-		public bool A(Vector2 point) { return IsHitTest(point); }
-		public bool o() { return IsHitTest(GetMousePosition()); }
+		public bool IsMouseOver() { return IsHitTest(GetMousePosition()); }
 
 		// the pointer went down on the control in this frame
 		public bool Feedback()
 		{
-			return enabled && Input.GetMouseButtonDown(0) && o();
+			return enabled && Input.GetMouseButtonDown(0) && IsMouseOver();
 		}
 
 		// the layout of the subtree: the rect from the anchors inside the parent's rect, then the children
@@ -298,7 +279,6 @@ namespace Magic.Gui.Unity.Controls
 			}
 		}
 
-		public Action aAx { get { return OnUpdate; } set { OnUpdate = value; } }
 		public Action Resized { get { return OnUpdate; } set { OnUpdate = value; } }
 
 		public void Actuate()
@@ -308,7 +288,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		// re-reads the localised texts of the layouts in the state tree under the node
-		public static void A(ControlNode node)
+		public static void LocalizeAll(ControlNode node)
 		{
 			foreach (ControlNode child in node.Subtree()) {
 				State childState = child as State;

@@ -21,7 +21,6 @@ namespace Magic.Gui.Unity.Controls
 		public ref Color Color { get { return ref Tint; } }
 
 		public void SetTexture(Texture2D image) { texture = image; }
-		public void A(Texture2D image) { texture = image; }
 
 		public override void Draw()
 		{

@@ -18,8 +18,8 @@ namespace Magic.Gui.Unity.Controls
 			set { LabelStyle.normal.textColor = value; }
 		}
 
-		public void A(Color color) { TextColor = color; }
-		public Color E() { return TextColor; }
+		public void SetTextColor(Color color) { TextColor = color; }
+		public Color GetTextColor() { return TextColor; }
 
 		public override void Draw()
 		{

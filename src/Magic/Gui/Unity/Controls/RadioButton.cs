@@ -19,9 +19,9 @@ namespace Magic.Gui.Unity.Controls
 			}
 		}
 
-		public bool D() { return selected; }
+		public bool IsSelected() { return selected; }
 
-		public void a(bool value)
+		public void SetSelected(bool value)
 		{
 			if (value) {
 				foreach (RadioButton other in GetRoot().GetAllControlsByType<RadioButton>()) {
@@ -37,7 +37,7 @@ namespace Magic.Gui.Unity.Controls
 		{
 			base.Draw();
 			if (GUI.Toggle(Source, selected, Text, LabelStyle) && !selected) {
-				a(true);
+				SetSelected(true);
 			}
 		}
 

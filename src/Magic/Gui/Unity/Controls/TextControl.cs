@@ -62,10 +62,8 @@ namespace Magic.Gui.Unity.Controls
 		public void SetText(string value) { Text = value; }
 		public void Set(string value) { Text = value; }
 		public void A(string value) { Text = value; }
-		public string D() { return text; }
 		public string GetLabel() { return text; }
 		public string GetTextKey() { return textKey; }
-		public string e() { return textKey; }
 
 		protected virtual void OnTextChanged()
 		{
@@ -74,7 +72,7 @@ namespace Magic.Gui.Unity.Controls
 		protected override void Localize()
 		{
 			if (textKey.Length > 0) {
-				Text = Audio.Localizer.a(textKey, textKey);
+				Text = Audio.Localizer.GetOrDefault(textKey, textKey);
 			}
 			base.Localize();
 		}

@@ -11,13 +11,13 @@ namespace Magic.Gui.Unity.Controls
 		public string CharacterFilter = string.Empty;
 		public int MaxLength = int.MaxValue;
 		public int MinLength = 1;
-		public bool aBP;
+		public bool DisplayAsPassword;
 
 		protected TextInput(State state, XmlNode node)
 			: base(state, node, "textfield")
 		{
 			if (node != null) {
-				GuiReader.GetOrSetAttribute(node, "displayAsPassword", out aBP, false);
+				GuiReader.GetOrSetAttribute(node, "displayAsPassword", out DisplayAsPassword, false);
 				GuiReader.GetOrSetAttribute(node, "maxChars", out MaxLength, int.MaxValue);
 				GuiReader.GetOrSetAttribute(node, "minChars", out MinLength, 1);
 				GuiReader.GetOrSetAttribute(node, "restrict", out CharacterFilter, string.Empty);
@@ -28,12 +28,11 @@ namespace Magic.Gui.Unity.Controls
 
 		// filled: at least MinLength characters
 		public bool HasText() { return Text.Length >= MinLength; }
-		public new bool D() { return HasText(); }
 
 		public override void Draw()
 		{
 			base.Draw();
-			string typed = aBP ? GUI.PasswordField(Source, Text, '*', MaxLength, LabelStyle) : GUI.TextField(Source, Text, MaxLength, LabelStyle);
+			string typed = DisplayAsPassword ? GUI.PasswordField(Source, Text, '*', MaxLength, LabelStyle) : GUI.TextField(Source, Text, MaxLength, LabelStyle);
 			if (typed != Text) {
 				Text = CharacterFilter == "digits" ? new string(typed.Where(char.IsDigit).ToArray()) : typed;
 			}

@@ -11,6 +11,5 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		public void Show() { Visible = true; }
-		public void a() { Show(); }
 	}
 }

@@ -17,12 +17,12 @@ namespace Magic.Gui.Unity.Reader
 		};
 		private static readonly Dictionary<string, XmlNode> styles = new Dictionary<string, XmlNode>();
 
-		public static void A(Func<State, XmlNode, Control> factory)
+		public static void AddControlFactory(Func<State, XmlNode, Control> factory)
 		{
 			factories.Add(factory);
 		}
 
-		public static UiLayout A(State state, string name)
+		public static UiLayout Read(State state, string name)
 		{
 			TextAsset asset = Resources.Load<TextAsset>("Gui/Layouts/" + name);
 			if (asset == null) {
@@ -39,10 +39,9 @@ namespace Magic.Gui.Unity.Reader
 			return layout;
 		}
 
-		public static UiLayout Read(State state, string name) { return A(state, name); }
-		public static UiLayout Load(State state, string name) { return A(state, name); }
-		public static UiLayout ReadGui(State state, string name) { return A(state, name); }
-		public static UiLayout GetFeedbackXml(State state, string name) { return A(state, name); }
+		public static UiLayout Load(State state, string name) { return Read(state, name); }
+		public static UiLayout ReadGui(State state, string name) { return Read(state, name); }
+		public static UiLayout GetFeedbackXml(State state, string name) { return Read(state, name); }
 
 		private static void ReadChildren(State state, XmlNode node, Control parent)
 		{
