@@ -117,7 +117,7 @@ namespace Client
 
       float diff = Current.Delta.x - Previous.Delta.x;
       if (diff != 0.0f)
-        Current.Direction = diff > 0 ? Direction2.Backward : Direction2.Forward;
+        Current.Direction = diff > 0 ? DragDirection.Backward : DragDirection.Forward;
 
       Current.Velocity = diff / deltaTime;
 
@@ -151,7 +151,7 @@ namespace Client
 
       float diff = Current.Delta.y - Previous.Delta.y;
       if (diff != 0.0f)
-        Current.Direction = diff > 0 ? Direction2.Backward : Direction2.Forward;
+        Current.Direction = diff > 0 ? DragDirection.Backward : DragDirection.Forward;
 
       Current.Velocity = diff / deltaTime;
 

@@ -170,7 +170,7 @@ namespace Game.Tests
 		{
 			RaceSettings settings = new RaceSettings { Mode = GameMode.DEFAULT, TrackName = track, WeatherKind = Weather.SUN };
 			settings.ApplyPreset(RaceSettings.Preset.BALANCED);
-			App.Menus.ProfileFields player = new App.Menus.ProfileFields { Value = "anna", Name = "SC13", Version = 1 };
+			App.Menus.ProfileFields player = new App.Menus.ProfileFields { Nickname = "anna", Edition = "SC13", Location = 1 };
 			return new App.Menu.RaceData(App.Menus.RaceData.DataType.DATATYPE_TRAINING, 0, player, new DressData(), settings, GameMode.DEFAULT);
 		}
 

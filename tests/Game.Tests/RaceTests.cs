@@ -46,7 +46,7 @@ namespace Game.Tests
 				List<NullPhysics> missed = new List<NullPhysics>();
 				App.Menu.RaceData race = RaceScene.Recorded(95f, 1f, 98f, 0f);
 				RaceScene.Run(course, race, 12f, missed);
-				RaceEvent2 flag = Assert.IsType<RaceEvent2>(Assert.Single(missed, e => !(e is RaceEvent)));
+				MissedFlagEvent flag = Assert.IsType<MissedFlagEvent>(Assert.Single(missed, e => !(e is RaceEvent)));
 				Assert.Equal(0, flag.Index);
 				Assert.Equal(0, race.CheckpointCount);
 

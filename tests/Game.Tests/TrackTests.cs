@@ -64,7 +64,7 @@ namespace Game.Tests
 			lock (RaceScene.Lock) {
 				Ride ride = Ski(0f, 10f);
 				Assert.Equal(0, ride.Race.CheckpointCount);
-				Assert.DoesNotContain(ride.Events, e => e is RaceEvent2);
+				Assert.DoesNotContain(ride.Events, e => e is MissedFlagEvent);
 				Assert.True(ride.End.Y < ride.Start.Y - 10f);
 				Assert.True(ride.OffsetAtFirstGate < HalfGate);
 				Assert.True(ride.MostOffset < 1f);

@@ -87,12 +87,12 @@ namespace Game.Tests
 
 		private class Floats : FloatCurve
 		{
-			public List<CurveKey> Keys { get { return zZ; } }
+			public List<CurveKey> Keys { get { return CurveKeys; } }
 		}
 
 		private class Vectors : VectorCurve
 		{
-			public List<CurveKey> Keys { get { return zZ; } }
+			public List<CurveKey> Keys { get { return CurveKeys; } }
 		}
 
 		// ghost curves: deltas of the original values, the last key held past the end, a single key left as it is
@@ -109,7 +109,7 @@ namespace Game.Tests
 			Floats single = new Floats();
 			single.AddKey(0, 1f);
 			single.Simplify(0.5f);
-			Assert.False(single.Keys[0].zz);
+			Assert.False(single.Keys[0].IsDropped);
 		}
 
 		// a vector curve with a step: simplifying keeps the last key before the step, so every dropped key stays
@@ -125,7 +125,7 @@ namespace Game.Tests
 			}
 			Assert.Equal(new Vector3F(0f, 10f, 0f), curve.Evaluate(9));
 			curve.Simplify(0.5f);
-			Assert.Equal(new[] { false, true, true, false, false, true, false }, curve.Keys.Select(k => k.zz));
+			Assert.Equal(new[] { false, true, true, false, false, true, false }, curve.Keys.Select(k => k.IsDropped));
 		}
 	}
 }

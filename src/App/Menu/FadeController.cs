@@ -14,8 +14,8 @@ namespace App.Menu
 		{
 			this.lastTime = (this.DeltaTime = -1f);
 			this.ActiveFades = new Dictionary<GUIElement, float>();
-			this.SettingsState = State.GetState<App.Skiing.RaceState>();
-			this.DisplayConfig = this.SettingsState.Physics;
+			this.RaceSession = State.GetState<App.Skiing.RaceState>();
+			this.Hud = this.RaceSession.Physics;
 			this.BaseAlpha = new Dictionary<GUIElement, float>();
 		}
 
@@ -42,12 +42,12 @@ namespace App.Menu
 			}
 		}
 
-		protected void ScaleTexture(GUITexture texture, float tempScale, float scaling)
+		protected void ScaleTexture(GUITexture texture, float scaleX, float scaleY)
 		{
 			if (texture != null)
 			{
-				float num = texture.texture.width * Mathf.Min(tempScale, 1f);
-				float num2 = texture.texture.height * Mathf.Min(tempScale, 1f);
+				float num = texture.texture.width * Mathf.Min(scaleX, 1f);
+				float num2 = texture.texture.height * Mathf.Min(scaleX, 1f);
 				texture.pixelInset = new Rect(-num * 0.5f, -num2 * 0.5f, num, num2);
 			}
 		}
@@ -67,7 +67,7 @@ namespace App.Menu
 			this.ActiveFades.Clear();
 		}
 
-		public virtual void Layout(float scaling, float rotation)
+		public virtual void Layout(float scaleX, float scaleY)
 		{
 		}
 
@@ -117,7 +117,7 @@ namespace App.Menu
 			}
 			this.DeltaTime = GameLog.A() - this.lastTime;
 			this.lastTime = GameLog.A();
-			if (this.SettingsState.IsPaused())
+			if (this.RaceSession.IsPaused())
 			{
 				return false;
 			}
@@ -154,10 +154,10 @@ namespace App.Menu
 
 		protected Dictionary<GUIElement, float> ActiveFades;
 
-		protected RaceHud DisplayConfig;
+		protected RaceHud Hud;
 
 		protected Dictionary<GUIElement, float> BaseAlpha;
 
-		protected App.Skiing.RaceState SettingsState;
+		protected App.Skiing.RaceState RaceSession;
 	}
 }

@@ -43,11 +43,11 @@ namespace App.Menu
 			return this.CurrentCheckpoint;
 		}
 
-		public void SetTopSpeed(int i)
+		public void SetTopSpeed(int checkpoint)
 		{
-			if (this.DataType2 > 0)
+			if (this.DataTypeId > 0)
 			{
-				this.CurrentCheckpoint = i;
+				this.CurrentCheckpoint = checkpoint;
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace App.Menu
 		public int CheckpointCount;
 
 		[ProtoMember(7)]
-		public int Version2;
+		public int FinishTick;
 
 		[ProtoMember(3)]
 		public int DeviceType;

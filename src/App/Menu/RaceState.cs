@@ -20,22 +20,22 @@ namespace App.Menu
 			bool parsed = flag;
 			if (parsed && game.FinalTime != this.Simulation.GetPlayerSkier().Race.FinalTime)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time does not match", null);
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time does not match", null);
 				flag = false;
 			}
 			if (parsed && (float)this.Simulation.AccumulatedTime > (float)this.RaceData.FinalTime / 1000f)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", final time is wrong", null);
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time is wrong", null);
 				flag = false;
 			}
 			if (parsed && ((SkierBase)this.Simulation.GetPlayerSkier()).GetStatus() == SkierBase.SkierStatus.CRASHING)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier crashed", null);
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier crashed", null);
 				flag = false;
 			}
 			if (parsed && this.Simulation.GetPlayerSkier().GetStatus())
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value + ", skier missed flag", null);
+				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier missed flag", null);
 				flag = false;
 			}
 			int result = 2;
@@ -45,7 +45,7 @@ namespace App.Menu
 			}
 			else
 			{
-				GameLog.B("validation succeeded, nick=" + this.Simulation.GetPlayerSkier().Race.Environment.Value, null);
+				GameLog.B("validation succeeded, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname, null);
 			}
 			if (this.IsTestMode)
 			{

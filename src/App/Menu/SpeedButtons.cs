@@ -56,11 +56,11 @@ namespace App.Menu {
         public bool SlowerRequested;
     }
 	
-	public class RaceEvent2: NullPhysics
+	public class MissedFlagEvent: NullPhysics
     {
         public int Index;
         public bool Flagged;
-        public RaceEvent2(int tid,bool iss) {
+        public MissedFlagEvent(int tid,bool iss) {
             Index = tid;
             Flagged = iss;
         }

@@ -66,15 +66,15 @@ namespace App.Menu
 			InputRoot.active=true;
 		}
 		
-		public override void Layout (float a, float r)
+		public override void Layout (float scaleX, float scaleY)
 		{
-			base.Layout (a, r);
-			ScaleTexture(LeftTexture,a,r);
-			ScaleTexture(RightTexture,a,r);
-			ScaleTexture(BrakeTexture,a,r);
-			ScaleTexture(ThrottleTexture,a,r);
-			ScaleTexture(PadBackground,a,r);
-			ScaleTexture(PadThumb,a,r);
+			base.Layout (scaleX, scaleY);
+			ScaleTexture(LeftTexture,scaleX,scaleY);
+			ScaleTexture(RightTexture,scaleX,scaleY);
+			ScaleTexture(BrakeTexture,scaleX,scaleY);
+			ScaleTexture(ThrottleTexture,scaleX,scaleY);
+			ScaleTexture(PadBackground,scaleX,scaleY);
+			ScaleTexture(PadThumb,scaleX,scaleY);
 		}
 		
 		public override bool Update ()
@@ -197,21 +197,21 @@ namespace App.Menu
 	
 	public class PadTouchControls:TouchControls
 	{
-		private bool started2;
-		protected ThumbControl Vehicle;
-		private Vector2 movieSize;
+		private bool started;
+		protected ThumbControl ThumbInput;
+		private Vector2 thumbSize;
 		protected Transform PadTransform;
 		protected Transform ThumbTransform;
 		private bool inControlDrive;
-		private float time3;
-		private bool start3;
+		private float time;
+		private bool activated;
 		
 		public PadTouchControls(ControlBase input):base(input)
 		{
 			PadTransform = PadBackground.transform;
 			ThumbTransform = PadThumb.transform;
-			movieSize = new Vector2(PadThumb.pixelInset.width / Screen.width, PadThumb.pixelInset.height / Screen.height);
-			Vehicle = input as ThumbControl;
+			thumbSize = new Vector2(PadThumb.pixelInset.width / Screen.width, PadThumb.pixelInset.height / Screen.height);
+			ThumbInput = input as ThumbControl;
 			Vector3 padPos = new Vector3(0.25f,0.2f,0f);
 			PadInput.transform.position = padPos;
 			PadTransform.position = padPos;
@@ -237,30 +237,30 @@ namespace App.Menu
 			if (!base.Update())
 				return false;
 			
-			if(!start3){
+			if(!activated){
 				BrakeInput.SetActiveRecursively(true);
-				ThrottleInput.SetActiveRecursively(!((ControlBase)Vehicle).IsSingleAxis());
+				ThrottleInput.SetActiveRecursively(!((ControlBase)ThumbInput).IsSingleAxis());
 				PadInput.SetActiveRecursively(true);
-				start3=true;
+				activated=true;
 			}
 			
-			time3 += DeltaTime;
-			if(!started2 && time3>=3f) {
-				if(!Vehicle.GetBrakeZone().IsPressed()){
+			time += DeltaTime;
+			if(!started && time>=3f) {
+				if(!ThumbInput.GetBrakeZone().IsPressed()){
 					StartFade(BrakeTexture);
 				}
-				if(!Vehicle.GetThrottleZone().IsPressed()){
+				if(!ThumbInput.GetThrottleZone().IsPressed()){
 					StartFade(ThrottleTexture);
 				}
-				if(!Vehicle.IsSingleAxis().IsPressed()){
+				if(!ThumbInput.IsSingleAxis().IsPressed()){
 					StartFade(PadThumb);
 					StartFade(PadBackground);
 				}
-				started2 = true;
+				started = true;
 			}
 			
-			if(Vehicle.IsSingleAxis().IsPressed() != inControlDrive) {
-				inControlDrive=Vehicle.IsSingleAxis().IsPressed();
+			if(ThumbInput.IsSingleAxis().IsPressed() != inControlDrive) {
+				inControlDrive=ThumbInput.IsSingleAxis().IsPressed();
 				if(inControlDrive){
 					FinishFade(PadBackground);
 					FinishFade(PadThumb);
@@ -272,8 +272,8 @@ namespace App.Menu
 			}
 			
 			if(inControlDrive){
-				Vector2 nextPos=Vehicle.DragOrigin;
-				Vector2 oldPos=Vehicle.IsSingleAxis().NormalizedPosition;
+				Vector2 nextPos=ThumbInput.DragOrigin;
+				Vector2 oldPos=ThumbInput.IsSingleAxis().NormalizedPosition;
 				
 				float xMin;
 				float widthThumb;
@@ -284,8 +284,8 @@ namespace App.Menu
 				xMin = PadBackground.pixelInset.width*0.5f/Screen.width;
 				widthThumb = PadThumb.pixelInset.width*0.5f/Screen.width;
 				
-				yMin = movieSize.y*0.5f;
-				yMax = 1f-movieSize.y*0.5f;
+				yMin = thumbSize.y*0.5f;
+				yMax = 1f-thumbSize.y*0.5f;
 				
 				if(nextPos.y < yMin)
 					nextPos.y=yMin;
@@ -310,8 +310,8 @@ namespace App.Menu
 	{
 		private bool singleAxis;
 		private bool started;
-		private float time4;
-		private bool start4;
+		private float time;
+		private bool activated;
 		
 		public PedalTouchControls(ControlBase input) : base(input)
 		{
@@ -332,14 +332,14 @@ namespace App.Menu
 			if (!base.Update ())
 				return false;
 			
-			if(!start4)
+			if(!activated)
 			{
 				BrakeInput.SetActiveRecursively(true);
 				ThrottleInput.SetActiveRecursively(!singleAxis);
-				start4 = true;
+				activated = true;
 			}
-			time4 += DeltaTime;
-			if(!started && time4>=3f) {
+			time += DeltaTime;
+			if(!started && time>=3f) {
 				if(!Owner.GetBrakeZone().IsPressed()){
 					StartFade(BrakeTexture);
 				}
@@ -412,12 +412,12 @@ namespace App.Menu
 			ReplayObject.active=true;
 		}
 		
-		public override void Layout(float a,float r)
+		public override void Layout(float scaleX,float scaleY)
 		{
-			base.Layout(a,r);
-			ScaleTexture(FasterTexture,a,r);
-			ScaleTexture(SlowerTexture,a,r);
-			ScaleTexture(SpeedTexture,a,r);
+			base.Layout(scaleX,scaleY);
+			ScaleTexture(FasterTexture,scaleX,scaleY);
+			ScaleTexture(SlowerTexture,scaleX,scaleY);
+			ScaleTexture(SpeedTexture,scaleX,scaleY);
 		}
 		
 		public override bool Update()
@@ -528,14 +528,14 @@ namespace App.Menu
 			this.EndPoint = p2;
 		}
 		
-		public bool TestCollision(SkierController data,out ContactSide trobbeType,out bool state)
+		public bool TestCollision(SkierController skier,out ContactSide side,out bool nearPole)
 		{
-			state = false;
+			nearPole = false;
 			//move vector ,a,b point
 			Vector3F lineVec = EndPoint - StartPoint;
 			ParameterRange lineNormalVec = new ParameterRange(lineVec.Z,-lineVec.X) ;
-			Vector3F pos2 = data.ReadSplits();
-			Vector3F pos1 = data.EnableRagdoll();
+			Vector3F pos2 = skier.ReadSplits();
+			Vector3F pos1 = skier.EnableRagdoll();
 			Vector3F lineVec2 = pos2 - pos1;
 			
 			SignedLine line0 = new SignedLine(lineNormalVec,ParameterRange.Dot(lineNormalVec,new ParameterRange(StartPoint.X,StartPoint.Z)));
@@ -550,35 +550,35 @@ namespace App.Menu
 				float length = lineVec.Magnitude();
 				float distanceOnLine = length * t;
 				if(distanceOnLine > -CapHalfWidth && distanceOnLine<CapHalfWidth){
-					trobbeType = ContactSide.StartCap;
-					state = true;
+					side = ContactSide.StartCap;
+					nearPole = true;
 					return true;
 				}
 				if(distanceOnLine > length - CapHalfWidth && distanceOnLine < length + CapHalfWidth){
-					trobbeType = ContactSide.EndCap;
-					state = true;
+					side = ContactSide.EndCap;
+					nearPole = true;
 					return true;
 				}
 				if(t < 0){
-					trobbeType = ContactSide.Behind;
+					side = ContactSide.Behind;
 					if(distanceOnLine > -CapOuterWidth){
-						state = true;
+						nearPole = true;
 					}
 				}else if(t<=1){
-					trobbeType = ContactSide.Along;
+					side = ContactSide.Along;
 					if(distanceOnLine < CapOuterWidth || distanceOnLine > length - CapOuterWidth){
-						state = true;
+						nearPole = true;
 					}
 				}
 				else {
-					trobbeType = ContactSide.Ahead;
+					side = ContactSide.Ahead;
 					if(distanceOnLine < length + CapOuterWidth){
-						state = true;
+						nearPole = true;
 					}
 				}
 				return true;
 			}
-			trobbeType = ContactSide.None;
+			side = ContactSide.None;
 			return false;
 		}
 		
@@ -617,7 +617,7 @@ namespace App.Menu
 			}
 		}
 		
-		public virtual void DisqualifyOnMissedFlag(RaceEvent2 tie)
+		public virtual void DisqualifyOnMissedFlag(MissedFlagEvent missedFlag)
 		{
 			bool rightRace = RaceKind==RaceType.QUALIFYING || RaceKind== RaceType.TOURNAMENT;
 			if(rightRace){
@@ -629,6 +629,6 @@ namespace App.Menu
 	{
 		public MiniRowdyRules(RaceType raceType):base(raceType){}
 		public override void DisqualifyOnCrash(){}
-		public override void DisqualifyOnMissedFlag(RaceEvent2 tie){}
+		public override void DisqualifyOnMissedFlag(MissedFlagEvent missedFlag){}
 	}
 }

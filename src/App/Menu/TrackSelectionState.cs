@@ -136,10 +136,10 @@ namespace App.Menu
 			this.ApplyTrackActivation();
 		}
 
-		private void OnTrackChanged(int p, int n)
+		private void OnTrackChanged(int page, int previousPage)
 		{
-			this.selectedTrack = this.trackselection[p];
-			if (p == n)
+			this.selectedTrack = this.trackselection[page];
+			if (page == previousPage)
 			{
 				return;
 			}
@@ -658,9 +658,9 @@ namespace App.Menu
 			}
 		}
 
-		private void SelectMode(Magic.Gui.Unity.Controls.Button ob)
+		private void SelectMode(Magic.Gui.Unity.Controls.Button button)
 		{
-			this.lastSelectedButton = ob;
+			this.lastSelectedButton = button;
 			if (this.lastSelectedButton == this.ButtonTraining)
 			{
 				if (this.selectedTrack.IsHighlighted)
@@ -1013,20 +1013,20 @@ namespace App.Menu
 			}
 		}
 
-		private void ScrollToTrack(string p)
+		private void ScrollToTrack(string trackName)
 		{
 			foreach (TrackEntry current in this.trackselection)
 			{
-				if (current.TrackName.Equals(p))
+				if (current.TrackName.Equals(trackName))
 				{
 					this.trackSelectionControl.GetPosition(current.Canvas);
 				}
 			}
 		}
 
-		private string FormatTimeSpan(TimeSpan t)
+		private string FormatTimeSpan(TimeSpan span)
 		{
-			int num = (int)t.TotalSeconds;
+			int num = (int)span.TotalSeconds;
 			int num2 = num / 60;
 			int num3 = num2 / 60;
 			num2 -= num3 * 60;

@@ -34,7 +34,7 @@ namespace App.Menus
       public bool IsPressed;
       public float Velocity;
       public bool IsSnapping;
-      public Direction2 Direction;
+      public DragDirection Direction;
       public DragPhase Phase;
       public float Elapsed;
       public Vector2 Position = Vector2.zero;
@@ -47,14 +47,6 @@ namespace App.Menus
       public Vector2 StartPoint = Vector2.zero;
       public Vector2 LastPoint = Vector2.zero;
 
-      // the names InertialDragger uses
-      public ref Vector2 yI { get { return ref Delta; } }
-      public ref Vector2 yf { get { return ref Position; } }
-      public ref Vector2 yJ { get { return ref LastPoint; } }
-      public ref Direction2 yi { get { return ref Direction; } }
-      public ref bool yh { get { return ref IsSnapping; } }
-      public ref DragPhase yj { get { return ref Phase; } }
-      public ref float yk { get { return ref Elapsed; } }
       public void CopyFrom(DragState other)
       {
         Position = other.Position;
@@ -74,7 +66,7 @@ namespace App.Menus
     /// <summary>
     /// The direction to swipe, if the touch/mouse control moves from the initial touch/mouse position.
     /// </summary>
-    protected enum Direction2
+    protected enum DragDirection
     {
       Backward = -1,
       Forward = 1,
@@ -235,7 +227,7 @@ namespace App.Menus
         Current.StartPoint = Vector2.zero;
         Current.Delta = Vector2.zero;
         Current.Elapsed = 0.0f;
-        Current.Direction = default(Direction2);
+        Current.Direction = default(DragDirection);
         Current.TouchId = -1;
 
         return;

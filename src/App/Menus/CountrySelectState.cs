@@ -30,9 +30,9 @@ namespace App.Menus
             this.BuildCountryButtons();
         }
 
-        private void OnCountryClicked(object k)
+        private void OnCountryClicked(object button)
         {
-            State.GetState<RegisterState>().SelectCountryIndex(Convert.ToInt32(((Button) k).GetAlias().Replace("Button", string.Empty)));
+            State.GetState<RegisterState>().SelectCountryIndex(Convert.ToInt32(((Button) button).GetAlias().Replace("Button", string.Empty)));
             j();
         }
 
@@ -65,7 +65,7 @@ namespace App.Menus
             this.ButtonCountry.A(this.Countries[0].Value);
         }
 
-        private void OnCloseClicked(Button k)
+        private void OnCloseClicked(Button button)
         {
             j();
         }

@@ -14,9 +14,9 @@ namespace App.Menus
 			ST_FLOAT
 		}
 
-		public static readonly int[] zx = { 1, 2, 4 };
-		protected int zy;
-		protected List<CurveKey> zZ;
+		public static readonly int[] BytesPerValue = { 1, 2, 4 };
+		protected int ValuesPerKey;
+		protected List<CurveKey> CurveKeys;
 
 		public abstract float MeasureError(int startIndex, int endIndex, int index);
 		public abstract void FindMaxError(int startFrame, int endFrame, out int maxFrame, out float maxError);
@@ -26,13 +26,13 @@ namespace App.Menus
 		public abstract void WriteDeltaKeys(ref byte[] buffer, ref int offset);
 
 		// a value as a half float's two bytes
-		protected byte[] a(float value)
+		protected byte[] ToHalfBytes(float value)
 		{
 			return BitConverter.GetBytes((Half)value);
 		}
 
 		// the half float at offset
-		protected static float A(byte[] data, int offset)
+		protected static float ReadHalf(byte[] data, int offset)
 		{
 			return (float)BitConverter.ToHalf(data, offset);
 		}
@@ -40,12 +40,12 @@ namespace App.Menus
 		// a key: its frame and whether simplifying dropped it
 		public class CurveKey
 		{
-			public int aAA;
-			public bool zz;
+			public int Frame;
+			public bool IsDropped;
 
 			public CurveKey(int frame)
 			{
-				aAA = frame;
+				Frame = frame;
 			}
 		}
 	}

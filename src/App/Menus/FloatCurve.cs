@@ -13,8 +13,8 @@ namespace App.Menus
 	{
 		public FloatCurve()
 		{
-			zy = 1;
-			zZ = new List<CurveBase.CurveKey>();
+			ValuesPerKey = 1;
+			CurveKeys = new List<CurveBase.CurveKey>();
 		}
 
 		public override float MeasureError(int startIndex, int endIndex, int index)
@@ -24,9 +24,9 @@ namespace App.Menus
 				GameLog.A("position out of range");
 				return 0f;
 			}
-			if (endIndex >= zZ.Count)
+			if (endIndex >= CurveKeys.Count)
 			{
-				GameLog.A("end " + endIndex + "> framecount " + zZ.Count);
+				GameLog.A("end " + endIndex + "> framecount " + CurveKeys.Count);
 				return 0f;
 			}
 			float expected = Get(startIndex) + (Get(endIndex) - Get(startIndex)) * ((float)(index - startIndex) / (float)(endIndex - startIndex));
@@ -42,7 +42,7 @@ namespace App.Menus
 
 		public override void ReadKeys(byte[] data, int deltaOffset, int valueOffset, int count, CurveBase.StreamType type)
 		{
-			int size = CurveBase.zx[(int)type];
+			int size = CurveBase.BytesPerValue[(int)type];
 			int frame = 0;
 			float value = 0f;
 			for (int i = 0; i < count; i++)
@@ -54,36 +54,36 @@ namespace App.Menus
 					value = data[valueOffset + i] / 255f;
 					break;
 				case StreamType.ST_HALF:
-					value = A(data, valueOffset + i * size);
+					value = ReadHalf(data, valueOffset + i * size);
 					break;
 				case StreamType.ST_FLOAT:
 					value = BitConverter.ToSingle(data, valueOffset + i * size);
 					break;
 				}
 				FloatKey key = new FloatKey(frame, value);
-				zZ.Add(key);
+				CurveKeys.Add(key);
 			}
 		}
 
 		public override void Simplify(float tolerance)
 		{
-			if (zZ.Count < 2)
+			if (CurveKeys.Count < 2)
 			{
 				return;
 			}
 			int anchor = 0;
 			int current = 1;
 			float slope = (Get(current) - Get(anchor)) / (current - anchor);
-			while (current < zZ.Count)
+			while (current < CurveKeys.Count)
 			{
 				current++;
 				float predicted = Get(anchor) + slope * (current - anchor);
-				while (current < zZ.Count && Mathf.Abs(Get(current) - predicted) < tolerance)
+				while (current < CurveKeys.Count && Mathf.Abs(Get(current) - predicted) < tolerance)
 				{
 					current++;
 					predicted += slope;
 				}
-				if (current >= zZ.Count)
+				if (current >= CurveKeys.Count)
 				{
 					break;
 				}
@@ -106,27 +106,27 @@ namespace App.Menus
 					current--;
 					for (int i = anchor + 1; i < current; i++)
 					{
-						zZ[i].zz = true;
+						CurveKeys[i].IsDropped = true;
 					}
 					anchor = current;
 					current++;
-					if (current >= zZ.Count)
+					if (current >= CurveKeys.Count)
 					{
 						break;
 					}
 					slope = (Get(current) - Get(anchor)) / (current - anchor);
 				}
 			}
-			for (int i = anchor + 1; i < zZ.Count - 1; i++)
+			for (int i = anchor + 1; i < CurveKeys.Count - 1; i++)
 			{
-				zZ[i].zz = true;
+				CurveKeys[i].IsDropped = true;
 			}
 		}
 
 		public override string ToString()
 		{
 			string text = string.Empty;
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
 				text = text + FormatKey(i) + "\n";
 			}
@@ -135,9 +135,9 @@ namespace App.Menus
 
 		public override void WriteKeys(ref byte[] buffer, ref int offset, CurveBase.StreamType type)
 		{
-			int size = CurveBase.zx[(int)type];
+			int size = CurveBase.BytesPerValue[(int)type];
 			byte[] bytes = new byte[size];
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
 				switch (type)
 				{
@@ -145,7 +145,7 @@ namespace App.Menus
 					bytes[0] = (byte)Mathf.Clamp(Get(i) * 255f, 0f, 255f);
 					break;
 				case StreamType.ST_HALF:
-					bytes = base.a(Get(i));
+					bytes = base.ToHalfBytes(Get(i));
 					break;
 				case StreamType.ST_FLOAT:
 					bytes = BitConverter.GetBytes(Get(i));
@@ -156,72 +156,72 @@ namespace App.Menus
 					buffer[offset + i * size + b] = bytes[b];
 				}
 			}
-			offset = offset + zZ.Count * size;
+			offset = offset + CurveKeys.Count * size;
 		}
 
 		public override void WriteDeltaKeys(ref byte[] buffer, ref int offset)
 		{
-			buffer[offset] = (byte)zZ[0].aAA;
-			for (int i = 1; i < zZ.Count; i++)
+			buffer[offset] = (byte)CurveKeys[0].Frame;
+			for (int i = 1; i < CurveKeys.Count; i++)
 			{
-				int delta = zZ[i].aAA - zZ[i - 1].aAA;
+				int delta = CurveKeys[i].Frame - CurveKeys[i - 1].Frame;
 				if (delta > 255)
 				{
 					GameLog.a("delta[" + i + "] > 255 : " + delta, null);
 				}
 				buffer[offset + i] = (byte)delta;
 			}
-			offset = offset + zZ.Count;
+			offset = offset + CurveKeys.Count;
 		}
 
 		public void AddKey(int frame, float value)
 		{
 			FloatKey key = new FloatKey(frame, value);
-			if ((zZ.Count > 0 && zZ[zZ.Count - 1].aAA < frame) || zZ.Count == 0)
+			if ((CurveKeys.Count > 0 && CurveKeys[CurveKeys.Count - 1].Frame < frame) || CurveKeys.Count == 0)
 			{
-				zZ.Add(key);
+				CurveKeys.Add(key);
 			}
 			else
 			{
 				int index = 0;
-				for (; index < zZ.Count; index++)
+				for (; index < CurveKeys.Count; index++)
 				{
-					if (zZ[index].aAA > frame)
+					if (CurveKeys[index].Frame > frame)
 					{
 						break;
 					}
 				}
-				zZ.Insert(index, key);
+				CurveKeys.Insert(index, key);
 			}
 		}
 
 		public void ToDeltas()
 		{
-			for (int i = zZ.Count - 1; i > 0; i--)
+			for (int i = CurveKeys.Count - 1; i > 0; i--)
 			{
-				((FloatKey)zZ[i]).Value = ((FloatKey)zZ[i]).Value - ((FloatKey)zZ[i - 1]).Value;
+				((FloatKey)CurveKeys[i]).Value = ((FloatKey)CurveKeys[i]).Value - ((FloatKey)CurveKeys[i - 1]).Value;
 			}
-			((FloatKey)zZ[0]).Value = 0f;
+			((FloatKey)CurveKeys[0]).Value = 0f;
 		}
 
 		public float Get(int index)
 		{
-			return ((FloatKey)zZ[index]).Value;
+			return ((FloatKey)CurveKeys[index]).Value;
 		}
 
 		public float Evaluate(int frame)
 		{
 			int before = 0;
-			int after = zZ.Count - 1;
+			int after = CurveKeys.Count - 1;
 			int exact = -1;
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
-				if (zZ[i].aAA == frame)
+				if (CurveKeys[i].Frame == frame)
 				{
 					exact = i;
 					break;
 				}
-				if (zZ[i].aAA < frame)
+				if (CurveKeys[i].Frame < frame)
 				{
 					before = i;
 				}
@@ -239,13 +239,13 @@ namespace App.Menus
 			{
 				return Get(before);
 			}
-			float value = Get(before) + (Get(after) - Get(before)) * ((float)(frame - zZ[before].aAA) / (float)(zZ[after].aAA - zZ[before].aAA));
+			float value = Get(before) + (Get(after) - Get(before)) * ((float)(frame - CurveKeys[before].Frame) / (float)(CurveKeys[after].Frame - CurveKeys[before].Frame));
 			return value;
 		}
 
 		public void InvertValues()
 		{
-			foreach (CurveBase.CurveKey entry in zZ)
+			foreach (CurveBase.CurveKey entry in CurveKeys)
 			{
 				FloatKey key = (FloatKey)entry;
 				if (Math.Abs(key.Value) < 0.1f)
@@ -258,7 +258,7 @@ namespace App.Menus
 
 		public string FormatKey(int index)
 		{
-			string text = zZ[index].aAA + " " + Get(index).ToString("F5");
+			string text = CurveKeys[index].Frame + " " + Get(index).ToString("F5");
 			text = text.Replace('.', ',');
 			return text;
 		}

@@ -52,13 +52,13 @@ namespace App.Menus
 
         #region called from base
 
-        protected override void OnHorizontalDragBase(float g) {
-           base.OnHorizontalDragBase(g);
+        protected override void OnHorizontalDragBase(float deltaTime) {
+           base.OnHorizontalDragBase(deltaTime);
 			
             // swiping (has slowdown)
             float delta = Current.Delta.x - Previous.Delta.x;
             if ( delta != 0)
-                Current.Direction = delta > 0 ? Direction2.Forward : Direction2.Backward;
+                Current.Direction = delta > 0 ? DragDirection.Forward : DragDirection.Backward;
 
 
             float swipeOffDelta = Current.Position.x - Previous.Position.x;
@@ -83,12 +83,12 @@ namespace App.Menus
 
 
         // Vertical swiping. See OnHorizontalDragBase() for comments.
-        protected override void OnVerticalDragBase(float g) {
-            base.OnVerticalDragBase(g);
+        protected override void OnVerticalDragBase(float deltaTime) {
+            base.OnVerticalDragBase(deltaTime);
 
             float delta = Current.Delta.y - Previous.Delta.y;
             if ( delta != 0)
-                Current.Direction = delta > 0 ? Direction2.Forward : Direction2.Backward;
+                Current.Direction = delta > 0 ? DragDirection.Forward : DragDirection.Backward;
 
             float swipeOffDelta = Current.Position.y - Previous.Position.y;
             if (swipeOffDelta !=0) {
@@ -106,16 +106,16 @@ namespace App.Menus
         }
 		
 		
-        protected override void OnIdle (float g) {
-            base.OnIdle( g );
+        protected override void OnIdle (float deltaTime) {
+            base.OnIdle( deltaTime );
             wasSwiping = true;
         }
 
         // ends a drag: triggers a click or continues scrolling.
-        protected override void OnDragRelease(float g) {
-            base.OnDragRelease (g);
+        protected override void OnDragRelease(float deltaTime) {
+            base.OnDragRelease (deltaTime);
 
-            Current.Elapsed += g;
+            Current.Elapsed += deltaTime;
 
             // scrolling is over, check if this interaction is an activation
             if ( wasSwiping && !Current.IsSnapping ) {
@@ -136,8 +136,8 @@ namespace App.Menus
 
 
         // applies scrolling movement
-        protected override void OnDragStep(float g) {
-            base.OnDragStep( g );
+        protected override void OnDragStep(float deltaTime) {
+            base.OnDragStep( deltaTime );
             wasSwiping = false;
 
             if (  Direction == SwipeAxis.Horizontal ) {
@@ -149,7 +149,7 @@ namespace App.Menus
 
 
             // slow down...
-            swipeVelocity *= HOR_DECELARATION_FACTOR*(1-g);
+            swipeVelocity *= HOR_DECELARATION_FACTOR*(1-deltaTime);
 
             if (  Math.Abs(swipeVelocity) < 0.1f ) {
                 Current.Phase = DragPhase.None;
@@ -157,8 +157,8 @@ namespace App.Menus
         }
 
         // Reset values.
-        protected override void OnDragStart(float g) {
-            base.OnDragStart( g );
+        protected override void OnDragStart(float deltaTime) {
+            base.OnDragStart( deltaTime );
             swipeVelocity = 0;
             StartPosition = RootCanvas.ScrollPosition;
         }

@@ -7,10 +7,10 @@ namespace App.Menus
     public class ProfileFields
     {
         [ProtoMember(3)]
-        public int Version = 1;
+        public int Location = 1;
         [ProtoMember(2)]
-        public string Name = string.Empty;
+        public string Edition = string.Empty;
         [ProtoMember(1)]
-        public string Value = string.Empty;
+        public string Nickname = string.Empty;
     }
 }

@@ -40,9 +40,9 @@ namespace App.Menus
 		[ProtoMember(12)]
 		public MarginData Configuration;
 		[ProtoMember(11)]
-		public ProfileFields Environment;
+		public ProfileFields Player;
 		[ProtoMember(9)]
-		public int DataType2;
+		public int DataTypeId;
 		private int version;
 		[ProtoMember(8)]
 		protected int topSpeed;
@@ -53,9 +53,9 @@ namespace App.Menus
 
 		public RaceData(DataType dataType, int credit, ProfileFields environment, MarginData configuration)
 		{
-			this.DataType2 = (int)dataType;
+			this.DataTypeId = (int)dataType;
 			this.Credit = credit;
-			this.Environment = environment;
+			this.Player = environment;
 			this.Configuration = configuration;
 			this.KeyEvents = new KeyEventStream();
 		}
@@ -67,7 +67,7 @@ namespace App.Menus
 
 		public void SetTopSpeed(int speed)
 		{
-			if (this.DataType2 > 0)
+			if (this.DataTypeId > 0)
 			{
 				this.topSpeed = speed;
 			}
@@ -97,7 +97,7 @@ namespace App.Menus
 			text = text + " Distance=" + this.Distance;
 			text = text + " FinalTime=" + this.FinalTime;
 			text = text + " TopSpeed=" + this.GetTopSpeed();
-			return text + " DataType=" + this.DataType2;
+			return text + " DataType=" + this.DataTypeId;
 		}
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace App.Menus
 			this.Distance	= 0;
 			this.FinalTime		= 0;
 			this.SetTopSpeed(0);
-			this.DataType2 = -1;
+			this.DataTypeId = -1;
 		}
 
 		protected static T CreateFromModel<T>(string data, RuntimeTypeModel model) where T : class

@@ -84,10 +84,10 @@ namespace App.Menus
             this.AddChild<NetworkTransferState>();
         }
 
-        public override void OnChildClosed(ControlNode k)
+        public override void OnChildClosed(ControlNode node)
         {
-            base.OnChildClosed(k);
-            NetworkTransferState transfer = k as NetworkTransferState;
+            base.OnChildClosed(node);
+            NetworkTransferState transfer = node as NetworkTransferState;
             if ((transfer != null) && (!transfer.IsConnecting()))
             {
                 UserDataCommand command = transfer.GetCommand<UserDataCommand>();
@@ -152,9 +152,9 @@ namespace App.Menus
             }
         }
 
-        public override void SelectCountryIndex(int k)
+        public override void SelectCountryIndex(int index)
         {
-            this.countryIndex = (k + this.countries.Count) % this.countries.Count;
+            this.countryIndex = (index + this.countries.Count) % this.countries.Count;
             this.LabelSelCountry.A(this.countries[this.countryIndex].Value);
         }
 
@@ -189,17 +189,17 @@ namespace App.Menus
             return (((((((base.ValidateForm() && a) && flag2) && flag3) && flag4) && flag5) && flag6) && flag7) && flag8;
         }
 
-        private static int CompareCountries(KeyValuePair<string, string> k, KeyValuePair<string, string> l)
+        private static int CompareCountries(KeyValuePair<string, string> first, KeyValuePair<string, string> second)
         {
-            if (k.Key == "Country5")
+            if (first.Key == "Country5")
             {
                 return 1;
             }
-            if (l.Key == "Country5")
+            if (second.Key == "Country5")
             {
                 return -1;
             }
-            return k.Value.CompareTo(l.Value);
+            return first.Value.CompareTo(second.Value);
         }
 
         private void FillDevInputs()
@@ -224,31 +224,31 @@ namespace App.Menus
             this.FillIfEmpty(this.TextInputPostcode, "123456");
         }
 
-        private void FillIfEmpty(TextControl k, string l)
+        private void FillIfEmpty(TextControl input, string text)
         {
-            if (string.IsNullOrEmpty(k.GetLabel()))
+            if (string.IsNullOrEmpty(input.GetLabel()))
             {
-                k.A(l);
+                input.A(text);
             }
         }
 
-        private void OnCountryPrevClicked(Button k)
+        private void OnCountryPrevClicked(Button button)
         {
             this.SelectCountryIndex((this.countryIndex - 1));
         }
 
-        private void OnCountryNextClicked(Button k)
+        private void OnCountryNextClicked(Button button)
         {
             this.SelectCountryIndex((this.countryIndex + 1));
         }
 
-        private void OnChooseCountryClicked(Button k)
+        private void OnChooseCountryClicked(Button button)
         {
             State.GetState<CountrySelectState>().Countries = this.countries;
             this.AddChild<CountrySelectState>();
         }
 
-        private void OnChangePasswordClicked(Button k)
+        private void OnChangePasswordClicked(Button button)
         {
             this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = true;
             this.CanvasPasswordInvisible.aAZ = false;
@@ -256,7 +256,7 @@ namespace App.Menus
             this.TextInputConfirm.A(string.Empty);
         }
 
-        private void OnDevFillClicked(Button k)
+        private void OnDevFillClicked(Button button)
         {
             this.FillDevInputs();
         }

@@ -12,10 +12,10 @@ namespace App.Menus
 
     public class RegisterQuickState : RegisterState
     {
-        public override void OnChildClosed(ControlNode k)
+        public override void OnChildClosed(ControlNode node)
         {
-            base.OnChildClosed(k);
-            NetworkTransferState transfer = k as NetworkTransferState;
+            base.OnChildClosed(node);
+            NetworkTransferState transfer = node as NetworkTransferState;
             if ((transfer != null) && (!transfer.IsConnecting()))
             {
                 UserDataCommand command = transfer.GetCommand<UserDataCommand>();
@@ -71,7 +71,7 @@ namespace App.Menus
             this.AddChild<NetworkTransferState>();
         }
 
-        private void OnChangePasswordClicked(Button k)
+        private void OnChangePasswordClicked(Button button)
         {
             this.CanvasPasswordVisible.aAZ = this.TextInputPassword.aAZ = this.TextInputConfirm.aAZ = true;
             this.CanvasPasswordInvisible.aAZ = false;

@@ -41,15 +41,15 @@ namespace App.Menus
             return this.submitting;
         }
 
-        private void SetSubmitting(bool k)
+        private void SetSubmitting(bool submitting)
         {
-            this.submitting = k;
+            this.submitting = submitting;
         }
 
-        public override void OnChildClosed(ControlNode k)
+        public override void OnChildClosed(ControlNode node)
         {
-            base.OnChildClosed(k);
-            CheckVersionState versionCheck = k as CheckVersionState;
+            base.OnChildClosed(node);
+            CheckVersionState versionCheck = node as CheckVersionState;
             if (versionCheck != null)
             {
                 if (versionCheck.UpdateFinished)
@@ -60,7 +60,7 @@ namespace App.Menus
                 }
                 j();
             }
-            NetworkTransferState transfer = k as NetworkTransferState;
+            NetworkTransferState transfer = node as NetworkTransferState;
             if ((transfer != null) && (!transfer.IsConnecting()))
             {
                 if (transfer.HasLoginCommand() || (transfer.GetCommand<RegisterCommand>() != null))
@@ -185,13 +185,13 @@ namespace App.Menus
             return str.TrimEnd(new char[] { ',' });
         }
 
-        public void SetAcceptedIndices(string k)
+        public void SetAcceptedIndices(string indices)
         {
             for (int i = 0; i < this.acceptedInfos.Count; i++)
             {
                 this.acceptedInfos[i] = false;
             }
-            foreach (string str in k.Split(new char[] { ',' }))
+            foreach (string str in indices.Split(new char[] { ',' }))
             {
                 int result = 0;
                 if (int.TryParse(str, out result))
@@ -206,7 +206,7 @@ namespace App.Menus
             }
         }
 
-        public virtual void SelectCountryIndex(int k)
+        public virtual void SelectCountryIndex(int index)
         {
         }
 
@@ -235,11 +235,11 @@ namespace App.Menus
             return (((nickname && flag5) && flag3) && flag4);
         }
 
-        private void OnInfoButtonClicked(Button k)
+        private void OnInfoButtonClicked(Button button)
         {
-            Canvas canvas = k.GetParent() as Canvas;
-            Image imageAccepted = k.GetParent().GetControlById<Image>("ImageAccepted");
-            Image imageDeclined = k.GetParent().GetControlById<Image>("ImageDeclined");
+            Canvas canvas = button.GetParent() as Canvas;
+            Image imageAccepted = button.GetParent().GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = button.GetParent().GetControlById<Image>("ImageDeclined");
             GameLog.A(((canvas != null) && (imageAccepted != null)) && (imageDeclined != null));
             imageAccepted.aAZ = !imageAccepted.aAZ;
             imageDeclined.aAZ = !imageDeclined.aAZ;
@@ -247,21 +247,21 @@ namespace App.Menus
             this.acceptedInfos[index - 1] = imageAccepted.aAZ;
         }
 
-        private void SetInfoAccepted(Canvas k, bool l)
+        private void SetInfoAccepted(Canvas canvas, bool accepted)
         {
-            Image imageAccepted = k.GetControlById<Image>("ImageAccepted");
-            Image imageDeclined = k.GetControlById<Image>("ImageDeclined");
+            Image imageAccepted = canvas.GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = canvas.GetControlById<Image>("ImageDeclined");
             GameLog.A((imageAccepted != null) && (imageDeclined != null));
-            imageAccepted.aAZ = l;
-            imageDeclined.aAZ = !l;
+            imageAccepted.aAZ = accepted;
+            imageDeclined.aAZ = !accepted;
         }
 
-        private void OnBackClicked(Button k)
+        private void OnBackClicked(Button button)
         {
             this.ChangeState(this.qC);
         }
 
-        private void OnNextClicked(Button k)
+        private void OnNextClicked(Button button)
         {
             this.SubmitRegistration();
         }

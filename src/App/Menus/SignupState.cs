@@ -35,17 +35,17 @@ namespace App.Menus
             }
         }
 
-        private void OnBackClicked(Button k)
+        private void OnBackClicked(Button button)
         {
             j();
         }
 
-        private void OnRegisterClicked(Button k)
+        private void OnRegisterClicked(Button button)
         {
             this.ChangeState<TermsState>();
         }
 
-        private void OnLoginClicked(Button k)
+        private void OnLoginClicked(Button button)
         {
             this.ChangeState<LoginState>();
         }

@@ -15,8 +15,8 @@ namespace App.Menus
 	{
 		public VectorCurve()
 		{
-			zy = 3;
-			zZ = new List<CurveBase.CurveKey>();
+			ValuesPerKey = 3;
+			CurveKeys = new List<CurveBase.CurveKey>();
 		}
 
 		public override float MeasureError(int startIndex, int endIndex, int index)
@@ -43,14 +43,14 @@ namespace App.Menus
 				if (error > maxError)
 				{
 					maxError = error;
-					maxFrame = zZ[i].aAA;
+					maxFrame = CurveKeys[i].Frame;
 				}
 			}
 		}
 
 		public override void ReadKeys(byte[] data, int deltaOffset, int valueOffset, int count, CurveBase.StreamType type)
 		{
-			int size = CurveBase.zx[(int)type];
+			int size = CurveBase.BytesPerValue[(int)type];
 			int frame = 0;
 			Vector3F value = Vector3F.ZeroVector;
 			for (int i = 0; i < count; i++)
@@ -59,9 +59,9 @@ namespace App.Menus
 				switch (type)
 				{
 				case StreamType.ST_HALF:
-					value.X = A(data, valueOffset + i * size * 3);
-					value.Y = A(data, valueOffset + i * size * 3 + 2);
-					value.Z = A(data, valueOffset + i * size * 3 + 4);
+					value.X = ReadHalf(data, valueOffset + i * size * 3);
+					value.Y = ReadHalf(data, valueOffset + i * size * 3 + 2);
+					value.Z = ReadHalf(data, valueOffset + i * size * 3 + 4);
 					break;
 				case StreamType.ST_FLOAT:
 					value.X = BitConverter.ToSingle(data, valueOffset + i * size * 3);
@@ -70,13 +70,13 @@ namespace App.Menus
 					break;
 				}
 				VectorKey key = new VectorKey(frame, value);
-				zZ.Add(key);
+				CurveKeys.Add(key);
 			}
 		}
 
 		public override void Simplify(float tolerance)
 		{
-			if (zZ.Count < 2)
+			if (CurveKeys.Count < 2)
 			{
 				return;
 			}
@@ -84,16 +84,16 @@ namespace App.Menus
 			int current = 1;
 			float toleranceSq = tolerance * tolerance;
 			Vector3F slope = (Get(current) - Get(anchor)) * (1f / (current - anchor));
-			while (current < zZ.Count)
+			while (current < CurveKeys.Count)
 			{
 				current++;
 				Vector3F predicted = Get(anchor) + slope * (float)(current - anchor);
-				while (current < zZ.Count && (Get(current) - predicted).SqrMagnitude() < toleranceSq)
+				while (current < CurveKeys.Count && (Get(current) - predicted).SqrMagnitude() < toleranceSq)
 				{
 					current++;
 					predicted += slope;
 				}
-				if (current >= zZ.Count)
+				if (current >= CurveKeys.Count)
 				{
 					break;
 				}
@@ -116,27 +116,27 @@ namespace App.Menus
 					current--;
 					for (int i = anchor + 1; i < current; i++)
 					{
-						zZ[i].zz = true;
+						CurveKeys[i].IsDropped = true;
 					}
 					anchor = current;
 					current++;
-					if (current >= zZ.Count)
+					if (current >= CurveKeys.Count)
 					{
 						break;
 					}
 					slope = (Get(current) - Get(anchor)) * (1f / (current - anchor));
 				}
 			}
-			for (int i = anchor + 1; i < zZ.Count - 1; i++)
+			for (int i = anchor + 1; i < CurveKeys.Count - 1; i++)
 			{
-				zZ[i].zz = true;
+				CurveKeys[i].IsDropped = true;
 			}
 		}
 
 		public override string ToString()
 		{
 			string text = string.Empty;
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
 				text = text + FormatKey(i) + "\n";
 			}
@@ -145,19 +145,19 @@ namespace App.Menus
 
 		public override void WriteKeys(ref byte[] buffer, ref int offset, CurveBase.StreamType type)
 		{
-			int size = CurveBase.zx[(int)type];
+			int size = CurveBase.BytesPerValue[(int)type];
 			byte[] xBytes = new byte[size];
 			byte[] yBytes = new byte[size];
 			byte[] zBytes = new byte[size];
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
-				VectorKey key = (VectorKey)zZ[i];
+				VectorKey key = (VectorKey)CurveKeys[i];
 				switch (type)
 				{
 				case StreamType.ST_HALF:
-					xBytes = base.a(key.Value.X);
-					yBytes = base.a(key.Value.Y);
-					zBytes = base.a(key.Value.Z);
+					xBytes = base.ToHalfBytes(key.Value.X);
+					yBytes = base.ToHalfBytes(key.Value.Y);
+					zBytes = base.ToHalfBytes(key.Value.Z);
 					break;
 				case StreamType.ST_FLOAT:
 					xBytes = BitConverter.GetBytes(key.Value.X);
@@ -172,42 +172,42 @@ namespace App.Menus
 					buffer[offset + i * size * 3 + b + size * 2] = zBytes[b];
 				}
 			}
-			offset = offset + zZ.Count * size * 3;
+			offset = offset + CurveKeys.Count * size * 3;
 		}
 
 		public override void WriteDeltaKeys(ref byte[] buffer, ref int offset)
 		{
-			buffer[offset] = (byte)zZ[0].aAA;
-			for (int i = 1; i < zZ.Count; i++)
+			buffer[offset] = (byte)CurveKeys[0].Frame;
+			for (int i = 1; i < CurveKeys.Count; i++)
 			{
-				int delta = zZ[i].aAA - zZ[i - 1].aAA;
+				int delta = CurveKeys[i].Frame - CurveKeys[i - 1].Frame;
 				if (delta > 255)
 				{
 					GameLog.a("delta > 255 : " + delta, null);
 				}
 				buffer[offset + i] = (byte)delta;
 			}
-			offset = offset + zZ.Count;
+			offset = offset + CurveKeys.Count;
 		}
 
 		public void AddKey(int frame, Vector3F value)
 		{
 			VectorKey key = new VectorKey(frame, value);
-			if ((zZ.Count > 0 && zZ[zZ.Count - 1].aAA < frame) || zZ.Count == 0)
+			if ((CurveKeys.Count > 0 && CurveKeys[CurveKeys.Count - 1].Frame < frame) || CurveKeys.Count == 0)
 			{
-				zZ.Add(key);
+				CurveKeys.Add(key);
 			}
 			else
 			{
 				int index = 0;
-				for (; index < zZ.Count; index++)
+				for (; index < CurveKeys.Count; index++)
 				{
-					if (zZ[index].aAA > frame)
+					if (CurveKeys[index].Frame > frame)
 					{
 						break;
 					}
 				}
-				zZ.Insert(index, key);
+				CurveKeys.Insert(index, key);
 			}
 		}
 
@@ -221,22 +221,22 @@ namespace App.Menus
 
 		public Vector3F Get(int index)
 		{
-			return ((VectorKey)zZ[index]).Value;
+			return ((VectorKey)CurveKeys[index]).Value;
 		}
 
 		public Vector3F Evaluate(int frame)
 		{
 			int before = 0;
-			int after = zZ.Count - 1;
+			int after = CurveKeys.Count - 1;
 			int exact = -1;
-			for (int i = 0; i < zZ.Count; i++)
+			for (int i = 0; i < CurveKeys.Count; i++)
 			{
-				if (zZ[i].aAA == frame)
+				if (CurveKeys[i].Frame == frame)
 				{
 					exact = i;
 					break;
 				}
-				if (zZ[i].aAA < frame)
+				if (CurveKeys[i].Frame < frame)
 				{
 					before = i;
 				}
@@ -254,18 +254,18 @@ namespace App.Menus
 			{
 				return Get(before);
 			}
-			Vector3F value = Get(before) + (Get(after) - Get(before)) * ((float)(frame - zZ[before].aAA) / (float)(zZ[after].aAA - zZ[before].aAA));
+			Vector3F value = Get(before) + (Get(after) - Get(before)) * ((float)(frame - CurveKeys[before].Frame) / (float)(CurveKeys[after].Frame - CurveKeys[before].Frame));
 			return value;
 		}
 
 		public int FindKeyIndex(int frame)
 		{
 			int low = 0;
-			int high = zZ.Count;
+			int high = CurveKeys.Count;
 			while (low < high)
 			{
 				int mid = (low + high) / 2;
-				if (zZ[mid].aAA >= frame)
+				if (CurveKeys[mid].Frame >= frame)
 				{
 					high = mid;
 				}
@@ -274,7 +274,7 @@ namespace App.Menus
 					low = mid + 1;
 				}
 			}
-			if (low < zZ.Count && zZ[low].aAA == frame)
+			if (low < CurveKeys.Count && CurveKeys[low].Frame == frame)
 			{
 				return low;
 			}
@@ -283,8 +283,8 @@ namespace App.Menus
 
 		public string FormatKey(int index)
 		{
-			VectorKey key = (VectorKey)zZ[index];
-			string text = zZ[index].aAA + " " + key.Value.X.ToString("F5") + " " + key.Value.Y.ToString("F5") + " " + key.Value.Z.ToString("F5");
+			VectorKey key = (VectorKey)CurveKeys[index];
+			string text = CurveKeys[index].Frame + " " + key.Value.X.ToString("F5") + " " + key.Value.Y.ToString("F5") + " " + key.Value.Z.ToString("F5");
 			text = text.Replace('.', ',');
 			return text;
 		}

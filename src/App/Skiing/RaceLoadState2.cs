@@ -46,7 +46,7 @@ namespace App.Skiing {
             if (entry == null || raceData == null) {
                 return;
             }
-            entry.Wm = raceData.Environment.Value;
+            entry.Wm = raceData.Player.Nickname;
             entry.Time = raceData.FinalTime;
         }
     }

@@ -369,8 +369,8 @@ namespace App.Skiing
 		}
 		
 		public void RecordFinishTick() {
-			if (GetPlayerSkier().Race.Version2 <= 0) {
-				GetPlayerSkier().Race.Version2 = GetClock().StepCount;
+			if (GetPlayerSkier().Race.FinishTick <= 0) {
+				GetPlayerSkier().Race.FinishTick = GetClock().StepCount;
 			}			
 		}
 		
@@ -438,7 +438,7 @@ namespace App.Skiing
             {
                 if (skier != GetPlayerSkier() && GetPlayerSkier() != null)
                 {
-                    int finishTick = skier.Race.Version2;
+                    int finishTick = skier.Race.FinishTick;
                     if (finishTick > 0 && finishTick < GetClock().StepCount)
                     {
                         // don't show it
@@ -464,7 +464,7 @@ namespace App.Skiing
                 }
                 else if (skier == GetPlayerSkier())
                 {
-                    int finishTick = skier.Race.Version2;
+                    int finishTick = skier.Race.FinishTick;
                     if (finishTick > 0 && finishTick < GetClock().StepCount)
                     {
                         Time.timeScale = 0.0f;

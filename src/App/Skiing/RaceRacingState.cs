@@ -81,7 +81,7 @@ namespace App.Skiing {
             }
         }
 
-        protected void HandleRaceEvent(RaceEvent2 raceEvent)
+        protected void HandleRaceEvent(MissedFlagEvent raceEvent)
         {
             this.raceRules.DisqualifyOnMissedFlag(raceEvent);
         }
@@ -197,9 +197,9 @@ namespace App.Skiing {
                 {
                     this.HandleCheckpoint((RaceEvent) raceEvent);
                 }
-                else if (raceEvent is RaceEvent2)
+                else if (raceEvent is MissedFlagEvent)
                 {
-                    this.HandleRaceEvent((RaceEvent2) raceEvent);
+                    this.HandleRaceEvent((MissedFlagEvent) raceEvent);
                 }
                 else if (raceEvent is StatusEvent)
                 {
@@ -507,11 +507,11 @@ namespace App.Skiing {
             this.skier = this.raceSession.GetController().GetSkier();
             this.ghostRecord = !this.isGhostRace ? this.raceSession.PendingTrack : null;
             Magic.Game.Common.Profile.XmlProfile profile = State.GetState<ProfileManager>().GetConfig();
-            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Environment.Value : Localizer.GetText(profile.Player.Nickname);
+            this.playerName = !profile.IsDefaultProfile ? this.skier.Race.Player.Nickname : Localizer.GetText(profile.Player.Nickname);
             this.ghostName = string.Empty;
             if (this.ghostRecord != null)
             {
-                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Environment.Value : Localizer.GetText(profile.Player.Nickname);
+                this.ghostName = !profile.IsDefaultProfile ? this.ghostRecord.Player.Nickname : Localizer.GetText(profile.Player.Nickname);
             }
             this.UpdateHud();
             if (this.raceSession.StartBeep != null)

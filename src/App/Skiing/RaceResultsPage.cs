@@ -250,7 +250,7 @@ namespace App.Skiing
 				}
 			}
 			CanvasMenuBar.Visible = false;
-			playerNickname = raceState.GetController().GetSkier().Race.Environment.Value;
+			playerNickname = raceState.GetController().GetSkier().Race.Player.Nickname;
 			socialNameTimer = -1f;
 			bool flag = true;
 			if (BestResult != null)
@@ -288,9 +288,9 @@ namespace App.Skiing
 				App.Menus.RaceData race = raceState.GetController().GetSkier().Race;
 				isNewBest = (BestResult == null || !(race.FinalTime > BestResult.FinalTime));
 				ParticipantEntry highscoreEntry = new ParticipantEntry();
-				highscoreEntry.Nickname = race.Environment.Value;
-				highscoreEntry.Edition = race.Environment.Name;
-				highscoreEntry.Location = race.Environment.Version;
+				highscoreEntry.Nickname = race.Player.Nickname;
+				highscoreEntry.Edition = race.Player.Edition;
+				highscoreEntry.Location = race.Player.Location;
 				highscoreEntry.Time = race.FinalTime;
 				highscoreEntry.Position = ((!isNewBest) ? 2 : 1);
 				highscoreEntry.Percentage = -1f;
@@ -304,9 +304,9 @@ namespace App.Skiing
 				int num = 0;
 				if (BestResult != null)
 				{
-					highscoreEntry2.Nickname = BestResult.Environment.Value;
-					highscoreEntry2.Edition = BestResult.Environment.Name;
-					highscoreEntry2.Location = BestResult.Environment.Version;
+					highscoreEntry2.Nickname = BestResult.Player.Nickname;
+					highscoreEntry2.Edition = BestResult.Player.Edition;
+					highscoreEntry2.Location = BestResult.Player.Location;
 					highscoreEntry2.Time = BestResult.FinalTime;
 					highscoreEntry2.Position = ((!isNewBest) ? 1 : 2);
 					highscoreEntry2.Percentage = -1f;
@@ -799,7 +799,7 @@ namespace App.Skiing
 				return;
 			}
 			App.Menu.RaceData raceData = State.GetState<RaceState>().GetController().GetSkier().Race;
-			string nick = raceData.Environment.Value;
+			string nick = raceData.Player.Nickname;
 			if (OnlineRanks == null)
 			{
 				return;

@@ -77,9 +77,9 @@ namespace App.Skiing
         {
             ProfileFields profileFields = new ProfileFields();
             ProfileManager profileManager = State.GetState<ProfileManager>();
-            profileFields.Value = profileManager.GetConfig().Player.Nickname;
-            profileFields.Name = State.GetState<EditionState>().Edition.Id;
-            profileFields.Version = profileManager.GetConfig().Player.Location;
+            profileFields.Nickname = profileManager.GetConfig().Player.Nickname;
+            profileFields.Edition = State.GetState<EditionState>().Edition.Id;
+            profileFields.Location = profileManager.GetConfig().Player.Location;
             DressData dress = new DressData(profileManager.GetConfig().Settings);
             RaceSettings settings = new RaceSettings(base.GetGameMode(), base.GetTrackName(), base.GetWeather());
             int checkpoint = 0;
@@ -651,7 +651,7 @@ namespace App.Skiing
             if (GetController() != null && GetController().IsTrackReady)
             {
                 int InitialLocation = State.GetState<ProfileManager>().GetConfig().Player.Location;
-                GetController().GetPlayerSkier().Race.Environment.Version = InitialLocation;
+                GetController().GetPlayerSkier().Race.Player.Location = InitialLocation;
 
                 DressData LastOfflineVehicleSetup = new DressData(State.GetState<ProfileManager>().GetConfig().Settings);
                 GetController().GetPlayerSkier().Race.Configuration = LastOfflineVehicleSetup;

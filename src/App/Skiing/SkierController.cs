@@ -593,7 +593,7 @@ namespace App.Skiing
 					{
 						break;
 					}
-					RaceEvent2 stumbled = new RaceEvent2(this.NextFlagIndex, y == WallSegment.ContactSide.Behind);
+					MissedFlagEvent stumbled = new MissedFlagEvent(this.NextFlagIndex, y == WallSegment.ContactSide.Behind);
 					this.SkierEvents.Add(stumbled);
 					this.NextFlagIndex++;
 					this.MissedFlagTimeout = 1.5f;
@@ -732,7 +732,7 @@ namespace App.Skiing
 
 		private void UpdatePhysics()
 		{
-			if (this.Race.Version2 > 0 && this.Profile.aDR > this.Race.Version2)
+			if (this.Race.FinishTick > 0 && this.Profile.aDR > this.Race.FinishTick)
 			{
 				return;
 			}
