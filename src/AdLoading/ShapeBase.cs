@@ -26,10 +26,10 @@ namespace AdLoading
 
         public static Quaternion4 ToQuaternion4(Vector3d vector)
         {
-            Quaternion4 quaternion = Quaternion4.LV;
-            quaternion.LQ = vector.lN;
-            quaternion.LS = vector.ln;
-            quaternion.LU = vector.lO;
+            Quaternion4 quaternion = Quaternion4.Identity;
+            quaternion.X = vector.X;
+            quaternion.Y = vector.Y;
+            quaternion.Z = vector.Z;
             return quaternion;
         }
 
@@ -40,7 +40,7 @@ namespace AdLoading
 
         public static Vector3F ToVector3(Vector3d vector)
         {
-            return new Vector3F(vector.lN, vector.ln, vector.lO);
+            return new Vector3F(vector.X, vector.Y, vector.Z);
         }
 
         public static Vector4d ToVector4d(Quaternion2 rotation)
@@ -50,7 +50,7 @@ namespace AdLoading
 
         public static Quaternion2 ToQuaternion2(Vector4d vector)
         {
-            return new Quaternion2(vector.lj, vector.lK, vector.lk, vector.lL);
+            return new Quaternion2(vector.X, vector.Y, vector.Z, vector.W);
         }
 
         public static Vector3d ToVector3d(Vector3 vector)
@@ -60,14 +60,14 @@ namespace AdLoading
 
         public static Quaternion2 ToQuaternion2(Quaternion4 rotation)
         {
-            Vector4d vector = Vector4d.A(rotation);
-            return new Quaternion2(vector.lj, vector.lK, vector.lk, vector.lL);
+            Vector4d vector = Vector4d.FromQuaternion(rotation);
+            return new Quaternion2(vector.X, vector.Y, vector.Z, vector.W);
         }
 
         public static Quaternion4 ToQuaternion4(Quaternion2 rotation)
         {
             Vector4d vector = new Vector4d(rotation.X, rotation.Y, rotation.Z, rotation.W);
-            return Quaternion4.A(vector);
+            return Quaternion4.FromVector(vector);
         }
     }
 
@@ -101,12 +101,12 @@ namespace AdLoading
                 if (shapeBase.Geometry != null)
                 {
                     ShapeBody body = new ShapeBody(shapeBase.Geometry);
-                    body.B(GetEnabled());
-                    body.A(ShapeBody.bD.kW);
+                    body.SetImmovable(GetEnabled());
+                    body.SetDamping(ShapeBody.DampingMode.None);
                     Shape = body;
                     if (GetMaterial() != null || shape.material != null)
                     {
-                        Shape.e().a((GetMaterial() == null) ? shape.material.Friction : GetMaterial().Friction);
+                        Shape.GetMaterial().SetStaticFriction((GetMaterial() == null) ? shape.material.Friction : GetMaterial().Friction);
                     }
                 }
                 else
@@ -120,7 +120,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.a(true);
+                Shape.SetAwake(true);
             }
         }
 
@@ -128,7 +128,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.a(ShapeConvert.ToVector3d(force));
+                Shape.AddForce(ShapeConvert.ToVector3d(force));
             }
         }
 
@@ -137,9 +137,9 @@ namespace AdLoading
             if (Shape != null)
             {
                 Vector3d point = ShapeConvert.ToVector3d(position);
-                Vector3d arm = point - Shape.H();
+                Vector3d arm = point - Shape.GetPosition();
                 AddForce(force);
-                Shape.B(Vector3d.c(arm, ShapeConvert.ToVector3d(force)));
+                Shape.AddTorque(Vector3d.Cross(arm, ShapeConvert.ToVector3d(force)));
             }
         }
 
@@ -147,7 +147,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                return ShapeConvert.ToVector3(Shape.g());
+                return ShapeConvert.ToVector3(Shape.GetAngularVelocity());
             }
             return Vector3F.ZeroVector;
         }
@@ -156,9 +156,9 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Vector3F offset = point - ShapeConvert.ToVector3(Shape.H());
-                Vector3F velocity = ShapeConvert.ToVector3(Shape.G());
-                Vector3F angularVelocity = ShapeConvert.ToVector3(Shape.g());
+                Vector3F offset = point - ShapeConvert.ToVector3(Shape.GetPosition());
+                Vector3F velocity = ShapeConvert.ToVector3(Shape.GetVelocity());
+                Vector3F angularVelocity = ShapeConvert.ToVector3(Shape.GetAngularVelocity());
                 return velocity + Vector3F.Cross(angularVelocity, offset);
             }
             return Vector3F.ZeroVector;
@@ -168,7 +168,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                return ShapeConvert.ToVector3(Shape.H());
+                return ShapeConvert.ToVector3(Shape.GetPosition());
             }
             return Vector3F.ZeroVector;
         }
@@ -177,7 +177,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                return ShapeConvert.ToQuaternion2(Shape.h());
+                return ShapeConvert.ToQuaternion2(Shape.GetOrientation());
             }
             return default(Quaternion2);
         }
@@ -186,21 +186,21 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                return ShapeConvert.ToVector3(Shape.G());
+                return ShapeConvert.ToVector3(Shape.GetVelocity());
             }
             return Vector3F.ZeroVector;
         }
 
         public override bool IsAwake()
         {
-            return Shape != null && Shape.b();
+            return Shape != null && Shape.IsAwake();
         }
 
         public override void SetActive(bool active)
         {
             if (Shape != null)
             {
-                Shape.c(active);
+                Shape.SetEnabled(active);
             }
         }
 
@@ -208,7 +208,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.C(ShapeConvert.ToVector3d(velocity));
+                Shape.SetVelocity(ShapeConvert.ToVector3d(velocity));
             }
         }
 
@@ -216,7 +216,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.A(mass);
+                Shape.SetMass(mass);
             }
         }
 
@@ -224,7 +224,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.D(ShapeConvert.ToVector3d(velocity));
+                Shape.SetAngularVelocity(ShapeConvert.ToVector3d(velocity));
             }
         }
 
@@ -232,16 +232,16 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.A(ShapeBody.bD.kW);
+                Shape.SetDamping(ShapeBody.DampingMode.None);
                 if (angularDamping > 0f)
                 {
-                    Shape.A(ShapeBody.bD.kw);
+                    Shape.SetDamping(ShapeBody.DampingMode.LinearAndAngular);
                 }
                 else if (linearDamping > 0f)
                 {
-                    Shape.A(ShapeBody.bD.kX);
+                    Shape.SetDamping(ShapeBody.DampingMode.LinearOnly);
                 }
-                space.A(angularDamping, linearDamping);
+                space.SetDamping(angularDamping, linearDamping);
             }
         }
 
@@ -250,7 +250,7 @@ namespace AdLoading
             base.SetSleeping(sleeping);
             if (Shape != null)
             {
-                Shape.b(sleeping);
+                Shape.SetSleeping(sleeping);
             }
         }
 
@@ -259,7 +259,7 @@ namespace AdLoading
             if (Shape != null)
             {
                 Quaternion4 rotation = ShapeConvert.ToQuaternion4(ShapeConvert.ToVector3d(axis));
-                Shape.A(rotation, amount, false);
+                Shape.Rotate(rotation, amount, false);
             }
         }
 
@@ -267,8 +267,8 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.e().a(material.Friction);
-                Shape.e().B(material.Friction);
+                Shape.GetMaterial().SetStaticFriction(material.Friction);
+                Shape.GetMaterial().SetDynamicFriction(material.Friction);
             }
             base.SetMaterial(material);
         }
@@ -279,15 +279,15 @@ namespace AdLoading
             {
                 return;
             }
-            Shape.c(ShapeConvert.ToVector3d(position));
-            Shape.A(ShapeConvert.ToQuaternion4(rotation));
+            Shape.SetPosition(ShapeConvert.ToVector3d(position));
+            Shape.SetOrientation(ShapeConvert.ToQuaternion4(rotation));
         }
 
         protected override void SetBodyPosition(Vector3F position)
         {
             if (Shape != null)
             {
-                Shape.c(ShapeConvert.ToVector3d(position));
+                Shape.SetPosition(ShapeConvert.ToVector3d(position));
             }
         }
 
@@ -295,7 +295,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.e().A(restitution);
+                Shape.GetMaterial().SetRestitution(restitution);
             }
         }
 
@@ -303,7 +303,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.A(ShapeConvert.ToQuaternion4(rotation));
+                Shape.SetOrientation(ShapeConvert.ToQuaternion4(rotation));
             }
         }
 
@@ -311,7 +311,7 @@ namespace AdLoading
         {
             if (Shape != null)
             {
-                Shape.b(ShapeConvert.ToVector3d(inertia));
+                Shape.SetInertia(ShapeConvert.ToVector3d(inertia));
             }
         }
     }
@@ -327,7 +327,7 @@ namespace AdLoading
 
         public PhysicsWorld()
         {
-            aDq = new ShapeFactory();
+            Factory = new ShapeFactory();
         }
 
         // Properties
@@ -353,16 +353,16 @@ namespace AdLoading
                 BodyShape bodyShape = body as BodyShape;
                 if (bodyShape.Shape != null)
                 {
-                    GetSpace().a(bodyShape.Shape);
+                    GetSpace().AddBody(bodyShape.Shape);
                     bodies.Add(bodyShape.Shape, bodyShape);
                 }
             }
         }
 
         // clean up
-        public override bool A()
+        public override bool Shutdown()
         {
-            base.A();
+            base.Shutdown();
             SetSpace(null);
             collisionSystem = null;
 
@@ -370,19 +370,19 @@ namespace AdLoading
         }
 
         // create a body for the given shape
-        public override RigidBody A(Shape shape, bool enabled)
+        public override RigidBody CreateBody(Shape shape, bool enabled)
         {
             return new BodyShape(shape, enabled, GetSpace());
         }
 
         // spawn a new collision system and physics space
-        public override bool a()
+        public override bool Initialize()
         {
-            base.a();
+            base.Initialize();
             collisionSystem = new Bd();
             collisionSystem.IE = false;
             SetSpace(new PhysicsSpace(collisionSystem));
-            GetSpace().B().b(0.1f);
+            GetSpace().GetCollisionSystem().b(0.1f);
 
             return true;
         }
@@ -395,7 +395,7 @@ namespace AdLoading
                 BodyShape bodyShape = body as BodyShape;
                 if (bodyShape.Shape != null)
                 {
-                    GetSpace().A(bodyShape.Shape);
+                    GetSpace().RemoveBody(bodyShape.Shape);
                     bodies.Remove(bodyShape.Shape);
                 }
             }
@@ -406,30 +406,30 @@ namespace AdLoading
         public override bool Reset()
         {
             base.Reset();
-            A();
-            a();
+            Shutdown();
+            Initialize();
 
             return true;
         }
 
-        public override void B()
+        public override void Step()
         {
-            c();
+            CommitBodies();
             if (GetSpace() != null)
             {
-                GetSpace().A(aDr, false);
+                GetSpace().Step(TimeStep, false);
             }
-            base.B();
-            C();
+            base.Step();
+            SyncBodies();
         }
 
-        public override bool A(out CollisionResult result, Vector3F from, Vector3F to, uint layerMask, ff filter)
+        public override bool CastRay(out CollisionResult result, Vector3F from, Vector3F to, uint layerMask, RayFilter filter)
         {
-            aDs = layerMask;
+            LayerMask = layerMask;
             Vector3d origin = ShapeConvert.ToVector3d(from);
             Vector3d direction = ShapeConvert.ToVector3d(to - from);
 
-            aDT = filter;
+            HitFilter = filter;
 
             ShapeBody hitBody;
             Vector3d hitNormal;
@@ -455,7 +455,7 @@ namespace AdLoading
         private bool FilterHit(ShapeBody body, Vector3d normal, float fraction)
         {
             RigidBody rigidBody = bodies[body];
-            return A(rigidBody, ShapeConvert.ToVector3(normal), fraction);
+            return AcceptsHit(rigidBody, ShapeConvert.ToVector3(normal), fraction);
         }
     }
 

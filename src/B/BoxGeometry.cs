@@ -15,7 +15,7 @@ namespace B
 		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
 			base.A(origin, direction, margin, out fraction, out normal);
-			float[] o = { origin.lN, origin.ln, origin.lO }, d = { direction.lN, direction.ln, direction.lO }, h = { half.lN, half.ln, half.lO };
+			float[] o = { origin.X, origin.Y, origin.Z }, d = { direction.X, direction.Y, direction.Z }, h = { half.X, half.Y, half.Z };
 			float enter = 0f, exit = 1f;
 			int axis = -1;
 			for (int i = 0; i < 3; i++)

@@ -14,7 +14,7 @@ namespace B
 
 		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
-			return octree.A(origin, direction, margin, out fraction, out normal);
+			return octree.IntersectSegment(origin, direction, margin, out fraction, out normal);
 		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Client
                 SetLayout(GuiReader.Read(this, "StateAchievementPopup"));
                 GetLayout().Show();
                 var iconUrl = "Gui/Textures/" + triggered.Icon + ".png";
-                var iconTex = global::b.TextureLoader.A(this, iconUrl) as global::UnityEngine.Texture2D;
+                var iconTex = global::b.TextureLoader.Load(this, iconUrl) as global::UnityEngine.Texture2D;
                 ImageIcon.SetTexture(iconTex);
                 LabelTitle.A(LabelTitle.GetLabel().Replace("%a%", Audio.Localizer.B("AchievementTri" + triggered.Id)));
                 TextDesc.A(Audio.Localizer.B("AchievementTriDesc" + triggered.Id));

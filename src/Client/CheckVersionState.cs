@@ -98,7 +98,7 @@ namespace Client
                     case MagicPlatform.MOBILE /*web is not yet supported*/:
                         string text = "UpdateUrl";
                         string url = Audio.Localizer.B(text);
-                        url = url.Replace("%bundleId%", GetState<global::b.AppConfigLoader>().MY.ProductIdentifier);
+                        url = url.Replace("%bundleId%", GetState<global::b.AppConfigLoader>().Package.ProductIdentifier);
                         url = url.Replace("%platform%", global::System.Enum.GetName(typeof (MagicBuildTarget), AppCore.GameLog.b()));
                         AppCore.GameLog.B(LogCat.WEB, "opening url " + text + " = " + url);
                         global::UnityEngine.Application.OpenURL(url);

@@ -327,7 +327,7 @@ namespace Client
       deactivateNetworkHelper();
 
       EditionState n = GetState<EditionState>();
-      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).d(), 0);
+      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).GetServerUrl(), 0);
       
       XmlUserConfig u = GetState<UserConfigState>().b();
       Request.Nickname = username;
@@ -350,7 +350,7 @@ namespace Client
       deactivateNetworkHelper();
 
       EditionState n = GetState<EditionState>();
-      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).d(), 0);
+      Request = new GhostserverProtocol(new HttpConnection(this), ((AppConfigLoader)n).GetServerUrl(), 0);
 
       Request.Open(false);
     }

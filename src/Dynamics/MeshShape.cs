@@ -522,7 +522,7 @@ namespace Dynamics
             return inertia;
         }
 
-        public static Vector3F ToDX(UnityEngine.Vector3 vector)
+        public static Vector3F ToVector3F(UnityEngine.Vector3 vector)
         {
             return new Vector3F(vector.x, vector.y, vector.z);
         }
@@ -532,7 +532,7 @@ namespace Dynamics
             return new UnityEngine.Vector3(vector.X, vector.Y, vector.Z);
         }
 
-        public static Quaternion2 ToDW(UnityEngine.Quaternion rotation)
+        public static Quaternion2 ToQuaternion2(UnityEngine.Quaternion rotation)
         {
             return new Quaternion2(rotation.x, rotation.y, rotation.z, rotation.w);
         }
@@ -542,13 +542,13 @@ namespace Dynamics
             return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
 
-        public static UnityEngine.Quaternion ToQuaternionFromDv(Basis3 basis)
+        public static UnityEngine.Quaternion ToQuaternion(Basis3 basis)
         {
             Quaternion2 rotation = Quaternion2.FromBasis(basis);
             return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
 
-        public static Basis3 ToDv(Quaternion rotation)
+        public static Basis3 ToBasis3(Quaternion rotation)
         {
             Quaternion2 converted = new Quaternion2(rotation.x, rotation.y, rotation.z, rotation.w);
             return Basis3.FromQuaternion(converted);

@@ -9,23 +9,17 @@ namespace Dynamics
 	{
 		public float TimeStep = 1f / 30f;
 		public int StepCount;
-		public ShapeFactoryBase aDq;
-		protected uint aDs = uint.MaxValue;
-		protected ff aDT;
+		public ShapeFactoryBase Factory;
+		protected uint LayerMask = uint.MaxValue;
+		protected RayFilter HitFilter;
 		private readonly List<RigidBody> bodies = new List<RigidBody>();
 
-		public float aDr { get { return TimeStep; } }
-		public int aDR { get { return StepCount; } }
 
 		public float GetSimulatedTime()
 		{
 			return StepCount * TimeStep;
 		}
 
-		public float b()
-		{
-			return GetSimulatedTime();
-		}
 
 		// the clock back to the start
 		public void Clear()
@@ -38,26 +32,22 @@ namespace Dynamics
 			bodies.Add(body);
 		}
 
-		public void A(RigidBody body)
-		{
-			AddBody(body);
-		}
 
 		public virtual void RemoveBody(RigidBody body)
 		{
 			bodies.Remove(body);
 		}
 
-		public abstract RigidBody A(Shape shape, bool enabled);
+		public abstract RigidBody CreateBody(Shape shape, bool enabled);
 
 		// start up
-		public virtual bool a()
+		public virtual bool Initialize()
 		{
 			return true;
 		}
 
 		// shut down
-		public virtual bool A()
+		public virtual bool Shutdown()
 		{
 			bodies.Clear();
 			return true;
@@ -74,13 +64,13 @@ namespace Dynamics
 		}
 
 		// one step of the clock
-		public virtual void B()
+		public virtual void Step()
 		{
 			StepCount++;
 		}
 
 		// before a step: the bodies take the states set on them
-		protected virtual void c()
+		protected virtual void CommitBodies()
 		{
 			foreach (RigidBody body in bodies)
 			{
@@ -89,7 +79,7 @@ namespace Dynamics
 		}
 
 		// after a step: the bodies' states take their new places
-		protected virtual void C()
+		protected virtual void SyncBodies()
 		{
 			foreach (RigidBody body in bodies)
 			{
@@ -98,17 +88,17 @@ namespace Dynamics
 		}
 
 		// nearest hit on the segment from..to
-		public bool A(out CollisionResult result, Vector3F from, Vector3F to)
+		public bool CastRay(out CollisionResult result, Vector3F from, Vector3F to)
 		{
-			return A(out result, from, to, uint.MaxValue, null);
+			return CastRay(out result, from, to, uint.MaxValue, null);
 		}
 
-		public abstract bool A(out CollisionResult result, Vector3F from, Vector3F to, uint layerMask, ff filter);
+		public abstract bool CastRay(out CollisionResult result, Vector3F from, Vector3F to, uint layerMask, RayFilter filter);
 
 		// whether a hit counts: sleeping bodies are passed over, then the query's filter decides
-		protected virtual bool A(RigidBody body, Vector3F normal, float fraction)
+		protected virtual bool AcceptsHit(RigidBody body, Vector3F normal, float fraction)
 		{
-			return !body.GetSleeping() && (aDT == null || aDT(body, normal, fraction));
+			return !body.GetSleeping() && (HitFilter == null || HitFilter(body, normal, fraction));
 		}
 	}
 }

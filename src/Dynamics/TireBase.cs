@@ -4,9 +4,9 @@ namespace Dynamics
 	// the spin rate, steering range and slip curve scale.
 	public class TireBase
 	{
-		public VehicleInput adO;
-		public float adP;
-		public float adQ;
+		public VehicleInput Input;
+		public float AxleTorque;
+		public float SpinRate;
 		private VehicleInput vehicle;
 		private float steerRange;
 		private float slipCurveScale = 1f;
@@ -15,44 +15,44 @@ namespace Dynamics
 		public virtual bool Release()
 		{
 			vehicle = null;
-			adO = null;
+			Input = null;
 			return true;
 		}
 
 		public virtual void Reset()
 		{
-			adP = 0f;
-			adQ = 0f;
+			AxleTorque = 0f;
+			SpinRate = 0f;
 		}
 
 		// put on a vehicle
-		public bool A(VehicleInput onVehicle)
+		public bool Attach(VehicleInput onVehicle)
 		{
 			vehicle = onVehicle;
 			return vehicle != null;
 		}
 
-		public VehicleInput c()
+		public VehicleInput GetVehicle()
 		{
 			return vehicle;
 		}
 
-		public float a()
+		public float GetInverseSpinInertia()
 		{
 			return inverseSpinInertia;
 		}
 
-		public float B()
+		public float GetSlipCurveScale()
 		{
 			return slipCurveScale;
 		}
 
-		public void b(float range)
+		public void SetSteerRange(float range)
 		{
 			steerRange = range;
 		}
 
-		public void C(float scale)
+		public void SetSlipCurveScale(float scale)
 		{
 			slipCurveScale = scale;
 		}

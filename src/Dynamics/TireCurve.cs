@@ -6,18 +6,18 @@ namespace Dynamics
 	// ratio, load offset), curve shape and peak, and the slip from which the tire slides.
 	public class TireCurve
 	{
-		public float aEA = 1f;
-		public float aEb = 1f;
-		public float aEd = 1f;
-		public float adz;
-		public float aEB = 1f;
-		public float aEC = 1.65f;
-		public float aEc = 1f;
-		public float aED = 1f;
-		public float aEa;
+		public float LateralStiffness = 1f;
+		public float LongitudinalStiffness = 1f;
+		public float FrictionBase = 1f;
+		public float FrictionFalloff;
+		public float FrictionRatio = 1f;
+		public float CurveShape = 1.65f;
+		public float CurvePeak = 1f;
+		public float SlideThreshold = 1f;
+		public float LoadOffset;
 
 		// normalised force at the combined slip k
-		public float A(float k, float shape, float peak)
+		public float Evaluate(float k, float shape, float peak)
 		{
 			return MathF.Sin(shape * MathF.Atan(peak * k));
 		}

@@ -102,15 +102,15 @@ namespace Dynamics
 
 		private bool ComputeForces(float deltaTime, out Vector3F position, out Vector3F force)
 		{
-			float latStiff = curve.aEA;
-			float longStiff = curve.aEb;
-			float frictionBase = curve.aEd;
-			float frictionFalloff = curve.adz;
-			float frictionRatio = curve.aEB;
-			float curveShape = curve.aEC;
-			float curvePeak = curve.aEc;
-			float slideThreshold = curve.aED;
-			float planeReaction = PlaneReaction + curve.aEa;
+			float latStiff = curve.LateralStiffness;
+			float longStiff = curve.LongitudinalStiffness;
+			float frictionBase = curve.FrictionBase;
+			float frictionFalloff = curve.FrictionFalloff;
+			float frictionRatio = curve.FrictionRatio;
+			float curveShape = curve.CurveShape;
+			float curvePeak = curve.CurvePeak;
+			float slideThreshold = curve.SlideThreshold;
+			float planeReaction = PlaneReaction + curve.LoadOffset;
 			float muY = frictionBase * MathUtil.Exp(-frictionFalloff * planeReaction);
 			float muX = muY * frictionRatio;
 			float latForce;
@@ -119,7 +119,7 @@ namespace Dynamics
 			float normSlipRatio = longStiff * SlipVelocity / (muX * planeReaction);
 			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
 			float k = MathUtil.Sqrt(k2);
-			if (c().aeA)
+			if (GetVehicle().LogForceModel)
 			{
 				GameLog.B(string.Format("muY={0:X}", BitConverter.DoubleToInt64Bits((double)muY)), null);
 				GameLog.B(string.Format("muX={0:X}", BitConverter.DoubleToInt64Bits((double)muX)), null);
@@ -135,7 +135,7 @@ namespace Dynamics
 			{
 				longForce = longStiff * SlipVelocity;
 				latForce = latStiff * TanSlipAngle;
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B("longStiff=" + longStiff + " SlipVelocity=" + SlipVelocity, null);
 					GameLog.B(string.Format("TanSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
@@ -144,8 +144,8 @@ namespace Dynamics
 			}
 			else
 			{
-				float curveValue = curve.A(k, curveShape, curvePeak);
-				if (c().aeA)
+				float curveValue = curve.Evaluate(k, curveShape, curvePeak);
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B(string.Format("R={0:X} SlipCurveMulti={1:X}", BitConverter.DoubleToInt64Bits((double)curveValue), BitConverter.DoubleToInt64Bits((double)SlipCurveMultiplier)), null);
 				}
@@ -158,7 +158,7 @@ namespace Dynamics
 				float normFy = -scale * latTerm;
 				latForce = normFy * muY * planeReaction;
 				longForce = normFx * muX * planeReaction;
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B(string.Format("normFx={0:X} muX={1:X}", BitConverter.DoubleToInt64Bits((double)normFx), BitConverter.DoubleToInt64Bits((double)muX)), null);
 				}
@@ -167,7 +167,7 @@ namespace Dynamics
 			float maxForce = planeReaction * muX * 0.85f;
 			float maxForce2 = maxForce * maxForce;
 			maxForce2 *= MaxForceMultiplier;
-			if (c().aeA)
+			if (GetVehicle().LogForceModel)
 			{
 				GameLog.B("longForce=" + longForce + " k=" + k, null);
 				GameLog.B(string.Format("longForce={0:X}", BitConverter.DoubleToInt64Bits((double)longForce)), null);
@@ -199,7 +199,7 @@ namespace Dynamics
 			Vector3F lateralForce = patchLateral * MathUtil.Abs(latForce) * sign;
 			Vector3F longitudinalForce = patchLongitudinal * longForce * (0f - DirectionSign);
 			force = lateralForce + longitudinalForce;
-			if (c().aed)
+			if (GetVehicle().LogForces)
 			{
 				string text = "x=" + BitConverter.DoubleToInt64Bits((double)force.X).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits((double)force.Z).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits((double)force.Y).ToString("X");
 				GameLog.B("forceOut=" + text, null);
@@ -220,14 +220,14 @@ namespace Dynamics
 			}
 			Vector3F lateral = patchLateral;
 			Vector3F longitudinal = patchLongitudinal;
-			if (c().aed)
+			if (GetVehicle().LogForces)
 			{
 				GameLog.B(string.Format("mVelWorld X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)velocityWorld.X), BitConverter.DoubleToInt64Bits((double)velocityWorld.Y), BitConverter.DoubleToInt64Bits((double)velocityWorld.Z)), null);
 			}
 			float lateralSpeed = Vector3F.Dot(lateral, velocityWorld);
 			float longitudinalSpeed = Vector3F.Dot(longitudinal, velocityWorld);
 			float speed2 = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
-			if (c().aeA)
+			if (GetVehicle().LogForceModel)
 			{
 				GameLog.B(string.Format("lV={0,16:X}", BitConverter.DoubleToInt64Bits((double)lateralSpeed)), null);
 				GameLog.B(string.Format("lU={0,16:X}", BitConverter.DoubleToInt64Bits((double)longitudinalSpeed)), null);
@@ -241,7 +241,7 @@ namespace Dynamics
 				SlipAngle = MathUtil.Atan2(lateralSpeed, longitudinalSpeed);
 				TanSlipAngle = MathUtil.Tan(SlipAngle);
 				LateralSlipState = 0f;
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B(string.Format("SlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)SlipAngle)), null);
 					GameLog.B(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
@@ -261,7 +261,7 @@ namespace Dynamics
 				TanSlipAngle = MathUtil.Min(10f, TanSlipAngle);
 				TanSlipAngle = MathUtil.Max(-10f, TanSlipAngle);
 				SlipAngle = MathUtil.Atan(TanSlipAngle);
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B(string.Format("lDelta={0:X}", BitConverter.DoubleToInt64Bits((double)delta)), null);
 					GameLog.B(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
@@ -279,7 +279,7 @@ namespace Dynamics
 				return;
 			}
 			Vector3F longitudinal = patchLongitudinal;
-			if (c().aeA)
+			if (GetVehicle().LogForceModel)
 			{
 				GameLog.B("mVelWorld=" + velocityWorld + " mPatchLong=" + patchLongitudinal, null);
 			}
@@ -302,14 +302,14 @@ namespace Dynamics
 				slipRatio = MathUtil.Max(-10f, slipRatio);
 				slipRatio = MathUtil.Min(10f, slipRatio);
 				SlipVelocity = 0f - slipRatio;
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B("SlipVelocity=" + SlipVelocity + " lLongWheelSpeed=" + wheelSpeed + "lLongPatchSpeed=" + patchSpeed, null);
 				}
 			}
 			else
 			{
-				if (c().aeA)
+				if (GetVehicle().LogForceModel)
 				{
 					GameLog.B("LastLongVel=" + LastLongitudinalVelocity + " lLongPatchSpeed=" + patchSpeed + " DifferentialSlipVelocity=" + DifferentialSlipVelocity, null);
 				}
@@ -344,7 +344,7 @@ namespace Dynamics
 				return;
 			}
 			Vector3F wheelPosition = WheelPosition;
-			velocityWorld = c().d().GetPointVelocity(wheelPosition);
+			velocityWorld = GetVehicle().GetBody().GetPointVelocity(wheelPosition);
 			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
 		}
 	}

@@ -135,14 +135,14 @@ namespace Dynamics
 
 		public virtual bool ApplyContactForce(Vector3F point, Vector3F force)
 		{
-			base.c().d().AddForceAtPosition(point, force);
+			base.GetVehicle().GetBody().AddForceAtPosition(point, force);
 			Basis3 frame = WheelFrame;
 			Vector3F axle = frame.GetRow(0);
 			Vector3F previous = PreviousContactPoint;
 			Vector3F arm = point - previous;
 			Vector3F torque = Vector3F.Cross(arm, force);
 			float axleTorque = Vector3F.Dot(torque, axle);
-			base.adP += axleTorque;
+			base.AxleTorque += axleTorque;
 			return true;
 		}
 
@@ -159,12 +159,12 @@ namespace Dynamics
 			{
 				return 0f;
 			}
-			return vehicleInput.A();
+			return vehicleInput.GetSteeringAngle();
 		}
 
 		protected Basis3 GetWheelFrame()
 		{
-			Basis3 vehicleFrame = base.c().a();
+			Basis3 vehicleFrame = base.GetVehicle().GetFrame();
 			Basis3 result;
 			float scale = GetVehicleScale();
 			if (scale == 0f)
@@ -183,17 +183,17 @@ namespace Dynamics
 		{
 			vehicleInput = input;
 			Settings = tireSettings;
-			base.adO = input;
-			b(Settings.SteerRange);
-			C(Settings.SlipCurveScale);
-			return base.A(vehicleInput.c());
+			base.Input = input;
+			SetSteerRange(Settings.SteerRange);
+			SetSlipCurveScale(Settings.SlipCurveScale);
+			return base.Attach(vehicleInput.GetVehicle());
 		}
 
 		public void Integrate(float deltaTime)
 		{
-			WheelSpinRate += base.adP * base.a() * base.B() * deltaTime;
+			WheelSpinRate += base.AxleTorque * base.GetInverseSpinInertia() * base.GetSlipCurveScale() * deltaTime;
 			WheelRotation += WheelSpinRate * deltaTime;
-			adQ = WheelSpinRate;
+			SpinRate = WheelSpinRate;
 			WheelRotation = MathUtil.Mod(MathUtil.Mod(WheelRotation, 6.2831855f) + 6.2831855f, 6.2831855f);
 		}
 	}

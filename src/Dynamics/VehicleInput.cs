@@ -7,8 +7,8 @@ namespace Dynamics
 	public class VehicleInput
 	{
 		public float SteeringAngle;
-		public bool aeA;
-		public bool aed;
+		public bool LogForceModel;
+		public bool LogForces;
 		private readonly RigidBody body;
 
 		public VehicleInput(RigidBody body)
@@ -16,22 +16,22 @@ namespace Dynamics
 			this.body = body;
 		}
 
-		public float A()
+		public float GetSteeringAngle()
 		{
 			return SteeringAngle;
 		}
 
-		public VehicleInput c()
+		public VehicleInput GetVehicle()
 		{
 			return this;
 		}
 
-		public RigidBody d()
+		public RigidBody GetBody()
 		{
 			return body;
 		}
 
-		public Basis3 a()
+		public Basis3 GetFrame()
 		{
 			return Basis3.FromQuaternion(body.state.GetRotation());
 		}

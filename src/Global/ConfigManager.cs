@@ -221,7 +221,7 @@ public class ConfigManager
                 foreach (var file in files)
 			    {
 				    //Loads the xml
-                    var ta = b.TextureLoader.LoadAssetSync((AssetContext)null, file) as UnityEngine.TextAsset;
+                    var ta = b.TextureLoader.Load((AssetContext)null, file) as UnityEngine.TextAsset;
                     if (ta == null)
                     {
                         GameLog.LogAppError("Failed to load " + file);

@@ -73,7 +73,7 @@ public class DressCustomizer : MonoBehaviour
 			}
 			if (_ColorBlendTex == null)
 			{
-				_ColorBlendTex = b.TextureLoader.A((AssetContext)null, _defaultDetailID) as Texture2D;
+				_ColorBlendTex = b.TextureLoader.Load((AssetContext)null, _defaultDetailID) as Texture2D;
 				if (_ColorBlendTex == null)
 				{
 					return;
@@ -86,7 +86,7 @@ public class DressCustomizer : MonoBehaviour
 				if (ShirtTextures.ContainsKey(_ColorblendTexture))
 				{
 					name = ShirtTextures[_ColorblendTexture];
-					tex = b.TextureLoader.A((AssetContext)null, name) as Texture2D;
+					tex = b.TextureLoader.Load((AssetContext)null, name) as Texture2D;
 				}
 				if (tex != null)
 				{

@@ -134,7 +134,7 @@ public class ModeMenu : State
             };
             AddChild<LoadingState>();
 
-            TextureLoader.d();
+            TextureLoader.UnloadUnusedAssets();
             GC.Collect();
             GotoModePlayAction();
         }

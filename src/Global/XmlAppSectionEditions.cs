@@ -87,7 +87,7 @@ public class XmlAppEdition
 		if (!string.IsNullOrEmpty(Tracks))
 		{
 		    var projectTracks = ConfigApp.Get<XmlAppSectionTracks>();
-		    var gameId = State.GetState<b.AppConfigLoader>().MX;
+		    var gameId = State.GetState<b.AppConfigLoader>().GameId;
 			var gameSettings = (XmlGameSettings) State.GetState<App.Services.EditionState>().GameSettings;
 		    foreach (string trackName in Tracks.Split(new[]{','}))
 			{

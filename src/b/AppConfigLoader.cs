@@ -11,29 +11,29 @@ namespace b
 		private XmlAppPackage package;
 		private XmlBuildInfo buildInfo;
 
-		public XmlAppPackage MY
+		public XmlAppPackage Package
 		{
 			get { return package ?? (package = ConfigApp.Get<XmlAppSectionPackages>().GetPackageTemplate(GameLog.b(), GameLog.H().BsSelectedPackage)); }
 		}
 
-		public string MX
+		public string GameId
 		{
-			get { return ((XmlGameSettings)MY.GameSettings).GameId; }
+			get { return ((XmlGameSettings)Package.GameSettings).GameId; }
 		}
 
-		public XmlBuildInfo MW
+		public XmlBuildInfo BuildInfo
 		{
 			get { return buildInfo ?? (buildInfo = VersionFile.ReadVersion()); }
 		}
 
 		// the game server: the launch parameter "-server URL", else the package's server of the project's server type
-		public string d()
+		public string GetServerUrl()
 		{
 			string url = GameLog.c("server");
 			if (!string.IsNullOrEmpty(url)) {
 				return url;
 			}
-			XmlAppServer server = MY.Servers.FirstOrDefault(s => s.Type == (ServerType)GameLog.h().GsServer) ?? MY.Servers.FirstOrDefault();
+			XmlAppServer server = Package.Servers.FirstOrDefault(s => s.Type == (ServerType)GameLog.h().GsServer) ?? Package.Servers.FirstOrDefault();
 			return server != null ? server.Url.Trim() : string.Empty;
 		}
 	}

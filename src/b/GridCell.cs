@@ -21,7 +21,7 @@ namespace b
 
 		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
-			return grid.A(origin, direction, margin, out fraction, out normal);
+			return grid.IntersectSegment(origin, direction, margin, out fraction, out normal);
 		}
 	}
 }

@@ -41,19 +41,19 @@ namespace b
 			{
 				t.Grow(vertices, ref min, ref max);
 			}
-			minX = min.lN;
-			minZ = min.lO;
-			columns = Math.Max(1, (int)((max.lN - minX) / cellSize) + 1);
-			rows = Math.Max(1, (int)((max.lO - minZ) / cellSize) + 1);
+			minX = min.X;
+			minZ = min.Z;
+			columns = Math.Max(1, (int)((max.X - minX) / cellSize) + 1);
+			rows = Math.Max(1, (int)((max.Z - minZ) / cellSize) + 1);
 			cells = new List<int>[columns * rows];
 			stamps = new int[triangles.Length];
 			for (int i = 0; i < triangles.Length; i++)
 			{
 				Vector3d tMin = new Vector3d(float.MaxValue, float.MaxValue, float.MaxValue), tMax = tMin * -1f;
 				triangles[i].Grow(vertices, ref tMin, ref tMax);
-				for (int c = Column(tMin.lN); c <= Column(tMax.lN); c++)
+				for (int c = Column(tMin.X); c <= Column(tMax.X); c++)
 				{
-					for (int r = Row(tMin.lO); r <= Row(tMax.lO); r++)
+					for (int r = Row(tMin.Z); r <= Row(tMax.Z); r++)
 					{
 						List<int> cell = cells[r * columns + c] ?? (cells[r * columns + c] = new List<int>());
 						cell.Add(i);
@@ -73,7 +73,7 @@ namespace b
 		}
 
 		// nearest triangle hit of the segment
-		internal bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		internal bool IntersectSegment(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
 			fraction = float.MaxValue;
 			normal = new Vector3d(0f, 1f, 0f);
@@ -87,8 +87,8 @@ namespace b
 			}
 			stamp++;
 			Vector3d end = origin + direction;
-			float loX = Math.Min(origin.lN, end.lN) - margin, hiX = Math.Max(origin.lN, end.lN) + margin;
-			float loZ = Math.Min(origin.lO, end.lO) - margin, hiZ = Math.Max(origin.lO, end.lO) + margin;
+			float loX = Math.Min(origin.X, end.X) - margin, hiX = Math.Max(origin.X, end.X) + margin;
+			float loZ = Math.Min(origin.Z, end.Z) - margin, hiZ = Math.Max(origin.Z, end.Z) + margin;
 			if (hiX < minX || hiZ < minZ || loX > minX + columns * cellSize || loZ > minZ + rows * cellSize)
 			{
 				return false;
@@ -107,7 +107,7 @@ namespace b
 						if (stamps[t] != stamp)
 						{
 							stamps[t] = stamp;
-							triangles[t].A(vertices, origin, direction, ref fraction, ref normal);
+							triangles[t].IntersectSegment(vertices, origin, direction, ref fraction, ref normal);
 						}
 					}
 				}

@@ -42,8 +42,8 @@ namespace b
 			Vector3d mid = (min + max) * 0.5f;
 			for (int c = 0; c < 8; c++)
 			{
-				Vector3d lo = new Vector3d((c & 1) == 0 ? min.lN : mid.lN, (c & 2) == 0 ? min.ln : mid.ln, (c & 4) == 0 ? min.lO : mid.lO);
-				Vector3d hi = new Vector3d((c & 1) == 0 ? mid.lN : max.lN, (c & 2) == 0 ? mid.ln : max.ln, (c & 4) == 0 ? mid.lO : max.lO);
+				Vector3d lo = new Vector3d((c & 1) == 0 ? min.X : mid.X, (c & 2) == 0 ? min.Y : mid.Y, (c & 4) == 0 ? min.Z : mid.Z);
+				Vector3d hi = new Vector3d((c & 1) == 0 ? mid.X : max.X, (c & 2) == 0 ? mid.Y : max.Y, (c & 4) == 0 ? mid.Z : max.Z);
 				List<int> inside = new List<int>();
 				foreach (int t in items)
 				{
@@ -60,14 +60,14 @@ namespace b
 		}
 
 		// nearest triangle hit of the segment
-		internal bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		internal bool IntersectSegment(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
 			fraction = float.MaxValue;
 			normal = new Vector3d(0f, 1f, 0f);
 			stamp++;
 			Vector3d end = origin + direction;
-			Vector3d min = new Vector3d(Math.Min(origin.lN, end.lN), Math.Min(origin.ln, end.ln), Math.Min(origin.lO, end.lO));
-			Vector3d max = new Vector3d(Math.Max(origin.lN, end.lN), Math.Max(origin.ln, end.ln), Math.Max(origin.lO, end.lO));
+			Vector3d min = new Vector3d(Math.Min(origin.X, end.X), Math.Min(origin.Y, end.Y), Math.Min(origin.Z, end.Z));
+			Vector3d max = new Vector3d(Math.Max(origin.X, end.X), Math.Max(origin.Y, end.Y), Math.Max(origin.Z, end.Z));
 			Query(root, origin, direction, min, max, margin, ref fraction, ref normal);
 			return fraction <= 1f;
 		}
@@ -91,15 +91,15 @@ namespace b
 				if (stamps[t] != stamp)
 				{
 					stamps[t] = stamp;
-					triangles[t].A(vertices, origin, direction, ref fraction, ref normal);
+					triangles[t].IntersectSegment(vertices, origin, direction, ref fraction, ref normal);
 				}
 			}
 		}
 
 		private static bool Overlaps(Vector3d aMin, Vector3d aMax, Vector3d bMin, Vector3d bMax, float margin)
 		{
-			return aMin.lN <= bMax.lN + margin && aMax.lN >= bMin.lN - margin && aMin.ln <= bMax.ln + margin && aMax.ln >= bMin.ln - margin
-				&& aMin.lO <= bMax.lO + margin && aMax.lO >= bMin.lO - margin;
+			return aMin.X <= bMax.X + margin && aMax.X >= bMin.X - margin && aMin.Y <= bMax.Y + margin && aMax.Y >= bMin.Y - margin
+				&& aMin.Z <= bMax.Z + margin && aMax.Z >= bMin.Z - margin;
 		}
 
 		private class Node
@@ -132,16 +132,16 @@ namespace b
 			{
 				foreach (int i in new[] { i0, i1, i2 })
 				{
-					min = new Vector3d(Math.Min(min.lN, v[i].lN), Math.Min(min.ln, v[i].ln), Math.Min(min.lO, v[i].lO));
-					max = new Vector3d(Math.Max(max.lN, v[i].lN), Math.Max(max.ln, v[i].ln), Math.Max(max.lO, v[i].lO));
+					min = new Vector3d(Math.Min(min.X, v[i].X), Math.Min(min.Y, v[i].Y), Math.Min(min.Z, v[i].Z));
+					max = new Vector3d(Math.Max(max.X, v[i].X), Math.Max(max.Y, v[i].Y), Math.Max(max.Z, v[i].Z));
 				}
 			}
 
 			// segment against this triangle (both faces); keeps the hit if it is nearer than fraction
-			internal void A(Vector3d[] v, Vector3d origin, Vector3d direction, ref float fraction, ref Vector3d normal)
+			internal void IntersectSegment(Vector3d[] v, Vector3d origin, Vector3d direction, ref float fraction, ref Vector3d normal)
 			{
 				Vector3d e1 = v[i1] - v[i0], e2 = v[i2] - v[i0];
-				Vector3d p = Vector3d.c(direction, e2);
+				Vector3d p = Vector3d.Cross(direction, e2);
 				float det = Vector3d.Dot(e1, p);
 				if (det == 0f)
 				{
@@ -154,7 +154,7 @@ namespace b
 				{
 					return;
 				}
-				Vector3d q = Vector3d.c(s, e1);
+				Vector3d q = Vector3d.Cross(s, e1);
 				float w = Vector3d.Dot(direction, q) * inv;
 				if (w < 0f || u + w > 1f)
 				{
@@ -166,7 +166,7 @@ namespace b
 					return;
 				}
 				fraction = f;
-				normal = Vector3d.c(e1, e2).Normalized();
+				normal = Vector3d.Cross(e1, e2).Normalized();
 				if (Vector3d.Dot(normal, direction) > 0f)
 				{
 					normal = normal * -1f;

@@ -16,28 +16,28 @@ namespace b
 			this.collision = collision;
 		}
 
-		public BC B() { return collision; }
+		public BC GetCollisionSystem() { return collision; }
 
-		public void a(ShapeBody body)
+		public void AddBody(ShapeBody body)
 		{
 			bodies.Add(body);
 			collision.a(body);
 		}
 
-		public void A(ShapeBody body)
+		public void RemoveBody(ShapeBody body)
 		{
 			bodies.Remove(body);
 			collision.A(body);
 		}
 
-		public void A(float angular, float linear)
+		public void SetDamping(float angular, float linear)
 		{
 			angularDamping = angular;
 			linearDamping = linear;
 		}
 
 		// one step of dt seconds: forces into velocities, damping, velocities into place and orientation
-		public void A(float dt, bool wakeAll)
+		public void Step(float dt, bool wakeAll)
 		{
 			foreach (ShapeBody body in bodies)
 			{
@@ -50,12 +50,12 @@ namespace b
 					continue;
 				}
 				body.Velocity += body.Force * (dt / body.Mass);
-				body.AngularVelocity += new Vector3d(body.Torque.lN / body.Inertia.lN, body.Torque.ln / body.Inertia.ln, body.Torque.lO / body.Inertia.lO) * dt;
-				if (body.Damping != ShapeBody.bD.kW)
+				body.AngularVelocity += new Vector3d(body.Torque.X / body.Inertia.X, body.Torque.Y / body.Inertia.Y, body.Torque.Z / body.Inertia.Z) * dt;
+				if (body.Damping != ShapeBody.DampingMode.None)
 				{
 					body.Velocity = body.Velocity * System.MathF.Max(0f, 1f - linearDamping * dt);
 				}
-				if (body.Damping == ShapeBody.bD.kw)
+				if (body.Damping == ShapeBody.DampingMode.LinearAndAngular)
 				{
 					body.AngularVelocity = body.AngularVelocity * System.MathF.Max(0f, 1f - angularDamping * dt);
 				}

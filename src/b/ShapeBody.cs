@@ -6,20 +6,20 @@ namespace b
 	public class ShapeBody
 	{
 		// which of the space's damping applies: none, linear and angular, linear only
-		public enum bD
+		public enum DampingMode
 		{
-			kW,
-			kw,
-			kX
+			None,
+			LinearAndAngular,
+			LinearOnly
 		}
 
 		internal readonly Bn Geometry;
 		internal bool Immovable;
 		internal bool Enabled = true;
 		internal bool Sleeping;
-		internal bD Damping;
+		internal DampingMode Damping;
 		internal Vector3d Position;
-		internal Quaternion4 Orientation = Quaternion4.LV;
+		internal Quaternion4 Orientation = Quaternion4.Identity;
 		internal Vector3d Velocity;
 		internal Vector3d AngularVelocity;
 		internal Vector3d Force;
@@ -33,30 +33,30 @@ namespace b
 			Geometry = geometry;
 		}
 
-		public void B(bool immovable) { Immovable = immovable; }
-		public void A(bD damping) { Damping = damping; }
-		public Material e() { return material; }
-		public void a(bool awake) { Sleeping = !awake; }
-		public void b(bool sleeping) { Sleeping = sleeping; }
-		public bool b() { return !Sleeping; }
-		public void c(bool enabled) { Enabled = enabled; }
-		public void a(Vector3d force) { Force += force; }
-		public void B(Vector3d torque) { Torque += torque; }
-		public Vector3d H() { return Position; }
-		public void c(Vector3d position) { Position = position; }
-		public Vector3d G() { return Velocity; }
-		public void C(Vector3d velocity) { Velocity = velocity; }
-		public Vector3d g() { return AngularVelocity; }
-		public void D(Vector3d angularVelocity) { AngularVelocity = angularVelocity; }
-		public Quaternion4 h() { return Orientation; }
-		public void A(Quaternion4 orientation) { Orientation = orientation; }
-		public void A(float mass) { Mass = mass; }
-		public void b(Vector3d inertia) { Inertia = inertia; }
+		public void SetImmovable(bool immovable) { Immovable = immovable; }
+		public void SetDamping(DampingMode damping) { Damping = damping; }
+		public Material GetMaterial() { return material; }
+		public void SetAwake(bool awake) { Sleeping = !awake; }
+		public void SetSleeping(bool sleeping) { Sleeping = sleeping; }
+		public bool IsAwake() { return !Sleeping; }
+		public void SetEnabled(bool enabled) { Enabled = enabled; }
+		public void AddForce(Vector3d force) { Force += force; }
+		public void AddTorque(Vector3d torque) { Torque += torque; }
+		public Vector3d GetPosition() { return Position; }
+		public void SetPosition(Vector3d position) { Position = position; }
+		public Vector3d GetVelocity() { return Velocity; }
+		public void SetVelocity(Vector3d velocity) { Velocity = velocity; }
+		public Vector3d GetAngularVelocity() { return AngularVelocity; }
+		public void SetAngularVelocity(Vector3d angularVelocity) { AngularVelocity = angularVelocity; }
+		public Quaternion4 GetOrientation() { return Orientation; }
+		public void SetOrientation(Quaternion4 orientation) { Orientation = orientation; }
+		public void SetMass(float mass) { Mass = mass; }
+		public void SetInertia(Vector3d inertia) { Inertia = inertia; }
 
 		// turns the body by angle (radians) about the axis held in the quaternion's x, y, z; in its own frame if local
-		public void A(Quaternion4 axis, float angle, bool local)
+		public void Rotate(Quaternion4 axis, float angle, bool local)
 		{
-			Quaternion4 turn = Quaternion4.AxisAngle(new Vector3d(axis.LQ, axis.LS, axis.LU), angle);
+			Quaternion4 turn = Quaternion4.AxisAngle(new Vector3d(axis.X, axis.Y, axis.Z), angle);
 			Orientation = (local ? Orientation * turn : turn * Orientation).Normalized();
 		}
 
@@ -67,9 +67,9 @@ namespace b
 			internal float DynamicFriction;
 			internal float Restitution;
 
-			public void a(float friction) { StaticFriction = friction; }
-			public void B(float friction) { DynamicFriction = friction; }
-			public void A(float restitution) { Restitution = restitution; }
+			public void SetStaticFriction(float friction) { StaticFriction = friction; }
+			public void SetDynamicFriction(float friction) { DynamicFriction = friction; }
+			public void SetRestitution(float restitution) { Restitution = restitution; }
 		}
 	}
 }

@@ -13,9 +13,5 @@ namespace b
 		public abstract Shape CreateSphere(float radius);
 		public abstract Shape CreateGrid(Mesh mesh, Transform transform);
 
-		public Shape a(Mesh mesh, Transform transform)
-		{
-			return CreateGrid(mesh, transform);
-		}
 	}
 }

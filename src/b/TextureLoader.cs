@@ -25,12 +25,9 @@ namespace b
 			return Resources.Load(path);
 		}
 
-		public static Object A(AssetContext owner, string path) { return Load(owner, path); }
-		public static Object LoadAssetSync(AssetContext owner, string path) { return Load(owner, path); }
-		public static Object LoadTexture(AssetContext owner, string path) { return Load(owner, path); }
 
 		// unloads the assets nothing uses
-		public static void d()
+		public static void UnloadUnusedAssets()
 		{
 			Resources.UnloadUnusedAssets();
 		}
@@ -69,7 +66,7 @@ namespace b
 		}
 
 		// the files of a Resources directory as "<directory>/<file>"; null when there is no such directory
-		public string[] A(string directory, bool recursive)
+		public string[] ListResourceFiles(string directory, bool recursive)
 		{
 			string resources = Path.Combine(Application.dataPath, "Resources");
 			string folder = Path.Combine(resources, directory);

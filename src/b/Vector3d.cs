@@ -7,28 +7,28 @@ namespace b
 	public struct Vector3d
 	{
 		[ProtoMember(1)]
-		public float lN;
+		public float X;
 		[ProtoMember(2)]
-		public float ln;
+		public float Y;
 		[ProtoMember(3)]
-		public float lO;
+		public float Z;
 
 		public Vector3d(float x, float y, float z)
 		{
-			lN = x;
-			ln = y;
-			lO = z;
+			X = x;
+			Y = y;
+			Z = z;
 		}
 
 		// cross product
-		public static Vector3d c(Vector3d a, Vector3d b)
+		public static Vector3d Cross(Vector3d a, Vector3d b)
 		{
-			return new Vector3d(a.ln * b.lO - a.lO * b.ln, a.lO * b.lN - a.lN * b.lO, a.lN * b.ln - a.ln * b.lN);
+			return new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 		}
 
 		internal static float Dot(Vector3d a, Vector3d b)
 		{
-			return a.lN * b.lN + a.ln * b.ln + a.lO * b.lO;
+			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 		}
 
 		internal Vector3d Normalized()
@@ -39,17 +39,17 @@ namespace b
 
 		public static Vector3d operator +(Vector3d a, Vector3d b)
 		{
-			return new Vector3d(a.lN + b.lN, a.ln + b.ln, a.lO + b.lO);
+			return new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 		}
 
 		public static Vector3d operator -(Vector3d a, Vector3d b)
 		{
-			return new Vector3d(a.lN - b.lN, a.ln - b.ln, a.lO - b.lO);
+			return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 		}
 
 		public static Vector3d operator *(Vector3d v, float f)
 		{
-			return new Vector3d(v.lN * f, v.ln * f, v.lO * f);
+			return new Vector3d(v.X * f, v.Y * f, v.Z * f);
 		}
 	}
 }

@@ -213,7 +213,7 @@ namespace Game.Tests
 			}
 			Server server = StartServer();
 			Login(server, new GameObject("owner").AddComponent<Owner>(), "secret");
-			XmlAppServer shipped = edition.MY.Servers[0];
+			XmlAppServer shipped = edition.Package.Servers[0];
 			string url = shipped.Url;
 			shipped.Url = "http://127.0.0.1:" + server.Port + "/sc13/server";
 			NetworkTransferState transfer = State.GetState<NetworkTransferState>();

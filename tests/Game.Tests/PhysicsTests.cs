@@ -16,9 +16,9 @@ namespace Game.Tests
 		private static AdLoading.PhysicsWorld SlopeWorld(out RigidBody body)
 		{
 			AdLoading.PhysicsWorld world = new AdLoading.PhysicsWorld();
-			world.a();
+			world.Initialize();
 			Mesh mesh = new Mesh { vertices = new[] { new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 10f), new Vector3(10f, -10f, 0f) }, triangles = new[] { 0, 1, 2 } };
-			body = world.A(world.aDq.CreateGrid(mesh, null), true);
+			body = world.CreateBody(world.Factory.CreateGrid(mesh, null), true);
 			body.SetMaterial(new SurfaceMaterial(1, 0.85f));
 			world.AddBody(body);
 			return world;
@@ -30,7 +30,7 @@ namespace Game.Tests
 			RigidBody body;
 			AdLoading.PhysicsWorld world = SlopeWorld(out body);
 			CollisionResult hit;
-			Assert.True(world.A(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, -10f, 2f)));
+			Assert.True(world.CastRay(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, -10f, 2f)));
 			Assert.Equal(0.6f, hit.fraction, 4);
 			Assert.Equal(2f, hit.position.X, 4);
 			Assert.Equal(-2f, hit.position.Y, 4);
@@ -41,10 +41,10 @@ namespace Game.Tests
 			Assert.Equal(1, hit.material.MaterialId);
 			Assert.Same(body, hit.body);
 
-			Assert.False(world.A(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, 0f, 2f)));
-			Assert.False(world.A(out hit, new Vector3F(20f, 10f, 20f), new Vector3F(20f, -30f, 20f)));
+			Assert.False(world.CastRay(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, 0f, 2f)));
+			Assert.False(world.CastRay(out hit, new Vector3F(20f, 10f, 20f), new Vector3F(20f, -30f, 20f)));
 			body.SetSleeping(true);
-			Assert.False(world.A(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, -10f, 2f)));
+			Assert.False(world.CastRay(out hit, new Vector3F(2f, 10f, 2f), new Vector3F(2f, -10f, 2f)));
 		}
 
 		[Fact]
@@ -74,11 +74,11 @@ namespace Game.Tests
 		public void SkierOnAnObstacleKeepsNoContactOfTheTrack()
 		{
 			AdLoading.PhysicsWorld world = new AdLoading.PhysicsWorld();
-			world.a();
+			world.Initialize();
 			for (int material = 0; material < 2; material++) {
 				float x = material * 100f;
 				Mesh mesh = new Mesh { vertices = new[] { new Vector3(x - 10f, 0f, -10f), new Vector3(x - 10f, 0f, 10f), new Vector3(x + 10f, 0f, 10f), new Vector3(x + 10f, 0f, -10f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
-				RigidBody ground = world.A(world.aDq.CreateGrid(mesh, null), true);
+				RigidBody ground = world.CreateBody(world.Factory.CreateGrid(mesh, null), true);
 				ground.SetMaterial(new SurfaceMaterial(material, 0.85f));
 				world.AddBody(ground);
 			}
@@ -86,13 +86,13 @@ namespace Game.Tests
 			skier.ApplyInput(new RaceSettings { SpeedValue = 50, TurnValue = 50, BalanceValue = 50 });
 			skier.PlaceAt(Vector3F.ZeroVector, new Quaternion2(0f, 0f, 0f, 1f));
 			for (int i = 0; i < 60; i++) {
-				skier.Reset();
+				skier.Step();
 			}
-			skier.SetPosition(Vector3F.ZeroVector);
+			skier.SetVelocity(Vector3F.ZeroVector);
 			skier.PlaceAt(new Vector3F(100f, 0f, 0f), new Quaternion2(0f, 0f, 0f, 1f));
-			skier.Reset();
-			Assert.Equal(1, skier.GetState().material.MaterialId);
-			Assert.True(skier.GetCheckpoint().Y < -0.3f, skier.GetCheckpoint().ToString());
+			skier.Step();
+			Assert.Equal(1, skier.GetGroundHit().material.MaterialId);
+			Assert.True(skier.GetVelocity().Y < -0.3f, skier.GetVelocity().ToString());
 		}
 
 		// a tire sliding sideways: its force is cut back to the friction limit, not below it
@@ -100,12 +100,12 @@ namespace Game.Tests
 		public void SlidingTireForceIsHeldAtTheFrictionLimit()
 		{
 			AdLoading.PhysicsWorld world = new AdLoading.PhysicsWorld();
-			world.a();
-			RigidBody body = world.A(world.aDq.CreateSphere(1f), true);
+			world.Initialize();
+			RigidBody body = world.CreateBody(world.Factory.CreateSphere(1f), true);
 			body.SetVelocity(new Vector3F(10f, 0f, 0f));
 			TireForceModel tire = new TireForceModel();
 			TireSettings settings = new TireSettings();
-			settings.Curve.aEB = 0.3f;
+			settings.Curve.FrictionRatio = 0.3f;
 			Assert.True(tire.Initialize(new VehicleInput(body), settings));
 			tire.HasContact = true;
 			tire.Contact.normal = new Vector3F(0f, 1f, 0f);

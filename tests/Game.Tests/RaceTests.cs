@@ -173,7 +173,7 @@ namespace Game.Tests
 				App.Skiing.RaceState race = RaceScene.OpenStartMenu(() => RaceScene.Frames(1));
 				RaceStartMenu menu = State.GetState<RaceStartMenu>();
 				RaceManager course = race.GetController();
-				Vector3 start = course.GetSkier().Timer.GetPosition().ToVector3();
+				Vector3 start = course.GetSkier().Pose.GetPosition().ToVector3();
 				menu.ButtonStart.Clicked(menu.ButtonStart);
 				RaceScene.Frames(60, KeyCode.UpArrow);
 				Assert.True(course.GetClock().GetSimulatedTime() > 0.5f);
@@ -199,17 +199,17 @@ namespace Game.Tests
 				pause.ButtonRestart.Clicked(pause.ButtonRestart);
 				Assert.False(pause.IsOpen());
 				Assert.Equal(0f, course.GetClock().GetSimulatedTime());
-				Assert.Equal(start, course.GetSkier().Timer.GetPosition().ToVector3());
+				Assert.Equal(start, course.GetSkier().Pose.GetPosition().ToVector3());
 
 				RaceScene.Frames(300, KeyCode.UpArrow);
 				RaceScene.Frames(1, KeyCode.Escape);
 				time = course.GetClock().GetSimulatedTime();
-				Vector3 stopped = course.GetSkier().Timer.GetPosition().ToVector3();
+				Vector3 stopped = course.GetSkier().Pose.GetPosition().ToVector3();
 				Assert.NotEqual(start, stopped);
 				pause.ButtonReplay.Clicked(pause.ButtonReplay);
 				Assert.True(race.IsLoaded());
 				RaceScene.Frames(400);
-				Assert.Equal(stopped, course.GetSkier().Timer.GetPosition().ToVector3());
+				Assert.Equal(stopped, course.GetSkier().Pose.GetPosition().ToVector3());
 				race.Close();
 			}
 		}

@@ -28,7 +28,7 @@ namespace Game.Tests
 
 		private static float Offset(SkierController skier)
 		{
-			Vector3F offset = skier.ReadSplits() - skier.TrackSurface.a(skier.FreezeBody());
+			Vector3F offset = skier.ReadSplits() - skier.TrackSurface.GetPointAt(skier.FreezeBody());
 			offset.Y = 0f;
 			return offset.Magnitude();
 		}

@@ -372,7 +372,7 @@ namespace App.Menu
 					Image controlById = this.CanvasDressChooser.GetControlById<Image>("ImageDress" + i);
 					controlById.Color.a = ((i != this.dressIndex) ? 0.5f : 1f);
 					string path = this.assetReplacement.GetReplacedText("Gui/Textures/Dress" + i + ".png");
-					controlById.SetTexture(TextureLoader.LoadTexture(this, path) as Texture2D);
+					controlById.SetTexture(TextureLoader.Load(this, path) as Texture2D);
 				}
 			}
 		}
@@ -570,7 +570,7 @@ namespace App.Menu
 					if (item.Image != null)
 					{
 						item.Image.Active = true;
-						item.Image.SetTexture(TextureLoader.LoadTexture(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
+						item.Image.SetTexture(TextureLoader.Load(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
 						this.flagEntries.Add(item);
 					}
 				}
@@ -630,7 +630,7 @@ namespace App.Menu
 				this.ImageColor1.Color = color;
 				this.ImageColor2.Color = color2;
 				string path = this.assetReplacement.GetReplacedText("Gui/Textures/Dress" + this.dressIndex + ".png");
-				this.ImageDress.SetTexture(TextureLoader.LoadTexture(this, path) as Texture2D);
+				this.ImageDress.SetTexture(TextureLoader.Load(this, path) as Texture2D);
 				if (this.CanvasFlag.Active)
 				{
 					XmlAppEdition edition = State.GetState<EditionState>().Edition;
@@ -644,7 +644,7 @@ namespace App.Menu
 					{
 						text = edition.Flag;
 					}
-					this.ImageFlag.SetTexture(TextureLoader.LoadTexture(this, "Gui/Textures/Flag" + ((text.Length <= 0) ? "INT" : text) + ".png") as Texture2D);
+					this.ImageFlag.SetTexture(TextureLoader.Load(this, "Gui/Textures/Flag" + ((text.Length <= 0) ? "INT" : text) + ".png") as Texture2D);
 				}
 			}
 		}

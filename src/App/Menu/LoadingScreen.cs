@@ -66,7 +66,7 @@ namespace App.Menu
 		public override void OnDisable2()
 		{
 			base.OnDisable2();
-			TextureLoader.d();
+			TextureLoader.UnloadUnusedAssets();
 			State.GetState<AdMobPluginManager>().SetVisible(false);
 			this.adjustForAd = false;
 			this.isLoading = false;
@@ -86,14 +86,14 @@ namespace App.Menu
 			if (this.ImageLoadingscreen != null)
 			{
 				string trackName = this.userConfig.TrackName;
-				Texture2D texture2D = TextureLoader.A(this, "Gui/Textures/Loading" + trackName + ".jpg") as Texture2D;
+				Texture2D texture2D = TextureLoader.Load(this, "Gui/Textures/Loading" + trackName + ".jpg") as Texture2D;
 				if (texture2D != null)
 				{
 					this.ImageLoadingscreen.SetTexture(texture2D);
 				}
 				this.LabelTrack.A(Localizer.B(this.LabelTrack.GetTextKey() + "." + trackName));
 				this.ImageDiscipline.aAZ = !this.CanvasCancelLoading.aAZ;
-				texture2D = (TextureLoader.A(this, "Gui/Textures/Pointer" + trackName + ".png") as Texture2D);
+				texture2D = (TextureLoader.Load(this, "Gui/Textures/Pointer" + trackName + ".png") as Texture2D);
 				if (texture2D != null)
 				{
 					this.ImagePointer.SetTexture(texture2D);

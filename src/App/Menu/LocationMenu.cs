@@ -100,7 +100,7 @@ namespace App.Menu
 				if(flag.Image != null)
 				{
 					flag.Image.aAZ = true;
-					flag.Image.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
+					flag.Image.SetTexture(global::b.TextureLoader.Load(this, "Gui/Textures/Flag" + locations[i].Flag + ".png") as Texture2D);
 				}
 				flags.Add(flag);
 			}

@@ -409,7 +409,7 @@ namespace App.Menu
 			string mailAddress = global::Audio.Localizer.B("FeedbackMail");
 			string subject = global::Audio.Localizer.B("FeedbackSubject");
 			string body = global::Audio.Localizer.GetOrDefault("FeedbackBody", string.Empty);
-			body = body.Replace("%product%", State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier);
+			body = body.Replace("%product%", State.GetState<global::b.AppConfigLoader>().Package.ProductIdentifier);
 			body = body.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			body = body.Replace("%device%", DeviceInfo.b());
 			body = body.Replace("%version%", State.GetState<global::App.Ipc.UpdateManager>().GetMainBundleVersion().ToString());

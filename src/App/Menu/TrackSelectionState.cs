@@ -161,7 +161,7 @@ namespace App.Menu
 			{
 				string key = "UpdateFullVersionUrl";
 				string format = Localizer.B(key);
-				format = format.Replace("%bundleId%", State.GetState<AppConfigLoader>().MY.ProductIdentifier);
+				format = format.Replace("%bundleId%", State.GetState<AppConfigLoader>().Package.ProductIdentifier);
 				format = format.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 				GameLog.B(LogCat.WEB, "opening " + key + " " + format, null);
 				Application.OpenURL(format);
@@ -742,7 +742,7 @@ namespace App.Menu
 			string text = Localizer.B("FeedbackMail");
 			string text2 = Localizer.B("FeedbackSubject");
 			string text3 = Localizer.GetOrDefault("FeedbackBody", string.Empty);
-			text3 = text3.Replace("%product%", State.GetState<AppConfigLoader>().MY.ProductIdentifier);
+			text3 = text3.Replace("%product%", State.GetState<AppConfigLoader>().Package.ProductIdentifier);
 			text3 = text3.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
 			text3 = text3.Replace("%device%", DeviceInfo.b());
 			text3 = text3.Replace("%version%", State.GetState<UpdateManager>().GetMainBundleVersion().ToString());
@@ -959,7 +959,7 @@ namespace App.Menu
 				canvas3.aAZ = true;
 				canvas3.SetName("Content" + current.Name);
 				Magic.Gui.Unity.Controls.Image controlById = canvas3.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageTrack");
-				controlById.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/Map" + current.Name + ".jpg") as Texture2D);
+				controlById.SetTexture(global::b.TextureLoader.Load(this, "Gui/Textures/Map" + current.Name + ".jpg") as Texture2D);
 				string text = Localizer.B(current.Name);
 				Magic.Gui.Unity.Controls.Label controlById2 = canvas3.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
 				controlById2.aAZ = false;
@@ -1007,7 +1007,7 @@ namespace App.Menu
 				}
 
 				container.ImageLocked.aAZ = true;
-				container.ImageLocked.SetTexture(global::b.TextureLoader.A(this, "Gui/Textures/" + ((!container.IsPremium) ? "MapLocked.png" : "MapPremium.png")) as Texture2D);
+				container.ImageLocked.SetTexture(global::b.TextureLoader.Load(this, "Gui/Textures/" + ((!container.IsPremium) ? "MapLocked.png" : "MapPremium.png")) as Texture2D);
 				container.LabelNameLocked.aAZ = true;
 				container.LabelName.aAZ = false;
 			}
@@ -1365,17 +1365,17 @@ namespace App.Menu
 			{
 				case Magic.Game.Common.User.Weather.SUN:
 					ImageWeather.SetTexture(
-						global::b.TextureLoader.A(this, "Gui/Textures/WeatherSun.png") as Texture2D
+						global::b.TextureLoader.Load(this, "Gui/Textures/WeatherSun.png") as Texture2D
 					);
 					break;
 				case Magic.Game.Common.User.Weather.ICE:
 					ImageWeather.SetTexture(
-						global::b.TextureLoader.A(this, "Gui/Textures/WeatherIce.png") as Texture2D
+						global::b.TextureLoader.Load(this, "Gui/Textures/WeatherIce.png") as Texture2D
 					);
 					break;
 				case Magic.Game.Common.User.Weather.SNOW:
 					ImageWeather.SetTexture(
-						global::b.TextureLoader.A(this, "Gui/Textures/WeatherSnow.png") as Texture2D
+						global::b.TextureLoader.Load(this, "Gui/Textures/WeatherSnow.png") as Texture2D
 					);
 					break;
 				default:

@@ -18,7 +18,7 @@ namespace App.Menus {
             SetLayout(GuiReader.Read(this, "StateMenuCredits"));
             GetLayout().Show();
             ButtonBack.Clicked = OnBackClicked;
-            string revision = GetState<b.AppConfigLoader>().MW.SvnRevision;
+            string revision = GetState<b.AppConfigLoader>().BuildInfo.SvnRevision;
             if (GetState<App.Ipc.UpdateManager>().HasVersion()) {
                 revision = revision + " v" + GetState<App.Ipc.UpdateManager>().GetMainBundleVersion();
             }

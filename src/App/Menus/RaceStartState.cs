@@ -24,7 +24,7 @@ namespace App.Menus
 			{
 				this.AddChild<LoadingState>();
 				
-				TextureLoader.d();
+				TextureLoader.UnloadUnusedAssets();
 				
 				// force garbage collection
 				System.GC.Collect();

@@ -65,7 +65,7 @@ namespace App.Menus
 			{
 				if (base.renderer.material != null && (base.renderer.material.name == xmlAppReplacementMaterial.Id || base.renderer.material.name == xmlAppReplacementMaterial.Id + " (Instance)"))
 				{
-					Material material = TextureLoader.A((Audio.AssetContext)null, xmlAppReplacementMaterial.NewId) as Material;
+					Material material = TextureLoader.Load((Audio.AssetContext)null, xmlAppReplacementMaterial.NewId) as Material;
 					if (!material)
 					{
 						GameLog.a(base.name + ": Cannot get " + xmlAppReplacementMaterial.NewId, null);
@@ -89,7 +89,7 @@ namespace App.Menus
 			{
 				if (base.renderer.material && base.renderer.material.mainTexture && base.renderer.material.mainTexture.name == xmlAppReplacementTexture.Id)
 				{
-					Texture texture = TextureLoader.A((Audio.AssetContext)null, xmlAppReplacementTexture.NewId) as Texture;
+					Texture texture = TextureLoader.Load((Audio.AssetContext)null, xmlAppReplacementTexture.NewId) as Texture;
 					if (!texture)
 					{
 						GameLog.a(base.name + ": Cannot get " + xmlAppReplacementTexture.NewId, null);

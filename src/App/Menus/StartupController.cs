@@ -55,7 +55,7 @@ namespace App.Menus
 			State.GetState<AdSlotRegistry>().Refresh();
 			if (GameLog.b() == MagicBuildTarget.Android && FeatureFlags.IsEnabled)
 			{
-				string productId = State.GetState<global::b.AppConfigLoader>().MY.ProductIdentifier;
+				string productId = State.GetState<global::b.AppConfigLoader>().Package.ProductIdentifier;
 				string publicKey = "YOUR_LICENSE_PUBLIC_KEY";
 				ControlNode.GetNode().AddChild(State.GetState<LicensePluginManager>());
 				State.GetState<LicensePluginManager>().Initialize(productId, SystemInfo.deviceUniqueIdentifier, publicKey);

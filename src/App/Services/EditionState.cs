@@ -17,7 +17,7 @@ namespace App.Services
 
 		public XmlGameSettingsBase GameSettings
 		{
-			get { return MY.GameSettings; }
+			get { return Package.GameSettings; }
 		}
 
 		// selects the edition
@@ -36,13 +36,13 @@ namespace App.Services
 		// the package id
 		public string GetTemplateId()
 		{
-			return MY.TemplateId;
+			return Package.TemplateId;
 		}
 
 		// the client version told to the game server
 		public string GetClientVersion()
 		{
-			return MW.MainBundleVersion.ToString();
+			return BuildInfo.MainBundleVersion.ToString();
 		}
 
 		// the id of the edition's track; -1 for none

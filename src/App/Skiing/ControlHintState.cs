@@ -24,7 +24,7 @@ namespace App.Skiing
 
         private float localoffset;
         private bool reverse;
-        private bool IGSCIsTouch;
+        private bool isTiltScheme;
         private float newTime;
 
         public override void OnEnable2()
@@ -40,18 +40,18 @@ namespace App.Skiing
 
             RaceState _GameRaceState = State.GetState<RaceState>();
             XmlGameUserConfig config = ((XmlGameUserConfig)State.GetState<UserConfigState>().GetConfig());
-            if (config.ShowControlHint && _GameRaceState.GetScene() != null)
+            if (config.ShowControlHint && _GameRaceState.GetInputController() != null)
             {
-                ControlBase currentActor = _GameRaceState.GetScene().GetSelectedScheme();
-                Texture2D _texture = TextureLoader.A(this, "Gui/Textures/Scheme_" + currentActor.ControlName + ".png") as Texture2D;
+                ControlBase currentActor = _GameRaceState.GetInputController().GetSelectedScheme();
+                Texture2D _texture = TextureLoader.Load(this, "Gui/Textures/Scheme_" + currentActor.ControlName + ".png") as Texture2D;
                 ImageControls.SetTexture(_texture);
                 if (currentActor is TiltControl)
                 {
-                    this.IGSCIsTouch = true;
+                    this.isTiltScheme = true;
                 }
                 else
                 {
-                    this.IGSCIsTouch = false;
+                    this.isTiltScheme = false;
                     ImageControls.SetRotation(0.0f, true);
                 }
             }
@@ -72,7 +72,7 @@ namespace App.Skiing
             float deltatime = GameLog.A() - newTime;
             newTime = GameLog.A();
 
-            if (IGSCIsTouch)
+            if (isTiltScheme)
             {
                 if (localoffset == 1.0f || localoffset == -1.0f)
                 {

@@ -66,7 +66,7 @@ namespace App.Skiing
 
 		public override void OnDisable2()
 		{
-			var scene = this.raceState.GetScene();
+			var scene = this.raceState.GetInputController();
 
 			if (scene != null)
 			{
@@ -106,7 +106,7 @@ namespace App.Skiing
 			this.tiltReversed = false;
 			this.tiltValue = 0.5f;
 			this.lastTime = -1f;
-			this.camTilt = this.raceState.GetScene().GetCameraTilt();
+			this.camTilt = this.raceState.GetInputController().GetCameraTilt();
 			this.ButtonCamTilt.Clicked = this.OnCamTiltClicked;
 			this.SliderSensitivity.ValueChanged = this.OnSensitivityChanged;
 		}
@@ -140,7 +140,7 @@ namespace App.Skiing
 				var item = this.Items[index];
 				item.Canvas.SetX(index * item.Canvas.GetRect().width);
 
-				if (index == this.raceState.GetScene().GetSelectedIndex())
+				if (index == this.raceState.GetInputController().GetSelectedIndex())
 				{
 					selected = this.Items[index];
 				}
@@ -226,7 +226,7 @@ namespace App.Skiing
 			Canvas template = layout.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasControl");
 			template.Visible = false;
 
-			foreach (var scheme in this.raceState.GetScene().GetSchemes())
+			foreach (var scheme in this.raceState.GetInputController().GetSchemes())
 			{
 				var canvas = (Canvas) template.Duplicate(true);
 				this.CanvasSwipeContent.AddControl(canvas);

@@ -58,7 +58,7 @@ namespace App.Skiing {
         local += wordl;
         var position = local;
         GameLog.B(LogCat.PHYSICS, meshFilter.name + " get spline pos at " + position);
-        float key = curve.a(position);
+        float key = curve.GetNearestDistance(position);
         list2.Add(key);
         dictionary[key] = local;
       }
@@ -69,10 +69,10 @@ namespace App.Skiing {
         Vector3F vector3 = dictionary[key2];
         Vector3F vector4 = dictionary[key3];
         float t = ((key2 + key3) / 2f);
-        t /= curve.b(); // normalized
-        var closestPoint = curve.B(t);
+        t /= curve.GetLength(); // normalized
+        var closestPoint = curve.GetPointAtParameter(t);
         Vector3F rotationVec;
-        curve.A(out rotationVec, t);
+        curve.GetTangent(out rotationVec, t);
         ParameterRange normal = new ParameterRange(rotationVec.Z, -rotationVec.X);
         SignedLine plane = new SignedLine(normal,
             new ParameterRange(closestPoint.X, closestPoint.Z));
@@ -89,7 +89,7 @@ namespace App.Skiing {
       double startTime = GameLog.g();
       bool successfulLoading = false;
 
-      TextAsset asset = TextureLoader.A(null, "Physic/" + level + "/" + @"PhysicFlags.bytes") as TextAsset;
+      TextAsset asset = TextureLoader.Load(null, "Physic/" + level + "/" + @"PhysicFlags.bytes") as TextAsset;
       double afterlook = GameLog.g();
       if (asset != null) {
         using (MemoryStream memoryStream = new MemoryStream(asset.bytes)) {

@@ -70,7 +70,7 @@ namespace App.Skiing
 				m_display = new ReplaySpeedControls(m_replayButtons);
 				m_display.Layout(MultFactorX, MultFactorY);
 			} else {
-				switch (m_raceState.GetScene().GetSelectedScheme().ControlName)
+				switch (m_raceState.GetInputController().GetSelectedScheme().ControlName)
 				{
 				case "TiltAuto": m_display = new PedalTouchControls(controls); break;
 				case "TiltMan": m_display = new PedalTouchControls(controls); break;

@@ -449,8 +449,8 @@ namespace App.Skiing
                     }
                     else
                     {
-                        Vector3F position = skier.Timer.GetPosition();
-                        Vector3 distance = position.ToVector3() - GetPlayerSkier().Timer.GetPosition().ToVector3();
+                        Vector3F position = skier.Pose.GetPosition();
+                        Vector3 distance = position.ToVector3() - GetPlayerSkier().Pose.GetPosition().ToVector3();
 
                         if (!skier.IsHidden && distance.sqrMagnitude > skier.MaxLodDistance * skier.MaxLodDistance)
                         {
@@ -559,7 +559,7 @@ namespace App.Skiing
                     m_smoothFollow.Pause = false;
                 }
                 m_smoothFollow.Reset();
-                GetPlayerSkier().Timer.ClearDirty();
+                GetPlayerSkier().Pose.ClearDirty();
             }
 
             if (((SkierBase)GetPlayerSkier()).GetStatus() >= SkierBase.SkierStatus.FINISHED)

@@ -470,7 +470,7 @@ namespace App.Skiing {
                 this.replaySpeedIndex = 1;
                 this.raceSession.Physics.GetReplayLayout().TextSpeed.text = this.replaySpeeds[this.replaySpeedIndex] + "x";
             }
-            if (((this.raceSession.GetScene() != null) && this.raceSession.GetScene().Enabled) && (this.raceSession.GetScene().GetSelectedScheme() is TiltControl))
+            if (((this.raceSession.GetInputController() != null) && this.raceSession.GetInputController().Enabled) && (this.raceSession.GetInputController().GetSelectedScheme() is TiltControl))
             {
                 MobileTiltCam componentInChildren = this.raceSession.GetController().CameraRig.GetComponentInChildren<MobileTiltCam>();
                 if ((componentInChildren != null) && !this.raceSession.IsLoaded())
@@ -528,12 +528,12 @@ namespace App.Skiing {
         public override void OnEvent(object eventData, ref bool handled)
         {
             base.OnEvent(eventData, ref handled);
-            if ((eventData is ControlsOptions.SaveCommand) && (this.raceSession.GetScene() != null))
+            if ((eventData is ControlsOptions.SaveCommand) && (this.raceSession.GetInputController() != null))
             {
                 MobileTiltCam componentInChildren;
                 if (((componentInChildren = this.raceSession.GetController().CameraRig.GetComponentInChildren<MobileTiltCam>()) != null) && !this.raceSession.IsLoaded())
                 {
-                    bool flag = (this.raceSession.GetScene().GetSelectedScheme() is TiltControl) && this.raceSession.GetScene().Enabled;
+                    bool flag = (this.raceSession.GetInputController().GetSelectedScheme() is TiltControl) && this.raceSession.GetInputController().Enabled;
                     componentInChildren.Enabled = flag;
                 }
             }

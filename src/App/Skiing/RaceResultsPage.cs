@@ -229,7 +229,7 @@ namespace App.Skiing
 					HandleMenuStart(button);
 				});
 			};
-			ButtonControls.SetActive(raceState.GetScene() != null);
+			ButtonControls.SetActive(raceState.GetInputController() != null);
 			TrackSelectionState trackSelection = State.GetState<TrackSelectionState>();
 			isOnline = trackSelection.selectedTrack.IsBonus;
 			string rankingUrl = Localizer.GetOrDefault("EditionRankingUrl", string.Empty);

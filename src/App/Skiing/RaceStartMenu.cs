@@ -169,7 +169,7 @@ namespace App.Skiing {
 
         private void StartRace()
         {
-            global::b.TextureLoader.d();
+            global::b.TextureLoader.UnloadUnusedAssets();
             RaceState gameData = State.GetState<RaceState>();
             if (((App.Menus.RaceState)gameData).GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING) {
                 if (!gameData.IsTimeLimitExceeded() || this.IsRestartRequested) {

@@ -56,11 +56,11 @@ namespace App.Skiing
 
         private float fpsLimit = 1.0f / 41.0f;
 
-        public InputController GetScene()
+        public InputController GetInputController()
         {
             return this._inputController;
         }
-        protected void SetScene(InputController value)
+        protected void SetInputController(InputController value)
         {
             this._inputController = value;
         }
@@ -102,11 +102,11 @@ namespace App.Skiing
 
             GetController().Reset();
             GetController().SpawnSkier(raceData, false);
-            SetScene(!withoutInput ? new InputController() : null);
-            if (GetScene() != null)
+            SetInputController(!withoutInput ? new InputController() : null);
+            if (GetInputController() != null)
             {
-                Physics.CreateLayout(GetScene().GetSelectedScheme());
-                GetScene().GetSelectedScheme().BindElement(Physics.GetLayout() as TouchControls);
+                Physics.CreateLayout(GetInputController().GetSelectedScheme());
+                GetInputController().GetSelectedScheme().BindElement(Physics.GetLayout() as TouchControls);
             }
             else
             {
@@ -408,7 +408,7 @@ namespace App.Skiing
                 UnityEngine.Object.Destroy(flagRoot);
             }
 
-            TextureLoader.d();
+            TextureLoader.UnloadUnusedAssets();
             System.GC.Collect();
             Resources.UnloadUnusedAssets();
 
@@ -467,9 +467,9 @@ namespace App.Skiing
 
             if (!base.IsPaused() && GetController() != null && GetController().IsTrackReady)
             {
-                if (GetScene() != null && GetController().IsRunning())
+                if (GetInputController() != null && GetController().IsRunning())
                 {
-                    GetScene().Update(ref raceData.KeyEvents, GetController().GetClock().aDR);
+                    GetInputController().Update(ref raceData.KeyEvents, GetController().GetClock().StepCount);
                 }
                 GetController().Update();
             }
@@ -489,7 +489,7 @@ namespace App.Skiing
                 GetController().Restart();
                 SetController(null);
             }
-            SetScene(null);
+            SetInputController(null);
         }
 
         public new void GetCheckpoint()
@@ -520,9 +520,9 @@ namespace App.Skiing
             }
             foreach (SkierBase skier in GetController().GetSkiers())
             {
-                if (skier.Controller != null)
+                if (skier.Sounds != null)
                 {
-                    skier.Controller.Halt();
+                    skier.Sounds.Halt();
                 }
             }
         }

@@ -61,37 +61,37 @@ namespace App.Skiing
             random = new RandomGenerator(seed);
         }
 
-        public override Vector3F GetPosition()
+        public override Vector3F GetForward()
         {
-            return IsFinished() ? airDirection : playerDirection;
+            return IsInAir() ? airDirection : playerDirection;
         }
 
-        public override Vector3F GetVelocity()
+        public override Vector3F GetRight()
         {
             return sideDirection;
         }
 
-        public override CollisionResult GetState()
+        public override CollisionResult GetGroundHit()
         {
             return groundHit;
         }
 
-        public override Vector3F GetFrontAxle()
+        public override Vector3F GetGroundNormal()
         {
             return groundNormal;
         }
 
-        public override Vector3F GetCenter()
+        public override Vector3F GetGroundPoint()
         {
             return groundPosition;
         }
 
-        public override Vector3F GetSteerPoint()
+        public override Vector3F GetPosition()
         {
             return position;
         }
 
-        public override Vector3F GetTarget()
+        public override Vector3F GetPreviousPosition()
         {
             return prevPosition;
         }
@@ -101,28 +101,28 @@ namespace App.Skiing
             return rotation;
         }
 
-        public override float GetRotation()
+        public override float GetSpeed()
         {
             return speed;
         }
 
-        public override void SetRotation(float value)
+        public override void SetSpeed(float value)
         {
             speed = value;
             velocity = playerDirection * value;
         }
 
-        public override float GetLoad()
+        public override float GetFlatSpeed()
         {
-            return GetRotation();
+            return GetSpeed();
         }
 
-        public override Vector3F GetCheckpoint()
+        public override Vector3F GetVelocity()
         {
             return velocity;
         }
 
-        public override void SetPosition(Vector3F value)
+        public override void SetVelocity(Vector3F value)
         {
             velocity = value;
             speed = velocity.Dot(playerDirection);
@@ -143,7 +143,7 @@ namespace App.Skiing
             var d = skiTrigger;
             d.Y = -d.Y;
 
-            bool raycast = world.A(out triggerHit, skiTrigger, d);
+            bool raycast = world.CastRay(out triggerHit, skiTrigger, d);
 
             triggerHit.normal.Normalize();
             if (raycast) {
@@ -154,7 +154,7 @@ namespace App.Skiing
                 SetDistance(0f);
             }
 
-            SetFinished(false);
+            SetInAir(false);
 
             speed = 0f;
             velocity = Vector3F.ZeroVector;
@@ -163,7 +163,7 @@ namespace App.Skiing
             UpdateRotation();
         }
 
-        public override void SetLane(int seed)
+        public override void SetSeed(int seed)
         {
             random = new RandomGenerator(seed);
         }
@@ -172,7 +172,7 @@ namespace App.Skiing
         /// \brief			Calculate ski physics
         /// \~japanese
         /// \brief			スキーの物理演算を行う。
-        public override void Reset()
+        public override void Step()
         {
             UpdateSteering();
             UpdateSpeed();
@@ -194,9 +194,9 @@ namespace App.Skiing
                     null);
             }
 
-            IsAirborne = UpdateGround();
+            HasGround = UpdateGround();
 
-            if (!IsAirborne) {
+            if (!HasGround) {
                 velocity = Vector3F.ZeroVector;
                 speed = 0f;
                 return;
@@ -254,7 +254,7 @@ namespace App.Skiing
         {
             var rayOffset = new Vector3F(0, 1000f, 0);
 
-            var result = world.A(out groundHit, position + rayOffset, position - rayOffset);
+            var result = world.CastRay(out groundHit, position + rayOffset, position - rayOffset);
 
             if (!result) {
                 return false;
@@ -270,7 +270,7 @@ namespace App.Skiing
 
             if (position.Y < groundPosition.Y) {
                 position.Y = groundPosition.Y;
-                velocity = (position - prevPosition)*(1f/world.aDr);
+                velocity = (position - prevPosition)*(1f/world.TimeStep);
                 float velocityLength = velocity.Magnitude();
                 speed = speed >= 0f ? velocityLength : -velocityLength;
 
@@ -302,7 +302,7 @@ namespace App.Skiing
         void UpdateSteering()
         {
             float steerResponse = SteerResponse;
-            float steerInput = (Brake == 0f) ? Throttle : Brake;
+            float steerInput = (SteerDigitalInput == 0f) ? SteerAnalogInput : SteerDigitalInput;
             SetOffset(steerInput);
 
             accelerateCarveFactor = 1f - (Grip * EdgeGripThreshold);
@@ -322,13 +322,13 @@ namespace App.Skiing
         /// \brief			ジャンプ中のプレイヤの状態の更新
         void UpdateJump()
         {
-            SetDisqualified(IsFinished());
-            SetLapTime(GetBestLap());
-            if (!IsFinished()) {
+            SetWasInAir(IsInAir());
+            SetPreviousJumpLength(GetJumpLength());
+            if (!IsInAir()) {
                 if (position.Y > groundPosition.Y + EdgeGripThreshold) {
-                    SetFinished(true);
+                    SetInAir(true);
                     jumpStart = position;
-                    SetBestLap(0f);
+                    SetJumpLength(0f);
 
                     airDirection = playerDirection;
                 }
@@ -337,16 +337,16 @@ namespace App.Skiing
             }
 
             if (position.Y > groundPosition.Y) {
-                SetBestLap((jumpStart - position).Magnitude());
+                SetJumpLength((jumpStart - position).Magnitude());
 
                 var moveDirection = velocity * (1f / speed);
 
-                float blend = world.aDr * SteerResponse;
+                float blend = world.TimeStep * SteerResponse;
                 airDirection = (moveDirection * blend) + (airDirection * (1f - blend));
 
             } else {
-                SetFinished(false);
-                SetBestLap((jumpStart - position).Magnitude());
+                SetInAir(false);
+                SetJumpLength((jumpStart - position).Magnitude());
             }
         }
 
@@ -357,7 +357,7 @@ namespace App.Skiing
         void UpdatePosition()
         {
             prevPosition = position;
-            position += (velocity * world.aDr);
+            position += (velocity * world.TimeStep);
         }
 
         /// \~english
@@ -366,7 +366,7 @@ namespace App.Skiing
 		///	\brief			スキーヤーの方向ベクトルを更新を行う。
         void UpdateRotation()
         {
-            var direction = IsFinished() ? airDirection : playerDirection;
+            var direction = IsInAir() ? airDirection : playerDirection;
             direction.Normalize();
             var forward = direction;
     
@@ -385,7 +385,7 @@ namespace App.Skiing
         /// \brief			スキー中のスキーヤーの速度・方向ベクトルを計算する。
         void UpdateSpeed()
         {
-            float deltaTime = world.aDr;
+            float deltaTime = world.TimeStep;
 
             bool carving = false, skidding = false;
 
@@ -410,7 +410,7 @@ namespace App.Skiing
                 airFriction = SkidDragConstant / balanceFactor;
             }
 
-            airFriction *= Speed * airFrictionFactor;
+            airFriction *= TrackAirFriction * airFrictionFactor;
 
             if (DebugLogging) {
                 GameLog.B(
@@ -431,7 +431,7 @@ namespace App.Skiing
                     null);
             }
 
-            if (!IsFinished()) {
+            if (!IsInAir()) {
                 playerDirection = playerDirection.CurveTo(groundNormal * -1f, SteerRate);
                 playerDirection.Normalize();
             }
@@ -503,7 +503,7 @@ namespace App.Skiing
             speed *= cosCarve;
             float accel = -drag;
             accel += forwardSteep * Gravity;
-            if (world.b() > SteerSmoothing) {
+            if (world.GetSimulatedTime() > SteerSmoothing) {
                 if (speed >= 0f && speed < 10f) {
                     if (Grip > 0f) {
                         accel = accel * (Grip * 5f);
@@ -516,8 +516,8 @@ namespace App.Skiing
             speed += accel * deltaTime;
             velocity = playerDirection * speed;
             velocity += gravityVector * deltaTime;
-            if (!IsFinished()) {
-                SetPenalty(-driftDirection.Y);
+            if (!IsInAir()) {
+                SetSideSlope(-driftDirection.Y);
                 float lateral = -driftDirection.Y * Gravity;
                 lateral += sinCarve * speed * turnFactor;
                 velocity += driftDirection * lateral * deltaTime;

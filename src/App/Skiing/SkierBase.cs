@@ -38,7 +38,7 @@ namespace App.Skiing
         {
             ModelAssetName = modelAssetName;
             InstanceName = instanceName;
-            Profile = world;
+            World = world;
             Race = race;
             Weather = weather;
             Mode = mode;
@@ -65,19 +65,19 @@ namespace App.Skiing
 
         public SkierSetup Setup;
 
-        public BodyState Timer = new BodyState(true);
+        public BodyState Pose = new BodyState(true);
         protected bool IsReady;
         protected GameMode Mode;
-        protected float Split2Time;
-        protected float Split1Time;
-        protected float Split3Time;
-        protected float Split4Time;
-        protected float Split0Time;
-        public SkierSounds Controller;
+        protected float JumpInput;
+        protected float SteerAnalogInput;
+        protected float QuickRestartInput;
+        protected float SteerDigitalInput;
+        protected float ThrottleInput;
+        public SkierSounds Sounds;
         protected string InstanceName;
         protected string ModelAssetName;
         protected bool UpdateRequested;
-        protected PhysicsWorld Profile;
+        protected PhysicsWorld World;
         protected Vector3 LaunchVelocity;
         protected Transform RightFootTransform;
         protected ShadowBlobCaster ShadowBlob;
@@ -117,9 +117,9 @@ namespace App.Skiing
 
         public virtual void UpdateFrame()
         {
-            if (Controller != null)
+            if (Sounds != null)
             {
-                Controller.Update(UpdateRequested);
+                Sounds.Update(UpdateRequested);
             }
             if (Animator != null)
             {
@@ -129,7 +129,7 @@ namespace App.Skiing
                     Animator.TargetLean = 0.0f;
                     Animator.TargetRoll = 0.0f;
                 }
-                Animator.Update(Profile.aDr);
+                Animator.Update(World.TimeStep);
             }
             UpdateRequested = false;
         }
@@ -159,7 +159,7 @@ namespace App.Skiing
             TimingUpdated = false;
             int key;
             float value;
-            for (bool found = Race.KeyEvents.ReadKey(Profile.aDR, out key, out value); found; found = Race.KeyEvents.ReadKey(Profile.aDR, out key, out value))
+            for (bool found = Race.KeyEvents.ReadKey(World.StepCount, out key, out value); found; found = Race.KeyEvents.ReadKey(World.StepCount, out key, out value))
             {
                 int channel = key;
                 if (channel != 0)
@@ -170,29 +170,29 @@ namespace App.Skiing
                         {
                             if (channel == 2)
                             {
-                                Split2Time = value;
+                                JumpInput = value;
                             }
                             else if (channel == 3)
                             {
                                 if (GameLog.A(DebugFlags.DevMode))
                                 {
-                                    Split3Time = value;
+                                    QuickRestartInput = value;
                                 }
                             }
                         }
                         else
                         {
-                            Split4Time = value;
+                            SteerDigitalInput = value;
                         }
                     }
                     else
                     {
-                        Split1Time = value;
+                        SteerAnalogInput = value;
                     }
                 }
                 else
                 {
-                    Split0Time = value;
+                    ThrottleInput = value;
                 }
             }
         }

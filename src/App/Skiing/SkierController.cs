@@ -159,23 +159,23 @@ namespace App.Skiing
 		}
 
 		public bool IsLoaded() {
-			return mInternalSkier.IsFinished();
+			return mInternalSkier.IsInAir();
 		}
 
 		public float IsActive() {
-			return mInternalSkier.GetBestLap();
+			return mInternalSkier.GetJumpLength();
 		}
 
 		public Vector3F ReadSplits() {
-			return mInternalSkier.GetSteerPoint();
+			return mInternalSkier.GetPosition();
 		}
 
 		public Vector3F EnableRagdoll() {
-			return mInternalSkier.GetTarget();
+			return mInternalSkier.GetPreviousPosition();
 		}
 
 		public float HideModel() {
-			return mInternalSkier.GetRotation();
+			return mInternalSkier.GetSpeed();
 		}
 
 		public float FreezeBody() {
@@ -197,17 +197,17 @@ namespace App.Skiing
 			this.SetTrackPosition(SplitTimes[NextSplitIndex]-5f);
 			PreviousPosition = this.FreezeBody ();
 			PlaceOnTrack();
-			mInternalSkier.SetRotation(StartSpeed);
+			mInternalSkier.SetSpeed(StartSpeed);
 		}
 
         public override void Teardown()
         {
             base.Teardown();
 
-            if (this.Controller != null)
+            if (this.Sounds != null)
             {
-                this.Controller.ReleaseClip();
-                this.Controller = null;
+                this.Sounds.ReleaseClip();
+                this.Sounds = null;
             }
         }
 
@@ -217,34 +217,34 @@ namespace App.Skiing
 			UpdatePhysics();
 
 			if (!UsesAsyncPhysics) {
-				if (this.Profile.aDR % 300 == 0) {
-					this.Race.KeyEvents.AddState(this.Profile.aDR, this.mInternalSkier.GetSteerPoint ());
+				if (this.World.StepCount % 300 == 0) {
+					this.Race.KeyEvents.AddState(this.World.StepCount, this.mInternalSkier.GetPosition ());
 				}
 			} else {
 
 
 				Vector3F skierPos;
-				bool posFound = this.Race.KeyEvents.ReadState (this.Profile.aDR, out skierPos);
-				if (posFound && skierPos != this.mInternalSkier.GetSteerPoint()) {
-					global::AppCore.GameLog.a("Physic is asynchron! " + this.Profile.aDR, null);
+				bool posFound = this.Race.KeyEvents.ReadState (this.World.StepCount, out skierPos);
+				if (posFound && skierPos != this.mInternalSkier.GetPosition()) {
+					global::AppCore.GameLog.a("Physic is asynchron! " + this.World.StepCount, null);
 					global::AppCore.GameLog.a(skierPos.ToString(), null);
-					Vector3F mySkierPos = this.mInternalSkier.GetSteerPoint();
+					Vector3F mySkierPos = this.mInternalSkier.GetPosition();
 					global::AppCore.GameLog.a(mySkierPos.ToString(), null);
 				}
 			}
 
 			this.UpdatePose (false);
 
-			this.Animator.SteerTarget = this.mInternalSkier.GetPenalty();
-			this.Animator.Turning = this.mInternalSkier.IsFinished ();
+			this.Animator.SteerTarget = this.mInternalSkier.GetSideSlope();
+			this.Animator.Turning = this.mInternalSkier.IsInAir ();
 
-			this.Animator.TargetLean = this.mInternalSkier.Throttle;
-			this.Animator.TargetRoll = this.mInternalSkier.Brake;
+			this.Animator.TargetLean = this.mInternalSkier.SteerAnalogInput;
+			this.Animator.TargetRoll = this.mInternalSkier.SteerDigitalInput;
 
 			float throttle;
 
-			if (this.Profile.b() > 1.5f) {
-				throttle = this.Split0Time;
+			if (this.World.GetSimulatedTime() > 1.5f) {
+				throttle = this.ThrottleInput;
 			} else {
 				throttle = -1;
 			}
@@ -258,12 +258,12 @@ namespace App.Skiing
 
 			if (this.ShadowBlob != null)
 			{
-				Vector3F headCenter = this.mInternalSkier.GetCenter();
+				Vector3F headCenter = this.mInternalSkier.GetGroundPoint();
 				headCenter.Y = headCenter.Y + 0.15f;
-				this.ShadowBlob.SetFrames(headCenter, this.mInternalSkier.GetFrontAxle(), this.mInternalSkier.GetDistance());
+				this.ShadowBlob.SetFrames(headCenter, this.mInternalSkier.GetGroundNormal(), this.mInternalSkier.GetDistance());
 			}
 			// Particle Skispray
-			var speedDif = Mathf.Abs(mInternalSkier.Width - mInternalSkier.Height);
+			var speedDif = Mathf.Abs(mInternalSkier.SmoothedSlip - mInternalSkier.SmoothedFriction);
 			if (!this.IsLoaded() && !this.Rebuild() && speedDif > 5) {
 
                 if(!this.mHeadSnowParticleMinSize.HasValue) {
@@ -277,9 +277,9 @@ namespace App.Skiing
 				var f = (this.HideModel() - 5) / 20.0f;
 				f = Mathf.Clamp(f, 0.5f, 1.25f);
 
-				var skierDirection = mInternalSkier.GetVelocity();
+				var skierDirection = mInternalSkier.GetRight();
 
-				var theSpeed = (skierDirection.ToVector3() * speedDif * f*0.5f)+ mInternalSkier.GetPosition().ToVector3();
+				var theSpeed = (skierDirection.ToVector3() * speedDif * f*0.5f)+ mInternalSkier.GetForward().ToVector3();
 				
 				var speedFactor = speedDif / 20;
 				speedFactor = Mathf.Clamp(speedFactor, 0, 1);
@@ -292,7 +292,7 @@ namespace App.Skiing
 					weatherFactor = 1.2f;
 				}
 
-				if (mInternalSkier.Width - mInternalSkier.Height < 0) {
+				if (mInternalSkier.SmoothedSlip - mInternalSkier.SmoothedFriction < 0) {
 					theSpeed *= -1;
 				}
 
@@ -313,23 +313,23 @@ namespace App.Skiing
 		//Skier
 		public override void Simulate(float t, float dtNetworkFrame)
 		{
-			this.ResetRequested = this.Timer.GetDirtyPosition();
+			this.ResetRequested = this.Pose.GetDirtyPosition();
 
 			if (this.ResetRequested)
 			{
-				this.Timer.ClearDirty ();
+				this.Pose.ClearDirty ();
 				this.Animator.Reset();
 				if (this.ShadowBlob != null)
 				{
-					this.ShadowBlob.SetFrames(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
-					this.ShadowBlob.SetFrames(mInternalSkier.GetCenter(), mInternalSkier.GetFrontAxle(), 0f);
+					this.ShadowBlob.SetFrames(mInternalSkier.GetGroundPoint(), mInternalSkier.GetGroundNormal(), 0f);
+					this.ShadowBlob.SetFrames(mInternalSkier.GetGroundPoint(), mInternalSkier.GetGroundNormal(), 0f);
 				}
 			}
 
-			Vector3F interOldPos = this.Timer.InterpolatePosition(dtNetworkFrame);
+			Vector3F interOldPos = this.Pose.InterpolatePosition(dtNetworkFrame);
 			this.BaseTransform.position = interOldPos.ToVector3();
 
-			Quaternion2 tmpNewRot = this.Timer.InterpolateRotation(dtNetworkFrame);
+			Quaternion2 tmpNewRot = this.Pose.InterpolateRotation(dtNetworkFrame);
 			this.BaseTransform.rotation = tmpNewRot.ToQuaternion();
 
 			base.Simulate (t, dtNetworkFrame);
@@ -346,7 +346,7 @@ namespace App.Skiing
 		{
 			base.LoadBase();
 			if(this.mTriggerFlagSignalsAudio) {
-				Controller = new SkierSounds(this, this.Weather);
+				Sounds = new SkierSounds(this, this.Weather);
 			}
 		}
 
@@ -370,8 +370,8 @@ namespace App.Skiing
 		{
 			this.mInternalSkier.PlaceAt(newPosition, newRotation);
 
-			this.Timer.SetPosition(mInternalSkier.GetSteerPoint());
-			this.Timer.SetRotation(newRotation);
+			this.Pose.SetPosition(mInternalSkier.GetPosition());
+			this.Pose.SetRotation(newRotation);
 		}
 
 		public void SetupSkier()
@@ -384,7 +384,7 @@ namespace App.Skiing
 		public void SetRandomSeed(int restartTiming)
 		{
 			this.Race.Credit = restartTiming;
-			this.mInternalSkier.SetLane(restartTiming);
+			this.mInternalSkier.SetSeed(restartTiming);
 		}
 
 		public void ApplySettings(RaceSettings newLine)
@@ -405,12 +405,12 @@ namespace App.Skiing
 
 		private void PlaceOnTrack()
 		{
-			Vector3F startPos = this.TrackSurface.a(this.FreezeBody());
+			Vector3F startPos = this.TrackSurface.GetPointAt(this.FreezeBody());
 
 			startPos.Y = 0;
-			float skierStartRotationZ = this.TrackSurface.b(this.FreezeBody());
+			float skierStartRotationZ = this.TrackSurface.GetParameterAt(this.FreezeBody());
 			Vector3F dirStart;
-			this.TrackSurface.A(out dirStart, skierStartRotationZ);
+			this.TrackSurface.GetTangent(out dirStart, skierStartRotationZ);
 			dirStart.Y = 0;
 			dirStart.Normalize();
 
@@ -440,18 +440,18 @@ namespace App.Skiing
 
 		private bool CheckCrash()
 		{
-			if (this.mInternalSkier.GetState().material.MaterialId == EB.CH)
+			if (this.mInternalSkier.GetGroundHit().material.MaterialId == EB.CH)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: ground obstacle.", null);
-				this.CrashDistance = this.mInternalSkier.GetCheckpoint().Magnitude();
+				this.CrashDistance = this.mInternalSkier.GetVelocity().Magnitude();
 				Crash();
 				return true;
 			}
 
-			if (this.mInternalSkier.GetLoad() < -5)
+			if (this.mInternalSkier.GetFlatSpeed() < -5)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: backwards driving", null);
-				this.mInternalSkier.SetPosition(Vector3F.ZeroVector);
+				this.mInternalSkier.SetVelocity(Vector3F.ZeroVector);
 				Crash();
 				return true;
 			}
@@ -459,7 +459,7 @@ namespace App.Skiing
 			if (this.CrashMap != null)
 			{
 				UnityEngine.Color ptp;
-				bool flag = this.CrashMap.GetFeature3(this.mInternalSkier.GetSteerPoint(), out ptp, false);
+				bool flag = this.CrashMap.GetFeature3(this.mInternalSkier.GetPosition(), out ptp, false);
 				if (!flag || !(ptp.a >= this.mGameModeModificationFactor))
 				{
 					global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: crashmap", null);
@@ -468,26 +468,26 @@ namespace App.Skiing
 				}
 			}
 			Vector3F rayStart = new Vector3F(0.0f, 0.5f, 0.0f);
-			Vector3F sprayLocation = this.mInternalSkier.GetTarget()+ rayStart;
-			float currentSkierSpeed = this.mInternalSkier.GetCheckpoint().Magnitude();
-			Vector3F spraydir = ((currentSkierSpeed >= 1.0f) ? this.mInternalSkier.GetCheckpoint() : this.mInternalSkier.GetPosition());
+			Vector3F sprayLocation = this.mInternalSkier.GetPreviousPosition()+ rayStart;
+			float currentSkierSpeed = this.mInternalSkier.GetVelocity().Magnitude();
+			Vector3F spraydir = ((currentSkierSpeed >= 1.0f) ? this.mInternalSkier.GetVelocity() : this.mInternalSkier.GetForward());
 			spraydir.Normalize();
 			float xzspeed = currentSkierSpeed / 20;
 			xzspeed = MathUtil.Min(1.0f, xzspeed);
 			xzspeed = MathUtil.Max(0.0f, xzspeed);
 			float spraylength = 1.0f + (4.0f * xzspeed);
-			Vector3F sprayDestination = this.mInternalSkier.GetSteerPoint() + (spraydir * spraylength);
+			Vector3F sprayDestination = this.mInternalSkier.GetPosition() + (spraydir * spraylength);
 			sprayDestination += rayStart;
 			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(true);
 
 			CollisionResult sprayHit;
-			bool found = this.Profile.A(out sprayHit, sprayLocation, sprayDestination);
+			bool found = this.World.CastRay(out sprayHit, sprayLocation, sprayDestination);
 			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(false);
 
 			if (found && sprayHit.material.MaterialId == EB.CH)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: obstacle", null);
-				this.CrashDistance = this.mInternalSkier.GetCheckpoint().Magnitude();
+				this.CrashDistance = this.mInternalSkier.GetVelocity().Magnitude();
 				Crash();
 				return true;
 			}
@@ -624,7 +624,7 @@ namespace App.Skiing
 				this.SkierEvents.Add(crash);
 				this.Race.CheckpointCount++;
 				this.CrashTimer = StartDelay;
-				base.SetRacing(true, this.mInternalSkier.GetCheckpoint());
+				base.SetRacing(true, this.mInternalSkier.GetVelocity());
 			}
 		}
 
@@ -664,13 +664,13 @@ namespace App.Skiing
 			float splitDistance = this.SplitTimes[this.NextSplitIndex];
 			if (this.FreezeBody() >= splitDistance)
 			{
-				float mPrevTime = this.Profile.b();
+				float mPrevTime = this.World.GetSimulatedTime();
 
 				// compute fractional
 				float fraction = (splitDistance - this.PreviousPosition) / (
 					(this.FreezeBody() - this.PreviousPosition));
 
-				float interpolatedSeconds = mPrevTime + (this.Profile.aDr * fraction);
+				float interpolatedSeconds = mPrevTime + (this.World.TimeStep * fraction);
 
 				int interpolatedMillis = (int)(interpolatedSeconds * 1000);
 
@@ -721,7 +721,7 @@ namespace App.Skiing
 			}
 			this.PreviousPosition = this.FreezeBody();
 			this.PlaceOnTrack();
-			this.mInternalSkier.SetRotation(ResetSpeed);
+			this.mInternalSkier.SetSpeed(ResetSpeed);
 		}
 
 		#endregion
@@ -732,22 +732,22 @@ namespace App.Skiing
 
 		private void UpdatePhysics()
 		{
-			if (this.Race.FinishTick > 0 && this.Profile.aDR > this.Race.FinishTick)
+			if (this.Race.FinishTick > 0 && this.World.StepCount > this.Race.FinishTick)
 			{
 				return;
 			}
 			if (base.GetStatus() == SkierStatus.STARTANIMATION)
 			{
 				// ok., slow start.
-				this.mInternalSkier.SetRotation(StartSpeed);
+				this.mInternalSkier.SetSpeed(StartSpeed);
 				base.SetStatus(SkierStatus.STARTING);
 			}
-			else if (base.GetStatus() == SkierStatus.STARTING && this.Profile.b() > StartDelay)
+			else if (base.GetStatus() == SkierStatus.STARTING && this.World.GetSimulatedTime() > StartDelay)
 			{
 				base.SetStatus(SkierStatus.RACING);
 			}
 
-			float tFrameDelta = this.Profile.aDr;
+			float tFrameDelta = this.World.TimeStep;
 
 			if (this.CrashTimer > 0f)
 			{
@@ -768,9 +768,9 @@ namespace App.Skiing
 			ApplyInputs();
 			UpdateAirFriction();
 
-			this.mInternalSkier.Reset();
+			this.mInternalSkier.Step();
 
-			if (!this.mInternalSkier.IsAirborne)
+			if (!this.mInternalSkier.HasGround)
 			{
 				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: missing ground", null);
 				Crash();
@@ -810,31 +810,31 @@ namespace App.Skiing
 			}
 
 			// save highscores
-			if (!this.mInternalSkier.IsFinished() && this.mInternalSkier.IsDisqualified())
+			if (!this.mInternalSkier.IsInAir() && this.mInternalSkier.WasInAir())
 			{
-				int bestMillis = (int)(this.mInternalSkier.GetBestLap() * 1000f);
+				int bestMillis = (int)(this.mInternalSkier.GetJumpLength() * 1000f);
 				if (bestMillis > this.Race.GetCheckpoint())
 				{
 					this.Race.SetTopSpeed(bestMillis);
 				}
 			}
-			int topMillis = (int)(this.mInternalSkier.GetRotation() * 1000f);
+			int topMillis = (int)(this.mInternalSkier.GetSpeed() * 1000f);
 			if (topMillis > ((App.Menus.RaceData)this.Race).GetTopSpeed())
 			{
 				((App.Menus.RaceData)this.Race).SetTopSpeed(topMillis);
 			}
 
-			if (this.mInternalSkier.IsFinished())
+			if (this.mInternalSkier.IsInAir())
 			{
-				if (this.mInternalSkier.GetLapTime() < 10.0f && this.mInternalSkier.GetBestLap() >= 10.0f)
+				if (this.mInternalSkier.GetPreviousJumpLength() < 10.0f && this.mInternalSkier.GetJumpLength() >= 10.0f)
 				{
-					StatusEvent statusEvent = new StatusEvent(this.mInternalSkier.IsFinished(), this.mInternalSkier.GetBestLap());
+					StatusEvent statusEvent = new StatusEvent(this.mInternalSkier.IsInAir(), this.mInternalSkier.GetJumpLength());
 					this.SkierEvents.Add(statusEvent);
 				}
 			}
-			else if (this.mInternalSkier.IsDisqualified() && this.mInternalSkier.GetLapTime() >= 10.0f)
+			else if (this.mInternalSkier.WasInAir() && this.mInternalSkier.GetPreviousJumpLength() >= 10.0f)
 			{
-				StatusEvent statusEvent = new StatusEvent(this.mInternalSkier.IsFinished(), this.mInternalSkier.GetBestLap());
+				StatusEvent statusEvent = new StatusEvent(this.mInternalSkier.IsInAir(), this.mInternalSkier.GetJumpLength());
 				this.SkierEvents.Add(statusEvent);
 			}
 
@@ -846,24 +846,24 @@ namespace App.Skiing
 
 			if (this.Mode == GameMode.MINIMODE_ROWDY)
 			{
-				float xx = this.TrackSurface.a (mInternalSkier.GetSteerPoint(), false);
+				float xx = this.TrackSurface.GetNearestDistance (mInternalSkier.GetPosition(), false);
 				this.SetTrackPosition (xx);
 			}
 			else
 			{
 
-				float dist = (mInternalSkier.GetSteerPoint() - mInternalSkier.GetTarget()).Magnitude();
+				float dist = (mInternalSkier.GetPosition() - mInternalSkier.GetPreviousPosition()).Magnitude();
 				float range = dist * 2f;
 				float left = this.FreezeBody() - range - 1f;
 				float right = this.FreezeBody() + range + 1f;
 
 				left = MathUtil.Max(left, 0f);
-				left = MathUtil.Min(left, this.TrackSurface.b());
+				left = MathUtil.Min(left, this.TrackSurface.GetLength());
 
 				right = MathUtil.Max(right, 0f);
-				right = MathUtil.Min(right, this.TrackSurface.b());
+				right = MathUtil.Min(right, this.TrackSurface.GetLength());
 
-				float xx = this.TrackSurface.A (mInternalSkier.GetSteerPoint(), left, right, false);
+				float xx = this.TrackSurface.GetNearestDistance (mInternalSkier.GetPosition(), left, right, false);
 				this.SetTrackPosition (xx);
 			}
 
@@ -913,31 +913,31 @@ namespace App.Skiing
 				fric = this.mAirfrictionCurrent.Friction;
 			}
 
-			this.mInternalSkier.Speed = fric;
+			this.mInternalSkier.TrackAirFriction = fric;
 		}
 
 		private void ApplyInputs()
 		{
-			this.mInternalSkier.Grip = this.Split0Time;
-			this.mInternalSkier.Throttle = this.Split1Time;
+			this.mInternalSkier.Grip = this.ThrottleInput;
+			this.mInternalSkier.SteerAnalogInput = this.SteerAnalogInput;
 
-			this.mInternalSkier.Brake = this.Split4Time;
-			this.mInternalSkier.Steering = this.Split2Time;
+			this.mInternalSkier.SteerDigitalInput = this.SteerDigitalInput;
+			this.mInternalSkier.JumpInput = this.JumpInput;
 
 			if(DebugLogging)
 			{
 				global::AppCore.GameLog.B(string.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", 
-				                             BitConverter.DoubleToInt64Bits(Split0Time),
-				                             BitConverter.DoubleToInt64Bits(Split1Time)),null);
+				                             BitConverter.DoubleToInt64Bits(ThrottleInput),
+				                             BitConverter.DoubleToInt64Bits(SteerAnalogInput)),null);
 			}
 
-			bool noAccel = Profile.b() <= 1f;
-			bool doAccel = Profile.b() > 1f && Profile.b() <= StartDelay && !this.Rebuild();
+			bool noAccel = World.GetSimulatedTime() <= 1f;
+			bool doAccel = World.GetSimulatedTime() > 1f && World.GetSimulatedTime() <= StartDelay && !this.Rebuild();
 
-			if (Profile.b() <= StartDelay)
+			if (World.GetSimulatedTime() <= StartDelay)
 			{
-				mInternalSkier.Throttle = 0;
-				mInternalSkier.Brake = 0;
+				mInternalSkier.SteerAnalogInput = 0;
+				mInternalSkier.SteerDigitalInput = 0;
 			}
 
 			if (noAccel)
@@ -958,7 +958,7 @@ namespace App.Skiing
 			if(DebugLogging)
 			{
 				global::AppCore.GameLog.B(string.Format("mPhysicsManager.Time={0,16:X}", 
-				                             BitConverter.DoubleToInt64Bits(Profile.b())),null);
+				                             BitConverter.DoubleToInt64Bits(World.GetSimulatedTime())),null);
 				global::AppCore.GameLog.B("noAccel="+noAccel + " doAccel="+doAccel, null);
 				global::AppCore.GameLog.B(
 					String.Format("mTimeoutMissedFlag={0,16:X}", 
@@ -967,10 +967,10 @@ namespace App.Skiing
 				global::AppCore.GameLog.B(
 					String.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", 
 					              BitConverter.DoubleToInt64Bits(this.mInternalSkier.Grip), 
-					              BitConverter.DoubleToInt64Bits(this.mInternalSkier.Throttle)),null);
+					              BitConverter.DoubleToInt64Bits(this.mInternalSkier.SteerAnalogInput)),null);
 			}
 
-			if (this.Split3Time == 1)
+			if (this.QuickRestartInput == 1)
 			{
 				this.OnRaceStart ();
 			}
@@ -982,11 +982,11 @@ namespace App.Skiing
 		{
 
 			Vector3F a;
-			bool directionPrediction = (MathUtil.Abs (this.mInternalSkier.GetLoad ()) > 6f && this.mInternalSkier.GetCheckpoint ().SqrMagnitude() > 9f);
+			bool directionPrediction = (MathUtil.Abs (this.mInternalSkier.GetFlatSpeed ()) > 6f && this.mInternalSkier.GetVelocity ().SqrMagnitude() > 9f);
 			if (directionPrediction) {
-				a = this.mInternalSkier.GetCheckpoint ();
+				a = this.mInternalSkier.GetVelocity ();
 			} else {
-				a = this.mInternalSkier.GetPosition ();
+				a = this.mInternalSkier.GetForward ();
 			}
 
 			var skierTurn = Quaternion.LookRotation(a.ToVector3());
@@ -995,17 +995,17 @@ namespace App.Skiing
 				                                WIND_LINEAR_FACTOR_BEFORE, tmp);// smooth as well
 			var headOffset =  new Vector3F(0,this.ViewHeight,0);
 
-			Vector3F cameraPos = this.mInternalSkier.GetSteerPoint()+headOffset;
+			Vector3F cameraPos = this.mInternalSkier.GetPosition()+headOffset;
 
             if(snap)
             {
-				this.Timer.SetPosition(this.mInternalSkier.GetSteerPoint());
-				this.Timer.SetRotation(this.mInternalSkier.GetHeading());
+				this.Pose.SetPosition(this.mInternalSkier.GetPosition());
+				this.Pose.SetRotation(this.mInternalSkier.GetHeading());
 
 				this.CameraRig.SetPosition(cameraPos);
 				this.CameraRig.SetRotation(this.mInternalSkier.GetHeading());
 			} else {
-				this.Timer.SetState(this.mInternalSkier.GetSteerPoint(), this.mInternalSkier.GetHeading());
+				this.Pose.SetState(this.mInternalSkier.GetPosition(), this.mInternalSkier.GetHeading());
 				this.CameraRig.SetState(cameraPos, new Quaternion2(skierTurn));
 			}
 		}

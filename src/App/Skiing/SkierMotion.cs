@@ -105,37 +105,37 @@ namespace App.Skiing
 			}
         }
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetPosition()
+		public override Vector3F GetForward()
         {
             return body.LocalInertia.GetColumn(2);
         }
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetVelocity()
+		public override Vector3F GetRight()
 		{
 			return body.LocalInertia.GetColumn(0);
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override CollisionResult GetState()
+		public override CollisionResult GetGroundHit()
 		{
 			return groundHit;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetFrontAxle()
+		public override Vector3F GetGroundNormal()
 		{
 			return groundNormal;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetCenter()
+		public override Vector3F GetGroundPoint()
 		{
 			return groundPoint;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetSteerPoint()
+		public override Vector3F GetPosition()
 		{
 			return position;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetTarget()
+		public override Vector3F GetPreviousPosition()
 		{
 			return previousPosition;
 		}
@@ -145,27 +145,27 @@ namespace App.Skiing
 			return rotation;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override float GetRotation()
+		public override float GetSpeed()
 		{
-			return body.GetVelocity().Dot(this.GetPosition());
+			return body.GetVelocity().Dot(this.GetForward());
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override void SetRotation(float f)
+		public override void SetSpeed(float f)
 		{
-			body.SetVelocityFromMomentum(this.GetPosition() * f);
+			body.SetVelocityFromMomentum(this.GetForward() * f);
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override float GetLoad()
+		public override float GetFlatSpeed()
 		{
 			return body.GetVelocity().Dot(flatForward);
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override Vector3F GetCheckpoint()
+		public override Vector3F GetVelocity()
 		{
 			return velocity;
 		}
         [System.Runtime.CompilerServices.SpecialName]
-		public override void SetPosition(Vector3F newVelocity)
+		public override void SetVelocity(Vector3F newVelocity)
 		{
 			body.SetVelocityFromMomentum(newVelocity);
 			velocity = newVelocity;
@@ -177,7 +177,7 @@ namespace App.Skiing
 			rayStart.Y = 5000f;
 			Vector3F rayEnd = rayStart;
 			rayEnd.Y = -rayEnd.Y;
-			bool found = world.A(out hit, rayStart, rayEnd);
+			bool found = world.CastRay(out hit, rayStart, rayEnd);
 			hit.normal.Normalize();
 			if (found)
 			{
@@ -194,13 +194,13 @@ namespace App.Skiing
 				flatForward.Y = 0f;
 				missedGroundCount = 0;
 			}
-			base.SetFinished(false);
+			base.SetInAir(false);
 		}
-		public override void SetLane(int seed)
+		public override void SetSeed(int seed)
 		{
 			random = new RandomGenerator(seed);
 		}
-		public override void Reset()
+		public override void Step()
 		{
 			previousPosition = position;
 			SaveBody();
@@ -208,24 +208,24 @@ namespace App.Skiing
 			UpdateTuning();
 			UpdateGripBlend();
 			ApplyForces();
-			body.IntegrateForces(world.aDr);
-			body.IntegrateMotion(world.aDr);
+			body.IntegrateForces(world.TimeStep);
+			body.IntegrateMotion(world.TimeStep);
 			if (LogState)
 			{
 				GameLog.B(string.Format("mPrevPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)previousPosition.X), BitConverter.DoubleToInt64Bits((double)previousPosition.Y), BitConverter.DoubleToInt64Bits((double)previousPosition.Z)), null);
 				GameLog.B(string.Format("mPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)body.Position.X), BitConverter.DoubleToInt64Bits((double)body.Position.Y), BitConverter.DoubleToInt64Bits((double)body.Position.Z)), null);
 			}
-			IsAirborne = this.ProbeGround();
-			if (!IsAirborne)
+			HasGround = this.ProbeGround();
+			if (!HasGround)
 			{
-				this.SetPosition(Vector3F.ZeroVector);
-				this.SetRotation(0f);
+				this.SetVelocity(Vector3F.ZeroVector);
+				this.SetSpeed(0f);
 				return;
 			}
 			RestoreBody();
 			ApplyContacts();
-			body.IntegrateForces(world.aDr);
-			body.IntegrateMotion(world.aDr);
+			body.IntegrateForces(world.TimeStep);
+			body.IntegrateMotion(world.TimeStep);
 			if (groundGap > 0.1f)
 			{
 				body.Position.Y += groundGap - 0.1f;
@@ -234,9 +234,9 @@ namespace App.Skiing
 			UpdateRotation();
 			flatForward = body.LocalInertia.GetColumn(2);
 			flatForward.Y = 0f;
-			velocity = (position - previousPosition) * (1f / (world.aDr * 1f));
-			Height = smoothedFriction;
-			Width = smoothedSlip;
+			velocity = (position - previousPosition) * (1f / (world.TimeStep * 1f));
+			SmoothedFriction = smoothedFriction;
+			SmoothedSlip = smoothedSlip;
 			if (debugBoard != null)
 			{
 				debugBoard.transform.position = body.Position.ToVector3();
@@ -279,7 +279,7 @@ namespace App.Skiing
 		private bool ProbeGround()
 		{
 			Vector3F rayOffset = new Vector3F(0.0f, 1000f, 0.0f);
-			bool found = world.A(out groundHit, body.Position + rayOffset, body.Position - rayOffset);
+			bool found = world.CastRay(out groundHit, body.Position + rayOffset, body.Position - rayOffset);
 			if (!found)
 			{
 				missedGroundCount++;
@@ -329,7 +329,7 @@ namespace App.Skiing
 		{
 			CollisionResult hit;
 			Vector3F rayOffset = new Vector3F(0.0f, 1000f, 0.0f);
-			bool found = world.A(out hit, point + rayOffset, point - rayOffset);
+			bool found = world.CastRay(out hit, point + rayOffset, point - rayOffset);
 			if (!found)
 			{
 				return;
@@ -462,13 +462,13 @@ namespace App.Skiing
             airborneHeight = !IsPowder ? 0.5f : LandingPushTime;
             groundDrag *= 1f + dragBoost * 1.9f;
             airDrag = baseAirDrag * (1f + dragBoost * 1.9f);
-            float speedFactor = (Speed - 1f) * 2f + 1f;
+            float speedFactor = (TrackAirFriction - 1f) * 2f + 1f;
             groundDrag *= speedFactor;
             airDrag *= speedFactor;
         }
         private void UpdateGripBlend()
         {
-            float step = world.aDr;
+            float step = world.TimeStep;
             float target = MathUtil.Clamp(0f, (Grip * -1f + 1f) * 0.5f, 1f);
             if (MathUtil.Abs(target - 0.5f) > 0.1f)
             {
@@ -502,26 +502,26 @@ namespace App.Skiing
         }
         private void UpdateAirState()
         {
-            base.SetDisqualified(base.IsFinished());
-            base.SetLapTime(base.GetBestLap());
-            if (!base.IsFinished())
+            base.SetWasInAir(base.IsInAir());
+            base.SetPreviousJumpLength(base.GetJumpLength());
+            if (!base.IsInAir())
             {
                 if (body.Position.Y > groundPoint.Y + airborneHeight)
                 {
-                    base.SetFinished(true);
+                    base.SetInAir(true);
                     jumpStart = body.Position;
-                    base.SetBestLap(0f);
+                    base.SetJumpLength(0f);
                 }
             }
             else if (!hasContact)
             {
-                base.SetBestLap((jumpStart - body.Position).Magnitude());
+                base.SetJumpLength((jumpStart - body.Position).Magnitude());
             }
             else
             {
-                base.SetFinished(false);
-                base.SetBestLap((jumpStart - body.Position).Magnitude());
-                if (base.GetBestLap() > 30f)
+                base.SetInAir(false);
+                base.SetJumpLength((jumpStart - body.Position).Magnitude());
+                if (base.GetJumpLength() > 30f)
                 {
                     landingPending = true;
                 }
@@ -548,7 +548,7 @@ namespace App.Skiing
         }
         private void ApplyForces()
         {
-            float step = world.aDr;
+            float step = world.TimeStep;
             float invStep = 1f / step;
             LateralForce = 0f;
             Vector3F right = body.LocalInertia.GetColumn(0);
@@ -557,16 +557,16 @@ namespace App.Skiing
             if (debugCube != null)
             {
                 debugCube.transform.rotation = Quaternion.FromToRotation(Vector3.up, right.ToVector3());
-                Vector3F cubePosition = GetCenter();
+                Vector3F cubePosition = GetGroundPoint();
                 cubePosition.Y += 1f;
                 debugCube.transform.position = cubePosition.ToVector3();
             }
-            Vector3F normal = this.GetFrontAxle();
-            bool onGround = !base.IsFinished();
+            Vector3F normal = this.GetGroundNormal();
+            bool onGround = !base.IsInAir();
             Vector3F direction = bodyVelocity;
             float speed = direction.Normalize();
             Vector3F angularVelocity = body.WorldInertia * body.AngularMomentum;
-            if (Steering > 0f)
+            if (JumpInput > 0f)
             {
                 steerTime += step;
             }
@@ -601,18 +601,18 @@ namespace App.Skiing
                 slopeForward = forward - Vector3F.Dot(forward, normal) * normal;
                 Vector3F slopeRight = right - Vector3F.Dot(right, normal) * normal;
                 slopeRight.Normalize();
-                SetPenalty(-slopeRight.Y);
+                SetSideSlope(-slopeRight.Y);
                 float sideSpeed = Vector3F.Dot(body.Velocity, slopeRight) * body.InvMass;
                 float turnStep = (turnAngle + random.NextFloat()) * 3.14159274f / 180f * step;
                 Vector3F turnTorque = body.LocalInertia * body.Rotation * body.InvLocalInertia * normal * turnStep;
-                float input = (Brake == 0f) ? Throttle : Brake;
+                float input = (SteerDigitalInput == 0f) ? SteerAnalogInput : SteerDigitalInput;
                 float clampedInput = MathUtil.Clamp(-1f, input, 1f);
                 Vector3F steerTorque = turnTorque * clampedInput;
                 body.Torque += steerTorque * invStep;
                 Vector3F targetSpin = body.Rotation * Vector3F.UpVector * turnStep * clampedInput * invStep;
                 Vector3F localSpin = body.InvLocalInertia * angularVelocity;
                 SetOffset(localSpin.Y);
-                if (clampedInput != 0f && Brake == 0f)
+                if (clampedInput != 0f && SteerDigitalInput == 0f)
                 {
                     Vector3F halfSpin = body.RotationInverse * targetSpin / 2f;
                     float correctedInput = (((halfSpin - localSpin) * invStep + localSpin * 2f) / (invStep * turnStep)).Y;

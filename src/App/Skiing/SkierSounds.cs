@@ -49,7 +49,7 @@ namespace App.Skiing
 				resourceName = AUDIO_RESOURCE_CARVE_NORMAL;
 			}
 
-			AudioClip tv_newClip = TextureLoader.A(null,resourceName) as AudioClip;
+			AudioClip tv_newClip = TextureLoader.Load(null,resourceName) as AudioClip;
 
 			if(tv_newClip == null) {
 				GameLog.a("SkierSounds: Ski Sound not found: "+ resourceName, null);

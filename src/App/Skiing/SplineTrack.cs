@@ -78,21 +78,21 @@ namespace App.Skiing
 		}
 
 		// length
-		public float b()
+		public float GetLength()
 		{
 			float[] d = Distances();
 			return d[d.Length - 1];
 		}
 
 		// parameter of a distance
-		public float b(float distance)
+		public float GetParameterAt(float distance)
 		{
-			float length = b();
+			float length = GetLength();
 			return length > 0f ? MathUtil.Clamp(0f, distance / length, 1f) : 0f;
 		}
 
 		// point at a distance
-		public Vector3F a(float distance)
+		public Vector3F GetPointAt(float distance)
 		{
 			float[] d = Distances();
 			int i = Segment(distance);
@@ -101,32 +101,32 @@ namespace App.Skiing
 		}
 
 		// point at a parameter
-		public Vector3F B(float t)
+		public Vector3F GetPointAtParameter(float t)
 		{
-			return a(t * b());
+			return GetPointAt(t * GetLength());
 		}
 
 		// unit direction of the line at a parameter
-		public void A(out Vector3F tangent, float t)
+		public void GetTangent(out Vector3F tangent, float t)
 		{
-			int i = Segment(t * b());
+			int i = Segment(t * GetLength());
 			tangent = points[i + 1] - points[i];
 			tangent.Normalize();
 		}
 
 		// distance of the line's point nearest to p
-		public float a(Vector3F p)
+		public float GetNearestDistance(Vector3F p)
 		{
-			return a(p, true);
+			return GetNearestDistance(p, true);
 		}
 
-		public float a(Vector3F p, bool inSpace)
+		public float GetNearestDistance(Vector3F p, bool inSpace)
 		{
-			return A(p, 0f, b(), inSpace);
+			return GetNearestDistance(p, 0f, GetLength(), inSpace);
 		}
 
 		// distance of the line's point nearest to p between the distances from and to; in the x-z plane unless inSpace
-		public float A(Vector3F p, float from, float to, bool inSpace)
+		public float GetNearestDistance(Vector3F p, float from, float to, bool inSpace)
 		{
 			float[] d = Distances();
 			float best = float.MaxValue, result = from;

@@ -18,46 +18,46 @@ namespace App.Skiing
     }
     public abstract class VehicleState
 	{
-		public float Width;
-		public float Height;
-		public float Speed;
-		public bool IsAirborne;
-		public float Steering;
-		public float Throttle;
-		public float Brake;
+		public float SmoothedSlip;
+		public float SmoothedFriction;
+		public float TrackAirFriction;
+		public bool HasGround;
+		public float JumpInput;
+		public float SteerAnalogInput;
+		public float SteerDigitalInput;
 		public float Grip;
+
+		public abstract Vector3F GetForward();
+
+		public abstract Vector3F GetRight();
+
+		public abstract CollisionResult GetGroundHit();
+
+		public abstract Vector3F GetGroundNormal();
+
+		public abstract Vector3F GetGroundPoint();
 
 		public abstract Vector3F GetPosition();
 
-		public abstract Vector3F GetVelocity();
-
-		public abstract CollisionResult GetState();
-
-		public abstract Vector3F GetFrontAxle();
-
-		public abstract Vector3F GetCenter();
-
-		public abstract Vector3F GetSteerPoint();
-
-		public abstract Vector3F GetTarget();
+		public abstract Vector3F GetPreviousPosition();
 
 		public abstract Quaternion2 GetHeading();
 
-		public abstract float GetRotation();
+		public abstract float GetSpeed();
 
-		public abstract void SetRotation(float rotation);
+		public abstract void SetSpeed(float speed);
 
-		public abstract float GetLoad();
+		public abstract float GetFlatSpeed();
 
-		public abstract Vector3F GetCheckpoint();
+		public abstract Vector3F GetVelocity();
 
-		public abstract void SetPosition(Vector3F position);
+		public abstract void SetVelocity(Vector3F velocity);
 
 		public abstract void PlaceAt(Vector3F position, Quaternion2 rotation);
 
-		public abstract void SetLane(int lane);
+		public abstract void SetSeed(int seed);
 
-		public abstract void Reset();
+		public abstract void Step();
 
 		public abstract void ApplyInput(RaceSettings gm);
 
@@ -75,54 +75,54 @@ namespace App.Skiing
 			_distance = distance;
 		}
 		
-		public bool IsFinished()
+		public bool IsInAir()
 		{
-			return _finished;
+			return _inAir;
 		}
 
-		protected void  SetFinished(bool finished)
+		protected void  SetInAir(bool inAir)
 		{
-			_finished = finished;
+			_inAir = inAir;
 		}
 
-		public bool IsDisqualified()
+		public bool WasInAir()
 		{
-			return _disqualified;
+			return _wasInAir;
 		}
 
-		protected void  SetDisqualified(bool disqualified)
+		protected void  SetWasInAir(bool wasInAir)
 		{
-			_disqualified = disqualified;
+			_wasInAir = wasInAir;
 		}
 
-		public float GetLapTime()
+		public float GetPreviousJumpLength()
 		{
-			return _lapTime;
+			return _previousJumpLength;
 		}
 
-		protected void  SetLapTime(float lapTime)
+		protected void  SetPreviousJumpLength(float length)
 		{
-			_lapTime = lapTime;
+			_previousJumpLength = length;
 		}
 
-		public float GetBestLap()
+		public float GetJumpLength()
 		{
-			return _bestLap;
+			return _jumpLength;
 		}
 
-		protected void  SetBestLap(float bestLap)
+		protected void  SetJumpLength(float length)
 		{
-			_bestLap = bestLap;
+			_jumpLength = length;
 		}
 
-		public float GetPenalty()
+		public float GetSideSlope()
 		{
-			return _penalty;
+			return _sideSlope;
 		}
 
-		protected void  SetPenalty(float penalty)
+		protected void  SetSideSlope(float slope)
 		{
-			_penalty = penalty;
+			_sideSlope = slope;
 		}
 
 		public float GetOffset()
@@ -136,11 +136,11 @@ namespace App.Skiing
 		}
 		
 		private float _distance;
-		private bool _finished;
-		private bool _disqualified;
-		private float _lapTime;
-		private float _bestLap;
-		private float _penalty;
+		private bool _inAir;
+		private bool _wasInAir;
+		private float _previousJumpLength;
+		private float _jumpLength;
+		private float _sideSlope;
 		private float _offset;
 	}
 }

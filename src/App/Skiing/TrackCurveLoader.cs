@@ -43,14 +43,14 @@ namespace App.Skiing {
       component.Start();
       trackCurve = new SplineTrack(component, 1f, false, true);
       UnityEngine.Object.Destroy(gameObject);
-      GameLog.B(LogCat.PHYSICS, "track curve length= " + trackCurve.b());
+      GameLog.B(LogCat.PHYSICS, "track curve length= " + trackCurve.GetLength());
       return true;
     }
     private bool LoadFromAsset() {
       double startTime = GameLog.g();
       bool successfulLoading = false;
 
-      TextAsset asset = TextureLoader.A(null, "Physic/" + track + "/" + @"PhysicTrackCurve.bytes") as TextAsset;
+      TextAsset asset = TextureLoader.Load(null, "Physic/" + track + "/" + @"PhysicTrackCurve.bytes") as TextAsset;
       double afterlook = GameLog.g();
       if (asset != null) {
         using (MemoryStream memoryStream = new MemoryStream(asset.bytes)) {

@@ -29,7 +29,7 @@ namespace App.Skiing {
     public void AddAllToWorld() {
       foreach (KeyValuePair<string, List<Dynamics.RigidBody>> keyValuePair in physicGroups) {
         foreach (Dynamics.RigidBody gameObjectRepr in keyValuePair.Value) {
-          world.A(gameObjectRepr);
+          world.AddBody(gameObjectRepr);
         }
       }
     }
@@ -56,7 +56,7 @@ namespace App.Skiing {
           List<Dynamics.RigidBody> list = new List<Dynamics.RigidBody>();
           foreach (GridCell temp in keyValuePair.Value) {
             GridMeshShape temp2 = new GridMeshShape() { Geometry = temp };
-            Dynamics.RigidBody gameObjectRepr = this.world.A(temp2, true);
+            Dynamics.RigidBody gameObjectRepr = this.world.CreateBody(temp2, true);
 
             if (keyValuePair.Key == TrackCollider) {
               gameObjectRepr.SetMaterial(this.trackMaterial);
@@ -73,7 +73,7 @@ namespace App.Skiing {
       }
     }
     private GridCell BuildGrid(MeshFilter originalMesh) {
-      var temp = this.world.aDq.a(originalMesh.sharedMesh, originalMesh.transform) as GridMeshShape;
+      var temp = this.world.Factory.CreateGrid(originalMesh.sharedMesh, originalMesh.transform) as GridMeshShape;
       if (temp != null) {
         temp.GridBoxSize = 4f;
         temp.Build();
@@ -137,7 +137,7 @@ namespace App.Skiing {
       double startTime = GameLog.g();
       bool successfulLoading = false;
 
-      TextAsset asset = TextureLoader.A(null, "Physic/" + track + "/" + @"PhysicTrack.bytes") as TextAsset;
+      TextAsset asset = TextureLoader.Load(null, "Physic/" + track + "/" + @"PhysicTrack.bytes") as TextAsset;
       double afterlook = GameLog.g();
       if (asset != null) {
 

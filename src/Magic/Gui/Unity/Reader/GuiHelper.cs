@@ -89,7 +89,7 @@ namespace Magic.Gui.Unity.Reader
 
         public static Font LoadFontFile(State s, string name)
         {
-            return b.TextureLoader.A(s, "Fonts/" + name + ".ttf") as Font;
+            return b.TextureLoader.Load(s, "Fonts/" + name + ".ttf") as Font;
         }
 
         public static Font LoadFontBySize(State state, string name, int size, string normalBold, string normalItalic)
@@ -125,7 +125,7 @@ namespace Magic.Gui.Unity.Reader
                 _fontAssetCache = new List<FontAsset>();
 
                 const string FONTS_DIR = "Fonts";
-                string[] assets = State.GetState<b.TextureLoader>().A(FONTS_DIR, true);
+                string[] assets = State.GetState<b.TextureLoader>().ListResourceFiles(FONTS_DIR, true);
                 if (assets == null)
                     GameLog.F("GuiHelper.LoadFont: failed to get bundle content " + FONTS_DIR);
                 else
@@ -160,7 +160,7 @@ namespace Magic.Gui.Unity.Reader
             {
                 if (foundSize != size)
                     GameLog.B(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", size, foundSize), null);
-                return b.TextureLoader.A(state, "Fonts/" + name + foundSize + style + ".ttf") as Font;
+                return b.TextureLoader.Load(state, "Fonts/" + name + foundSize + style + ".ttf") as Font;
             }
             else
             {
@@ -289,7 +289,7 @@ namespace Magic.Gui.Unity.Reader
             source = source.Replace( '\\', '/' );
             Texture2D assetTexture = null;
             string[] themes = State.GetState<BundleCatalog>().b();
-                for( int i = 0; assetTexture == null && i < themes.Length; assetTexture = b.TextureLoader.A(state, themes[i] + "/" + source) as Texture2D, ++i ) {}
+                for( int i = 0; assetTexture == null && i < themes.Length; assetTexture = b.TextureLoader.Load(state, themes[i] + "/" + source) as Texture2D, ++i ) {}
 
 					return assetTexture;
         }
