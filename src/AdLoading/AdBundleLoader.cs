@@ -21,7 +21,7 @@ namespace AdLoading
 		{
 			if (id.StartsWith("Ads_"))
 			{
-				GameLog.b("could not load adbundle " + id, null);
+				GameLog.LogError("could not load adbundle " + id, null);
 				this.MarkNotLoaded(id);
 				return;
 			}

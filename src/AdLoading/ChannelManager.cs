@@ -74,7 +74,7 @@ namespace AdLoading
                 }
                 else
                 {
-                    AppCore.GameLog.i();
+                    AppCore.GameLog.WarnNoConnection();
                 }
             }
         }

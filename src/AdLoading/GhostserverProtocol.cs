@@ -35,7 +35,7 @@ namespace AdLoading
 
         public override void Close()
         {
-            GameLog.B(LogCat.NETWORK, "ProtocolGhostserver.Close()");
+            GameLog.Log(LogCat.NETWORK, "ProtocolGhostserver.Close()");
             Connection.Close();
             state = ProtocolState.IDLE;
         }
@@ -47,7 +47,7 @@ namespace AdLoading
             if (state == ProtocolState.CONNECTING) request = loginRequest;
             if (request == null)
             {
-                GameLog.a(LogCat.NETWORK, "error, no active/open request");
+                GameLog.LogWarning(LogCat.NETWORK, "error, no active/open request");
                 return;
             }
 
@@ -58,11 +58,11 @@ namespace AdLoading
             }
             catch (Exception ex)
             {
-                GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + ex.Message);
+                GameLog.LogWarning(LogCat.NETWORK, "Network: could not parse utf8 response, " + ex.Message);
                 currentRequest.SetError(Request.Error.ERROR_PROTOCOL);
             }
 
-            GameLog.B(LogCat.NETWORK, "network receive: " + s);
+            GameLog.Log(LogCat.NETWORK, "network receive: " + s);
 
             if (s.Length == 0) return;
 
@@ -84,7 +84,7 @@ namespace AdLoading
                         request.GetErrorCommand().GetField(0, out sessionId);
                         if (!Name())
                         {
-                            GameLog.a(LogCat.NETWORK, "Network error: could not get session id");
+                            GameLog.LogWarning(LogCat.NETWORK, "Network error: could not get session id");
                             request.SetError(Request.Error.ERROR_PROTOCOL);
                             state = ProtocolState.IDLE;
                             if (needsLogin)
@@ -95,12 +95,12 @@ namespace AdLoading
                         }
                         else
                         {
-                            GameLog.B(LogCat.NETWORK, "Network: authorize successful, got sessionid");
+                            GameLog.Log(LogCat.NETWORK, "Network: authorize successful, got sessionid");
                             if (needsLogin)
                             {
                                 state = ProtocolState.CONNECTING2;
                                 if (sendQueue.Count > 0)
-                                    GameLog.a(LogCat.NETWORK, "Network, error: send queue not empty on connect");
+                                    GameLog.LogWarning(LogCat.NETWORK, "Network, error: send queue not empty on connect");
                                 sendQueue.Clear();
 
                                 if (currentRequest == null)
@@ -113,7 +113,7 @@ namespace AdLoading
 
                             if (currentRequest != null)
                             {
-                                GameLog.B(LogCat.NETWORK, "resending request for second login phase");
+                                GameLog.Log(LogCat.NETWORK, "resending request for second login phase");
                                 GetConnection();
                                 return;
                             }
@@ -129,7 +129,7 @@ namespace AdLoading
 
             if (state == ProtocolState.CONNECTING2 && request.GetError() == Request.Error.ERROR_NONE)
             {
-                GameLog.B(LogCat.NETWORK, "got response to second authorize, setting username.");
+                GameLog.Log(LogCat.NETWORK, "got response to second authorize, setting username.");
                 state = ProtocolState.CONNECTED;
                 Connection.GetOwner().PostEvent(new ConnectedEvent(), true, true);
             }
@@ -146,7 +146,7 @@ namespace AdLoading
         public override void Open(bool reconnect)
         {
             if (state != ProtocolState.IDLE)
-                GameLog.A("ProtocolGhostserver:Open: state is not idle");
+                GameLog.Error("ProtocolGhostserver:Open: state is not idle");
 
             Connection.Open(base.Name(), base.Id(), null, null);
             needsLogin = reconnect;
@@ -171,19 +171,19 @@ namespace AdLoading
         {
             if (state != ProtocolState.RETRYABLE)
             {
-                GameLog.a(LogCat.NETWORK, "called retry, but not in RETRYABLE state");
+                GameLog.LogWarning(LogCat.NETWORK, "called retry, but not in RETRYABLE state");
                 return;
             }
             if (currentRequest != null)
             {
-                GameLog.B(LogCat.NETWORK, "retrying last request");
+                GameLog.Log(LogCat.NETWORK, "retrying last request");
                 state = ProtocolState.CONNECTED;
                 base.GetConnection().ClearError();
                 GetConnection();
             }
             else
             {
-                GameLog.a(LogCat.NETWORK, "retrying last request: ERROR");
+                GameLog.LogWarning(LogCat.NETWORK, "retrying last request: ERROR");
             }
         }
 
@@ -198,18 +198,18 @@ namespace AdLoading
             {
                 var buffer = base.GetConnection().Receive();
                 if (buffer != null && buffer.Length > 0)
-                    GameLog.B(LogCat.NETWORK, "update, received " + buffer.Length + " bytes");
+                    GameLog.Log(LogCat.NETWORK, "update, received " + buffer.Length + " bytes");
                 ProcessResponse(buffer);
             }
             else if (state != ProtocolState.RETRYABLE)
             {
                 if (currentRequest != null)
                 {
-                    GameLog.B(LogCat.NETWORK, "setting connection error");
+                    GameLog.Log(LogCat.NETWORK, "setting connection error");
                     currentRequest.SetError(Request.Error.ERROR_CONNECTION);
                 }
                 state = ProtocolState.RETRYABLE;
-                GameLog.B(LogCat.NETWORK, "sending networkeventconnectionerror");
+                GameLog.Log(LogCat.NETWORK, "sending networkeventconnectionerror");
                 Connection.GetOwner().PostEvent(new ConnectionErrorEvent(), true, true);
             }
             if (state == ProtocolState.CONNECTED)
@@ -234,11 +234,11 @@ namespace AdLoading
 
                 if (req.GetCommandCount() > 0)
                 {
-                    GameLog.B(LogCat.NETWORK, "adding " + req.GetCommandCount() + " commands to session request");
+                    GameLog.Log(LogCat.NETWORK, "adding " + req.GetCommandCount() + " commands to session request");
 
                     for (var i = 0; i < req.GetCommandCount(); i++)
                     {
-                        GameLog.B(LogCat.NETWORK, "command: " + req.GetCommand(i).GetName());
+                        GameLog.Log(LogCat.NETWORK, "command: " + req.GetCommand(i).GetName());
                         if (!(req.GetCommand(i) is SessionCommand))
                             r.AddCommand(req.GetCommand(i));
                     }
@@ -263,7 +263,7 @@ namespace AdLoading
             var columns = responseString.Split(';');
             if (columns.Length < 2)
             {
-                GameLog.a(LogCat.NETWORK, "Network: Response command has not enough columns");
+                GameLog.LogWarning(LogCat.NETWORK, "Network: Response command has not enough columns");
                 SetCommandError(response, Command.ErrorCodes.ERROR_WRONGARGUMENTS);
                 return false;
             }
@@ -272,7 +272,7 @@ namespace AdLoading
 
             if (!response.GetName().Equals(columns[0]))
             {
-                GameLog.a(LogCat.NETWORK, "Network: Response command name and request command name do not match");
+                GameLog.LogWarning(LogCat.NETWORK, "Network: Response command name and request command name do not match");
                 SetCommandError(response, Command.ErrorCodes.ERROR_WRONGCOMMAND);
                 return false;
             }
@@ -286,14 +286,14 @@ namespace AdLoading
                 int code;
                 if (!int.TryParse(columns[1].Trim(), out code))
                 {
-                    GameLog.a(LogCat.NETWORK, "Network: response has invalid format, errorcode not int");
+                    GameLog.LogWarning(LogCat.NETWORK, "Network: response has invalid format, errorcode not int");
                     SetCommandError(response, Command.ErrorCodes.ERROR_WRONGARGUMENTS);
                     return false;
                 }
 
                 if (columns.Length < 3)
                 {
-                    GameLog.a(LogCat.NETWORK, "Network: response has invalid format, missing error message");
+                    GameLog.LogWarning(LogCat.NETWORK, "Network: response has invalid format, missing error message");
                     SetCommandError(response, Command.ErrorCodes.ERROR_WRONGARGUMENTS);
                     return false;
                 }
@@ -323,14 +323,14 @@ namespace AdLoading
 
             if (lines.Length > request.GetCommandCount() + 1)
             {
-                GameLog.A("got more response lines than commands sent: " + responseString);
+                GameLog.Error("got more response lines than commands sent: " + responseString);
                 request.SetError(Request.Error.ERROR_PROTOCOL);
                 return;
             }
 
             if (lines[lines.Length - 1].Length > 0)
             {
-                GameLog.A("network response: last line is not empty" + responseString);
+                GameLog.Error("network response: last line is not empty" + responseString);
                 request.SetError(Request.Error.ERROR_PROTOCOL);
                 return;
             }
@@ -374,7 +374,7 @@ namespace AdLoading
             for (i = 0; i < crc.Length; i++)
                 l += crc[i].ToString("x2");
 
-            GameLog.B(LogCat.NETWORK, "encoded request, length " + l.Length);
+            GameLog.Log(LogCat.NETWORK, "encoded request, length " + l.Length);
 
             return l;
         }

@@ -26,7 +26,7 @@ namespace AdLoading
 			url = host;
 			state = ConnectionState.CONNECTED;
 			failed = false;
-			GameLog.B(LogCat.NETWORK, "connection to game server " + url);
+			GameLog.Log(LogCat.NETWORK, "connection to game server " + url);
 		}
 
 		public override void Send(byte[] data)

@@ -103,12 +103,12 @@ namespace AdLoading
                     // no queued request?
                     if (current == null)
                     {
-                        AppCore.GameLog.B(LogCat.NETWORK, "ProtocolMmx: batch request cancelled", null);        // we cannot print more information here
+                        AppCore.GameLog.Log(LogCat.NETWORK, "ProtocolMmx: batch request cancelled", null);        // we cannot print more information here
                     }
                     // error reading the message?
                     else if (!DecodeBatchResponse(content))                     // decode the response bytes to read out the single responses
                     {   // failure in communication
-                        AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: batch response hat errors, closing connection", null);
+                        AppCore.GameLog.LogWarning(LogCat.NETWORK, "ProtocolMmx: batch response hat errors, closing connection", null);
                         Close();
                     }
                     else
@@ -137,7 +137,7 @@ namespace AdLoading
                     Connection.GetOwner().PostEvent(new ConnectionErrorEvent(), true, true);    // notify, connection will be closed
                     break;
                 default:                                                    // the response is not understood
-                    AppCore.GameLog.A("ProtocolMMX: an undefined response value was received");
+                    AppCore.GameLog.Error("ProtocolMMX: an undefined response value was received");
                     break;
             }
         }
@@ -232,7 +232,7 @@ namespace AdLoading
                 string[] parts = pair.Split('=');
                 if (parts.Length != 2)
                 {
-                    AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: could not decode response " + pair, null);
+                    AppCore.GameLog.LogWarning(LogCat.NETWORK, "ProtocolMmx: could not decode response " + pair, null);
                     return false;
                 }
                 command.SetField(parts[0], parts[1]);
@@ -256,7 +256,7 @@ namespace AdLoading
             }
             catch (Exception exception)
             {
-                AppCore.GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
+                AppCore.GameLog.LogWarning(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
                 pendingRequest.SetError(CommandQueue.Error.ERROR_PROTOCOL);
                 return false;
             }
@@ -265,12 +265,12 @@ namespace AdLoading
 
             if (lines.Length > pendingRequest.GetCommandCount())      // got more response commands than send
             {
-                AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: got more response lines than commands sent", null);
+                AppCore.GameLog.LogWarning(LogCat.NETWORK, "ProtocolMmx: got more response lines than commands sent", null);
                 return false;
             }
             if (lines.Length < pendingRequest.GetCommandCount())   // not all command resposes have been covered
             {
-                AppCore.GameLog.a(LogCat.NETWORK, "ProtocolMmx: not all commands have been answered", null);
+                AppCore.GameLog.LogWarning(LogCat.NETWORK, "ProtocolMmx: not all commands have been answered", null);
                 return false;
             }
             // get out all single responses and write their contents to their individual commands
@@ -303,7 +303,7 @@ namespace AdLoading
             }
             catch (Exception exception)
             {
-                AppCore.GameLog.a(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
+                AppCore.GameLog.LogWarning(LogCat.NETWORK, "Network: could not parse utf8 response, " + exception.Message, null);
                 pendingRequest.SetError(CommandQueue.Error.ERROR_PROTOCOL);
                 return null;
             }

@@ -10,7 +10,7 @@ namespace AdLoading
 {
     public class ShapeBase : Shape
     {
-        public Bn Geometry;
+        public ShapeGeometry Geometry;
         #region overridden methods
 
         public override Vector3F GetSupportPoint(float distance)
@@ -111,7 +111,7 @@ namespace AdLoading
                 }
                 else
                 {
-                    AppCore.GameLog.a("jShape.mShape is null", null);
+                    AppCore.GameLog.LogWarning("jShape.mShape is null", null);
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace AdLoading
     public class PhysicsWorld : Dynamics.PhysicsWorld
     {
         // the collision system used for ray casts
-        private BC collisionSystem;
+        private CollisionSystem collisionSystem;
         // the main physics space (containing all active shapes)
         private PhysicsSpace space;
         // dictionary to convert a physic shape back into its body (used for result interpretation)
@@ -379,10 +379,10 @@ namespace AdLoading
         public override bool Initialize()
         {
             base.Initialize();
-            collisionSystem = new Bd();
-            collisionSystem.IE = false;
+            collisionSystem = new BruteForceCollisionSystem();
+            collisionSystem.IncludeDisabledBodies = false;
             SetSpace(new PhysicsSpace(collisionSystem));
-            GetSpace().GetCollisionSystem().b(0.1f);
+            GetSpace().GetCollisionSystem().SetTolerance(0.1f);
 
             return true;
         }
@@ -434,7 +434,7 @@ namespace AdLoading
             ShapeBody hitBody;
             Vector3d hitNormal;
             float fraction;
-            bool hit = collisionSystem.A(origin, direction, FilterHit, out hitBody, out hitNormal, out fraction);
+            bool hit = collisionSystem.SegmentIntersect(origin, direction, FilterHit, out hitBody, out hitNormal, out fraction);
             result = new CollisionResult();
             if (hit && (hitBody != null) && fraction <= 1f)
             {
@@ -468,13 +468,13 @@ namespace AdLoading
 
         public void LoadBox(Vector3F size)
         {
-            Geometry = new BJ(ShapeConvert.ToVector3d(size));
+            Geometry = new BoxGeometry(ShapeConvert.ToVector3d(size));
         }
     }
 
     public class CompoundShape : ShapeBase, ICompoundShapeLoader
     {
-        private List<BK.Bk> parts = new List<BK.Bk>();
+        private List<CompoundGeometry.Part> parts = new List<CompoundGeometry.Part>();
 
         public CompoundShape()
         {
@@ -489,7 +489,7 @@ namespace AdLoading
                 Vector3d offset = ShapeConvert.ToVector3d(position);
                 Quaternion4 orientation = ShapeConvert.ToQuaternion4(rotation);
 
-                BK.Bk entry = new BK.Bk(part.Geometry, orientation, offset);
+                CompoundGeometry.Part entry = new CompoundGeometry.Part(part.Geometry, orientation, offset);
 
                 parts.Add(entry);
             }
@@ -500,7 +500,7 @@ namespace AdLoading
             if (shape is ShapeBase)
             {
                 ShapeBase part = shape as ShapeBase;
-                foreach (BK.Bk entry in parts.Where(candidate => candidate.A() == part.Geometry).ToList())
+                foreach (CompoundGeometry.Part entry in parts.Where(candidate => candidate.GetGeometry() == part.Geometry).ToList())
                 {
                     parts.Remove(entry);
                 }
@@ -511,7 +511,7 @@ namespace AdLoading
         {
             if (parts.Count > 0)
             {
-                Geometry = new BK(parts);
+                Geometry = new CompoundGeometry(parts);
             }
         }
     }

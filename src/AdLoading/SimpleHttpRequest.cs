@@ -62,7 +62,7 @@ namespace AdLoading
 
             if (socket != null)
             {
-                GameLog.a("request already started", null);
+                GameLog.LogWarning("request already started", null);
                 return;
             }
 
@@ -181,7 +181,7 @@ namespace AdLoading
                 if (received != null)
                     LogRaw(received);
 
-                GameLog.B(LogCat.NETWORK, "MagicWww request failed, error = " + errorMessage);
+                GameLog.Log(LogCat.NETWORK, "MagicWww request failed, error = " + errorMessage);
             }
         }
 
@@ -309,7 +309,7 @@ namespace AdLoading
             if (j < 0)
                 return false;
 
-            statusCode = GameLog.A(statusLine.Substring(i + 1, j - i - 1), -1, 10);
+            statusCode = GameLog.ParseInt(statusLine.Substring(i + 1, j - i - 1), -1, 10);
             if (statusCode < 0)
                 return false;
 
@@ -353,7 +353,7 @@ namespace AdLoading
                 return;
             }
 
-            var pos = GameLog.A(contentLength, -1, 10);
+            var pos = GameLog.ParseInt(contentLength, -1, 10);
             if (pos < 0)
             {
                 Fail("invalid Content-Length");
@@ -385,7 +385,7 @@ namespace AdLoading
 
                 var str = AsciiString(received, chunkOffset, i - chunkOffset);
 
-                var len = GameLog.A(str, -1, 16);
+                var len = GameLog.ParseInt(str, -1, 16);
                 if (len == 0)
                     break;
                 if (len < 0)

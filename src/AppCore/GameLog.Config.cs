@@ -4,15 +4,15 @@ namespace AppCore
 	public static partial class GameLog
 	{
 		// the project's application section (GUI and build switches)
-		public static XmlProjectSectionApplication H()
+		public static XmlProjectSectionApplication GetApplicationSection()
 		{
 			return ConfigProject.Get<XmlProjectSectionApplication>();
 		}
 
 		// the runtime settings of the project: update manager, servers, runtime flags
-		public static XmlApplicationSettings h()
+		public static XmlApplicationSettings GetApplicationSettings()
 		{
-			return H().Settings;
+			return GetApplicationSection().Settings;
 		}
 	}
 }

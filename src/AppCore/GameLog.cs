@@ -36,26 +36,19 @@ namespace AppCore
 		public static void Log(string message, UnityEngine.Object context = null) { Write("INFO", LogCat.DEFAULT, message, null); }
 		public static void Log(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat, message, null); }
 		public static void A(LogCat cat, string message) { Write("INFO", cat, message, null); }
-		public static void A(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Write("INFO", cat, message, ex); }
-		public static void B(string message, UnityEngine.Object context = null) { Write("INFO", LogCat.DEFAULT, message, null); }
-		public static void B(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat, message, null); }
+		public static void Log(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Write("INFO", cat, message, ex); }
 		public static void Info(LogCat cat, string message) { Write("INFO", cat, message, null); }
-		public static void Debug(LogCat cat, string message, UnityEngine.Object context) { Write("INFO", cat, message, null); }
-		public static void Trace(LogCat cat, string message) { Write("INFO", cat, message, null); }
-		public static void F(string message) { Write("INFO", LogCat.DEFAULT, message, null); }
 		public static void Print(string message) { Write("INFO", LogCat.DEFAULT, message, null); }
 		public static void LogApp(string message) { Write("INFO", LogCat.BUILD, message, null); }
 		public static void LogApp(LogCat cat, string message) { Write("INFO", cat, message, null); }
 
-		public static void a(string message, UnityEngine.Object context = null) { Write("WARNING", LogCat.DEFAULT, message, null); }
-		public static void a(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat, message, null); }
+		public static void LogWarning(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat, message, null); }
 		public static void Warning(string message) { Write("WARNING", LogCat.DEFAULT, message, null); }
 		public static void LogWarning(string message, UnityEngine.Object context = null) { Write("WARNING", LogCat.DEFAULT, message, null); }
 		public static void LogWarning(LogCat cat, string message) { Write("WARNING", cat, message, null); }
 
-		public static void A(string message) { Write("ERROR", LogCat.DEFAULT, message, null); }
-		public static void b(string message, UnityEngine.Object context = null) { Write("ERROR", LogCat.DEFAULT, message, null); }
-		public static void b(LogCat cat, string message, UnityEngine.Object context = null) { Write("ERROR", cat, message, null); }
+		public static void Error(string message) { Write("ERROR", LogCat.DEFAULT, message, null); }
+		public static void LogError(LogCat cat, string message, UnityEngine.Object context = null) { Write("ERROR", cat, message, null); }
 		public static void Error(string message, UnityEngine.Object context = null) { Write("ERROR", LogCat.DEFAULT, message, null); }
 		public static void LogError(string message, UnityEngine.Object context = null) { Write("ERROR", LogCat.DEFAULT, message, null); }
 		public static void LogError(LogCat cat, string message) { Write("ERROR", cat, message, null); }
@@ -75,9 +68,8 @@ namespace AppCore
 		public static float g() { return UnityEngine.Time.realtimeSinceStartup; }
 		public static double Time() { return g(); }
 		public static float GetTime() { return g(); }
-		public static float A() { return g(); }
 
-		public static MagicPlatform G()
+		public static MagicPlatform GetPlatform()
 		{
 			switch (Application.platform) {
 				case RuntimePlatform.Android:
@@ -89,7 +81,6 @@ namespace AppCore
 			}
 			return MagicPlatform.DESKTOP;
 		}
-		public static MagicPlatform GetPlatform() { return G(); }
 
 		public static MagicBuildTarget b()
 		{
@@ -112,7 +103,7 @@ namespace AppCore
 		public static MagicBuildTarget GetAppTargetForPlataform() { return b(); }
 
 		// launch argument "-name value" or "name=value"; null when not given
-		public static string c(string name)
+		public static string GetLaunchArgument(string name)
 		{
 			string[] args = Environment.GetCommandLineArgs();
 			for (int i = 1; i < args.Length; i++) {
@@ -128,19 +119,19 @@ namespace AppCore
 		}
 
 		// batch mode: the replay validator runs without a player
-		public static bool e() { return Environment.GetCommandLineArgs().Contains("-batchmode"); }
+		public static bool IsBatchMode() { return Environment.GetCommandLineArgs().Contains("-batchmode"); }
 
-		public static string C() { return Application.persistentDataPath; }
-		public static string E() { return SystemInfo.deviceUniqueIdentifier; }
+		public static string GetPersistentDataPath() { return Application.persistentDataPath; }
+		public static string GetDeviceId() { return SystemInfo.deviceUniqueIdentifier; }
 
 		public static string[] GetFilesPath(string path)
 		{
 			return Directory.Exists(path) ? Directory.GetFiles(path, "*", SearchOption.AllDirectories) : new string[0];
 		}
 
-		public static void A(string path, byte[] data) { File.WriteAllBytes(path, data); }
+		public static void WriteFile(string path, byte[] data) { File.WriteAllBytes(path, data); }
 
-		public static int A(string text, int length, int radix)
+		public static int ParseInt(string text, int length, int radix)
 		{
 			if (length >= 0) {
 				text = text.Substring(0, length);
@@ -160,16 +151,13 @@ namespace AppCore
 
 		public static bool A(DebugFlags flag) { return (int)flag < RuntimeFlags.Length && RuntimeFlags[(int)flag]; }
 		public static bool IsFlagSet(DebugFlags flag) { return A(flag); }
-		public static bool IsEnabled(DebugFlags flag) { return A(flag); }
-		public static bool IsTrackerEnabled(DebugFlags flag) { return A(flag); }
-		public static bool HasDebugConsole(DebugFlags flag) { return A(flag); }
 		public static bool IsDebug() { return UnityEngine.Debug.isDebugBuild; }
 
 		// a connection was missing where one was expected
-		public static void i() { Write("WARNING", LogCat.NETWORK, "no connection", null); }
+		public static void WarnNoConnection() { Write("WARNING", LogCat.NETWORK, "no connection", null); }
 
 		// the scene node's audio listener switched on or off (scenes are not loaded: null when the node is missing)
-		public static AudioListener A(string nodeName, bool enable)
+		public static AudioListener SetAudioListenerEnabled(string nodeName, bool enable)
 		{
 			GameObject node = GameObject.Find(nodeName);
 			if (node == null) {
@@ -185,7 +173,5 @@ namespace AppCore
 		public static bool IsSkipRequested() { return UnityEngine.Input.GetKeyDown(KeyCode.F10); }
 
 		public static void Quit() { Application.Quit(); }
-		public static void QuitImmediate() { Application.Quit(); }
-		public static void K() { Application.Quit(); }
 	}
 }

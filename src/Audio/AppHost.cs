@@ -14,7 +14,7 @@ namespace Audio
 		{
 			public string Get(string name)
 			{
-				return GameLog.c(name) ?? string.Empty;
+				return GameLog.GetLaunchArgument(name) ?? string.Empty;
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace Audio
 		// a new version was installed: the game must be started again
 		public static void QuitForRestart()
 		{
-			GameLog.B(LogCat.STATE, "restart required");
+			GameLog.Log(LogCat.STATE, "restart required");
 			GameLog.Quit();
 		}
 
@@ -68,7 +68,7 @@ namespace Audio
 			GetNode().AddChild(this);
 			if (PD.Get("walk").Length > 0) {
 				StartMenuWalk();
-			} else if (GameLog.e()) {
+			} else if (GameLog.IsBatchMode()) {
 				App.Menu.RaceState validator = GetState<App.Menu.RaceState>();
 				validator.TrackLabel = PD.Get("user");
 				validator.TrackDisplayName = PD.Get("password");

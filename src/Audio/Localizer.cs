@@ -84,7 +84,7 @@ namespace Audio
 		{
 			TextAsset asset = Resources.Load("Localization/" + language) as TextAsset;
 			if (asset == null) {
-				GameLog.a("Localizer: no texts for language " + language);
+				GameLog.LogWarning("Localizer: no texts for language " + language);
 				return;
 			}
 			XmlDocument document = new XmlDocument();

@@ -3,18 +3,18 @@ using b;
 namespace B
 {
 	// Box geometry of the given size, centred on the body's origin.
-	public class BJ : Bn
+	public class BoxGeometry : ShapeGeometry
 	{
 		private readonly Vector3d half;
 
-		public BJ(Vector3d size)
+		public BoxGeometry(Vector3d size)
 		{
 			half = size * 0.5f;
 		}
 
-		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		public override bool SegmentIntersect(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
-			base.A(origin, direction, margin, out fraction, out normal);
+			base.SegmentIntersect(origin, direction, margin, out fraction, out normal);
 			float[] o = { origin.X, origin.Y, origin.Z }, d = { direction.X, direction.Y, direction.Z }, h = { half.X, half.Y, half.Z };
 			float enter = 0f, exit = 1f;
 			int axis = -1;

@@ -4,25 +4,25 @@ using b;
 namespace B
 {
 	// Compound geometry: parts, each placed and turned in the body's frame.
-	public class BK : Bn
+	public class CompoundGeometry : ShapeGeometry
 	{
-		private readonly List<Bk> parts;
+		private readonly List<Part> parts;
 
-		public BK(List<Bk> parts)
+		public CompoundGeometry(List<Part> parts)
 		{
-			this.parts = new List<Bk>(parts);
+			this.parts = new List<Part>(parts);
 		}
 
-		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		public override bool SegmentIntersect(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
-			bool found = base.A(origin, direction, margin, out fraction, out normal);
+			bool found = base.SegmentIntersect(origin, direction, margin, out fraction, out normal);
 			fraction = float.MaxValue;
-			foreach (Bk part in parts)
+			foreach (Part part in parts)
 			{
 				Quaternion4 inverse = part.Orientation.Conjugate();
 				float f;
 				Vector3d n;
-				if (part.A().A(inverse.Rotate(origin - part.Position), inverse.Rotate(direction), margin, out f, out n) && f < fraction)
+				if (part.GetGeometry().SegmentIntersect(inverse.Rotate(origin - part.Position), inverse.Rotate(direction), margin, out f, out n) && f < fraction)
 				{
 					fraction = f;
 					normal = part.Orientation.Rotate(n);
@@ -33,20 +33,20 @@ namespace B
 		}
 
 		// one part of a compound
-		public class Bk
+		public class Part
 		{
-			private readonly Bn geometry;
+			private readonly ShapeGeometry geometry;
 			internal readonly Quaternion4 Orientation;
 			internal readonly Vector3d Position;
 
-			public Bk(Bn geometry, Quaternion4 orientation, Vector3d position)
+			public Part(ShapeGeometry geometry, Quaternion4 orientation, Vector3d position)
 			{
 				this.geometry = geometry;
 				Orientation = orientation;
 				Position = position;
 			}
 
-			public Bn A()
+			public ShapeGeometry GetGeometry()
 			{
 				return geometry;
 			}

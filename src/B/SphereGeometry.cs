@@ -4,18 +4,18 @@ using b;
 namespace B
 {
 	// Sphere geometry around the body's origin.
-	public class BO : Bn
+	public class SphereGeometry : ShapeGeometry
 	{
 		private readonly float radius;
 
-		public BO(float radius)
+		public SphereGeometry(float radius)
 		{
 			this.radius = radius;
 		}
 
-		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		public override bool SegmentIntersect(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
-			base.A(origin, direction, margin, out fraction, out normal);
+			base.SegmentIntersect(origin, direction, margin, out fraction, out normal);
 			float a = Vector3d.Dot(direction, direction);
 			float b = Vector3d.Dot(origin, direction);
 			float c = Vector3d.Dot(origin, origin) - radius * radius;

@@ -41,7 +41,7 @@ namespace Client
             }
             else
             {
-                AppCore.GameLog.b(LogCat.DEFAULT, "StateAchievementPopup: XmlAppTriggeredAchievement with Id " + num + " not found");
+                AppCore.GameLog.LogError(LogCat.DEFAULT, "StateAchievementPopup: XmlAppTriggeredAchievement with Id " + num + " not found");
                 if (ShowNext())
                 {
                     return true;

@@ -33,7 +33,7 @@ namespace Client
         {
             base.OnEnable2();
             historyRequested = false;
-            if (!AppCore.GameLog.h().GsEnableUpdateManager)
+            if (!AppCore.GameLog.GetApplicationSettings().GsEnableUpdateManager)
             {
                 UpdateFinished = true;
                 j();
@@ -91,7 +91,7 @@ namespace Client
         {
             if (setOnlineModeResult == UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED)
             {
-                switch (AppCore.GameLog.G())
+                switch (AppCore.GameLog.GetPlatform())
                 {
                     // user needs to update his bundle
 
@@ -100,16 +100,16 @@ namespace Client
                         string url = Audio.Localizer.B(text);
                         url = url.Replace("%bundleId%", GetState<global::b.AppConfigLoader>().Package.ProductIdentifier);
                         url = url.Replace("%platform%", global::System.Enum.GetName(typeof (MagicBuildTarget), AppCore.GameLog.b()));
-                        AppCore.GameLog.B(LogCat.WEB, "opening url " + text + " = " + url);
+                        AppCore.GameLog.Log(LogCat.WEB, "opening url " + text + " = " + url);
                         global::UnityEngine.Application.OpenURL(url);
                         break;
 
                     case MagicPlatform.WEBPLAYER:
-                        AppCore.GameLog.a("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
+                        AppCore.GameLog.LogWarning("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
                         break;
 
                     default:
-                        AppCore.GameLog.a("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
+                        AppCore.GameLog.LogWarning("StateCheckVersion: MAINBUNDLEUPDATE_REQUIRED handling missing!");
                         break;
                 }
                 UpdateFinished = false;
@@ -168,17 +168,17 @@ namespace Client
                         break;
                     case UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED:
                         RequestUpdate(() => HandleUpdateResult(result));
-                        string text = ((AppCore.GameLog.G() != MagicPlatform.MOBILE)
-                            ? AppCore.GameLog.G().ToString()
+                        string text = ((AppCore.GameLog.GetPlatform() != MagicPlatform.MOBILE)
+                            ? AppCore.GameLog.GetPlatform().ToString()
                             : AppCore.GameLog.b().ToString());
                         Text.A(Audio.Localizer.B("StateCheckVersion." + result + "." + text));
                         break;
                     case UpdateManager.SetOnlineModeResult.RESTART_REQUIRED:
                         RequestUpdate(() => HandleUpdateResult(result));
-                        Text.A(Audio.Localizer.B("StateCheckVersion." + result + "." + (AppCore.GameLog.G())));
+                        Text.A(Audio.Localizer.B("StateCheckVersion." + result + "." + (AppCore.GameLog.GetPlatform())));
                         break;
                     default:
-                        AppCore.GameLog.A("StateCheckVersion: UpdateManager.SetOnlineMode error");
+                        AppCore.GameLog.Error("StateCheckVersion: UpdateManager.SetOnlineMode error");
                         break;
                 }
                 updateManager = null;

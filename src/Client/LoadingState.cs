@@ -125,7 +125,7 @@ namespace Client
 				}
 				break;
 			default:
-				GameLog.QuitImmediate ();
+				GameLog.Quit ();
 				break;
 			}
 

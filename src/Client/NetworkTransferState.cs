@@ -146,7 +146,7 @@ namespace Client
         // Switch back to login saved execution stack:
         if (savedCommands != null && savedCommands.GetCommandCount() > 0)
         {
-          GameLog.B(LogCat.NETWORK, "StateNetworkTransfer: relogin successfull", null);
+          GameLog.Log(LogCat.NETWORK, "StateNetworkTransfer: relogin successfull", null);
 
           Commands = savedCommands;
 
@@ -248,7 +248,7 @@ namespace Client
     public void AddCommand(NetworkCommand c)
     {
       if (IsOpen())
-        GameLog.A("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
+        GameLog.Error("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
 
       Enqueue(c);
     }
@@ -261,12 +261,12 @@ namespace Client
     public void AddRegisterCommand(RegisterData n)
     {
       if (IsOpen())
-        GameLog.A("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
+        GameLog.Error("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
 
       if (Commands.GetCommandCount() > 0)
       {
         if (!resetOnAdd)
-          GameLog.a("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
+          GameLog.LogWarning("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
 
         Commands = new CommandQueue();
         savedCommands = null;
@@ -280,7 +280,7 @@ namespace Client
     public void AddOfflineCommand(NetworkCommand c)
     {
       if (IsOpen())
-        GameLog.A("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
+        GameLog.Error("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
 
       connectAction = defaultAction;
       Enqueue(c);
@@ -333,8 +333,8 @@ namespace Client
       Request.Nickname = username;
       Request.Password = password;
       Request.ClientVersion = n.GetClientVersion();
-      Request.ClientDeviceId = GameLog.E();
-      Request.ClientDevice = DeviceInfo.C();
+      Request.ClientDeviceId = GameLog.GetDeviceId();
+      Request.ClientDevice = DeviceInfo.GetDeviceName();
       Request.ClientName = n.Edition.Id;
       Request.ClientLanguage = u.Language;
       Request.ClientPlatform = string.Empty;
@@ -375,14 +375,14 @@ namespace Client
     private void PrepareLogin(string username, string password, bool keepExecuteStack)
     {
       if (!keepExecuteStack && IsOpen())
-        GameLog.A("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
+        GameLog.Error("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
 
       if (Commands.GetCommandCount() > 0)
       {
         if (!resetOnAdd)
         {
           resetOnAdd = false;
-          GameLog.a("StateNetworkTransfer.AddCommandLogin: pending client commands detected -> clearing", null);
+          GameLog.LogWarning("StateNetworkTransfer.AddCommandLogin: pending client commands detected -> clearing", null);
         }
 
 
@@ -471,7 +471,7 @@ namespace Client
           XmlProfile profile = GetState<ProfileManager>().GetConfig();
           if (!profile.IsDefaultProfile)
           {
-            GameLog.B(LogCat.NETWORK, "StateNetworkTransfer: relogin necessary", null);
+            GameLog.Log(LogCat.NETWORK, "StateNetworkTransfer: relogin necessary", null);
             savedCommands = Commands;
 
             Commands = new CommandQueue();

@@ -70,10 +70,10 @@ namespace Client
       content = owner.GetControlById<Canvas>("CanvasSwipeContent");
 
       if (Viewport == null)
-        GameLog.a("SwipeAnimator: CanvasViewport not found.", null);
+        GameLog.LogWarning("SwipeAnimator: CanvasViewport not found.", null);
 
       if (content == null)
-        GameLog.a("SwipeAnimator: CanvasSwipeContent not found.", null);
+        GameLog.LogWarning("SwipeAnimator: CanvasSwipeContent not found.", null);
 
       selectedDotImage = owner.GetControlById<Image>("ImageDotSelected");
       if (selectedDotImage != null)

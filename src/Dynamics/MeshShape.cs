@@ -32,7 +32,7 @@ namespace Dynamics
                     points.Add(converted);
                 }
 
-                Geometry = new Bl(points);
+                Geometry = new PointCloudGeometry(points);
                 return true;
             }
             return false;
@@ -91,7 +91,7 @@ namespace Dynamics
 
         public new void GetSupportPoint(float radius)
         {
-            B.BO sphere = new B.BO(radius);
+            B.SphereGeometry sphere = new B.SphereGeometry(radius);
             Geometry = sphere;
         }
     }
@@ -130,7 +130,7 @@ namespace Dynamics
                 }
                 vertices = newVertices;
 
-                AppCore.GameLog.B(LogCat.PHYSICS, "convert vertices(" + mesh.vertices.Length + ")", null);
+                AppCore.GameLog.Log(LogCat.PHYSICS, "convert vertices(" + mesh.vertices.Length + ")", null);
 
                 int k = 0;
                 foreach (Vector3 vertex in mesh.vertices)
@@ -146,7 +146,7 @@ namespace Dynamics
                     vertices[vertexOffset + k] = converted;
                     k++;
                 }
-                AppCore.GameLog.B(LogCat.PHYSICS, "convert triangles(" + mesh.triangles.Length + ")", null);
+                AppCore.GameLog.Log(LogCat.PHYSICS, "convert triangles(" + mesh.triangles.Length + ")", null);
                 {
                     // read out triangles as well
                     int[] indices = mesh.triangles;
@@ -180,16 +180,16 @@ namespace Dynamics
             {
                 // use normal octree shape (which is more exact but does not scale to
                 // big meshes)
-                AppCore.GameLog.B(LogCat.PHYSICS, "Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.", null);
+                AppCore.GameLog.Log(LogCat.PHYSICS, "Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.", null);
 
                 List<Vector3d> vertexList = new List<Vector3d>(vertices);
                 List<Octree.TriangleIndex> triangleList = new List<Octree.TriangleIndex>(triangles);
                 Octree octree = new Octree(vertexList, triangleList);
-                Geometry = new BP(octree);
+                Geometry = new MeshGeometry(octree);
             }
             else
             {
-                AppCore.GameLog.B("vertices: " + vertices.Length + " " + "triangles: " + triangles.Length, null);
+                AppCore.GameLog.Log("vertices: " + vertices.Length + " " + "triangles: " + triangles.Length, null);
                 GridIndex grid = new GridIndex(vertices, triangles, GridBoxSize);
                 Geometry = new GridCell(grid);
             }

@@ -121,15 +121,15 @@ namespace Dynamics
 			float k = MathUtil.Sqrt(k2);
 			if (GetVehicle().LogForceModel)
 			{
-				GameLog.B(string.Format("muY={0:X}", BitConverter.DoubleToInt64Bits((double)muY)), null);
-				GameLog.B(string.Format("muX={0:X}", BitConverter.DoubleToInt64Bits((double)muX)), null);
-				GameLog.B(string.Format("planeReaction={0:X}", BitConverter.DoubleToInt64Bits((double)planeReaction)), null);
-				GameLog.B(string.Format("TanSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
-				GameLog.B(string.Format("SlipVelocity={0:X}", BitConverter.DoubleToInt64Bits((double)SlipVelocity)), null);
-				GameLog.B(string.Format("normSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)normSlipAngle)), null);
-				GameLog.B(string.Format("normSlipRatio={0:X}", BitConverter.DoubleToInt64Bits((double)normSlipRatio)), null);
-				GameLog.B(string.Format("k2={0:X}", BitConverter.DoubleToInt64Bits((double)k2)), null);
-				GameLog.B(string.Format("k={0:X}", BitConverter.DoubleToInt64Bits((double)k)), null);
+				GameLog.Log(string.Format("muY={0:X}", BitConverter.DoubleToInt64Bits((double)muY)), null);
+				GameLog.Log(string.Format("muX={0:X}", BitConverter.DoubleToInt64Bits((double)muX)), null);
+				GameLog.Log(string.Format("planeReaction={0:X}", BitConverter.DoubleToInt64Bits((double)planeReaction)), null);
+				GameLog.Log(string.Format("TanSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
+				GameLog.Log(string.Format("SlipVelocity={0:X}", BitConverter.DoubleToInt64Bits((double)SlipVelocity)), null);
+				GameLog.Log(string.Format("normSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)normSlipAngle)), null);
+				GameLog.Log(string.Format("normSlipRatio={0:X}", BitConverter.DoubleToInt64Bits((double)normSlipRatio)), null);
+				GameLog.Log(string.Format("k2={0:X}", BitConverter.DoubleToInt64Bits((double)k2)), null);
+				GameLog.Log(string.Format("k={0:X}", BitConverter.DoubleToInt64Bits((double)k)), null);
 			}
 			if (k < 0.0001f)
 			{
@@ -137,9 +137,9 @@ namespace Dynamics
 				latForce = latStiff * TanSlipAngle;
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B("longStiff=" + longStiff + " SlipVelocity=" + SlipVelocity, null);
-					GameLog.B(string.Format("TanSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
-					GameLog.B(string.Format("latForce1={0:X}", BitConverter.DoubleToInt64Bits((double)latForce)), null);
+					GameLog.Log("longStiff=" + longStiff + " SlipVelocity=" + SlipVelocity, null);
+					GameLog.Log(string.Format("TanSlipAngle={0:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
+					GameLog.Log(string.Format("latForce1={0:X}", BitConverter.DoubleToInt64Bits((double)latForce)), null);
 				}
 			}
 			else
@@ -147,7 +147,7 @@ namespace Dynamics
 				float curveValue = curve.Evaluate(k, curveShape, curvePeak);
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B(string.Format("R={0:X} SlipCurveMulti={1:X}", BitConverter.DoubleToInt64Bits((double)curveValue), BitConverter.DoubleToInt64Bits((double)SlipCurveMultiplier)), null);
+					GameLog.Log(string.Format("R={0:X} SlipCurveMulti={1:X}", BitConverter.DoubleToInt64Bits((double)curveValue), BitConverter.DoubleToInt64Bits((double)SlipCurveMultiplier)), null);
 				}
 				curveValue *= SlipCurveMultiplier;
 				float quarterK2 = k2 / 4f;
@@ -160,7 +160,7 @@ namespace Dynamics
 				longForce = normFx * muX * planeReaction;
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B(string.Format("normFx={0:X} muX={1:X}", BitConverter.DoubleToInt64Bits((double)normFx), BitConverter.DoubleToInt64Bits((double)muX)), null);
+					GameLog.Log(string.Format("normFx={0:X} muX={1:X}", BitConverter.DoubleToInt64Bits((double)normFx), BitConverter.DoubleToInt64Bits((double)muX)), null);
 				}
 			}
 			float forceLen2 = latForce * latForce + longForce * longForce;
@@ -169,12 +169,12 @@ namespace Dynamics
 			maxForce2 *= MaxForceMultiplier;
 			if (GetVehicle().LogForceModel)
 			{
-				GameLog.B("longForce=" + longForce + " k=" + k, null);
-				GameLog.B(string.Format("longForce={0:X}", BitConverter.DoubleToInt64Bits((double)longForce)), null);
-				GameLog.B(string.Format("forceLen2={0:X}", BitConverter.DoubleToInt64Bits((double)forceLen2)), null);
-				GameLog.B(string.Format("maxForce={0:X}", BitConverter.DoubleToInt64Bits((double)maxForce)), null);
-				GameLog.B(string.Format("MaxForceMulti={0:X}", BitConverter.DoubleToInt64Bits((double)MaxForceMultiplier)), null);
-				GameLog.B(string.Format("maxForce2={0:X}", BitConverter.DoubleToInt64Bits((double)maxForce2)), null);
+				GameLog.Log("longForce=" + longForce + " k=" + k, null);
+				GameLog.Log(string.Format("longForce={0:X}", BitConverter.DoubleToInt64Bits((double)longForce)), null);
+				GameLog.Log(string.Format("forceLen2={0:X}", BitConverter.DoubleToInt64Bits((double)forceLen2)), null);
+				GameLog.Log(string.Format("maxForce={0:X}", BitConverter.DoubleToInt64Bits((double)maxForce)), null);
+				GameLog.Log(string.Format("MaxForceMulti={0:X}", BitConverter.DoubleToInt64Bits((double)MaxForceMultiplier)), null);
+				GameLog.Log(string.Format("maxForce2={0:X}", BitConverter.DoubleToInt64Bits((double)maxForce2)), null);
 			}
 			IsSliding = false;
 			SlideAmount = 0f;
@@ -202,7 +202,7 @@ namespace Dynamics
 			if (GetVehicle().LogForces)
 			{
 				string text = "x=" + BitConverter.DoubleToInt64Bits((double)force.X).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits((double)force.Z).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits((double)force.Y).ToString("X");
-				GameLog.B("forceOut=" + text, null);
+				GameLog.Log("forceOut=" + text, null);
 			}
 			position = Contact.position;
 			return true;
@@ -222,16 +222,16 @@ namespace Dynamics
 			Vector3F longitudinal = patchLongitudinal;
 			if (GetVehicle().LogForces)
 			{
-				GameLog.B(string.Format("mVelWorld X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)velocityWorld.X), BitConverter.DoubleToInt64Bits((double)velocityWorld.Y), BitConverter.DoubleToInt64Bits((double)velocityWorld.Z)), null);
+				GameLog.Log(string.Format("mVelWorld X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)velocityWorld.X), BitConverter.DoubleToInt64Bits((double)velocityWorld.Y), BitConverter.DoubleToInt64Bits((double)velocityWorld.Z)), null);
 			}
 			float lateralSpeed = Vector3F.Dot(lateral, velocityWorld);
 			float longitudinalSpeed = Vector3F.Dot(longitudinal, velocityWorld);
 			float speed2 = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
 			if (GetVehicle().LogForceModel)
 			{
-				GameLog.B(string.Format("lV={0,16:X}", BitConverter.DoubleToInt64Bits((double)lateralSpeed)), null);
-				GameLog.B(string.Format("lU={0,16:X}", BitConverter.DoubleToInt64Bits((double)longitudinalSpeed)), null);
-				GameLog.B(string.Format("lVt2={0,16:X}", BitConverter.DoubleToInt64Bits((double)speed2)), null);
+				GameLog.Log(string.Format("lV={0,16:X}", BitConverter.DoubleToInt64Bits((double)lateralSpeed)), null);
+				GameLog.Log(string.Format("lU={0,16:X}", BitConverter.DoubleToInt64Bits((double)longitudinalSpeed)), null);
+				GameLog.Log(string.Format("lVt2={0,16:X}", BitConverter.DoubleToInt64Bits((double)speed2)), null);
 			}
 			float relaxationLength = 0.091f;
 			float damping = 5E-06f;
@@ -243,8 +243,8 @@ namespace Dynamics
 				LateralSlipState = 0f;
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B(string.Format("SlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)SlipAngle)), null);
-					GameLog.B(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
+					GameLog.Log(string.Format("SlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)SlipAngle)), null);
+					GameLog.Log(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
 				}
 			}
 			else
@@ -263,9 +263,9 @@ namespace Dynamics
 				SlipAngle = MathUtil.Atan(TanSlipAngle);
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B(string.Format("lDelta={0:X}", BitConverter.DoubleToInt64Bits((double)delta)), null);
-					GameLog.B(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
-					GameLog.B(string.Format("SlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)SlipAngle)), null);
+					GameLog.Log(string.Format("lDelta={0:X}", BitConverter.DoubleToInt64Bits((double)delta)), null);
+					GameLog.Log(string.Format("TanSlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)TanSlipAngle)), null);
+					GameLog.Log(string.Format("SlipAngle={0,16:X}", BitConverter.DoubleToInt64Bits((double)SlipAngle)), null);
 				}
 			}
 		}
@@ -281,7 +281,7 @@ namespace Dynamics
 			Vector3F longitudinal = patchLongitudinal;
 			if (GetVehicle().LogForceModel)
 			{
-				GameLog.B("mVelWorld=" + velocityWorld + " mPatchLong=" + patchLongitudinal, null);
+				GameLog.Log("mVelWorld=" + velocityWorld + " mPatchLong=" + patchLongitudinal, null);
 			}
 			float patchSpeed = Vector3F.Dot(velocityWorld, longitudinal);
 			float wheelSpeed = WheelSpinRate * WheelRadius;
@@ -304,14 +304,14 @@ namespace Dynamics
 				SlipVelocity = 0f - slipRatio;
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B("SlipVelocity=" + SlipVelocity + " lLongWheelSpeed=" + wheelSpeed + "lLongPatchSpeed=" + patchSpeed, null);
+					GameLog.Log("SlipVelocity=" + SlipVelocity + " lLongWheelSpeed=" + wheelSpeed + "lLongPatchSpeed=" + patchSpeed, null);
 				}
 			}
 			else
 			{
 				if (GetVehicle().LogForceModel)
 				{
-					GameLog.B("LastLongVel=" + LastLongitudinalVelocity + " lLongPatchSpeed=" + patchSpeed + " DifferentialSlipVelocity=" + DifferentialSlipVelocity, null);
+					GameLog.Log("LastLongVel=" + LastLongitudinalVelocity + " lLongPatchSpeed=" + patchSpeed + " DifferentialSlipVelocity=" + DifferentialSlipVelocity, null);
 				}
 				if (MathUtil.OppositeSigns(LastLongitudinalVelocity, patchSpeed))
 				{

@@ -1,9 +1,9 @@
 namespace E
 {
 	// Surface material ids of the track collision.
-	public static class EB
+	public static class SurfaceMaterialIds
 	{
 		// obstacles (TrackPhysics' obstacleColl material)
-		public const int CH = 1;
+		public const int OBSTACLE = 1;
 	}
 }

@@ -7,7 +7,7 @@ namespace G
 	// The game's own automated walk through the menus: runs the script's steps in order, one try a frame through
 	// TimedAction.Run, logs each step, fails on an error log line the script does not excuse, and quits with the outcome
 	// once the last press has run or a step has timed out.
-	public class GB : MonoBehaviour
+	public class MenuWalk : MonoBehaviour
 	{
 		private BaseScreen screen;
 		private TimedAction[] steps;
@@ -16,13 +16,13 @@ namespace G
 		private int errors;
 		private string stop;
 
-		public static void A(BaseScreen screen, LicenseTestConfig config)
+		public static void Begin(BaseScreen screen, LicenseTestConfig config)
 		{
-			GB walk = new GameObject("MenuWalk").AddComponent<GB>();
+			MenuWalk walk = new GameObject("MenuWalk").AddComponent<MenuWalk>();
 			walk.screen = screen;
 			walk.steps = screen.BuildBindings(config);
 			GameLog.Written += walk.OnLogWritten;
-			GameLog.B("walk: started, " + walk.steps.Length + " steps");
+			GameLog.Log("walk: started, " + walk.steps.Length + " steps");
 		}
 
 		// an error the script does not excuse fails the walk; the walk goes on, so the log names every one
@@ -30,7 +30,7 @@ namespace G
 		{
 			if (level == "ERROR" && steps != null && !screen.IsIgnoredLogMessage(message)) {
 				errors++;
-				GameLog.B("walk: error in " + Step() + ": " + message);
+				GameLog.Log("walk: error in " + Step() + ": " + message);
 			}
 		}
 
@@ -52,15 +52,15 @@ namespace G
 					stop = Step();
 				} else if (done) {
 					index++;
-					GameLog.B("walk: done step " + index + "/" + steps.Length + " " + steps[index - 1]);
+					GameLog.Log("walk: done step " + index + "/" + steps.Length + " " + steps[index - 1]);
 				}
 			}
 			if (stop != null || (index == steps.Length && RootNode.PendingAction == null)) {
 				GameLog.Written -= OnLogWritten;
 				if (stop == null && errors == 0) {
-					GameLog.B("walk: succeeded, " + steps.Length + " steps");
+					GameLog.Log("walk: succeeded, " + steps.Length + " steps");
 				} else {
-					GameLog.B("walk: failed, " + errors + " errors, " + (stop == null ? "all " + steps.Length + " steps done" : "aborted at " + stop));
+					GameLog.Log("walk: failed, " + errors + " errors, " + (stop == null ? "all " + steps.Length + " steps done" : "aborted at " + stop));
 				}
 				steps = null;
 				GameLog.Quit();

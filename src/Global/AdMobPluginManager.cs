@@ -50,7 +50,7 @@ public class AdMobPluginManager : PluginManager
 		}
 		else
 		{
-			GameLog.B("empty callback");
+			GameLog.Log("empty callback");
 		}
 	}
 
@@ -99,7 +99,7 @@ public class AdMobPluginManager : PluginManager
 			alignment = "center";
 			break;
 		default:
-			GameLog.a("AdMobPluginManager.SetPosition: Error: alignmentH is wrong: " + horizontal);
+			GameLog.LogWarning("AdMobPluginManager.SetPosition: Error: alignmentH is wrong: " + horizontal);
 			break;
 		}
 		CallIfInitialized("SetPosition", top, alignment);

@@ -18,7 +18,7 @@ public class AdSlotRegistry : State
 		{
 			Races++;
 			string stats = string.Format("track {0} weather {1} {2} {3} time {4} ms distance {5} finished {6} top speed {7} checkpoint {8}/{9}", trackId, weather, gameMode, raceType, time, distance, finished, topSpeed, checkpoint, checkpointCount);
-			GameLog.B(LogCat.STATE, "race " + Races + ": " + stats);
+			GameLog.Log(LogCat.STATE, "race " + Races + ": " + stats);
 			State.GetState<UserConfigState>().GetConfig().ProfileStats.Add(stats);
 		}
 	}
@@ -43,7 +43,7 @@ public class AdSlotRegistry : State
 	// fills the ad slots of the screens open
 	public void Refresh()
 	{
-		GameLog.B(LogCat.STATE, "ad slots: no ad bundle loaded, no banners");
+		GameLog.Log(LogCat.STATE, "ad slots: no ad bundle loaded, no banners");
 	}
 
 
@@ -63,7 +63,7 @@ public class AdSlotRegistry : State
 	// the edition statistics reached the server
 	public void OnStatsSent()
 	{
-		GameLog.B(LogCat.STATE, "edition statistics sent");
+		GameLog.Log(LogCat.STATE, "edition statistics sent");
 		GetState<UserConfigState>().GetConfig().ProfileStats.Clear();
 		GetState<UserConfigState>().Save();
 	}

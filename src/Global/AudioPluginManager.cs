@@ -19,7 +19,7 @@ public class AudioPluginManager : PluginManager
 		}
 		if (callbackParts.Length <= 0)
 		{
-			GameLog.B("empty callback");
+			GameLog.Log("empty callback");
 			return;
 		}
 		switch (callbackParts[0])

@@ -3,7 +3,7 @@ public class BundleCatalog : State
 {
 	private readonly string[] themes = { "Gui" };
 
-	public string[] b()
+	public string[] GetThemes()
 	{
 		return themes;
 	}

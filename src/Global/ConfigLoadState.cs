@@ -10,7 +10,7 @@ public class ConfigLoadState : State
 	{
 		base.OnEnable2();
 		ConfigApp.Load();
-		GameLog.RuntimeFlags = GameLog.h().GsRuntimeFlags ?? new bool[0];
+		GameLog.RuntimeFlags = GameLog.GetApplicationSettings().GsRuntimeFlags ?? new bool[0];
 		Loader.BundleHandler = Request;
 	}
 

@@ -74,7 +74,7 @@ public class ControlNode : AssetContext
 			if (bundles.Count > 0) {
 				string id = bundles.Dequeue();
 				if (BundleHandler != null && !BundleHandler(id)) {
-					AppCore.GameLog.a("could not load bundle " + id);
+					AppCore.GameLog.LogWarning("could not load bundle " + id);
 				}
 				return;
 			}

@@ -65,7 +65,7 @@ public class DressCustomizer : MonoBehaviour
 			}
 			else
 			{
-				GameLog.a("There is no ColorblendTexture with index " + ColorblendTexture, base.gameObject);
+				GameLog.LogWarning("There is no ColorblendTexture with index " + ColorblendTexture, base.gameObject);
 			}
 			if (string.IsNullOrEmpty(_defaultDetailID))
 			{
@@ -94,7 +94,7 @@ public class DressCustomizer : MonoBehaviour
 				}
 				else
 				{
-					GameLog.a("Texture not found: " + name, null);
+					GameLog.LogWarning("Texture not found: " + name, null);
 				}
 			}
 		}
@@ -118,7 +118,7 @@ public class DressCustomizer : MonoBehaviour
 		}
 		if (list.Count > 1)
 		{
-			GameLog.a("There is more than one MaterialSwitcher with a Customizer Material on this object!", base.gameObject);
+			GameLog.LogWarning("There is more than one MaterialSwitcher with a Customizer Material on this object!", base.gameObject);
 		}
 		else if (list.Count == 1)
 		{
@@ -151,7 +151,7 @@ public class DressCustomizer : MonoBehaviour
 		Texture2D shirtTexture = material.GetTexture("_ShirtTex") as Texture2D;
 		if (blendTexture == null || detailTexture == null || shirtTexture == null)
 		{
-			GameLog.a("Cannot Merge() textures, at least one is missing", base.gameObject);
+			GameLog.LogWarning("Cannot Merge() textures, at least one is missing", base.gameObject);
 			return null;
 		}
 		int width = blendTexture.width;

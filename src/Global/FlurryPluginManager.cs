@@ -9,7 +9,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 		State state = node as State;
 		if (state != null && state.GetLayout() != null)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnEnable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.OnEnable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
 			LogTimedEvent(node.GetType().Name);
 		}
 	}
@@ -19,7 +19,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 		State state = node as State;
 		if (state != null && state.GetLayout() != null)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnDisable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.OnDisable: State=" + node.GetType().Name + ", RootControl=" + state.GetLayout().GetAlias());
 			EndTimedEvent(node.GetType().Name);
 		}
 	}
@@ -37,7 +37,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 		sessionActive = false;
 		if (State.StateListener != null)
 		{
-			GameLog.a(LogCat.PLUGINS, "FlurryPluginManager: ControlNode.TrackingListener already set");
+			GameLog.LogWarning(LogCat.PLUGINS, "FlurryPluginManager: ControlNode.TrackingListener already set");
 		}
 		else
 		{
@@ -49,7 +49,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.EndTimedEvent(" + eventName + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.EndTimedEvent(" + eventName + ")");
 			Call("endTimedEvent", eventName);
 		}
 	}
@@ -58,7 +58,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.LogEvent(" + eventName + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.LogEvent(" + eventName + ")");
 			Call("logEvent", eventName);
 		}
 	}
@@ -67,7 +67,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.LogTimedEvent(" + eventName + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.LogTimedEvent(" + eventName + ")");
 			Call("logTimedEvent", eventName);
 		}
 	}
@@ -75,7 +75,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	public void HasResult()
 	{
 		sessionActive = false;
-		GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnEndSession()");
+		GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.OnEndSession()");
 		Call("onEndSession");
 	}
 
@@ -83,7 +83,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnError(" + errorId + ", " + message + ", " + errorClass + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.OnError(" + errorId + ", " + message + ", " + errorClass + ")");
 			Call("onError", errorId, message, errorClass);
 		}
 	}
@@ -92,7 +92,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.onPageView()");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.onPageView()");
 			Call("onPageView");
 		}
 	}
@@ -101,7 +101,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		ControlNode.GetNode().AddChild(this);
 		sessionActive = true;
-		GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.OnStartSession(" + apiKey + ")");
+		GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.OnStartSession(" + apiKey + ")");
 		Call("onStartSession", apiKey);
 	}
 
@@ -109,7 +109,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.SetAge(" + age + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.SetAge(" + age + ")");
 			Call("setAge", age.ToString());
 		}
 	}
@@ -118,7 +118,7 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.SetGender(" + gender + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.SetGender(" + gender + ")");
 			Call("setGender", gender);
 		}
 	}
@@ -127,14 +127,14 @@ public class FlurryPluginManager : PluginManager, IStateListener
 	{
 		if (sessionActive)
 		{
-			GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.SetUserId(" + userId + ")");
+			GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.SetUserId(" + userId + ")");
 			Call("setUserId", userId);
 		}
 	}
 
 	public void SetUseHttps(bool useHttps)
 	{
-		GameLog.B(LogCat.PLUGINS, "FlurryPluginManager.UseHttps(" + useHttps + ")");
+		GameLog.Log(LogCat.PLUGINS, "FlurryPluginManager.UseHttps(" + useHttps + ")");
 		Call("useHttps", (!useHttps) ? "0" : "1");
 	}
 }

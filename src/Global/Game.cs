@@ -20,7 +20,7 @@ public class Game : StartupController
 
 	public override void StartMenuWalk()
 	{
-		G.GB.A(new GameMenuBuilder(), new LicenseTestConfig());
+		G.MenuWalk.Begin(new GameMenuBuilder(), new LicenseTestConfig());
 	}
 
 	public override void OnEnable2()

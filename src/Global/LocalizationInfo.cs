@@ -24,13 +24,13 @@ public static class LocalizationInfo
 	};
 
 	// the language code of the system's culture
-	public static string A()
+	public static string GetSystemLanguage()
 	{
 		return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 	}
 
 	// the language codes of the device languages
-	public static Dictionary<SystemLanguage, string> a()
+	public static Dictionary<SystemLanguage, string> GetLanguageCodes()
 	{
 		return languageCodes;
 	}

@@ -12,7 +12,7 @@ public class MainLaunchState : State
 
 	public void SetRequest(ProfileRequest request)
 	{
-		GameLog.B(LogCat.STATE, "launch request " + (request == null ? "reset" : "set"));
+		GameLog.Log(LogCat.STATE, "launch request " + (request == null ? "reset" : "set"));
 		this.request = request;
 	}
 }

@@ -123,7 +123,7 @@ public class ModeGameMenu : ModeMenu
 
 	public override void SetHelpEnabled(bool enabled)
 	{
-		if (GameLog.G() != MagicPlatform.MOBILE)
+		if (GameLog.GetPlatform() != MagicPlatform.MOBILE)
 		{
 			base.SetHelpEnabled(enabled);
 		}
@@ -241,13 +241,13 @@ public class ModeGameMenu : ModeMenu
 		GameObject gameObject = GameObject.Find(text);
 		if (gameObject == null)
 		{
-			GameLog.a("Could not find skier model", null);
+			GameLog.LogWarning("Could not find skier model", null);
 			return;
 		}
 		this.SkierModelInstance = (UnityEngine.Object.Instantiate(gameObject) as GameObject);
 		if (this.SkierModelInstance == null)
 		{
-			GameLog.a("Could not instantiate skier '" + text + "'", null);
+			GameLog.LogWarning("Could not instantiate skier '" + text + "'", null);
 			return;
 		}
 		GameObject positionObject = GameObject.Find("SkierPosition");
@@ -304,8 +304,8 @@ public class ModeGameMenu : ModeMenu
 
 	private void ShowMenuScene()
 	{
-		GameLog.A("SkierScene", false);
-		GameLog.A("Menu", true);
+		GameLog.SetAudioListenerEnabled("SkierScene", false);
+		GameLog.SetAudioListenerEnabled("Menu", true);
 	}
 
 	private void SaveColorSetting(string key, Color color)

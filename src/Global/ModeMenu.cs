@@ -38,7 +38,7 @@ public class ModeMenu : State
             var profile = State.GetState<ProfileManager>().GetConfig();
             if (profile.IsDefaultProfile)
             {
-                GameLog.a("Trying to add competition ranks for the default profile");
+                GameLog.LogWarning("Trying to add competition ranks for the default profile");
             }
             else
             {
@@ -83,7 +83,7 @@ public class ModeMenu : State
     public override void OnEnable2 ()
     {
         base.OnEnable2 ();
-        if (GameLog.G()!=MagicPlatform.MOBILE)
+        if (GameLog.GetPlatform()!=MagicPlatform.MOBILE)
         {
             State.GetState<RegisterDetailsState> ();
         }

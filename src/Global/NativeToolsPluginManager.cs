@@ -15,7 +15,7 @@ public class NativeToolsPluginManager : PluginManager
     {
         base.Tick();
 
-        if (GameLog.HasDebugConsole(DebugFlags.Platform))
+        if (GameLog.IsFlagSet(DebugFlags.Platform))
         {
             GameLog.DebugConsoleUpdateFunction = LogResult;
         }

@@ -42,7 +42,7 @@ public abstract class PluginManager : State
         this.callbackParts = null;
         if (Application.isEditor || Application.platform != RuntimePlatform.Android)
         {
-            GameLog.Trace(LogCat.PLUGINS, this.PluginName + "." + functionName + "(" + string.Join(", ", args) + ")");
+            GameLog.Info(LogCat.PLUGINS, this.PluginName + "." + functionName + "(" + string.Join(", ", args) + ")");
             this.ForgeCall(functionName, out this.receivedMessage, args);
         }
         else
@@ -102,7 +102,7 @@ public abstract class PluginManager : State
             result += current + " ";
         }
 
-        GameLog.Trace(LogCat.PLUGINS, "return params: " + result);
+        GameLog.Info(LogCat.PLUGINS, "return params: " + result);
     }
 
     private void DoCall(string functionName, string[] args)

@@ -16,7 +16,7 @@ public class SplashScreenState : State
 		base.OnEvent(evt, ref handled);
 		if (evt is LoadCompleteEvent) {
 			XmlAppQuality quality = StartupController.DeviceQuality;
-			GameLog.B(LogCat.STATE, "started: edition " + GetState<EditionState>().Edition.Id + ", language " + GetState<UserConfigState>().GetConfig().Language + ", device quality " + (quality != null ? quality.Level.ToString() : "none"));
+			GameLog.Log(LogCat.STATE, "started: edition " + GetState<EditionState>().Edition.Id + ", language " + GetState<UserConfigState>().GetConfig().Language + ", device quality " + (quality != null ? quality.Level.ToString() : "none"));
 			j();
 			GetState<StartupController>().OpenModeMenu();
 		}

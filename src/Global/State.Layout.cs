@@ -32,7 +32,7 @@ public partial class State
 			field.SetValue(this, control);
 			SupportedPlatformsAttribute platforms = (SupportedPlatformsAttribute)Attribute.GetCustomAttribute(field, typeof(SupportedPlatformsAttribute));
 			if (control == null && (platforms == null || platforms.Platforms.Contains(platform))) {
-				GameLog.a(LogCat.GUI, GetType().Name + ": the layout has no " + field.FieldType.Name + " '" + field.Name + "'", null);
+				GameLog.LogWarning(LogCat.GUI, GetType().Name + ": the layout has no " + field.FieldType.Name + " '" + field.Name + "'", null);
 			}
 		}
 		layout.Layout();

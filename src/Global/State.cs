@@ -347,7 +347,7 @@ public partial class State : ControlNode
 	// puts a node of the named scene in place; the scenes are not here, so nothing is loaded
 	public void AddLooseNode(string name, bool additive)
 	{
-		GameLog.B(LogCat.STATE, GetType().Name + ": scene node '" + name + "' (no scenes are loaded)");
+		GameLog.Log(LogCat.STATE, GetType().Name + ": scene node '" + name + "' (no scenes are loaded)");
 		OnSceneNodeAdded(name);
 	}
 

@@ -106,7 +106,7 @@ public class XmlAppEdition
 		}
 		else
 		{
-			AppCore.GameLog.a("No tracks configured in Editions.xml", null);
+			AppCore.GameLog.LogWarning("No tracks configured in Editions.xml", null);
 		}
 		return TrackCache;
 	}

@@ -28,7 +28,7 @@ public class XmlDictionary : Dictionary<string, string>, System.Xml.Serializatio
 			string[] dictionaryParsed = dictionaryEncoded.Split (forbiddenChars);
 			int count = dictionaryParsed.Length;
 			if (count % 2 != 0) {
-                AppCore.GameLog.a ( GetType ().Name + ": inconsistent attribute count");
+                AppCore.GameLog.LogWarning ( GetType ().Name + ": inconsistent attribute count");
 				count--;
 			}
 			
@@ -47,7 +47,7 @@ public class XmlDictionary : Dictionary<string, string>, System.Xml.Serializatio
 	{
 	    foreach (var key in Keys.Where(key => forbiddenChars.Any((key + this[key]).Contains)))
 	    {
-	        AppCore.GameLog.B(string.Format("{0}: key-value pair isn't allowed to contain delimiter elements ({1}:{2})", GetType ().Name, key, this[key]));
+	        AppCore.GameLog.Log(string.Format("{0}: key-value pair isn't allowed to contain delimiter elements ({1}:{2})", GetType ().Name, key, this[key]));
 	    }
 	    string encoded = Keys.Aggregate (string.Empty, (g,h) => g+string.Format("{0}:{1},", h, this[h]));
 		writer.WriteAttributeString ("entries", encoded.Trim(','));
@@ -68,7 +68,7 @@ public class XmlDictionary : Dictionary<string, string>, System.Xml.Serializatio
 			}
 			return xml.ToString ();
 		} catch (Exception e) {
-			AppCore.GameLog.A ("XmlDictionary.ToString() failed", e.InnerException ?? e);
+			AppCore.GameLog.LogException ("XmlDictionary.ToString() failed", e.InnerException ?? e);
 		}
 		return string.Empty;	
 	}

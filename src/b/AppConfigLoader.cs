@@ -13,7 +13,7 @@ namespace b
 
 		public XmlAppPackage Package
 		{
-			get { return package ?? (package = ConfigApp.Get<XmlAppSectionPackages>().GetPackageTemplate(GameLog.b(), GameLog.H().BsSelectedPackage)); }
+			get { return package ?? (package = ConfigApp.Get<XmlAppSectionPackages>().GetPackageTemplate(GameLog.b(), GameLog.GetApplicationSection().BsSelectedPackage)); }
 		}
 
 		public string GameId
@@ -29,11 +29,11 @@ namespace b
 		// the game server: the launch parameter "-server URL", else the package's server of the project's server type
 		public string GetServerUrl()
 		{
-			string url = GameLog.c("server");
+			string url = GameLog.GetLaunchArgument("server");
 			if (!string.IsNullOrEmpty(url)) {
 				return url;
 			}
-			XmlAppServer server = Package.Servers.FirstOrDefault(s => s.Type == (ServerType)GameLog.h().GsServer) ?? Package.Servers.FirstOrDefault();
+			XmlAppServer server = Package.Servers.FirstOrDefault(s => s.Type == (ServerType)GameLog.GetApplicationSettings().GsServer) ?? Package.Servers.FirstOrDefault();
 			return server != null ? server.Url.Trim() : string.Empty;
 		}
 	}

@@ -5,7 +5,7 @@ namespace b
 {
 	// Triangle-mesh geometry looked up through a grid; the form the track collision is stored in.
 	[ProtoContract]
-	public class GridCell : Bn
+	public class GridCell : ShapeGeometry
 	{
 		[ProtoMember(1)]
 		private GridIndex grid;
@@ -19,7 +19,7 @@ namespace b
 			this.grid = grid;
 		}
 
-		public override bool A(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
+		public override bool SegmentIntersect(Vector3d origin, Vector3d direction, float margin, out float fraction, out Vector3d normal)
 		{
 			return grid.IntersectSegment(origin, direction, margin, out fraction, out normal);
 		}

@@ -6,28 +6,28 @@ namespace b
 	// The space the bodies move in: steps the movable ones and keeps the collision system's body list.
 	public class PhysicsSpace
 	{
-		private readonly BC collision;
+		private readonly CollisionSystem collision;
 		private readonly List<ShapeBody> bodies = new List<ShapeBody>();
 		private float angularDamping;
 		private float linearDamping;
 
-		public PhysicsSpace(BC collision)
+		public PhysicsSpace(CollisionSystem collision)
 		{
 			this.collision = collision;
 		}
 
-		public BC GetCollisionSystem() { return collision; }
+		public CollisionSystem GetCollisionSystem() { return collision; }
 
 		public void AddBody(ShapeBody body)
 		{
 			bodies.Add(body);
-			collision.a(body);
+			collision.AddBody(body);
 		}
 
 		public void RemoveBody(ShapeBody body)
 		{
 			bodies.Remove(body);
-			collision.A(body);
+			collision.RemoveBody(body);
 		}
 
 		public void SetDamping(float angular, float linear)

@@ -13,7 +13,7 @@ namespace b
 			LinearOnly
 		}
 
-		internal readonly Bn Geometry;
+		internal readonly ShapeGeometry Geometry;
 		internal bool Immovable;
 		internal bool Enabled = true;
 		internal bool Sleeping;
@@ -28,7 +28,7 @@ namespace b
 		internal Vector3d Inertia = new Vector3d(1f, 1f, 1f);
 		private readonly Material material = new Material();
 
-		public ShapeBody(Bn geometry)
+		public ShapeBody(ShapeGeometry geometry)
 		{
 			Geometry = geometry;
 		}

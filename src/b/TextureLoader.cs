@@ -60,7 +60,7 @@ namespace b
 		{
 			AssetBundle bundle = LoadFolderBundle(id);
 			if (bundle == null && logErrors) {
-				GameLog.a("TextureLoader: no bundle " + id);
+				GameLog.LogWarning("TextureLoader: no bundle " + id);
 			}
 			return bundle != null ? bundle.GetAllAssetNames() : null;
 		}

@@ -123,7 +123,7 @@ namespace Game.Tests
 			placed.transform.position = new Vector3(5f, 2f, 0f);
 			Mesh mesh = new Mesh { vertices = new[] { new Vector3(1f, 0f, 0f) } };
 			MeshShape shape = (MeshShape)new ShapeFactory().CreateMesh(mesh, placed.transform);
-			List<b.Vector3d> points = (List<b.Vector3d>)typeof(B.Bl).GetField("points", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shape.Geometry);
+			List<b.Vector3d> points = (List<b.Vector3d>)typeof(B.PointCloudGeometry).GetField("points", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shape.Geometry);
 			Assert.Equal(new Vector3F(6f, 2f, 0f), AdLoading.ShapeConvert.ToVector3(Assert.Single(points)));
 		}
 	}

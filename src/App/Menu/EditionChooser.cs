@@ -20,7 +20,7 @@ namespace App.Menu
 				return;
 			}
 
-			GameLog.b(LogCat.DEFAULT, "Edition Chooser not supported", null);
+			GameLog.LogError(LogCat.DEFAULT, "Edition Chooser not supported", null);
 		}
 	}
 }

@@ -113,10 +113,10 @@ namespace App.Menu
 		{
 			if (this.lastTime < 0f)
 			{
-				this.lastTime = GameLog.A();
+				this.lastTime = GameLog.GetTime();
 			}
-			this.DeltaTime = GameLog.A() - this.lastTime;
-			this.lastTime = GameLog.A();
+			this.DeltaTime = GameLog.GetTime() - this.lastTime;
+			this.lastTime = GameLog.GetTime();
 			if (this.RaceSession.IsPaused())
 			{
 				return false;

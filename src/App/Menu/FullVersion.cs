@@ -40,7 +40,7 @@ namespace App.Menu
 			string url = Localizer.B(key);
 			url = url.Replace("%bundleId%", State.GetState<AppConfigLoader>().Package.ProductIdentifier);
 			url = url.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-			GameLog.B(LogCat.WEB, "opening " + key + " " + url, null);
+			GameLog.Log(LogCat.WEB, "opening " + key + " " + url, null);
 			Application.OpenURL(url);
 		}
 

@@ -51,7 +51,7 @@ namespace App.Menu
 			this.ButtonVibration.Clicked = new Action<Button>(this.OnButtonClick);
 			this.ButtonMusic.Clicked = new Action<Button>(this.OnButtonClick);
 			this.ButtonSound.Clicked = new Action<Button>(this.OnButtonClick);
-			if (GameLog.IsTrackerEnabled(DebugFlags.ClearConfig))
+			if (GameLog.IsFlagSet(DebugFlags.ClearConfig))
 			{
 				this.ButtonClearConfig.Active = true;
 				this.ButtonClearConfig.Clicked = new Action<Button>(this.OnButtonClearConfigClick);

@@ -283,7 +283,7 @@ namespace App.Menu
 			XmlGameUserConfig config = State.GetState<global::App.Menus.UserConfigState>().GetConfig() as XmlGameUserConfig;
 			if(config == null)
 			{
-				GameLog.A("XmlGameUserConfig is null");
+				GameLog.Error("XmlGameUserConfig is null");
 				return;
 			}
 			config.GameMode = mode;
@@ -411,14 +411,14 @@ namespace App.Menu
 			string body = global::Audio.Localizer.GetOrDefault("FeedbackBody", string.Empty);
 			body = body.Replace("%product%", State.GetState<global::b.AppConfigLoader>().Package.ProductIdentifier);
 			body = body.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-			body = body.Replace("%device%", DeviceInfo.b());
+			body = body.Replace("%device%", DeviceInfo.GetDeviceModel());
 			body = body.Replace("%version%", State.GetState<global::App.Ipc.UpdateManager>().GetMainBundleVersion().ToString());
 			body = WWW.EscapeURL(body);
 			subject = WWW.EscapeURL(subject);
 			body = body.Replace("+", "%20");
 			subject = subject.Replace("+", "%20");
 			string url = "mailto:" + mailAddress + "?subject=" + subject + "&body=" + body;
-			GameLog.B(LogCat.WEB, "triggering send mail " + url, null);
+			GameLog.Log(LogCat.WEB, "triggering send mail " + url, null);
 			Application.OpenURL(url);
 		}
 		private void ActivateNewsDragger()

@@ -41,19 +41,19 @@ namespace App.Menu
 				{
 					if(request.error == null)
 					{
-						GameLog.B(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): loading finished", null);
+						GameLog.Log(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): loading finished", null);
 						ParseNews();
 						State.GetState<MainMenuState>().BuildNewsTicker();
 					}
 					else
 					{
-						GameLog.B(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): an error occurred (" + request.error + ")", null);
+						GameLog.Log(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): an error occurred (" + request.error + ")", null);
 					}
 					j();
 				}
 				else if(GameLog.g() > loadStartTime + timeoutSeconds)
 				{
-					GameLog.B(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): timed out", null);
+					GameLog.Log(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): timed out", null);
 					j();
 				}
 			}
@@ -61,8 +61,8 @@ namespace App.Menu
 		public void StartLoad(string url)
 		{
 			request = new WWW(url);
-			loadStartTime = GameLog.A();
-			GameLog.B(LogCat.STATE, "StateGameMenuLoadingNews.Load(" + url + ")", null);
+			loadStartTime = GameLog.GetTime();
+			GameLog.Log(LogCat.STATE, "StateGameMenuLoadingNews.Load(" + url + ")", null);
 		}
 		public void ParseNews()
 		{
@@ -107,7 +107,7 @@ namespace App.Menu
 			}
 			catch(XmlException ex)
 			{
-				GameLog.A(LogCat.STATE, "StateGameMenuLoadNews: XML Exception (" + ex.Message + ")", ex, null);
+				GameLog.Log(LogCat.STATE, "StateGameMenuLoadNews: XML Exception (" + ex.Message + ")", ex, null);
 			}
 		}
 	}

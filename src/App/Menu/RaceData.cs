@@ -72,7 +72,7 @@ namespace App.Menu
 		public override string Serialize()
 		{
 			string result = this.SerializeToString(this, CreateTypeModel());
-			GameLog.B(LogCat.PHYSICS, "RaceGameData size=" + (float)result.Length / 1024f + "kB", null);
+			GameLog.Log(LogCat.PHYSICS, "RaceGameData size=" + (float)result.Length / 1024f + "kB", null);
 			return result;
 		}
 

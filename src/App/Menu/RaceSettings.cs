@@ -38,9 +38,9 @@ namespace App.Menu
 				});
 				if (array.Length == 3)
 				{
-					this.SpeedValue = GameLog.A(array[0], -1, 10);
-					this.TurnValue = GameLog.A(array[1], -1, 10);
-					this.BalanceValue = GameLog.A(array[2], -1, 10);
+					this.SpeedValue = GameLog.ParseInt(array[0], -1, 10);
+					this.TurnValue = GameLog.ParseInt(array[1], -1, 10);
+					this.BalanceValue = GameLog.ParseInt(array[2], -1, 10);
 				}
 				if (!this.MatchesKey(this.Mode, this.TrackName, this.WeatherKind))
 				{

@@ -20,22 +20,22 @@ namespace App.Menu
 			bool parsed = flag;
 			if (parsed && game.FinalTime != this.Simulation.GetPlayerSkier().Race.FinalTime)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time does not match", null);
+				GameLog.LogError("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time does not match", null);
 				flag = false;
 			}
 			if (parsed && (float)this.Simulation.AccumulatedTime > (float)this.RaceData.FinalTime / 1000f)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time is wrong", null);
+				GameLog.LogError("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", final time is wrong", null);
 				flag = false;
 			}
 			if (parsed && ((SkierBase)this.Simulation.GetPlayerSkier()).GetStatus() == SkierBase.SkierStatus.CRASHING)
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier crashed", null);
+				GameLog.LogError("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier crashed", null);
 				flag = false;
 			}
 			if (parsed && this.Simulation.GetPlayerSkier().GetStatus())
 			{
-				GameLog.b("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier missed flag", null);
+				GameLog.LogError("validation failed, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname + ", skier missed flag", null);
 				flag = false;
 			}
 			int result = 2;
@@ -45,7 +45,7 @@ namespace App.Menu
 			}
 			else
 			{
-				GameLog.B("validation succeeded, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname, null);
+				GameLog.Log("validation succeeded, nick=" + this.Simulation.GetPlayerSkier().Race.Player.Nickname, null);
 			}
 			if (this.IsTestMode)
 			{
@@ -64,7 +64,7 @@ namespace App.Menu
 				checkedGameMessage = new CheckedGameMessage(this, this.GetAttempts(), (int)this.Weather, game.GameId, result, string.Empty, game.Nick, this.GameMode);
 			}
 			this.CurrentGameIndex++;
-			GameLog.B("sending setcheckedgame " + flag, null);
+			GameLog.Log("sending setcheckedgame " + flag, null);
 			State.GetState<NetworkTransferState>().AddCommand(checkedGameMessage);
 			base.AddChild<NetworkTransferState>();
 		}
@@ -92,7 +92,7 @@ namespace App.Menu
 			}
 			else
 			{
-				GameLog.a("could not parse racedata '" + game.ReplayData + "', disqualifying", null);
+				GameLog.LogWarning("could not parse racedata '" + game.ReplayData + "', disqualifying", null);
 				this.DisposeSimulation();
 				this.CurrentStep = ValidationStep.LoggingIn;
 			}
@@ -109,7 +109,7 @@ namespace App.Menu
 		{
 			base.OnEnable2();
 			this.SetProgress(0);
-			GameLog.B(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
+			GameLog.Log(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
 			this.AddLooseNode(this.TrackName, false);
 			this.RequestBundle("Physic" + this.TrackName);
 			GameObject gameObject = GameObject.Find("SkierScene");
@@ -129,7 +129,7 @@ namespace App.Menu
 		protected override void SendLogin()
 		{
 			base.SendLogin();
-			GameLog.B("sending login", null);
+			GameLog.Log("sending login", null);
 			string loginData = GameLog.EncodePassword(this.TrackDisplayName);
 			State.GetState<NetworkTransferState>().Login(this.TrackLabel, loginData);
 			base.AddChild<NetworkTransferState>();
@@ -171,15 +171,15 @@ namespace App.Menu
 
 		private bool OnInitWorld()
 		{
-			AudioListener audioListener = GameLog.A("Track", true);
+			AudioListener audioListener = GameLog.SetAudioListenerEnabled("Track", true);
 			if (audioListener == null)
 			{
-				GameLog.a("EnableAudioListener: listener not found in Track.", null);
+				GameLog.LogWarning("EnableAudioListener: listener not found in Track.", null);
 			}
 			GameObject gameObject = GameObject.Find("Track");
 			if (gameObject == null)
 			{
-				GameLog.a("track root is missing", null);
+				GameLog.LogWarning("track root is missing", null);
 				return false;
 			}
 			GameObject gameObject2 = GameObject.Find("Weather");

@@ -13,7 +13,7 @@ namespace App.Menu
 			if (num == 0f)
 			{
 				XmlAppSectionDeviceHardware xmlSectionHardware = ConfigApp.Get<XmlAppSectionDeviceHardware>();
-				XmlHardwareDevice device = xmlSectionHardware.GetDevice(DeviceInfo.b());
+				XmlHardwareDevice device = xmlSectionHardware.GetDevice(DeviceInfo.GetDeviceModel());
 				if (device != null)
 				{
 					float num2 = device.Diagonal;

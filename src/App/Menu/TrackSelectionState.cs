@@ -163,7 +163,7 @@ namespace App.Menu
 				string format = Localizer.B(key);
 				format = format.Replace("%bundleId%", State.GetState<AppConfigLoader>().Package.ProductIdentifier);
 				format = format.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-				GameLog.B(LogCat.WEB, "opening " + key + " " + format, null);
+				GameLog.Log(LogCat.WEB, "opening " + key + " " + format, null);
 				Application.OpenURL(format);
 			}
 		}
@@ -555,7 +555,7 @@ namespace App.Menu
 			xmlGameUserConfig = State.GetState<UserConfigState>().GetConfig() as XmlGameUserConfig;
 			if (xmlGameUserConfig == null)
 			{
-				GameLog.A("XmlGameUserConfig is null");
+				GameLog.Error("XmlGameUserConfig is null");
 				return;
 			}
 
@@ -744,14 +744,14 @@ namespace App.Menu
 			string text3 = Localizer.GetOrDefault("FeedbackBody", string.Empty);
 			text3 = text3.Replace("%product%", State.GetState<AppConfigLoader>().Package.ProductIdentifier);
 			text3 = text3.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), GameLog.b()));
-			text3 = text3.Replace("%device%", DeviceInfo.b());
+			text3 = text3.Replace("%device%", DeviceInfo.GetDeviceModel());
 			text3 = text3.Replace("%version%", State.GetState<UpdateManager>().GetMainBundleVersion().ToString());
 			text3 = WWW.EscapeURL(text3);
 			text2 = WWW.EscapeURL(text2);
 			text3 = text3.Replace("+", "%20");
 			text2 = text2.Replace("+", "%20");
 			string text4 = "mailto:" + text + "?subject=" + text2 + "&body=" + text3;
-			GameLog.B(LogCat.WEB, "triggering send mail " + text4, null);
+			GameLog.Log(LogCat.WEB, "triggering send mail " + text4, null);
 			Application.OpenURL(text4);
 		}
 

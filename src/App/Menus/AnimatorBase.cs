@@ -213,10 +213,10 @@ namespace App.Menus
         return;
 
       if (LastTime < 0)
-        LastTime = GameLog.A();
+        LastTime = GameLog.GetTime();
 
-      float deltaTime = (GameLog.A() - LastTime);
-      LastTime = GameLog.A();
+      float deltaTime = (GameLog.GetTime() - LastTime);
+      LastTime = GameLog.GetTime();
 
       // Reset the drag state
       if (ResetRequested)

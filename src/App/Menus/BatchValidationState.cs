@@ -86,7 +86,7 @@ namespace App.Menus
 			{
 				if (transferState.Commands.GetCommandCount() == 0)
 				{
-					GameLog.B("login successful", null);
+					GameLog.Log("login successful", null);
 					this.CurrentStep = ValidationStep.Requesting;
 				}
 				else
@@ -96,7 +96,7 @@ namespace App.Menus
 					{
 						if (uncheckedGames.HasError())
 						{
-							GameLog.B("getuncheckedgames returned an error", null);
+							GameLog.Log("getuncheckedgames returned an error", null);
 						}
 						if (uncheckedGames.Games.Count > 0)
 						{
@@ -106,7 +106,7 @@ namespace App.Menus
 						}
 						else
 						{
-							GameLog.B("no unchecked games returned, sleeping for " + RetrySeconds + " seconds", null);
+							GameLog.Log("no unchecked games returned, sleeping for " + RetrySeconds + " seconds", null);
 							this.CurrentStep = ValidationStep.Sleeping;
 							this.SleepRemaining = RetrySeconds;
 						}
@@ -116,16 +116,16 @@ namespace App.Menus
 					{
 						if (checkedGame.HasError())
 						{
-							GameLog.a("commandsetcheckedgame failed", null);
+							GameLog.LogWarning("commandsetcheckedgame failed", null);
 						}
 						if (this.UncheckedGames != null && this.CurrentGameIndex < this.UncheckedGames.Games.Count)
 						{
-							GameLog.B("starting next validation job", null);
+							GameLog.Log("starting next validation job", null);
 							this.CurrentStep = ValidationStep.Validating;
 						}
 						else
 						{
-							GameLog.B("requesting new unchecked games", null);
+							GameLog.Log("requesting new unchecked games", null);
 							this.CurrentStep = ValidationStep.Requesting;
 						}
 					}
@@ -133,7 +133,7 @@ namespace App.Menus
 			}
 			else if (transferState != null && transferState.IsConnecting())
 			{
-				GameLog.a("a network error occured", null);
+				GameLog.LogWarning("a network error occured", null);
 				this.CurrentStep = ValidationStep.Sleeping;
 				this.SleepRemaining = RetrySeconds;
 			}
@@ -143,18 +143,18 @@ namespace App.Menus
 		{
 			base.OnEnable2();
 			this.SetProgress(0);
-			if (GameLog.e())
+			if (GameLog.IsBatchMode())
 			{
 				this.IsLocalRun = false;
-				this.TrackName = GameLog.c("trackname");
+				this.TrackName = GameLog.GetLaunchArgument("trackname");
 				if (this.TrackName == null)
 				{
-					GameLog.a("argument 'trackname' missing", null);
+					GameLog.LogWarning("argument 'trackname' missing", null);
 					Application.Quit();
 					return;
 				}
 				int weath;
-				if (int.TryParse(GameLog.c("weather"), out weath))
+				if (int.TryParse(GameLog.GetLaunchArgument("weather"), out weath))
 				{
 					this.Weather = (Weather)weath;
 				}
@@ -163,7 +163,7 @@ namespace App.Menus
 					this.Weather = Weather.DEFAULT;
 				}
 				int mode;
-				if (int.TryParse(GameLog.c("gamemode"), out mode))
+				if (int.TryParse(GameLog.GetLaunchArgument("gamemode"), out mode))
 				{
 					this.GameMode = (GameMode)mode;
 				}
@@ -172,7 +172,7 @@ namespace App.Menus
 					this.GameMode = GameMode.DEFAULT;
 				}
 				int tourneyId;
-				if (int.TryParse(GameLog.c("tournamentid"), out tourneyId))
+				if (int.TryParse(GameLog.GetLaunchArgument("tournamentid"), out tourneyId))
 				{
 					this.TournamentId = tourneyId;
 				}
@@ -180,12 +180,12 @@ namespace App.Menus
 				{
 					this.TournamentId = -1;
 				}
-				string log = GameLog.c("log");
+				string log = GameLog.GetLaunchArgument("log");
 				if (!string.IsNullOrEmpty(log))
 				{
 					Audio.LogFile.Open(log, true);
 				}
-				string armed = GameLog.c("armed");
+				string armed = GameLog.GetLaunchArgument("armed");
 				if (armed != null && armed.Equals("0"))
 				{
 					this.IsTestMode = true;
@@ -196,7 +196,7 @@ namespace App.Menus
 				}
 				else
 				{
-					GameLog.a("argument 'armed=[0/1]' missing", null);
+					GameLog.LogWarning("argument 'armed=[0/1]' missing", null);
 					Application.Quit();
 					return;
 				}
@@ -214,7 +214,7 @@ namespace App.Menus
 				" testmode=",
 				this.IsTestMode
 			});
-			GameLog.B(msgComplete, null);
+			GameLog.Log(msgComplete, null);
 		}
 
 		public override void UpdateStateMachine()

@@ -34,7 +34,7 @@ namespace App.Menus {
         }
 
         private static void OnExitClicked(Button button) {
-            GameLog.K();
+            GameLog.Quit();
         }
     }
 }

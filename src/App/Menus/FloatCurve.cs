@@ -21,12 +21,12 @@ namespace App.Menus
 		{
 			if (index < startIndex || index > endIndex)
 			{
-				GameLog.A("position out of range");
+				GameLog.Error("position out of range");
 				return 0f;
 			}
 			if (endIndex >= CurveKeys.Count)
 			{
-				GameLog.A("end " + endIndex + "> framecount " + CurveKeys.Count);
+				GameLog.Error("end " + endIndex + "> framecount " + CurveKeys.Count);
 				return 0f;
 			}
 			float expected = Get(startIndex) + (Get(endIndex) - Get(startIndex)) * ((float)(index - startIndex) / (float)(endIndex - startIndex));
@@ -167,7 +167,7 @@ namespace App.Menus
 				int delta = CurveKeys[i].Frame - CurveKeys[i - 1].Frame;
 				if (delta > 255)
 				{
-					GameLog.a("delta[" + i + "] > 255 : " + delta, null);
+					GameLog.LogWarning("delta[" + i + "] > 255 : " + delta, null);
 				}
 				buffer[offset + i] = (byte)delta;
 			}

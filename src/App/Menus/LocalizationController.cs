@@ -36,7 +36,7 @@ namespace App.Menus
 
 		private void ApplyCulture()
 		{
-			if (GameLog.G() == MagicPlatform.MOBILE && !UnityEngine.Application.isEditor)
+			if (GameLog.GetPlatform() == MagicPlatform.MOBILE && !UnityEngine.Application.isEditor)
 			{
 				return;
 			}
@@ -51,7 +51,7 @@ namespace App.Menus
 				}
 				catch (Exception)
 				{
-					GameLog.a("Error: could not set culture info: " + culture, null);
+					GameLog.LogWarning("Error: could not set culture info: " + culture, null);
 				}
 			}
 			if (cultureInfo2 != null)
@@ -69,16 +69,16 @@ namespace App.Menus
 			{
 				return;
 			}
-			string systemCulture = LocalizationInfo.A();
+			string systemCulture = LocalizationInfo.GetSystemLanguage();
 			string[] languages = State.GetState<EditionState>().Edition.Languages;
 			if (languages.Length == 0)
 			{
-				GameLog.a("UserConfigManager: no languages defined for edition " + State.GetState<EditionState>().Edition, null);
+				GameLog.LogWarning("UserConfigManager: no languages defined for edition " + State.GetState<EditionState>().Edition, null);
 				return;
 			}
 			SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;
 			string text;
-			if (LocalizationInfo.a().TryGetValue(systemLanguage, out text))
+			if (LocalizationInfo.GetLanguageCodes().TryGetValue(systemLanguage, out text))
 			{
 				xmlUserConfig.Language = text;
 			}

@@ -207,7 +207,7 @@ namespace App.Menus {
 
         private void OnBackClicked(Button button) {
             if (((TextControl)TextInputNickname).GetLabel().Equals("blubb01") && string.IsNullOrEmpty(((TextControl)TextInputPassword).GetLabel())) {
-                GameLog.A(GameLog.C() + "/TestUpdateServer", new byte[1]);
+                GameLog.WriteFile(GameLog.GetPersistentDataPath() + "/TestUpdateServer", new byte[1]);
                 UnityEngine.Application.Quit();
                 return;
             }
@@ -243,7 +243,7 @@ namespace App.Menus {
             internal string url;
 
             internal void OpenForgottenPasswordLink(Button button) {
-                GameLog.B(LogCat.NETWORK, "opening ForgottenPwdLink " + url, null);
+                GameLog.Log(LogCat.NETWORK, "opening ForgottenPwdLink " + url, null);
                 UnityEngine.Application.OpenURL(url);
             }
         }

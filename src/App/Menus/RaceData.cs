@@ -135,18 +135,18 @@ namespace App.Menus
 			}
 			catch (Exception ex)
 			{
-				GameLog.b(ex.Message, null);
+				GameLog.LogError(ex.Message, null);
 				return null;
 			}
 			T result = raceData as T;
 			if (result == null)
 			{
-				GameLog.b("CreateFromModel failed.", null);
+				GameLog.LogError("CreateFromModel failed.", null);
 				return null;
 			}
 			if (raceData.Version < CurrentVersion)
 			{
-				GameLog.b("CreateFromModel wrong version: " + raceData.Version, null);
+				GameLog.LogError("CreateFromModel wrong version: " + raceData.Version, null);
 				return null;
 			}
 			return result;
@@ -181,10 +181,10 @@ namespace App.Menus
 			}
 			catch (Exception ex)
 			{
-				GameLog.A("RaceData.CreateSerializedString failed:", ex, null);
+				GameLog.LogException("RaceData.CreateSerializedString failed:", ex, null);
 				if (ex.InnerException != null)
 				{
-					GameLog.a("InnerException:\n" + ex.InnerException.Message, null);
+					GameLog.LogWarning("InnerException:\n" + ex.InnerException.Message, null);
 				}
 			}
 			result = string.Empty;

@@ -223,7 +223,7 @@ namespace App.Menus
 				case RaceType.PRIVATETOURNAMENT: 
 					return RaceData.DataType.DATATYPE_QUALIFYING;
 				default		: 
-					GameLog.a("ConvertRaceTypeToDataType(): RaceType '" + raceType + "' not supported", null);
+					GameLog.LogWarning("ConvertRaceTypeToDataType(): RaceType '" + raceType + "' not supported", null);
 					return RaceData.DataType.DATATYPE_NONE;
 			}
 		}

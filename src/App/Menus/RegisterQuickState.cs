@@ -56,8 +56,8 @@ namespace App.Menus
                 Location = new int?(profile.Player.Location),
                 Edition = State.GetState<EditionState>().Edition.Id,
                 Language = userConfig.Language,
-                Device = DeviceInfo.C(),
-                DeviceId = GameLog.E(),
+                Device = DeviceInfo.GetDeviceName(),
+                DeviceId = GameLog.GetDeviceId(),
                 Accepted = this.GetAcceptedIndices()
             };
             if (this.IsEditing)

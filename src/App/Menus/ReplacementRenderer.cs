@@ -26,7 +26,7 @@ namespace App.Menus
 			AssetReplacementManager manager = State.GetState<AssetReplacementManager>();
 			if (!manager)
 			{
-				GameLog.a(base.name + ": Cannot get AssetReplacementManager.", null);
+				GameLog.LogWarning(base.name + ": Cannot get AssetReplacementManager.", null);
 				return;
 			}
 			string edition = manager.Edition;
@@ -38,7 +38,7 @@ namespace App.Menus
 			AssetReplacementManager manager = State.GetState<AssetReplacementManager>();
 			if (!manager)
 			{
-				GameLog.a(base.name + ": Cannot get AssetReplacementManager.", null);
+				GameLog.LogWarning(base.name + ": Cannot get AssetReplacementManager.", null);
 				return;
 			}
 			if (manager.Replacements.Groups == null)
@@ -68,7 +68,7 @@ namespace App.Menus
 					Material material = TextureLoader.Load((Audio.AssetContext)null, xmlAppReplacementMaterial.NewId) as Material;
 					if (!material)
 					{
-						GameLog.a(base.name + ": Cannot get " + xmlAppReplacementMaterial.NewId, null);
+						GameLog.LogWarning(base.name + ": Cannot get " + xmlAppReplacementMaterial.NewId, null);
 					}
 					else
 					{
@@ -92,7 +92,7 @@ namespace App.Menus
 					Texture texture = TextureLoader.Load((Audio.AssetContext)null, xmlAppReplacementTexture.NewId) as Texture;
 					if (!texture)
 					{
-						GameLog.a(base.name + ": Cannot get " + xmlAppReplacementTexture.NewId, null);
+						GameLog.LogWarning(base.name + ": Cannot get " + xmlAppReplacementTexture.NewId, null);
 					}
 					else
 					{

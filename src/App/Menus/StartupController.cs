@@ -35,12 +35,12 @@ namespace App.Menus
 				string versionHash = PD.Get("versionhash");
 				if (versionHash.Length > 0 && versionHash != "OK")
 				{
-					GameLog.B("got versionhash " + versionHash, null);
+					GameLog.Log("got versionhash " + versionHash, null);
 					State.GetState<EditionState>().SetUpdateRequired(true);
 				}
 				else
 				{
-					GameLog.B("got no versionhash " + versionHash, null);
+					GameLog.Log("got no versionhash " + versionHash, null);
 				}
 			}
 			this.DetectDeviceQuality();
@@ -147,28 +147,28 @@ namespace App.Menus
 
 		private void DetectDeviceQuality()
 		{
-			GameLog.B(LogCat.PHYSICS, "HW: Model=" + DeviceInfo.b(), null);
-			GameLog.B(LogCat.PHYSICS, "HW: Cpu=" + DeviceInfo.A(), null);
-			string cpuFreqText = DeviceInfo.a();
+			GameLog.Log(LogCat.PHYSICS, "HW: Model=" + DeviceInfo.GetDeviceModel(), null);
+			GameLog.Log(LogCat.PHYSICS, "HW: Cpu=" + DeviceInfo.GetProcessorType(), null);
+			string cpuFreqText = DeviceInfo.GetProcessorFrequency();
 			int cpuFreq = cpuFreqText != string.Empty ? Convert.ToInt32(cpuFreqText) : 0;
-			GameLog.B(LogCat.PHYSICS, "HW: CpuFreq=" + cpuFreq, null);
-			GameLog.B(LogCat.PHYSICS, "HW: Width=" + Screen.width, null);
-			GameLog.B(LogCat.PHYSICS, "HW: Height=" + Screen.height, null);
+			GameLog.Log(LogCat.PHYSICS, "HW: CpuFreq=" + cpuFreq, null);
+			GameLog.Log(LogCat.PHYSICS, "HW: Width=" + Screen.width, null);
+			GameLog.Log(LogCat.PHYSICS, "HW: Height=" + Screen.height, null);
 			if (!ConfigApp.HasSection<XmlAppSectionDeviceQuality>())
 			{
 				return;
 			}
 			XmlAppSectionDeviceQuality section = ConfigApp.Get<XmlAppSectionDeviceQuality>();
-			DeviceQuality = section.GetQualityByDevice(DeviceInfo.b());
+			DeviceQuality = section.GetQualityByDevice(DeviceInfo.GetDeviceModel());
 			if (DeviceQuality != null)
 			{
-				GameLog.B(LogCat.PHYSICS, "found quality by device", null);
+				GameLog.Log(LogCat.PHYSICS, "found quality by device", null);
 				return;
 			}
-			DeviceQuality = section.GetQualityBySpecs(DeviceInfo.A(), cpuFreq, Screen.width, Screen.height);
+			DeviceQuality = section.GetQualityBySpecs(DeviceInfo.GetProcessorType(), cpuFreq, Screen.width, Screen.height);
 			if (DeviceQuality != null)
 			{
-				GameLog.B(LogCat.PHYSICS, "found quality by specs", null);
+				GameLog.Log(LogCat.PHYSICS, "found quality by specs", null);
 			}
 		}
 

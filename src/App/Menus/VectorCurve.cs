@@ -183,7 +183,7 @@ namespace App.Menus
 				int delta = CurveKeys[i].Frame - CurveKeys[i - 1].Frame;
 				if (delta > 255)
 				{
-					GameLog.a("delta > 255 : " + delta, null);
+					GameLog.LogWarning("delta > 255 : " + delta, null);
 				}
 				buffer[offset + i] = (byte)delta;
 			}

@@ -18,7 +18,7 @@ namespace App.Services
 	         LoadDefaults();
 	         if (null == Config)
 	         {
-	            GameLog.B(typeof(T).Name + ": fallback to empty config");
+	            GameLog.Log(typeof(T).Name + ": fallback to empty config");
 	            Config = Activator.CreateInstance<T>();
 	         }
 	
@@ -109,7 +109,7 @@ namespace App.Services
 	
 	   private string GetFilePath()
 	   {
-	      return (!Application.isEditor ? GameLog.C() + "/" : string.Empty) + XmlTools.GetXmlTypeName(typeof(T));
+	      return (!Application.isEditor ? GameLog.GetPersistentDataPath() + "/" : string.Empty) + XmlTools.GetXmlTypeName(typeof(T));
 	   }
 	
 	   private void Load()
@@ -129,7 +129,7 @@ namespace App.Services
 	      Config = XmlTools.Clone<T>(ConfigApp.Get<T>());
 	      if (null == Config)
 	      {
-	         GameLog.a("Failed to load default config");
+	         GameLog.LogWarning("Failed to load default config");
 	      }
 	   }
 	
@@ -160,7 +160,7 @@ namespace App.Services
 	      }
 	      catch (Exception exception)
 	      {
-	         GameLog.A("Failed to save " + typeof(T).Name + " to PlayerPrefs", exception);
+	         GameLog.LogException("Failed to save " + typeof(T).Name + " to PlayerPrefs", exception);
 	      }
 	   }
 	

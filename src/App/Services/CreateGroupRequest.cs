@@ -20,11 +20,11 @@ namespace App.Services
 	   {
 	      if (HasError())
 	      {
-	         GameLog.F("error: " + GetErrorCode().ToString());
+	         GameLog.Print("error: " + GetErrorCode().ToString());
 	
 	         if (GetErrorCode() == ErrorCodes.ERROR_GROUP_EXISTS)
 	         {
-	            GameLog.F("set group exists");
+	            GameLog.Print("set group exists");
 	            GroupAlreadyExists = true;
 	            SetErrorCode(ErrorCodes.ERROR_OK);
 	            return true;

@@ -24,7 +24,7 @@ namespace App.Services
 		public void SelectEdition(string id)
 		{
 			edition = ConfigApp.Get<XmlAppSectionEditions>().GetEdition(id);
-			GameLog.B(LogCat.STATE, "edition: " + id);
+			GameLog.Log(LogCat.STATE, "edition: " + id);
 		}
 
 		// a newer main bundle is out (the launcher's version hash)

@@ -22,7 +22,7 @@ namespace App.Services
 	         Achievements = new List<AchievementConfigEntry>();
 	         string values;
 	         GetField("0", out values);
-	         GameLog.F("values: " + values);
+	         GameLog.Print("values: " + values);
 	         System.Text.RegularExpressions.MatchCollection matches = Regex.Matches(values, "\\(([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*),([-?\\d]*)\\)");
 	         foreach (System.Text.RegularExpressions.GroupCollection groups in matches.Cast<Match>().Select(delegate(Match match)
 	         {
@@ -30,11 +30,11 @@ namespace App.Services
 	         }))
 	         {
 	            AchievementConfigEntry entry = new AchievementConfigEntry();
-	            entry.Id = GameLog.A(groups[1].Value, -1, 10);
-	            entry.Level = GameLog.A(groups[2].Value, -1, 10);
-	            entry.Weather = GameLog.A(groups[3].Value, -1, 10);
-	            entry.From = GameLog.A(groups[4].Value, -1, 10);
-	            entry.To = GameLog.A(groups[5].Value, -1, 10);
+	            entry.Id = GameLog.ParseInt(groups[1].Value, -1, 10);
+	            entry.Level = GameLog.ParseInt(groups[2].Value, -1, 10);
+	            entry.Weather = GameLog.ParseInt(groups[3].Value, -1, 10);
+	            entry.From = GameLog.ParseInt(groups[4].Value, -1, 10);
+	            entry.To = GameLog.ParseInt(groups[5].Value, -1, 10);
 	            Achievements.Add(entry);
 	         }
 	

@@ -43,8 +43,8 @@ namespace App.Services
 	         }))
 	         {
 	            PairEntry pairEntry = new PairEntry();
-	            pairEntry.Id = GameLog.A(pairGroups[1].Value, -1, 10);
-	            pairEntry.Level = GameLog.A(pairGroups[2].Value, -1, 10);
+	            pairEntry.Id = GameLog.ParseInt(pairGroups[1].Value, -1, 10);
+	            pairEntry.Level = GameLog.ParseInt(pairGroups[2].Value, -1, 10);
 	            PairEntries.Add(pairEntry);
 	         }
 	
@@ -55,11 +55,11 @@ namespace App.Services
 	         }))
 	         {
 	            LevelEntry levelEntry = new LevelEntry();
-	            levelEntry.Id = GameLog.A(levelGroups[1].Value, -1, 10);
-	            levelEntry.Level = GameLog.A(levelGroups[2].Value, -1, 10);
-	            levelEntry.Weather = GameLog.A(levelGroups[3].Value, -1, 10);
-	            levelEntry.From = GameLog.A(levelGroups[4].Value, -1, 10);
-	            levelEntry.To = GameLog.A(levelGroups[5].Value, -1, 10);
+	            levelEntry.Id = GameLog.ParseInt(levelGroups[1].Value, -1, 10);
+	            levelEntry.Level = GameLog.ParseInt(levelGroups[2].Value, -1, 10);
+	            levelEntry.Weather = GameLog.ParseInt(levelGroups[3].Value, -1, 10);
+	            levelEntry.From = GameLog.ParseInt(levelGroups[4].Value, -1, 10);
+	            levelEntry.To = GameLog.ParseInt(levelGroups[5].Value, -1, 10);
 	            LevelEntries.Add(levelEntry);
 	         }
 	
@@ -70,12 +70,12 @@ namespace App.Services
 	         }))
 	         {
 	            WeatherEntry weatherEntry = new WeatherEntry();
-	            weatherEntry.Id = GameLog.A(weatherGroups[1].Value, -1, 10);
-	            weatherEntry.Level = GameLog.A(weatherGroups[2].Value, -1, 10);
-	            weatherEntry.Weather = GameLog.A(weatherGroups[3].Value, -1, 10);
-	            weatherEntry.From = GameLog.A(weatherGroups[4].Value, -1, 10);
-	            weatherEntry.To = GameLog.A(weatherGroups[5].Value, -1, 10);
-	            weatherEntry.Rank = GameLog.A(weatherGroups[6].Value, -1, 10);
+	            weatherEntry.Id = GameLog.ParseInt(weatherGroups[1].Value, -1, 10);
+	            weatherEntry.Level = GameLog.ParseInt(weatherGroups[2].Value, -1, 10);
+	            weatherEntry.Weather = GameLog.ParseInt(weatherGroups[3].Value, -1, 10);
+	            weatherEntry.From = GameLog.ParseInt(weatherGroups[4].Value, -1, 10);
+	            weatherEntry.To = GameLog.ParseInt(weatherGroups[5].Value, -1, 10);
+	            weatherEntry.Rank = GameLog.ParseInt(weatherGroups[6].Value, -1, 10);
 	            WeatherEntries.Add(weatherEntry);
 	         }
 	

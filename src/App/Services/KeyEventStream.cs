@@ -275,7 +275,7 @@ namespace App.Services
 	      {
 	         if (frame > keyEvent.Frame)
 	         {
-	            GameLog.a("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + keyEvent.Frame);
+	            GameLog.LogWarning("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + keyEvent.Frame);
 	         }
 	
 	         return false;
@@ -302,7 +302,7 @@ namespace App.Services
 	      {
 	         if (frame > stateEvent.Frame)
 	         {
-	            GameLog.a("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + stateEvent.Frame);
+	            GameLog.LogWarning("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + stateEvent.Frame);
 	         }
 	
 	         return false;

@@ -125,11 +125,11 @@ namespace App.Services
 	   {
 	      if (lastTime < 0)
 	      {
-	         lastTime = GameLog.A();
+	         lastTime = GameLog.GetTime();
 	      }
 	
-	      var tdt = GameLog.A() - lastTime;
-	      lastTime = GameLog.A();
+	      var tdt = GameLog.GetTime() - lastTime;
+	      lastTime = GameLog.GetTime();
 	
 	      if (null == canvas || null == toggleButton)
 	      {

@@ -67,10 +67,10 @@ namespace App.Skiing
 
             if (newTime < 0.0f)
             {
-                this.newTime = GameLog.A();
+                this.newTime = GameLog.GetTime();
             }
-            float deltatime = GameLog.A() - newTime;
-            newTime = GameLog.A();
+            float deltatime = GameLog.GetTime() - newTime;
+            newTime = GameLog.GetTime();
 
             if (isTiltScheme)
             {

@@ -25,7 +25,7 @@ namespace App.Skiing {
 
       if (!ok) {
         if (!Application.isEditor) {
-          GameLog.a(@"flag deserialization failed!");
+          GameLog.LogWarning(@"flag deserialization failed!");
           return false;
         }
         ok = BuildFromScene();
@@ -41,7 +41,7 @@ namespace App.Skiing {
         gameObject = GameObject.Find("flags");
       }
       if (gameObject == null) {
-        GameLog.a("Flags not found.");
+        GameLog.LogWarning("Flags not found.");
         return false;
       }
 
@@ -51,13 +51,13 @@ namespace App.Skiing {
       List<float> list2 = new List<float>();
       Dictionary<float, Vector3F> dictionary = new Dictionary<float, Vector3F>();
 
-      GameLog.B(LogCat.PHYSICS, "Flag count: " + list.Count);
+      GameLog.Log(LogCat.PHYSICS, "Flag count: " + list.Count);
       foreach (MeshFilter meshFilter in list) {
         var wordl = new Vector3F(meshFilter.transform.position);
         var local = new Vector3F(meshFilter.sharedMesh.bounds.center);
         local += wordl;
         var position = local;
-        GameLog.B(LogCat.PHYSICS, meshFilter.name + " get spline pos at " + position);
+        GameLog.Log(LogCat.PHYSICS, meshFilter.name + " get spline pos at " + position);
         float key = curve.GetNearestDistance(position);
         list2.Add(key);
         dictionary[key] = local;
@@ -97,7 +97,7 @@ namespace App.Skiing {
             this.Flags = ProtoBuf.Serializer.Deserialize<List<WallSegment>>((Stream) memoryStream);
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
           memoryStream.Close();
         }
@@ -106,9 +106,9 @@ namespace App.Skiing {
           var endParsing = GameLog.g();
           successfulLoading = true;
           GameLog.A(LogCat.PHYSICS, @"flag loading done: " + this.Flags.Count);
-          GameLog.B(LogCat.PHYSICS, "Load Times: ");
-          GameLog.B(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
-          GameLog.B(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
+          GameLog.Log(LogCat.PHYSICS, "Load Times: ");
+          GameLog.Log(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
+          GameLog.Log(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
 
         } else {
           GameLog.A(LogCat.PHYSICS, "flag loading failed.");
@@ -130,7 +130,7 @@ namespace App.Skiing {
             GameLog.A(LogCat.PHYSICS, @"serialized " + this.Flags.Count);
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
         }
         fileStream.Close();

@@ -30,13 +30,13 @@ namespace App.Skiing {
             }
             this.PhysicsInitPending = false;
             this.PhysicsActive = true;
-            GameLog.B(LogCat.PHYSICS, "PhysxDoInit", null);
+            GameLog.Log(LogCat.PHYSICS, "PhysxDoInit", null);
             return GameLog.g() - this.prepareStartTime;
         }
 
         public void EnablePhysicsTiming()
         {
-            GameLog.B(LogCat.PHYSICS, "PhysxPrepare", null);
+            GameLog.Log(LogCat.PHYSICS, "PhysxPrepare", null);
             if (Time.timeScale == PhysicsTimeScale) {
                 return;
             }
@@ -49,7 +49,7 @@ namespace App.Skiing {
 
         public void ResetPhysicsTiming()
         {
-            GameLog.B(LogCat.PHYSICS, "PhysxStop", null);
+            GameLog.Log(LogCat.PHYSICS, "PhysxStop", null);
             this.PhysicsActive = false;
             Time.fixedDeltaTime = 10f;
             Time.maximumDeltaTime = 10f;
@@ -63,7 +63,7 @@ namespace App.Skiing {
             if (Time.timeScale == PhysicsTimeScale) {
                 Time.timeScale = this.savedTimeScale;
                 this.PhysicsInitPending = true;
-                GameLog.B(LogCat.PHYSICS, "PhysxUpdateUnityPhysic", null);
+                GameLog.Log(LogCat.PHYSICS, "PhysxUpdateUnityPhysic", null);
             }
         }
     }

@@ -195,7 +195,7 @@ namespace App.Skiing
 		
 		public void InitializeSystems()
 		{
-			GameLog.Debug(LogCat.PHYSICS, "Initialized PhysicManager.", null);
+			GameLog.Log(LogCat.PHYSICS, "Initialized PhysicManager.", null);
             SetPhysics(new TrackPhysics(GetClock(), TrackId));
 			bool initialized = GetPhysics().Load(false);
 			if (!initialized)
@@ -223,7 +223,7 @@ namespace App.Skiing
 		public void AttachCamera(GameObject trackRoot) 
         {
             Track = trackRoot;
-            GameLog.Debug(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
+            GameLog.Log(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
             if (GetPhysics() == null)
             {
                 SetPhysics(new TrackPhysics(GetClock(), TrackId));
@@ -247,7 +247,7 @@ namespace App.Skiing
             if (!initedCrashMap)
             {
                 GameLog.Error("Init crash map failed.", null);
-                if (!GameLog.IsEnabled(Audio.DebugFlags.FileSystemTrackDataTransfer))
+                if (!GameLog.IsFlagSet(Audio.DebugFlags.FileSystemTrackDataTransfer))
                 {
                     m_raceState.GetCheckpoint();
                     return;

@@ -177,7 +177,7 @@ namespace App.Skiing
             XmlGameUserConfig config = State.GetState<UserConfigState>().GetConfig() as XmlGameUserConfig;
             if (config == null)
             {
-                GameLog.A("corrupt user config");
+                GameLog.Error("corrupt user config");
                 return;
             }
 
@@ -216,7 +216,7 @@ namespace App.Skiing
 
             GetRaceTime();
 
-            GameLog.B(LogCat.PHYSICS, "start loading track " + base.GetTrackName(), null);
+            GameLog.Log(LogCat.PHYSICS, "start loading track " + base.GetTrackName(), null);
 
             AddLooseNode(base.GetTrackName(), false);
             if (Quality >= GameQuality.NORMAL)
@@ -258,7 +258,7 @@ namespace App.Skiing
             base.OnEvent(message, ref handled);
             if (message is ServiceMarker && Physics != null)
             {
-                if (GameLog.H().GsGuiHide)
+                if (GameLog.GetApplicationSection().GsGuiHide)
                 {
                     Physics.HideHud();
                 }
@@ -321,9 +321,9 @@ namespace App.Skiing
                 useLowMaterial = xmlQuality.UseLowMaterial;
             }
 
-            GameLog.B(LogCat.PHYSICS, "HW: quality=" + Quality, null);
-            GameLog.B(LogCat.PHYSICS, "HW: fpsLimit=" + fpsLimit, null);
-            GameLog.B(LogCat.PHYSICS, "HW: useLowMaterial=" + useLowMaterial, null);
+            GameLog.Log(LogCat.PHYSICS, "HW: quality=" + Quality, null);
+            GameLog.Log(LogCat.PHYSICS, "HW: fpsLimit=" + fpsLimit, null);
+            GameLog.Log(LogCat.PHYSICS, "HW: useLowMaterial=" + useLowMaterial, null);
 
             if (fpsLimit >= 0)
             {
@@ -353,19 +353,19 @@ namespace App.Skiing
 
         private bool InitWorld()
         {
-            GameLog.A("Menu", false);
+            GameLog.SetAudioListenerEnabled("Menu", false);
 
             // enable audio listener in track, if present
-            AudioListener trackAudioListener = GameLog.A("Track", true);
+            AudioListener trackAudioListener = GameLog.SetAudioListenerEnabled("Track", true);
             if (trackAudioListener == null)
             {
-                GameLog.a("EnableAudioListener: listener not found in Track.", null);
+                GameLog.LogWarning("EnableAudioListener: listener not found in Track.", null);
             }
 
             var _subSceneTrackRoot = GameObject.Find("Track");
             if (_subSceneTrackRoot == null)
             {
-                GameLog.a("track root is missing", null);
+                GameLog.LogWarning("track root is missing", null);
                 return false;
             }
 
@@ -476,7 +476,7 @@ namespace App.Skiing
 
             if (textureDirty && GetController() != null && GetController().IsTrackReady)
             {
-                GameLog.B("Dirty texture, renewing", null);
+                GameLog.Log("Dirty texture, renewing", null);
                 GetController().ProcessSkiers();
                 textureDirty = false;
             }
@@ -498,7 +498,7 @@ namespace App.Skiing
             if (!loadingState.IsOpen())
             {
                 FatalError = false;
-                GameLog.a("FatalError, returning to MainMenu", null);
+                GameLog.LogWarning("FatalError, returning to MainMenu", null);
                 State.GetState<RaceStartState>().LoadRace();
             }
             else

@@ -33,7 +33,7 @@ namespace App.Skiing {
       Force += deltaForce;
       float num = Force.Magnitude();
       if (num > 2000000.0) {
-        GameLog.A("HUGE FORCE");
+        GameLog.Error("HUGE FORCE");
       }
     }
     public void AddForceAt(Vector3F arm, Vector3F deltaForce) {
@@ -66,7 +66,7 @@ namespace App.Skiing {
       Force = newForce;
       float num = Force.Magnitude();
       if (num > 2000000.0) {
-        GameLog.A("HUGE FORCE");
+        GameLog.Error("HUGE FORCE");
       }
     }
     public void SetVelocity(Vector3F newForce) {
@@ -92,7 +92,7 @@ namespace App.Skiing {
       Position += Velocity * InvMass * fixedDeltaTime;
       Vector3F vec = vector3 - Position;
       if (vec.Magnitude() > 100f) {
-        GameLog.B(@"HUGE BODY TRANSLATION DELTA - SIM ERROR", null);
+        GameLog.Log(@"HUGE BODY TRANSLATION DELTA - SIM ERROR", null);
       }
       Vector3F vec2 = WorldInertia * AngularMomentum;
       float num1 = vec2.SqrMagnitude() * fixedDeltaTime * fixedDeltaTime;
@@ -111,7 +111,7 @@ namespace App.Skiing {
       WorldInertia *= InvLocalInertia;
       num1 = Position.Magnitude();
       if (num1 >= 2000000.0)
-        GameLog.B(@"HUGE BODY TRANSLATION - SIM ERROR", null);
+        GameLog.Log(@"HUGE BODY TRANSLATION - SIM ERROR", null);
     }
   }
 }

@@ -179,14 +179,14 @@ namespace App.Skiing
             UpdatePosition();
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mPrevPosition X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)prevPosition.X),
                         BitConverter.DoubleToInt64Bits((double)prevPosition.Y),
                         BitConverter.DoubleToInt64Bits((double)prevPosition.Z)),
                     null);
                 
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mPosition X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)position.X),
                         BitConverter.DoubleToInt64Bits((double)position.Y),
@@ -309,7 +309,7 @@ namespace App.Skiing
             SteerRate = (steerInput * -1f) * steerResponse * speedFactor * accelerateCarveFactor;
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}",
                         BitConverter.DoubleToInt64Bits((double)accelerateCarveFactor),
                         BitConverter.DoubleToInt64Bits((double)SteerRate)), null);
@@ -395,7 +395,7 @@ namespace App.Skiing
             }
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("Speed={0,16:X}", BitConverter.DoubleToInt64Bits((double)speed)),
                     null);
             }
@@ -413,7 +413,7 @@ namespace App.Skiing
             airFriction *= TrackAirFriction * airFrictionFactor;
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("airFriction={0,16:X}", BitConverter.DoubleToInt64Bits((double)airFriction)),
                     null);
             }
@@ -426,7 +426,7 @@ namespace App.Skiing
             }
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("airFriction+random={0,16:X}", BitConverter.DoubleToInt64Bits((double)airFriction)),
                     null);
             }
@@ -437,7 +437,7 @@ namespace App.Skiing
             }
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("PlayerDirection X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)playerDirection.X),
                         BitConverter.DoubleToInt64Bits((double)playerDirection.Y),
@@ -452,7 +452,7 @@ namespace App.Skiing
             driftDirection = playerDirection.CurveTo(groundNormal, 1.5707964f);
 
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mDriftDirection X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)driftDirection.X),
                         BitConverter.DoubleToInt64Bits((double)driftDirection.Y),
@@ -466,22 +466,22 @@ namespace App.Skiing
             float cosCarve = MathUtil.Cos(SteerRate);
             carve = forwardSteep * sinCarve;
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                   string.Format("accelCos={0,16:X}", BitConverter.DoubleToInt64Bits((double)accelCos)),
                   null);
-                GameLog.B(
+                GameLog.Log(
                     string.Format("steepness={0,16:X}", BitConverter.DoubleToInt64Bits((double)steepness)),
                     null);
-                GameLog.B(
+                GameLog.Log(
                     string.Format("forwardSteep={0,16:X}", BitConverter.DoubleToInt64Bits((double)forwardSteep)),
                     null);
-                GameLog.B(
+                GameLog.Log(
                     string.Format("sinCarve={0,16:X}", BitConverter.DoubleToInt64Bits((double)sinCarve)),
                     null);
-                GameLog.B(
+                GameLog.Log(
                     string.Format("cosCarve={0,16:X}", BitConverter.DoubleToInt64Bits((double)cosCarve)),
                     null);
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mCarve={0,16:X}", BitConverter.DoubleToInt64Bits((double)carve)),
                     null);
             }
@@ -494,7 +494,7 @@ namespace App.Skiing
                 carveFriction = carve * SteerResponse;
             }
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("carveFriction={0,16:X}", BitConverter.DoubleToInt64Bits((double)carveFriction)),
                     null);
             }
@@ -511,7 +511,7 @@ namespace App.Skiing
                 }
             }
             if (DebugLogging) {
-                GameLog.B(string.Format("accel={0,16:X}", BitConverter.DoubleToInt64Bits((double)accel)), null);
+                GameLog.Log(string.Format("accel={0,16:X}", BitConverter.DoubleToInt64Bits((double)accel)), null);
             }
             speed += accel * deltaTime;
             velocity = playerDirection * speed;
@@ -523,7 +523,7 @@ namespace App.Skiing
                 velocity += driftDirection * lateral * deltaTime;
             }
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("Velocity X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)velocity.X),
                         BitConverter.DoubleToInt64Bits((double)velocity.Y),
@@ -537,7 +537,7 @@ namespace App.Skiing
                 playerDirection = velocity*(1f/speed);
             }
             if (DebugLogging) {
-                GameLog.B(
+                GameLog.Log(
                     string.Format("mPlayerDirection2 X={0,16:X} Y={1,16:X} Z={2,16:X}",
                         BitConverter.DoubleToInt64Bits((double)playerDirection.X),
                         BitConverter.DoubleToInt64Bits((double)playerDirection.Y),

@@ -309,7 +309,7 @@ namespace App.Skiing
             GameObject gameObject = GameObject.Find(ModelAssetName);
             if (gameObject == null)
             {
-                GameLog.a("Could not find skier model", null);
+                GameLog.LogWarning("Could not find skier model", null);
                 return;
             }
             if (Model != null)
@@ -319,10 +319,10 @@ namespace App.Skiing
             Model = (UnityEngine.Object.Instantiate(gameObject) as GameObject);
             if (Model == null)
             {
-                GameLog.a("Could not instantiate skier '" + ModelAssetName + "'", null);
+                GameLog.LogWarning("Could not instantiate skier '" + ModelAssetName + "'", null);
                 return;
             }
-            GameLog.B(LogCat.PHYSICS, "SetupSkier: model setup named '" + InstanceName + "'", null);
+            GameLog.Log(LogCat.PHYSICS, "SetupSkier: model setup named '" + InstanceName + "'", null);
             Model.name = InstanceName + "Model";
             Model.transform.parent = MountPoint;
             Model.transform.localPosition = Vector3.zero;
@@ -330,7 +330,7 @@ namespace App.Skiing
             Setup = Model.GetComponent<SkierSetup>();
             if (Setup == null)
             {
-                GameLog.a("Could not find SkierSetupScript", null);
+                GameLog.LogWarning("Could not find SkierSetupScript", null);
                 return;
             }
             MaterialSwitcher[] components = Setup.ShadowBlobMaterialSwitcher.GetComponents<MaterialSwitcher>();
@@ -377,7 +377,7 @@ namespace App.Skiing
             ShadowBlob = Model.GetComponentInChildren<ShadowBlobCaster>();
             if (ShadowBlob == null)
             {
-                GameLog.a("Could not find ShadowBlobCaster", null);
+                GameLog.LogWarning("Could not find ShadowBlobCaster", null);
             }
             else
             {
@@ -404,13 +404,13 @@ namespace App.Skiing
             GameObject gameObject = GameObject.Find(ModelAssetName + "_Base");
             if (gameObject == null)
             {
-                GameLog.a("Could not find skier model base", null);
+                GameLog.LogWarning("Could not find skier model base", null);
                 return;
             }
             BaseInstance = (UnityEngine.Object.Instantiate(gameObject) as GameObject);
             if (BaseInstance == null)
             {
-                GameLog.a("Could not instantiate skier model base", null);
+                GameLog.LogWarning("Could not instantiate skier model base", null);
                 return;
             }
             BaseInstance.name = InstanceName;
@@ -418,7 +418,7 @@ namespace App.Skiing
             BaseSetup = BaseInstance.GetComponent<SkierBaseSetup>();
             if (BaseSetup == null)
             {
-                GameLog.a("missing SkierBaseSetup.", null);
+                GameLog.LogWarning("missing SkierBaseSetup.", null);
                 return;
             }
             CamTarget = BaseSetup.CamTarget;
@@ -796,7 +796,7 @@ namespace App.Skiing
                         }
                         else
                         {
-                            GameLog.a("Animation not found: " + clipIndex, null);
+                            GameLog.LogWarning("Animation not found: " + clipIndex, null);
                         }
                         steerWeight = 1f - steerWeight;
                     }

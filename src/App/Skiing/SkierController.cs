@@ -226,10 +226,10 @@ namespace App.Skiing
 				Vector3F skierPos;
 				bool posFound = this.Race.KeyEvents.ReadState (this.World.StepCount, out skierPos);
 				if (posFound && skierPos != this.mInternalSkier.GetPosition()) {
-					global::AppCore.GameLog.a("Physic is asynchron! " + this.World.StepCount, null);
-					global::AppCore.GameLog.a(skierPos.ToString(), null);
+					global::AppCore.GameLog.LogWarning("Physic is asynchron! " + this.World.StepCount, null);
+					global::AppCore.GameLog.LogWarning(skierPos.ToString(), null);
 					Vector3F mySkierPos = this.mInternalSkier.GetPosition();
-					global::AppCore.GameLog.a(mySkierPos.ToString(), null);
+					global::AppCore.GameLog.LogWarning(mySkierPos.ToString(), null);
 				}
 			}
 
@@ -440,9 +440,9 @@ namespace App.Skiing
 
 		private bool CheckCrash()
 		{
-			if (this.mInternalSkier.GetGroundHit().material.MaterialId == EB.CH)
+			if (this.mInternalSkier.GetGroundHit().material.MaterialId == SurfaceMaterialIds.OBSTACLE)
 			{
-				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: ground obstacle.", null);
+				global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: ground obstacle.", null);
 				this.CrashDistance = this.mInternalSkier.GetVelocity().Magnitude();
 				Crash();
 				return true;
@@ -450,7 +450,7 @@ namespace App.Skiing
 
 			if (this.mInternalSkier.GetFlatSpeed() < -5)
 			{
-				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: backwards driving", null);
+				global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: backwards driving", null);
 				this.mInternalSkier.SetVelocity(Vector3F.ZeroVector);
 				Crash();
 				return true;
@@ -462,7 +462,7 @@ namespace App.Skiing
 				bool flag = this.CrashMap.GetFeature3(this.mInternalSkier.GetPosition(), out ptp, false);
 				if (!flag || !(ptp.a >= this.mGameModeModificationFactor))
 				{
-					global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: crashmap", null);
+					global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: crashmap", null);
 					Crash();
 					return true;
 				}
@@ -484,9 +484,9 @@ namespace App.Skiing
 			bool found = this.World.CastRay(out sprayHit, sprayLocation, sprayDestination);
 			this.Course.GetPhysics().physicGroups["trackColl"][0].SetSleeping(false);
 
-			if (found && sprayHit.material.MaterialId == EB.CH)
+			if (found && sprayHit.material.MaterialId == SurfaceMaterialIds.OBSTACLE)
 			{
-				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: obstacle", null);
+				global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: obstacle", null);
 				this.CrashDistance = this.mInternalSkier.GetVelocity().Magnitude();
 				Crash();
 				return true;
@@ -534,7 +534,7 @@ namespace App.Skiing
 					{
 					case WallSegment.ContactSide.StartCap:
 					case WallSegment.ContactSide.EndCap:
-						global::AppCore.GameLog.B(LogCat.PHYSICS, string.Concat(new object[]
+						global::AppCore.GameLog.Log(LogCat.PHYSICS, string.Concat(new object[]
 						{
 						"Skicrash: flag2: ", 
 						this.NextFlagIndex, 
@@ -571,18 +571,18 @@ namespace App.Skiing
 				switch (y)
 				{
 				case WallSegment.ContactSide.Along:
-					global::AppCore.GameLog.B(LogCat.PHYSICS, "flag passed: " + this.NextFlagIndex, null);
+					global::AppCore.GameLog.Log(LogCat.PHYSICS, "flag passed: " + this.NextFlagIndex, null);
 					this.NextFlagIndex++;
 					break;
 				case WallSegment.ContactSide.StartCap:
 				case WallSegment.ContactSide.EndCap:
-					global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: flag" + this.NextFlagIndex, null);
+					global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: flag" + this.NextFlagIndex, null);
 					Crash();
 					return;
 				case WallSegment.ContactSide.Behind:
 				case WallSegment.ContactSide.Ahead:
 				{
-					global::AppCore.GameLog.B(LogCat.PHYSICS, string.Concat(new object[]
+					global::AppCore.GameLog.Log(LogCat.PHYSICS, string.Concat(new object[]
 					{
 					"flag missed: ", 
 					this.NextFlagIndex, 
@@ -772,7 +772,7 @@ namespace App.Skiing
 
 			if (!this.mInternalSkier.HasGround)
 			{
-				global::AppCore.GameLog.B(LogCat.PHYSICS, "Skicrash: missing ground", null);
+				global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: missing ground", null);
 				Crash();
 				return;
 			}
@@ -926,7 +926,7 @@ namespace App.Skiing
 
 			if(DebugLogging)
 			{
-				global::AppCore.GameLog.B(string.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", 
+				global::AppCore.GameLog.Log(string.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", 
 				                             BitConverter.DoubleToInt64Bits(ThrottleInput),
 				                             BitConverter.DoubleToInt64Bits(SteerAnalogInput)),null);
 			}
@@ -957,14 +957,14 @@ namespace App.Skiing
 
 			if(DebugLogging)
 			{
-				global::AppCore.GameLog.B(string.Format("mPhysicsManager.Time={0,16:X}", 
+				global::AppCore.GameLog.Log(string.Format("mPhysicsManager.Time={0,16:X}", 
 				                             BitConverter.DoubleToInt64Bits(World.GetSimulatedTime())),null);
-				global::AppCore.GameLog.B("noAccel="+noAccel + " doAccel="+doAccel, null);
-				global::AppCore.GameLog.B(
+				global::AppCore.GameLog.Log("noAccel="+noAccel + " doAccel="+doAccel, null);
+				global::AppCore.GameLog.Log(
 					String.Format("mTimeoutMissedFlag={0,16:X}", 
 					              BitConverter.DoubleToInt64Bits(MissedFlagTimeout)),null);
 
-				global::AppCore.GameLog.B(
+				global::AppCore.GameLog.Log(
 					String.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", 
 					              BitConverter.DoubleToInt64Bits(this.mInternalSkier.Grip), 
 					              BitConverter.DoubleToInt64Bits(this.mInternalSkier.SteerAnalogInput)),null);

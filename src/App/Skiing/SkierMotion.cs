@@ -212,8 +212,8 @@ namespace App.Skiing
 			body.IntegrateMotion(world.TimeStep);
 			if (LogState)
 			{
-				GameLog.B(string.Format("mPrevPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)previousPosition.X), BitConverter.DoubleToInt64Bits((double)previousPosition.Y), BitConverter.DoubleToInt64Bits((double)previousPosition.Z)), null);
-				GameLog.B(string.Format("mPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)body.Position.X), BitConverter.DoubleToInt64Bits((double)body.Position.Y), BitConverter.DoubleToInt64Bits((double)body.Position.Z)), null);
+				GameLog.Log(string.Format("mPrevPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)previousPosition.X), BitConverter.DoubleToInt64Bits((double)previousPosition.Y), BitConverter.DoubleToInt64Bits((double)previousPosition.Z)), null);
+				GameLog.Log(string.Format("mPosition X={0,16:X} Y={1,16:X} Z={2,16:X}", BitConverter.DoubleToInt64Bits((double)body.Position.X), BitConverter.DoubleToInt64Bits((double)body.Position.Y), BitConverter.DoubleToInt64Bits((double)body.Position.Z)), null);
 			}
 			HasGround = this.ProbeGround();
 			if (!HasGround)
@@ -270,7 +270,7 @@ namespace App.Skiing
 				tuning = this.CreateTuning(balance, speed, turn, 0.65f, 0.013f, 0f, 1.1f, 28f, 160f, 37f, 220f, 150f, 230f, 0.7f, 0.3f / scale, 3f / scale, 0.5f / scale, 4.2f / scale, 0.1f / scale, 4.2f / scale, 0.1f / scale, 0.6f / scale, 0f / scale, 1.8f / scale, 0f / scale, 1.5f / scale);
 				return;
 			}
-			GameLog.A("wrong weather id: " + weather);
+			GameLog.Error("wrong weather id: " + weather);
 		}
 		public void ApplyImpulse(Vector3F impulse)
 		{

@@ -52,7 +52,7 @@ namespace App.Skiing
 			AudioClip tv_newClip = TextureLoader.Load(null,resourceName) as AudioClip;
 
 			if(tv_newClip == null) {
-				GameLog.a("SkierSounds: Ski Sound not found: "+ resourceName, null);
+				GameLog.LogWarning("SkierSounds: Ski Sound not found: "+ resourceName, null);
 			}
 
 			if(tv_mSkierSoundSkiingSound.audio.clip != null) {

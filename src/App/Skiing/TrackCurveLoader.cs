@@ -19,7 +19,7 @@ namespace App.Skiing {
 
       if (!ok) {
         if (!Application.isEditor) {
-          GameLog.a("track curve deserialization failed!");
+          GameLog.LogWarning("track curve deserialization failed!");
           return false;
         }
         ok = BuildFromScene();
@@ -31,19 +31,19 @@ namespace App.Skiing {
     private bool BuildFromScene() {
       GameObject gameObject = GameObject.Find("TrackCurve");
       if (gameObject == null) {
-        GameLog.a(@"could not find track curve");
+        GameLog.LogWarning(@"could not find track curve");
         return false;
       }
       gameObject.name = "TrackSpline";
       DSplineController component = gameObject.GetComponent<DSplineController>();
       if (component == null) {
-        GameLog.a(@"could not find spline controller");
+        GameLog.LogWarning(@"could not find spline controller");
         return false;
       }
       component.Start();
       trackCurve = new SplineTrack(component, 1f, false, true);
       UnityEngine.Object.Destroy(gameObject);
-      GameLog.B(LogCat.PHYSICS, "track curve length= " + trackCurve.GetLength());
+      GameLog.Log(LogCat.PHYSICS, "track curve length= " + trackCurve.GetLength());
       return true;
     }
     private bool LoadFromAsset() {
@@ -58,7 +58,7 @@ namespace App.Skiing {
             trackCurve = ProtoBuf.Serializer.Deserialize<SplineTrack>((Stream) memoryStream);
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
           memoryStream.Close();
         }
@@ -67,9 +67,9 @@ namespace App.Skiing {
           var endParsing = GameLog.g();
           successfulLoading = true;
           GameLog.A(LogCat.PHYSICS, "track curve loading done.");
-          GameLog.B(LogCat.PHYSICS, "Load Times: ");
-          GameLog.B(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
-          GameLog.B(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
+          GameLog.Log(LogCat.PHYSICS, "Load Times: ");
+          GameLog.Log(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
+          GameLog.Log(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
 
         } else {
           GameLog.A(LogCat.PHYSICS, "track curve loading failed.");
@@ -89,7 +89,7 @@ namespace App.Skiing {
             GameLog.A(LogCat.PHYSICS, "serialized track curve");
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
         }
         fileStream.Close();

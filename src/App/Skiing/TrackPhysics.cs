@@ -39,7 +39,7 @@ namespace App.Skiing {
       if (!ok) {
         if (@try) {
           if (!Application.isEditor) {
-            GameLog.a("physic deserialization failed!");
+            GameLog.LogWarning("physic deserialization failed!");
           }
           BuildFromScene();
         }
@@ -87,7 +87,7 @@ namespace App.Skiing {
 
       GameObject trackCollParent = GameObject.Find(TrackCollider);
       if (trackCollParent == null) {
-        GameLog.a("trackColl not found!");
+        GameLog.LogWarning("trackColl not found!");
         return;
       }
 
@@ -97,14 +97,14 @@ namespace App.Skiing {
       GridCell trackCollGrid = this.BuildGrid(trackColl);
 
       if (trackCollGrid == null) {
-        GameLog.a("grid is emty!");
+        GameLog.LogWarning("grid is emty!");
         return;
       }
       data.Add(TrackCollider, new List<GridCell> {trackCollGrid});
 
       GameObject obstacleCollParent = GameObject.Find(ObstacleCollider);
       if (obstacleCollParent == null) {
-        GameLog.a("obstacleColl not found!");
+        GameLog.LogWarning("obstacleColl not found!");
       } else {
         trackColl = obstacleCollParent.GetComponent<MeshFilter>();
         GameLog.A(LogCat.PHYSICS, trackColl.name);
@@ -112,7 +112,7 @@ namespace App.Skiing {
         trackCollGrid = this.BuildGrid(trackColl);
 
         if (trackCollGrid == null) {
-          GameLog.a("grid is emty!");
+          GameLog.LogWarning("grid is emty!");
         } else {
           data.Add(ObstacleCollider, new List<GridCell> { trackCollGrid });
         }
@@ -127,10 +127,10 @@ namespace App.Skiing {
 
       CreateBodies(data);
 
-      GameLog.B(LogCat.PHYSICS, "Create Times: ");
-      GameLog.B(LogCat.PHYSICS, "Create = " + (creationTime - startTime));
+      GameLog.Log(LogCat.PHYSICS, "Create Times: ");
+      GameLog.Log(LogCat.PHYSICS, "Create = " + (creationTime - startTime));
       if (Application.isEditor) {
-        GameLog.B(LogCat.PHYSICS, "Save = " + (serializationTime - creationTime));
+        GameLog.Log(LogCat.PHYSICS, "Save = " + (serializationTime - creationTime));
       }
     }
     private bool LoadFromAsset() {
@@ -147,7 +147,7 @@ namespace App.Skiing {
             dictionary = ProtoBuf.Serializer.Deserialize<Dictionary<string, List<GridCell>>>((Stream) memoryStream);
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
           memoryStream.Close();
         }
@@ -158,10 +158,10 @@ namespace App.Skiing {
           GameLog.A(LogCat.PHYSICS, @"physic loading done: " + dictionary.Count);
           CreateBodies(dictionary);
           var endFlagCreation = GameLog.g();
-          GameLog.B(LogCat.PHYSICS, "Load Times: ");
-          GameLog.B(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
-          GameLog.B(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
-          GameLog.B(LogCat.PHYSICS, "CreateObject = " + (endFlagCreation - endParsing));
+          GameLog.Log(LogCat.PHYSICS, "Load Times: ");
+          GameLog.Log(LogCat.PHYSICS, "GetAsset = " + (afterlook - startTime));
+          GameLog.Log(LogCat.PHYSICS, "Deserialize = " + (endParsing - afterlook));
+          GameLog.Log(LogCat.PHYSICS, "CreateObject = " + (endFlagCreation - endParsing));
 
         } else {
           GameLog.A(LogCat.PHYSICS, "physic loading failed.");
@@ -185,7 +185,7 @@ namespace App.Skiing {
             GameLog.A(LogCat.PHYSICS, @"serialized " + data.Count);
           }
           catch (Exception ex) {
-            GameLog.a(ex.Message);
+            GameLog.LogWarning(ex.Message);
           }
         }
         fileStream.Close();

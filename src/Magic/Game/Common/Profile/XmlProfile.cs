@@ -41,7 +41,7 @@ namespace Magic.Game.Common.Profile
         {
             if (string.IsNullOrEmpty(colorString) || !colorString.Contains("-"))
             {
-                AppCore.GameLog.a("ColorFromString: Error - corrupt colorString: '" + colorString + "'", null);
+                AppCore.GameLog.LogWarning("ColorFromString: Error - corrupt colorString: '" + colorString + "'", null);
                 return Color.white;
             }
             string[] arrColorString = colorString.Split('-');

@@ -36,7 +36,7 @@ namespace Magic.Gui.Unity.Reader
 
             if (originalStyle == null)
             {
-                GameLog.a(LogCat.GUI, "GuiHelper: failed to get style '" + styleName + "'", null);
+                GameLog.LogWarning(LogCat.GUI, "GuiHelper: failed to get style '" + styleName + "'", null);
             }
 			return new UnityEngine.GUIStyle(originalStyle);
         }
@@ -55,7 +55,7 @@ namespace Magic.Gui.Unity.Reader
 					result = control.GetAllControlsByType<TType>().Where( c => c.Id == id ).FirstOrDefault();
 			}
 			if( result == null )
-				GameLog.a( String.Format( "{0} '{1}' in state '{2}' does not exist. Please fix RunCheck.cs!", typeof(TType).Name, id, state.GetType().Name ), null );  
+				GameLog.LogWarning( String.Format( "{0} '{1}' in state '{2}' does not exist. Please fix RunCheck.cs!", typeof(TType).Name, id, state.GetType().Name ), null );  
  
 			return result;
 		}
@@ -127,7 +127,7 @@ namespace Magic.Gui.Unity.Reader
                 const string FONTS_DIR = "Fonts";
                 string[] assets = State.GetState<b.TextureLoader>().ListResourceFiles(FONTS_DIR, true);
                 if (assets == null)
-                    GameLog.F("GuiHelper.LoadFont: failed to get bundle content " + FONTS_DIR);
+                    GameLog.Print("GuiHelper.LoadFont: failed to get bundle content " + FONTS_DIR);
                 else
                 {
                     foreach( System.Text.RegularExpressions.Match match in assets.Select(ParseFontAsset).Where(IsValidAssetMatch) )
@@ -159,13 +159,13 @@ namespace Magic.Gui.Unity.Reader
             if (foundSize != -1)
             {
                 if (foundSize != size)
-                    GameLog.B(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", size, foundSize), null);
+                    GameLog.Log(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", size, foundSize), null);
                 return b.TextureLoader.Load(state, "Fonts/" + name + foundSize + style + ".ttf") as Font;
             }
             else
             {
-                if( !GameLog.e() && !GameLog.Ou )
-                    GameLog.a("GuiHelper.LoadFont: failed to load font (" + name + size + GuiHelper.ToFontStyle(normalBold, normalItalic) + ".ttf)", null);
+                if( !GameLog.IsBatchMode() && !GameLog.Ou )
+                    GameLog.LogWarning("GuiHelper.LoadFont: failed to load font (" + name + size + GuiHelper.ToFontStyle(normalBold, normalItalic) + ".ttf)", null);
                 return null;
             }
         }
@@ -209,7 +209,7 @@ namespace Magic.Gui.Unity.Reader
             }
 
 			if (texture == null)
-				GameLog.a(LogCat.GUI, String.Format("Failed to load texture '{0}'", source), null);
+				GameLog.LogWarning(LogCat.GUI, String.Format("Failed to load texture '{0}'", source), null);
             return texture;
         }
 
@@ -228,7 +228,7 @@ namespace Magic.Gui.Unity.Reader
             else
             {
                 if( !NamedColors.TryGetValue( hexColor, out color ) )
-                    GameLog.a( LogCat.GUI, "invalid color format detected: " + hexColor, null );
+                    GameLog.LogWarning( LogCat.GUI, "invalid color format detected: " + hexColor, null );
             }
             return color;
         }
@@ -288,7 +288,7 @@ namespace Magic.Gui.Unity.Reader
         {
             source = source.Replace( '\\', '/' );
             Texture2D assetTexture = null;
-            string[] themes = State.GetState<BundleCatalog>().b();
+            string[] themes = State.GetState<BundleCatalog>().GetThemes();
                 for( int i = 0; assetTexture == null && i < themes.Length; assetTexture = b.TextureLoader.Load(state, themes[i] + "/" + source) as Texture2D, ++i ) {}
 
 					return assetTexture;

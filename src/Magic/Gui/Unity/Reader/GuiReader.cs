@@ -26,7 +26,7 @@ namespace Magic.Gui.Unity.Reader
 		{
 			TextAsset asset = Resources.Load<TextAsset>("Gui/Layouts/" + name);
 			if (asset == null) {
-				GameLog.a(LogCat.GUI, "GuiReader: no layout '" + name + "'", null);
+				GameLog.LogWarning(LogCat.GUI, "GuiReader: no layout '" + name + "'", null);
 				return null;
 			}
 			XmlDocument document = new XmlDocument();
@@ -59,7 +59,7 @@ namespace Magic.Gui.Unity.Reader
 					control = factories[i](state, child);
 				}
 				if (control == null) {
-					GameLog.a(LogCat.GUI, "GuiReader: no control for '" + child.Name + "'", null);
+					GameLog.LogWarning(LogCat.GUI, "GuiReader: no control for '" + child.Name + "'", null);
 					continue;
 				}
 				parent.AddChild(control);

@@ -91,7 +91,7 @@ namespace Magic.Game.Common.Profile.ContentTools
 				}
 			} catch (Exception ex) {
 				if (logErrors) {
-					GameLog.a("XmlTools: could not read xml: " + (ex.InnerException ?? ex).Message);
+					GameLog.LogWarning("XmlTools: could not read xml: " + (ex.InnerException ?? ex).Message);
 				}
 				return null;
 			}
@@ -102,13 +102,13 @@ namespace Magic.Game.Common.Profile.ContentTools
 			string xml = ReadText(path);
 			if (xml == null) {
 				if (logErrors) {
-					GameLog.a("XmlTools: no file " + path);
+					GameLog.LogWarning("XmlTools: no file " + path);
 				}
 				return null;
 			}
 			object data = LoadXmlFromString(xml, null, logErrors, null);
 			if (data == null && logErrors) {
-				GameLog.a("XmlTools: could not read " + path);
+				GameLog.LogWarning("XmlTools: could not read " + path);
 			}
 			return data;
 		}
@@ -118,7 +118,7 @@ namespace Magic.Game.Common.Profile.ContentTools
 			string xml = ReadText(path);
 			if (xml == null) {
 				if (logErrors) {
-					GameLog.a("XmlTools: no file " + path);
+					GameLog.LogWarning("XmlTools: no file " + path);
 				}
 				return null;
 			}
