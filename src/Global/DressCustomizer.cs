@@ -18,9 +18,9 @@ public class DressCustomizer : MonoBehaviour
 
 	private int _ColorblendTexture;
 
-	private Texture2D _ColorBlendTex;
+	private Texture2D _defaultShirtTexture;
 
-	private string _defaultDetailID;
+	private string _defaultShirtTextureId;
 
 	private MaterialSwitcher _materialSwitch;
 
@@ -67,22 +67,22 @@ public class DressCustomizer : MonoBehaviour
 			{
 				GameLog.LogWarning("There is no ColorblendTexture with index " + ColorblendTexture, base.gameObject);
 			}
-			if (string.IsNullOrEmpty(_defaultDetailID))
+			if (string.IsNullOrEmpty(_defaultShirtTextureId))
 			{
 				return;
 			}
-			if (_ColorBlendTex == null)
+			if (_defaultShirtTexture == null)
 			{
-				_ColorBlendTex = b.TextureLoader.Load((AssetContext)null, _defaultDetailID) as Texture2D;
-				if (_ColorBlendTex == null)
+				_defaultShirtTexture = b.TextureLoader.Load((AssetContext)null, _defaultShirtTextureId) as Texture2D;
+				if (_defaultShirtTexture == null)
 				{
 					return;
 				}
 			}
-			if (_ColorBlendTex != null)
+			if (_defaultShirtTexture != null)
 			{
-				Texture2D tex = _ColorBlendTex;
-				string name = _ColorBlendTex.name;
+				Texture2D tex = _defaultShirtTexture;
+				string name = _defaultShirtTexture.name;
 				if (ShirtTextures.ContainsKey(_ColorblendTexture))
 				{
 					name = ShirtTextures[_ColorblendTexture];
@@ -129,8 +129,8 @@ public class DressCustomizer : MonoBehaviour
 		{
 			return;
 		}
-		_defaultDetailID = xmlGameEdition.DressConfiguration.DefaultShirtTextureId;
-		if (!string.IsNullOrEmpty(_defaultDetailID))
+		_defaultShirtTextureId = xmlGameEdition.DressConfiguration.DefaultShirtTextureId;
+		if (!string.IsNullOrEmpty(_defaultShirtTextureId))
 		{
 			foreach (XmlGameShirt shirt in xmlGameEdition.DressConfiguration.Shirts)
 			{

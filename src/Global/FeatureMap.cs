@@ -4,12 +4,12 @@ using UnityEngine;
 
 public class FeatureMap : MonoBehaviour
 {
-	public bool GetFeature3(App.Ipc.Vector3F position, out Color feature, bool interpolate = false)
+	public bool GetFeature(App.Ipc.Vector3F position, out Color feature, bool interpolate = false)
 	{
-		return this.GetFeature2(new Vector2(position.X, position.Z), out feature, interpolate);
+		return this.GetFeature(new Vector2(position.X, position.Z), out feature, interpolate);
 	}
 
-	public bool GetFeature2(Vector2 position, out Color feature, bool interpolate = false)
+	public bool GetFeature(Vector2 position, out Color feature, bool interpolate = false)
 	{
 		if (GameLog.IsFlagSet(Audio.DebugFlags.NoFeatureMap) && this.Bitmap == null)
 		{

@@ -78,9 +78,9 @@ public class ScriptSoundGroup : AssetContext
         }
     }
 
-    public void SetManager(SoundGroupManager ambience)
+    public void SetManager(SoundGroupManager manager)
     {
-        _manager = ambience;
+        _manager = manager;
     }
 
     public void Stop()

@@ -6,7 +6,7 @@ using UnityEngine;
 // the one of the race and hides the others.
 public class WeatherSwitcher : MonoBehaviour
 {
-	public void A(Weather weather, RaceState.GameQuality? quality, bool useLowMaterial)
+	public void SetWeather(Weather weather, RaceState.GameQuality? quality, bool useLowMaterial)
 	{
 		for (int i = 0; i < transform.GetChildCount(); i++) {
 			Transform child = transform.GetChild(i);

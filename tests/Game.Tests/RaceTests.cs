@@ -72,7 +72,7 @@ namespace Game.Tests
 			feature.FlipHorizontal = feature.FlipVertical = false;
 			map.SetActive(true);
 			Color color;
-			Assert.True(feature.GetFeature2(new Vector2(0.5f, 0.5f), out color, true));
+			Assert.True(feature.GetFeature(new Vector2(0.5f, 0.5f), out color, true));
 			Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.5f), color);
 			UnityEngine.Object.Destroy(map);
 		}

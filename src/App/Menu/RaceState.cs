@@ -188,7 +188,7 @@ namespace App.Menu
 				WeatherSwitcher component = gameObject2.GetComponent<WeatherSwitcher>();
 				if (component != null)
 				{
-					component.A(this.Weather, default(App.Skiing.RaceState.GameQuality?), false);
+					component.SetWeather(this.Weather, default(App.Skiing.RaceState.GameQuality?), false);
 				}
 			}
 			this.SendLogin();

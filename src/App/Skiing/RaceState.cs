@@ -378,7 +378,7 @@ namespace App.Skiing
                 WeatherSwitcher weatherSwitcher = weatherManager.GetComponent<WeatherSwitcher>();
                 if (weatherSwitcher != null)
                 {
-                    weatherSwitcher.A(base.GetWeather(), Quality, UseLowMaterial);
+                    weatherSwitcher.SetWeather(base.GetWeather(), Quality, UseLowMaterial);
                 }
             }
 

@@ -459,7 +459,7 @@ namespace App.Skiing
 			if (this.CrashMap != null)
 			{
 				UnityEngine.Color ptp;
-				bool flag = this.CrashMap.GetFeature3(this.mInternalSkier.GetPosition(), out ptp, false);
+				bool flag = this.CrashMap.GetFeature(this.mInternalSkier.GetPosition(), out ptp, false);
 				if (!flag || !(ptp.a >= this.mGameModeModificationFactor))
 				{
 					global::AppCore.GameLog.Log(LogCat.PHYSICS, "Skicrash: crashmap", null);
