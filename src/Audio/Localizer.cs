@@ -57,14 +57,12 @@ namespace Audio
 			return key != null && Texts().TryGetValue(key, out text) ? text : defaultText;
 		}
 
-
 		// the texts whose keys match the pattern
 		public static List<KeyValuePair<string, string>> FindLocalisationsByKeyPattern(string pattern)
 		{
 			Regex regex = new Regex(pattern);
 			return Texts().Where(pair => regex.IsMatch(pair.Key)).ToList();
 		}
-
 
 		private static Dictionary<string, string> Texts()
 		{

@@ -14,12 +14,10 @@ namespace Dynamics
 		protected RayFilter HitFilter;
 		private readonly List<RigidBody> bodies = new List<RigidBody>();
 
-
 		public float GetSimulatedTime()
 		{
 			return StepCount * TimeStep;
 		}
-
 
 		// the clock back to the start
 		public void Clear()
@@ -31,7 +29,6 @@ namespace Dynamics
 		{
 			bodies.Add(body);
 		}
-
 
 		public virtual void RemoveBody(RigidBody body)
 		{

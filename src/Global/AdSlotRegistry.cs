@@ -46,7 +46,6 @@ public class AdSlotRegistry : State
 		GameLog.Log(LogCat.STATE, "ad slots: no ad bundle loaded, no banners");
 	}
 
-
 	// at the start: the statistics kept since the last start go to the server (a guest's without a session)
 	public override void OnEnable2()
 	{

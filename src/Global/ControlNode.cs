@@ -115,7 +115,6 @@ public class ControlNode : AssetContext
 		return root;
 	}
 
-
 	public LoadingPhase GetPhase() { return Loader.Phase; }
 
 	public ControlNode c() { return parent; }
@@ -125,7 +124,6 @@ public class ControlNode : AssetContext
 	{
 		get { return children.ToArray(); }
 	}
-
 
 	public bool IsSet
 	{
@@ -169,7 +167,6 @@ public class ControlNode : AssetContext
 		child.parent = null;
 		child.Detach();
 	}
-
 
 	public void CloseChildren()
 	{

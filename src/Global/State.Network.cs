@@ -2,7 +2,6 @@
 public partial class State
 {
 
-
 	public void PostEvent(object evt, bool broadcast, bool immediate)
 	{
 		bool handled = false;

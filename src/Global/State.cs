@@ -31,7 +31,6 @@ public partial class State : ControlNode
 		instances.Add(this);
 	}
 
-
 	// the state of type T, or of a subclass of T; made when there is none yet
 	public static T GetState<T>() where T : State
 	{
@@ -335,7 +334,6 @@ public partial class State : ControlNode
 		return inputBlocked || (top != null && !top.Subtree().Contains(this));
 	}
 
-
 	// another state lies over this one
 	public bool IsObscured()
 	{
@@ -351,7 +349,6 @@ public partial class State : ControlNode
 		OnSceneNodeAdded(name);
 	}
 
-
 	// requests a bundle; the loading overlay follows it through the loading phases
 	public void RequestBundle(string bundleId)
 	{
@@ -363,7 +360,6 @@ public partial class State : ControlNode
 	{
 		Loader.AddStage(this, name, callback);
 	}
-
 
 	// collects the scripts of type T that are awake in the scene into the list, calling register for each new one
 	public void RegisterAwakeScriptList<T>(List<T> list, Action<T> register = null, Action<T> unregister = null) where T : UnityEngine.Object

@@ -25,7 +25,6 @@ namespace b
 			return Resources.Load(path);
 		}
 
-
 		// unloads the assets nothing uses
 		public static void UnloadUnusedAssets()
 		{

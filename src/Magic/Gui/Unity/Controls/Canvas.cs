@@ -438,7 +438,6 @@ namespace Magic.Gui.Unity.Controls
             ScrollPosition.y = GetRect().y - bottomRight.y;
         }
 
-
         public void UpdateLayout()
         {
             RefreshScroll(null);
