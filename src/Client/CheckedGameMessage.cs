@@ -3,7 +3,7 @@ using Magic.Game.Common.User;
 
 namespace Client
 {
-	// setcheckedgame: the validator's verdict on a result (2 valid, -1 rejected). Also called Ej.
+	// setcheckedgame: the validator's verdict on a result (2 valid, -1 rejected).
 	public class CheckedGameMessage : NetworkCommand
 	{
 		public CheckedGameMessage(State owner, int tournamentId, int gameId, int result, string message, string nick) : base(owner, "setcheckedgame")
